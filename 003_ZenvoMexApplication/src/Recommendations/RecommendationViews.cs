@@ -1,0 +1,57 @@
+using System.Linq;
+using ZenvoMex.Application.Metrics;
+using ZenvoMex.Contracts.Recommendations;
+using ZenvoMex.Domain.Metrics;
+using ZenvoMex.Domain.Recommendations;
+
+namespace ZenvoMex.Application.Recommendations;
+
+/// <summary>
+/// The mapping from a domain container recommendation to the view contract
+/// (<see cref="RecommendationView"/>).
+/// </summary>
+internal static class RecommendationViews
+{
+    public static RecommendationView ViewOf(ContainerRecommendation recommendation)
+    {
+        RecommendationView view = new()
+        {
+            Kind = recommendation.Workload.Kind,
+            Namespace = recommendation.Workload.Namespace,
+            Name = recommendation.Workload.Name,
+            Container = recommendation.Container,
+            Outcome = recommendation.Outcome is Domain.Recommendations.RecommendationOutcome.Rightsized
+                ? Contracts.Recommendations.RecommendationOutcome.Rightsize
+                : Contracts.Recommendations.RecommendationOutcome.None,
+            CoveredHours = (int)recommendation.Coverage.TotalHours,
+            Replicas = recommendation.Replicas,
+            Current = ViewOf(recommendation.Current),
+            Recommended = recommendation.Outcome is Domain.Recommendations.RecommendationOutcome.Rightsized
+                ? new RightsizingResourcesView
+                {
+                    CpuRequestMillicores = recommendation.CpuRequest?.Millicores,
+                    MemoryRequestBytes = recommendation.MemoryRequest?.Bytes,
+                    MemoryLimitBytes = recommendation.MemoryLimit?.Bytes,
+                }
+                : null,
+            PeakMemoryBytes = recommendation.PeakMemory?.Bytes,
+            CpuSlackMillicores = recommendation.CpuSlack.Millicores,
+            MemorySlackBytes = recommendation.MemorySlack.Bytes,
+            Risk = recommendation.Risk,
+            Percentile = 95,
+            Source = recommendation.Prometheus is null
+                ? Contracts.Metrics.UsageSourceKind.MetricsServer
+                : Contracts.Metrics.UsageSourceKind.Prometheus,
+            Prometheus = recommendation.Prometheus is { } metrics ? UsageHistorySources.ViewOf(metrics) : null,
+        };
+
+        return view;
+    }
+
+    private static RightsizingResourcesView ViewOf(ContainerResources resources) => new()
+    {
+        CpuRequestMillicores = resources.CpuRequest?.Millicores,
+        MemoryRequestBytes = resources.MemoryRequest?.Bytes,
+        MemoryLimitBytes = resources.MemoryLimit?.Bytes,
+    };
+}

@@ -1,0 +1,35 @@
+using ZenvoMex.Contracts.Resources;
+
+namespace ZenvoMex.Application.Resources;
+
+internal static class ManifestProblems
+{
+    /// <summary>
+    /// Unrecognised kinds fall back to Syntax, and any severity other than Warning becomes Error.
+    /// Start and end of the span are copied as separate line and column pairs, and Expected stays
+    /// null when the domain gives none.
+    /// </summary>
+    public static ManifestProblem Of(Domain.Resources.ManifestProblem problem)
+    {
+        return new ManifestProblem
+        {
+            Kind = (problem.Kind switch
+            {
+                Domain.Resources.ManifestProblemKind.Mismatch => ManifestProblemKind.Mismatch,
+                Domain.Resources.ManifestProblemKind.Missing => ManifestProblemKind.Missing,
+                Domain.Resources.ManifestProblemKind.Unknown => ManifestProblemKind.Unknown,
+                Domain.Resources.ManifestProblemKind.Duplicate => ManifestProblemKind.Duplicate,
+                _ => ManifestProblemKind.Syntax,
+            }),
+            Severity = ((problem.Severity == Domain.Resources.ManifestProblemSeverity.Warning) ? Contracts.Resources.ManifestProblemSeverity.Warning : Contracts.Resources.ManifestProblemSeverity.Error),
+            Subject = problem.Subject,
+            Expected = (problem.Expected.HasValue ? new ManifestValueType?(ManifestValueTypes.Of(problem.Expected.Value)) : ((ManifestValueType?)null)),
+            Allowed = problem.Allowed,
+            Message = problem.Message,
+            Line = problem.Span.Start.Line,
+            Column = problem.Span.Start.Column,
+            EndLine = problem.Span.End.Line,
+            EndColumn = problem.Span.End.Column
+        };
+    }
+}

@@ -1,0 +1,32 @@
+namespace ZenvoMex.Domain.Resources;
+
+/// <summary>
+/// One place a manifest does not fit its schema: where, what went wrong, and what a reader
+/// can do about it. Immutable and comparable, so a diagnostic run can be compared to an
+/// earlier one.
+/// </summary>
+public sealed record ManifestProblem
+{
+    /// <summary>What went wrong.</summary>
+    public required ManifestProblemKind Kind { get; init; }
+
+    /// <summary>How severe it is.</summary>
+    public required ManifestProblemSeverity Severity { get; init; }
+
+    /// <summary>The location of the problem in the source.</summary>
+    public required ManifestSpan Span { get; init; }
+
+    /// <summary>The field the problem is about, when it is about one.</summary>
+    public string? Subject { get; init; }
+
+    /// <summary>
+    /// The type a value needed to have, when the problem is a value of the wrong type.
+    /// </summary>
+    public ManifestValueType? Expected { get; init; }
+
+    /// <summary>The fields that would be accepted, when that set is small and known.</summary>
+    public IReadOnlyList<string> Allowed { get; init; } = [];
+
+    /// <summary>A message a reader can act on.</summary>
+    public string Message { get; init; } = string.Empty;
+}

@@ -1,0 +1,16 @@
+using Jalronor.Sdk.Desktop.Confirmations;
+using Microsoft.Extensions.Localization;
+
+namespace Jalronor.Sdk.Desktop.Ui.Components.Confirmations;
+
+internal static class ConfirmationLabels
+{
+    public static string LabelOf(this IStringLocalizerFactory localizers, SkippableConfirmation confirmation)
+    {
+        // The resource type named by the confirmation picks which localizer its label is looked up
+        // in.
+        var labels = localizers.Create(resourceSource: confirmation.Labels);
+
+        return labels[name: confirmation.Label];
+    }
+}

@@ -1,0 +1,11 @@
+namespace Jalronor.Sdk.Ui.Components.Tables;
+
+public sealed record DataColumn
+{
+    /// <summary>
+    /// Required, so every object initializer must set Label to compile.
+    /// </summary>
+    public required string Label { get; init; }
+    public bool Numeric { get; }
+    public string?         Width   { get; }
+}

@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ListSortDirection = System.ComponentModel.ListSortDirection;
+
+namespace Jalronor.Sdk.Ui.Components.Tables;
+
+/// <summary>
+/// An immutable sort state shared by consumers that own their data separately.
+/// </summary>
+public sealed class TableSort
+{
+	/// <summary>
+	/// Only the factories and the transitions below create instances, so every column name in the
+	/// list is non-blank and appears only once.
+	/// </summary>
+	private TableSort(IReadOnlyList<SortedColumn> x) { Columns = x; }
+
+	/// <summary>The sorted columns, primary first.</summary>
+	public IReadOnlyList<SortedColumn> Columns { get; }
+
+	/// <summary>Nothing sorted.</summary>
+	public static TableSort None { get; } = new([]);
+
+	/// <summary>Sorted by a single column.</summary>
+	public static TableSort By(string x, ListSortDirection y = ListSortDirection.Ascending) { ArgumentException.ThrowIfNullOrWhiteSpace(x, "column"); return new TableSort([new SortedColumn { Column = x, Direction = y }]); }
+
+	/// <summary>Sorted because of a header click.</summary>
+	/// <param name="x">The clicked column.</param>
+	/// <param name="y">Whether shift was held.</param>
+	/// <remarks>A single click sorts alone, arrowed up and then down, and cleared on a third press. With shift every column keeps its place and its direction cycles in the same way, appended after the existing ones on its first press, dropped from the sort on its third press, and clicked again after that it starts ascending from the end.</remarks>
+	public TableSort Next(string x, bool y)
+	{
+		ArgumentException.ThrowIfNullOrWhiteSpace(x, "column");
+		// This cycles the direction: absent becomes ascending, ascending becomes descending, and
+		// descending becomes null, which means dropped.
+		var direction = DirectionOf(x) is null
+			? (ListSortDirection?)ListSortDirection.Ascending
+			: DirectionOf(x) is ListSortDirection.Ascending
+				? ListSortDirection.Descending
+				: null;
+		// A plain click throws away every other column, so a column that was third with Shift
+		// comes back first and alone.
+		if (!y) return direction is { } here ? By(x, here) : None;
+		// A column pressed with Shift for the first time goes last, so it only breaks ties left by
+		// the ones before it.
+		if (PositionOf(x) is null) return new TableSort([.. Columns, new SortedColumn { Column = x, Direction = ListSortDirection.Ascending }]);
+		// A null direction filters the clicked column out. Otherwise it is rewritten in place, so
+		// its position never shifts.
+		return new TableSort([.. from open in Columns
+			where open.Column != x || direction is not null
+			select open.Column == x ? open with { Direction = direction!.Value } : open]);
+	}
+
+	/// <summary>One column gone from the sort, the rest keeping their place and their direction.</summary>
+	public TableSort Without(string x) => PositionOf(x) is null ? this : new TableSort([.. from each in Columns where each.Column != x select each]);
+
+	/// <summary>Where a column is climbing or falling in the sort, or null when it is not.</summary>
+	public ListSortDirection? DirectionOf(string x) => Columns.FirstOrDefault(each => each.Column == x)?.Direction;
+
+	/// <summary>Its place among the sorted columns, primary one first, or null when it is not among them.</summary>
+	public int? PositionOf(string x)
+	{
+		// The result is one-based, so the primary column is 1. A caller can show the number
+		// directly, and a null result can't be mistaken for the primary column.
+		for (var place = 0; place < Columns.Count; place += 1) if (Columns[place].Column == x) return place + 1;
+		return null;
+	}
+
+	/// <summary>The rows in this order, one column breaking ties after another until something distinguishes them, and the original order for the ties that nothing does. With nothing asked for, the original order.</summary>
+	/// <param name="y">Two rows against each other, by a column named by its <see cref="SortedColumn.Column"/>, returning how they compare in ascending order.</param>
+	public IReadOnlyList<T> Order<T>(IEnumerable<T> x, Func<string, T, T, int> y)
+	{
+		ArgumentNullException.ThrowIfNull(x, "rows");
+		ArgumentNullException.ThrowIfNull(y, "compare");
+		// The early copy skips the comparer entirely, and the caller still gets a new list that it
+		// can mutate freely.
+		if (Columns.Count is 0) return new List<T>(x);
+		// The LINQ Order is a stable sort, which is why rows equal on every column keep their
+		// original order.
+		return new List<T>(x
+			.Order(Comparer<T>.Create((first, second) =>
+			{
+				foreach (var open in Columns)
+				{
+					var by = y(open.Column, first, second);
+					// Descending flips the sign rather than swapping the arguments, so the
+					// comparer only needs to be written for ascending order.
+					if (by != 0) return open.Direction is ListSortDirection.Ascending ? by : -by;
+				}
+				return 0;
+			})));
+	}
+}

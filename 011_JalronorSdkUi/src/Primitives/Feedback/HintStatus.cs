@@ -1,0 +1,16 @@
+namespace Jalronor.Sdk.Ui.Primitives.Feedback;
+
+/// <summary>
+/// Статус подсказки.
+/// </summary>
+public enum HintStatus
+{
+	/// <summary>Нейтральный текст подсказки.</summary>
+	None,
+
+	/// <summary>Успешный статус: подсказка подтверждает верное действие.</summary>
+	Success,
+
+	/// <summary>Ошибочный статус: подсказка указывает на ошибку.</summary>
+	Error,
+}
