@@ -1,6 +1,5 @@
 #pragma warning disable CA1031 // do not catch general exception types
 
-using Jalronor.Sdk.Composition;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
@@ -23,7 +22,7 @@ public sealed class Keyboard
     /// <summary>
     /// Gets the <see cref="Keyboard"/> of this machine.
     /// </summary>
-    public static Keyboard OfThisMachine() => new() { IsMac = true};
+    public static Keyboard OfThisMachine() => new() { IsMac = OperatingSystem.IsMacOS() || OperatingSystem.IsMacCatalyst() || OperatingSystem.IsIOS() };
 
     /// <summary>
     /// Gets whether the '<paramref name="x"/>' event deletes the selected item.

@@ -124,7 +124,7 @@ public sealed record CertificateFileReading
     public string Pem {
         get;
         init;
-    }
+    } = string.Empty;
 
     /// <summary>
     ///   <para>

@@ -1,5 +1,3 @@
-using ZenvoMex.Domain;
-
 namespace ZenvoMex.Contracts.Dashboards;
 
 /// <summary>The result of adding, removing, or renaming a dashboard.</summary>

@@ -1,5 +1,3 @@
-using ZenvoMex.Domain;
-
 namespace ZenvoMex.Contracts.Dashboards;
 
 /// <summary>What the form sends to add or replace one chart.</summary>

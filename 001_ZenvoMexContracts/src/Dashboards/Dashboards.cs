@@ -114,8 +114,10 @@ public sealed record DashboardChartReadView
     public DashboardChartReadView()
     {
         // Series starts empty, so a failed or unanswered read can be built by setting only Error
-        // or the flags. Drawing code can then iterate it without a null check.
+        // or the flags. Drawing code can then iterate it without a null check. Error starts empty,
+        // which is what an answered query carries.
         Series = [];
+        Error = string.Empty;
     }
 
     /// <summary>

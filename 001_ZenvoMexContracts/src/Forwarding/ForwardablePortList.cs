@@ -1,5 +1,3 @@
-using ZenvoMex.Domain;
-
 namespace ZenvoMex.Contracts.Forwarding;
 
 /// <summary>The ports of a pod a forward may target, or why they are unknown.</summary>

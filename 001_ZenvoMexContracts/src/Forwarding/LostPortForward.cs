@@ -1,5 +1,3 @@
-using ZenvoMex.Domain;
-
 namespace ZenvoMex.Contracts.Forwarding;
 
 /// <summary>A forward the watcher could not keep: its process exited.</summary>

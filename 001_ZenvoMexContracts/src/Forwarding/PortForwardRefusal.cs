@@ -1,5 +1,3 @@
-using ZenvoMex.Domain;
-
 namespace ZenvoMex.Contracts.Forwarding;
 
 /// <summary>Why the command could not be given.</summary>

@@ -1,5 +1,3 @@
-using ZenvoMex.Domain;
-
 namespace ZenvoMex.Contracts.Forwarding;
 
 /// <summary>One look at the forwards the app is running against a cluster.</summary>

@@ -7,9 +7,9 @@ public sealed record ClusterOverviewView
     public required UsageAvailabilityKind Availability { get; init; }
 
     /// <summary>
-    /// Not required, so an object initializer that leaves it unset gets the enum's default value.
+    /// Not required, so an object initializer that leaves it unset gets null: nothing was refused.
     /// </summary>
-    public ResourceListRefusal Refusal { get; init; }
+    public ResourceListRefusal? Refusal { get; init; }
 
     public bool NodesForbidden { get; init; }
 

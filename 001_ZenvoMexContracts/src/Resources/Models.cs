@@ -44,6 +44,11 @@ public enum ManifestValueType
     /// The value type could not be determined.
     /// </summary>
     Unknown,
+
+    /// <summary>
+    /// A whole number or a string, such as a port given by number or by name.
+    /// </summary>
+    IntegerOrString,
 }
 
 /// <summary>
@@ -203,6 +208,21 @@ public enum ManifestFileRefusal
     /// The manifest does not exist in the `RESOURCES_DIR` workspace.
     /// </summary>
     NotFound,
+
+    /// <summary>
+    /// This app may not read the file.
+    /// </summary>
+    Denied,
+
+    /// <summary>
+    /// The file is larger than any manifest is read at.
+    /// </summary>
+    TooLarge,
+
+    /// <summary>
+    /// The file could not be read, or is not UTF-8 text.
+    /// </summary>
+    Unreadable,
 }
 
 /// <summary>

@@ -1,5 +1,3 @@
-using ZenvoMex.Contracts.Security;
-
 namespace ZenvoMex.Contracts.Resources;
 
 public sealed record ResourceSummaryView

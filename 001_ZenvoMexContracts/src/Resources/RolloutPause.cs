@@ -5,5 +5,5 @@ namespace ZenvoMex.Contracts.Resources;
 /// </summary>
 public sealed record RolloutPause
 {
-    public WorkloadRefusal Refusal { get; init; }
+    public WorkloadRefusal? Refusal { get; init; }
 }

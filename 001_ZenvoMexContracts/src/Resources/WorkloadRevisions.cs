@@ -10,7 +10,7 @@ public sealed record WorkloadRevisions
     /// Newest first, so the revision marked Current leads whenever one exists. Empty is a valid
     /// state for kinds whose controller keeps no revisions, not a failed read.
     /// </summary>
-    public IReadOnlyList<WorkloadRevisionView> Revisions { get; init; }
+    public IReadOnlyList<WorkloadRevisionView> Revisions { get; init; } = [];
     /// <summary>
     /// Carries the explanation shown beside an empty list, so the UI presents a state rather than
     /// an error to retry.

@@ -56,29 +56,35 @@ public sealed record TopologyNodeView
     public IReadOnlyList<string> PodNames { get; init; } = [];
 }
 
-/// <summary>Types that contribute to a relationship.</summary>
+/// <summary>Types that contribute to a relationship. The members mirror the domain's by name.</summary>
 public enum TopologyRelation
 {
-    /// <summary>Controller with its derived ReplicaSet.</summary>
-    Controller,
+    /// <summary>Ingress to Service.</summary>
+    Routes,
 
     /// <summary>Service to Pod.</summary>
-    Endpoint,
+    Selects,
+
+    /// <summary>Controller with what it owns.</summary>
+    Owns,
 
     /// <summary>HorizontalPodAutoscaler to scale target.</summary>
-    Scaling,
+    Scales,
 
-    /// <summary>PodDisruptionBudget to a selected Pod.</summary>
-    Budget,
+    /// <summary>Pod to claim, ConfigMap or Secret.</summary>
+    Mounts,
 
-    /// <summary>Pod to ConfigMap or Secret.</summary>
-    Configuration,
+    /// <summary>Claim to its volume.</summary>
+    Binds,
+
+    /// <summary>Pod to ServiceAccount.</summary>
+    RunsAs,
 
     /// <summary>Pod to Node.</summary>
-    Scheduling,
+    RunsOn,
 
-    /// <summary>CustomResourceDefinition to a top-level custom resource.</summary>
-    CustomDefinition,
+    /// <summary>NetworkPolicy to what it isolates.</summary>
+    Isolates,
 }
 
 /// <summary>A directed relationship rendered as one line.</summary>
@@ -96,10 +102,10 @@ public sealed record TopologyEdgeView
     /// <summary>Service port name or number.</summary>
     public string? Port { get; init; }
 
-    /// <summary>Ready Pod count for an Endpoint.</summary>
+    /// <summary>Ready Pod count for a Selects edge.</summary>
     public int? Ready { get; init; }
 
-    /// <summary>Total Pod count for an Endpoint.</summary>
+    /// <summary>Total Pod count for a Selects edge.</summary>
     public int? Total { get; init; }
 }
 

@@ -128,15 +128,15 @@ internal sealed partial class AnalyzeClusterHandler(
         Rule = finding.Rule.Id,
         Severity = finding.Severity switch
         {
-            Domain.Analysis.FindingSeverity.Info => Contracts.Analysis.FindingSeverity.Info,
+            Domain.Analysis.FindingSeverity.Information => Contracts.Analysis.FindingSeverity.Information,
             Domain.Analysis.FindingSeverity.Warning => Contracts.Analysis.FindingSeverity.Warning,
-            _ => Contracts.Analysis.FindingSeverity.Critical
+            _ => Contracts.Analysis.FindingSeverity.Error
         },
         Category = finding.Category switch
         {
-            Domain.Analysis.FindingCategory.Availability => Contracts.Analysis.FindingCategory.Availability,
-            Domain.Analysis.FindingCategory.Security => Contracts.Analysis.FindingCategory.Security,
-            _ => Contracts.Analysis.FindingCategory.Health
+            Domain.Analysis.FindingCategory.Failure => Contracts.Analysis.FindingCategory.Failure,
+            Domain.Analysis.FindingCategory.Reliability => Contracts.Analysis.FindingCategory.Reliability,
+            _ => Contracts.Analysis.FindingCategory.Recommendation
         },
         Documentation = finding.Rule.Documentation?.ToString(),
         Kind = finding.Resource.Kind,

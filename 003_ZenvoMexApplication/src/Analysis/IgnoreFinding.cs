@@ -1,6 +1,7 @@
 using Jalronor.Sdk.Application.Commands;
 using Jalronor.Sdk.Application.Handlers;
 using Jalronor.Sdk.Composition;
+using ZenvoMex.Domain.Analysis;
 
 namespace ZenvoMex.Application.Analysis;
 

@@ -1,7 +1,6 @@
 using Jalronor.Sdk.Application.Handlers;
 using Jalronor.Sdk.Desktop.Connections;
 using ZenvoMex.Contracts.Clusters;
-using ZenvoMex.Contracts.Sessions;
 using ZenvoMex.Domain.Clusters;
 using ZenvoMex.Domain.Sessions;
 
@@ -59,11 +58,12 @@ internal sealed class ConnectToClusterHandler(
             var kept = choice is { Chosen: true }
                 && (choice.Name is null || namespaces.Contains(choice.Name, StringComparer.Ordinal));
 
-            var initialNamespace = kept ? command.Namespace!.Name! : defaultNamespace;
+            // Every namespace (a chosen choice without a name) opens in the default one.
+            var initialNamespace = kept && choice!.Name is { } chosen ? chosen : defaultNamespace;
 
-            // The timeline starts in the namespace the session opens in; usage sampling is per
-            // context.
-            recorders.Start(context.Name, initialNamespace);
+            // The timeline starts in the namespace the session opens in, across all of them for
+            // every namespace; usage sampling is per context.
+            recorders.Start(context.Name, kept ? choice!.Name : initialNamespace);
             samplers.Start(context.Name);
 
             // Namespaces sort case-insensitively, with ordinal ties after: "dev", "Dev", "api"

@@ -1,5 +1,6 @@
 using Jalronor.Sdk.Desktop.Connections;
 using Jalronor.Sdk.Domain;
+using ZenvoMex.Domain.Clusters;
 
 namespace ZenvoMex.Application.Clusters;
 

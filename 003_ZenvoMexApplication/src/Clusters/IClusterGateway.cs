@@ -42,14 +42,14 @@ public interface IClusterGateway
     /// <param name="kind">The resource's kind</param>
     /// <param name="namespace">Empty for the cluster-scoped ones</param>
     /// <param name="labels">An extra label filter - standard selector syntax</param>
-    Task<ResourceListing> ListAsync(string context, ResourceKind kind, string? @namespace, string? labels, CancellationToken cancellationToken);
+    Task<ResourceListing> ListAsync(string context, ResourceKind kind, string? @namespace = null, string? labels = null, CancellationToken cancellationToken = default);
 
     /// <summary>Lists resources of a kind without the heavy parts (<c>cluster-component-queries.md</c> "Permissions")</summary>
     /// <param name="context">The opened context's name</param>
     /// <param name="kind">The resource's kind</param>
     /// <param name="namespace">Empty for the cluster-scoped ones</param>
     /// <param name="name">The same purpose the watch call's filter has</param>
-    Task<ResourceListing> ListMetadataAsync(string context, ResourceKind kind, string? @namespace, string name, CancellationToken cancellationToken);
+    Task<ResourceListing> ListMetadataAsync(string context, ResourceKind kind, string? @namespace, string? name, CancellationToken cancellationToken);
 
     /// <summary>Lists pods for a namespace - for the phases and for why each is not running (<c>MAIN.md</c> "Required Data")</summary>
     /// <param name="context">The opened context's name</param>

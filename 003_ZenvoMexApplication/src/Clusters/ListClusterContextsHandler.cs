@@ -83,15 +83,14 @@ internal sealed class ListClusterContextsHandler : IQueryHandler<ListClusterCont
             Server = context.Server,
             Initials = context.Initials,
             Colour = Enum.Parse<IdentityColor>(context.Colour.ToString()),
-            IsCurrent = context.IsCurrent
+            IsCurrent = context.IsCurrent,
+            // Any missing kind other than Cluster is reported as a missing user.
+            Reason = context.Missing is null
+                ? null
+                : context.Missing.Kind is MissingReferenceKind.Cluster
+                    ? new IncompleteReason { Kind = IncompleteReasonKind.Cluster, Name = context.Missing.Name }
+                    : new IncompleteReason { Kind = IncompleteReasonKind.User, Name = context.Missing.Name }
         };
-
-        // Any missing kind other than Cluster is reported as a missing user.
-        view.Reason = context.Missing is null
-            ? null
-            : context.Missing.Kind is MissingReferenceKind.Cluster
-                ? new IncompleteReason { Kind = IncompleteReasonKind.Cluster, Name = context.Missing.Name }
-                : new IncompleteReason { Kind = IncompleteReasonKind.User, Name = context.Missing.Name };
 
         return view;
     }

@@ -23,14 +23,14 @@ internal sealed class DashboardChanges
     {
         // Starts as not found so that an update that never runs the callback answers as a refusal
         // rather than a view of no dashboard.
-        var refused = (DashboardRefusal?)DashboardRefusal.NotFound;
+        var refused = (DashboardRefusal?)DashboardRefusal.Missing;
         Dashboard? changed = null;
         await store.UpdateAsync(
             all =>
             {
                 // Reset on each run, so a callback that runs more than once never carries a result
                 // from an earlier run.
-                refused = DashboardRefusal.NotFound;
+                refused = DashboardRefusal.Missing;
                 changed = null;
 
                 var index = IndexOf(all, id);
@@ -46,7 +46,7 @@ internal sealed class DashboardChanges
                 // Answer never gets a null dashboard without a refusal.
                 if (result.Refused is not null || result.Changed is not { } dashboard)
                 {
-                    refused = result.Refused ?? DashboardRefusal.NotFound;
+                    refused = result.Refused ?? DashboardRefusal.Missing;
                     // Handing back the same list stores nothing, leaving every dashboard as it
                     // was.
                     return all;

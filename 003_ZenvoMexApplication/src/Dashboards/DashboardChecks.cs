@@ -108,7 +108,7 @@ internal static class DashboardViews
     /// <summary>
     /// Shapes a domain refusal into the kind a module is to show.
     /// </summary>
-    public static DashboardRefusalKind KindOf(DashboardRefusal refusal) => (DashboardRefusalKind)refusal;
+    public static DashboardRefusalKind KindOf(DashboardRefusal refusal) => Enum.Parse<DashboardRefusalKind>(refusal.ToString());
 
     /// <summary>
     /// The reason, if any, the given chart may not join a dashboard; none, when it may join.
@@ -125,7 +125,7 @@ internal static class DashboardViews
             Id = id,
             Title = draft.Title,
             Query = draft.Query,
-            Format = Enum.IsDefined(draft.Format) ? (DashboardChartFormat)draft.Format : DashboardChartFormat.Line,
+            Format = Enum.IsDefined(draft.Format) ? (DashboardChartFormat)draft.Format : DashboardChartFormat.Number,
             Legend = draft.Legend,
         };
 }

@@ -34,7 +34,7 @@ internal sealed class EditDashboardChartHandler : ICommandHandler<EditDashboardC
 
             return dashboard.ChartOf(command.Chart) is not null
                 ? (dashboard.WithChartEdited(DashboardViews.ChartOf(command.Chart, command.Edited)), null)
-                : (null, DashboardRefusal.ChartMissing);
+                : (null, DashboardRefusal.Missing);
         }, cancellationToken);
     }
 }

@@ -30,11 +30,11 @@ internal sealed class MoveDashboardChartHandler : ICommandHandler<MoveDashboardC
     {
         ArgumentNullException.ThrowIfNull(command);
 
-        // The lookup comes first so an unknown chart id becomes a ChartMissing refusal instead of
+        // The lookup comes first so an unknown chart id becomes a Missing refusal instead of
         // reaching WithChartMoved.
         return m_changes.ChangeAsync(command.Dashboard, (dashboard, _) =>
             dashboard.ChartOf(command.Chart) is not null
                 ? (dashboard.WithChartMoved(command.Chart, command.Move == DashboardChartMove.Backward), null)
-                : (null, DashboardRefusal.ChartMissing), cancellationToken);
+                : (null, DashboardRefusal.Missing), cancellationToken);
     }
 }

@@ -145,10 +145,10 @@ internal sealed class QueryDashboardChartHandler(UsageHistorySources sources,
             ZenvoMex.Contracts.Metrics.UsageWindow window) =>
         window switch
         {
-            ZenvoMex.Contracts.Metrics.UsageWindow.LastHour => ZenvoMex.Domain.Metrics.UsageWindow.LastHour,
-            ZenvoMex.Contracts.Metrics.UsageWindow.LastDay => ZenvoMex.Domain.Metrics.UsageWindow.LastDay,
-            ZenvoMex.Contracts.Metrics.UsageWindow.LastWeek => ZenvoMex.Domain.Metrics.UsageWindow.LastWeek,
-            ZenvoMex.Contracts.Metrics.UsageWindow.LastMonth => ZenvoMex.Domain.Metrics.UsageWindow.LastMonth,
+            ZenvoMex.Contracts.Metrics.UsageWindow.OneHour => ZenvoMex.Domain.Metrics.UsageWindow.OneHour,
+            ZenvoMex.Contracts.Metrics.UsageWindow.SixHours => ZenvoMex.Domain.Metrics.UsageWindow.SixHours,
+            ZenvoMex.Contracts.Metrics.UsageWindow.OneDay => ZenvoMex.Domain.Metrics.UsageWindow.OneDay,
+            ZenvoMex.Contracts.Metrics.UsageWindow.SevenDays => ZenvoMex.Domain.Metrics.UsageWindow.SevenDays,
             _ => throw new ArgumentOutOfRangeException(nameof(window), window,
                 "The window is none of the windows of the history."),
         };

@@ -44,12 +44,12 @@ internal sealed class RemoveDashboardChartHandler(DashboardChanges changes)
     {
         ArgumentNullException.ThrowIfNull(command);
 
-        // When the chart is absent, no new dashboard is returned and the answer is NothingChanged.
+        // When the chart is absent, no new dashboard is returned and the answer is Missing.
         // Otherwise the dashboard without that chart is returned with no refusal.
         return changes.ChangeAsync(
             command.Dashboard,
             (dashboard, _) => dashboard.ChartOf(command.Chart) is null
-                ? (null, DashboardRefusal.NothingChanged)
+                ? (null, DashboardRefusal.Missing)
                 : (dashboard.WithoutChart(command.Chart), (DashboardRefusal?)null),
             cancellationToken);
     }

@@ -4,7 +4,6 @@ using Jalronor.Sdk.Composition.Time;
 using Jalronor.Sdk.Desktop.Connections;
 using Jalronor.Sdk.Desktop.Connections.Tls;
 using Jalronor.Sdk.Desktop.DependencyInjection;
-using Jalronor.Sdk.Desktop.Preview;
 using Jalronor.Sdk.Desktop.Projects;
 using Jalronor.Sdk.Desktop.Settings;
 using Jalronor.Sdk.Desktop.Storage;

@@ -1,6 +1,5 @@
 using System.Text.Json.Serialization.Metadata;
 using Jalronor.Sdk.Desktop.DependencyInjection;
-using Jalronor.Sdk.Desktop.Preview;
 using Jalronor.Sdk.Desktop.Settings;
 using Jalronor.Sdk.Desktop.Storage;
 using ZenvoMex.Application.Settings;

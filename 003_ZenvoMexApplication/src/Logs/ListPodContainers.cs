@@ -1,4 +1,5 @@
 using System.Linq;
+using Jalronor.Sdk.Application.Handlers;
 using Jalronor.Sdk.Application.Queries;
 using ZenvoMex.Application.Clusters;
 using ZenvoMex.Contracts.Logs;

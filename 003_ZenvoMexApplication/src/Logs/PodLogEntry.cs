@@ -34,3 +34,25 @@ public enum PodLogEntryKind
     /// <summary>The read failed</summary>
     Failed,
 }
+
+/// <summary>One entry of a followed log: a line the container printed, the end of the stream, or why it cannot be read (`logs.md` "Functionality")</summary>
+public sealed record PodLogEntry
+{
+    /// <summary>What the entry is</summary>
+    public required PodLogEntryKind Kind { get; init; }
+
+    /// <summary>The line's text, or the refusal's reason; empty for the end</summary>
+    public string Text { get; init; } = string.Empty;
+
+    /// <summary>When the line was written, where timestamps were asked for</summary>
+    public DateTimeOffset? At { get; init; }
+
+    /// <summary>One line the container printed</summary>
+    public static PodLogEntry Line(string text, DateTimeOffset? at = null) => new() { Kind = PodLogEntryKind.Line, Text = text, At = at };
+
+    /// <summary>The stream has ended</summary>
+    public static PodLogEntry Ended() => new() { Kind = PodLogEntryKind.Ended };
+
+    /// <summary>The log cannot be read, for the reason given</summary>
+    public static PodLogEntry Refused(PodLogEntryKind kind, string message) => new() { Kind = kind, Text = message };
+}

@@ -51,7 +51,7 @@ internal sealed class GetClusterOverviewHandler(IClusterGateway gateway, IDispat
     // string. A reading counts as ended only when both parts match.
     var usedPods = measured.Pods.Where(pod => !ended.Contains((pod.Namespace, pod.Name))).ToList();
 
-    var measuredForUs = measured.Availability == UsageAvailabilityKind.Measured;
+    var measuredForUs = measured.Availability == UsageAvailabilityKind.Available;
     // GroupBy keeps the first reading when a node name repeats. ToDictionary alone would throw on
     // a duplicate key.
     var usedNodes = measured.Nodes
@@ -110,10 +110,10 @@ internal sealed class GetClusterOverviewHandler(IClusterGateway gateway, IDispat
 
   private static ClusterPodsView PodsOf(IReadOnlyList<PodSnapshot> pods)
   {
-    // A pod judged Bad is counted once, as Failed, whatever its phase, so a Bad pod in Succeeded
+    // A pod judged Failing is counted once, as Failed, whatever its phase, so a Failing pod in Succeeded
     // is not counted as Succeeded too. Phases other than these make Total exceed the sum of the
     // counts.
-    var failing = pods.Where(static pod => ResourceStatus.Of(pod).Health == ResourceHealth.Bad).ToHashSet();
+    var failing = pods.Where(static pod => ResourceStatus.Of(pod).Health == ResourceHealth.Failing).ToHashSet();
     var healthy = pods.Where(pod => !failing.Contains(pod)).ToList();
 
     return new ClusterPodsView

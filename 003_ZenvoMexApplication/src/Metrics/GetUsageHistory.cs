@@ -115,10 +115,10 @@ internal sealed class GetUsageHistoryHandler : IQueryHandler<GetUsageHistory, Us
     /// </summary>
     private static UsageWindow WindowOf(ZenvoMex.Contracts.Metrics.UsageWindow window) => window switch
     {
-        ZenvoMex.Contracts.Metrics.UsageWindow.Day => UsageWindow.Day,
-        ZenvoMex.Contracts.Metrics.UsageWindow.Week => UsageWindow.Week,
-        ZenvoMex.Contracts.Metrics.UsageWindow.Month => UsageWindow.Month,
-        ZenvoMex.Contracts.Metrics.UsageWindow.Year => UsageWindow.Year,
+        ZenvoMex.Contracts.Metrics.UsageWindow.OneHour => UsageWindow.OneHour,
+        ZenvoMex.Contracts.Metrics.UsageWindow.SixHours => UsageWindow.SixHours,
+        ZenvoMex.Contracts.Metrics.UsageWindow.OneDay => UsageWindow.OneDay,
+        ZenvoMex.Contracts.Metrics.UsageWindow.SevenDays => UsageWindow.SevenDays,
         _ => throw new ArgumentOutOfRangeException(nameof(window), window,
             "The window is none of the windows of the history.")
     };

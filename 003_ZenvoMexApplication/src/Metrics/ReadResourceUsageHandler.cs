@@ -49,8 +49,8 @@ internal sealed class ReadResourceUsageHandler : IQueryHandler<ReadResourceUsage
     private static UsageAvailabilityKind KindOf(UsageAvailability availability) => availability switch
     {
         UsageAvailability.Available => UsageAvailabilityKind.Available,
-        UsageAvailability.NotInstalled => UsageAvailabilityKind.NotInstalled,
-        UsageAvailability.ServiceUnreachable => UsageAvailabilityKind.ServiceUnreachable,
+        UsageAvailability.MetricsServerMissing => UsageAvailabilityKind.MetricsServerMissing,
+        UsageAvailability.Unreachable => UsageAvailabilityKind.Unreachable,
         _ => UsageAvailabilityKind.Forbidden,
     };
 
@@ -101,9 +101,9 @@ internal sealed class ReadResourceUsageHandler : IQueryHandler<ReadResourceUsage
         var run = snapshot.RunOf(containers.Key.Namespace, containers.Key.Pod);
         if (run is not null)
         {
-            // The Failed check comes before the Pending checks, so a failed pod is never shown as
+            // The Ended check comes before the Pending checks, so an ended pod is never shown as
             // waiting for metrics.
-            if (run.Phase == PodRunPhase.Failed)
+            if (run.Phase == PodRunPhase.Ended)
             {
                 return PodMetricKind.Failed;
             }

@@ -19,3 +19,16 @@ public sealed record UsageHistoryRead
     /// </summary>
     public static UsageHistoryRead Unanswered { get; } = new() { Answered = false };
 }
+
+/// <summary>One series of a usage history read, with how far back it is covered.</summary>
+public sealed record UsageSeriesRead
+{
+    /// <summary>The thing measured.</summary>
+    public required ZenvoMex.Domain.Metrics.UsageSeriesKey Key { get; init; }
+
+    /// <summary>The earliest instant the series holds something at.</summary>
+    public required DateTimeOffset Since { get; init; }
+
+    /// <summary>The points over the window asked for, oldest first.</summary>
+    public required IReadOnlyList<ZenvoMex.Domain.Metrics.UsagePoint> Points { get; init; }
+}

@@ -106,11 +106,13 @@ internal sealed class GetRightsizedManifestHandler(IDispatcher dispatcher, IMani
         };
 
         // Only a Pod autoscaler, whose own sizing reads the request a change would erase.
-        result.UtilizationAutoscalers = TheScaled.Contains(workload.Kind)
-            ? await UtilizationAutoscalersAsync(query.Context, workload, cancellationToken)
-            : [];
-
-        result.RecreatesPods = TheRecreating.Contains(workload.Kind);
+        result = result with
+        {
+            UtilizationAutoscalers = TheScaled.Contains(workload.Kind)
+                ? await UtilizationAutoscalersAsync(query.Context, workload, cancellationToken)
+                : [],
+            RecreatesPods = TheRecreating.Contains(workload.Kind),
+        };
 
         return result;
     }

@@ -20,13 +20,13 @@ internal static class RecommendationViews
             Namespace = recommendation.Workload.Namespace,
             Name = recommendation.Workload.Name,
             Container = recommendation.Container,
-            Outcome = recommendation.Outcome is Domain.Recommendations.RecommendationOutcome.Rightsized
-                ? Contracts.Recommendations.RecommendationOutcome.Rightsize
-                : Contracts.Recommendations.RecommendationOutcome.None,
+            Outcome = recommendation.Outcome is Domain.Recommendations.RecommendationOutcome.Recommended
+                ? Contracts.Recommendations.RecommendationOutcome.Recommended
+                : Contracts.Recommendations.RecommendationOutcome.InsufficientHistory,
             CoveredHours = (int)recommendation.Coverage.TotalHours,
             Replicas = recommendation.Replicas,
             Current = ViewOf(recommendation.Current),
-            Recommended = recommendation.Outcome is Domain.Recommendations.RecommendationOutcome.Rightsized
+            Recommended = recommendation.Outcome is Domain.Recommendations.RecommendationOutcome.Recommended
                 ? new RightsizingResourcesView
                 {
                     CpuRequestMillicores = recommendation.CpuRequest?.Millicores,

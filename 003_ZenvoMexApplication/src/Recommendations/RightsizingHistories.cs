@@ -40,7 +40,7 @@ internal sealed class RightsizingHistories(IDispatcher dispatcher)
             {
                 Context = context,
                 Series = [.. containers.Keys],
-                Window = UsageWindow.Month
+                Window = UsageWindow.SevenDays
             },
             cancellationToken);
 

@@ -29,7 +29,7 @@ public sealed class RightsizingRule : IAnalysisRule
         foreach (var recommendation in RightsizingPolicy.RecommendationsOf(inspection, now))
         {
             // Recommendations that are not ready produce no findings.
-            if (recommendation.Outcome != RecommendationOutcome.Ready)
+            if (recommendation.Outcome != RecommendationOutcome.Recommended)
             {
                 continue;
             }

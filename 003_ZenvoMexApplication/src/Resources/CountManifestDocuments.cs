@@ -25,7 +25,7 @@ internal sealed class CountManifestDocumentsHandler(ManifestTexts texts)
         var documents = texts.DocumentsOf(query.Yaml);
         // An unparseable manifest gives null rather than 0, so a listing can tell a broken stream
         // from one holding no resources.
-        return Task.FromResult(documents.Syntax is null
+        return Task.FromResult(documents.Syntax is not null
             ? (int?)null
             : ManifestReading.Each(documents.Documents).Count);
     }

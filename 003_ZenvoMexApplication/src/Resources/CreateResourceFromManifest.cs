@@ -47,9 +47,9 @@ internal sealed class CreateResourceFromManifestHandler(IManifestReader reader, 
         // namespace in the manifest, or a cluster-scoped kind, leaves the manifest untouched.
         if (type.IsNamespaced && manifest.Namespace is null)
             manifest = manifest.InNamespace(command.Namespace ?? TheDefaultNamespace);
-        // The create runs with force: false.
+        // The create is no dry run.
         var writing = await gateway.CreateAsync(
-            command.Context, type, manifest.AtVersion(), force: false, cancellationToken);
+            command.Context, type, manifest.AtVersion(null), dryRun: false, cancellationToken);
         return ManifestApplications.Of(type, writing);
     }
 }

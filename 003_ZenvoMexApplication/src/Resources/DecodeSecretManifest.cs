@@ -45,7 +45,7 @@ internal sealed class DecodeSecretManifestHandler(ManifestTexts texts)
         return Task.FromResult<SecretManifestDecoding?>(new SecretManifestDecoding
         {
             Yaml = rewritten.Yaml,
-            Binary = rewritten.Binary.Select(item => new SecretBinaryValue
+            Binary = rewritten.Held.Select(item => new SecretBinaryValue
             {
                 Key = item.Key,
                 Line = item.Line

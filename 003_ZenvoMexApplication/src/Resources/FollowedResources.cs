@@ -3,7 +3,6 @@ using ZenvoMex.Application.Clusters;
 using ZenvoMex.Contracts.Resources;
 using ZenvoMex.Domain.Resources;
 using ResourceKindModel = ZenvoMex.Domain.Resources.ResourceKind;
-using ZenvoMex.Domain.Tunnels;
 
 namespace ZenvoMex.Application.Resources;
 

@@ -7,7 +7,7 @@ using ZenvoMex.Application.Clusters;
 using ZenvoMex.Contracts.Resources;
 using ZenvoMex.Domain.Resources;
 using ResourceKindModel = ZenvoMex.Domain.Resources.ResourceKind;
-using ZenvoMex.Domain.Tunnels;
+using ResourceManifest = ZenvoMex.Contracts.Resources.ResourceManifest;
 
 namespace ZenvoMex.Application.Resources;
 

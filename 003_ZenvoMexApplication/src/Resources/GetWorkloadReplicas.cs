@@ -29,9 +29,9 @@ internal sealed class GetWorkloadReplicasHandler : IQueryHandler<GetWorkloadRepl
         ArgumentNullException.ThrowIfNull(query, nameof(query));
 
         ResourceKind? kind = ResourceKinds.Named(query.Kind);
-        // Unknown kinds and kinds whose Scaling is neither Set nor StatefulSet are refused as
+        // Unknown kinds and kinds whose Scaling is neither Replicas nor Parallelism are refused as
         // Invalid before any gateway call.
-        bool scalable = kind is not null && kind.Scaling is Scaling.Set or Scaling.StatefulSet;
+        bool scalable = kind is not null && kind.Scaling is Scaling.Replicas or Scaling.Parallelism;
 
         if (!scalable)
         {
@@ -41,9 +41,9 @@ internal sealed class GetWorkloadReplicasHandler : IQueryHandler<GetWorkloadRepl
             };
         }
 
-        // kind is non-null here because scalable required it; StatefulSet-scaled kinds are read as
-        // parallelism, Set-scaled kinds as replicas.
-        ReplicasReading reading = kind!.Scaling == Scaling.StatefulSet
+        // kind is non-null here because scalable required it; Parallelism-scaled kinds are read as
+        // parallelism, Replicas-scaled kinds as replicas.
+        ReplicasReading reading = kind!.Scaling == Scaling.Parallelism
             ? await _gateway.ReadParallelismAsync(query.Context, kind.Type, query.Namespace, query.Name, cancellationToken)
             : await _gateway.ReadReplicasAsync(query.Context, kind.Type, query.Namespace, query.Name, cancellationToken);
 

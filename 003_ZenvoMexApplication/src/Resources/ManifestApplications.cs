@@ -3,6 +3,7 @@ using Jalronor.Sdk.Domain;
 using ZenvoMex.Application.Clusters;
 using ZenvoMex.Contracts.Resources;
 using ZenvoMex.Domain.Resources;
+using ResourceManifest = ZenvoMex.Domain.Resources.ResourceManifest;
 
 namespace ZenvoMex.Application.Resources;
 

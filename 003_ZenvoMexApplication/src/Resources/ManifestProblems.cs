@@ -5,7 +5,7 @@ namespace ZenvoMex.Application.Resources;
 internal static class ManifestProblems
 {
     /// <summary>
-    /// Unrecognised kinds fall back to Syntax, and any severity other than Warning becomes Error.
+    /// Kinds are mapped by their names, and any severity other than Warning becomes Error.
     /// Start and end of the span are copied as separate line and column pairs, and Expected stays
     /// null when the domain gives none.
     /// </summary>
@@ -13,14 +13,7 @@ internal static class ManifestProblems
     {
         return new ManifestProblem
         {
-            Kind = (problem.Kind switch
-            {
-                Domain.Resources.ManifestProblemKind.Mismatch => ManifestProblemKind.Mismatch,
-                Domain.Resources.ManifestProblemKind.Missing => ManifestProblemKind.Missing,
-                Domain.Resources.ManifestProblemKind.Unknown => ManifestProblemKind.Unknown,
-                Domain.Resources.ManifestProblemKind.Duplicate => ManifestProblemKind.Duplicate,
-                _ => ManifestProblemKind.Syntax,
-            }),
+            Kind = Enum.Parse<ManifestProblemKind>(problem.Kind.ToString()),
             Severity = ((problem.Severity == Domain.Resources.ManifestProblemSeverity.Warning) ? Contracts.Resources.ManifestProblemSeverity.Warning : Contracts.Resources.ManifestProblemSeverity.Error),
             Subject = problem.Subject,
             Expected = (problem.Expected.HasValue ? new ManifestValueType?(ManifestValueTypes.Of(problem.Expected.Value)) : ((ManifestValueType?)null)),

@@ -67,7 +67,7 @@ internal sealed class OverwriteResourceManifestHandler : ICommandHandler<Overwri
 
         // Force comes from the command. The preview handler passes true for the last flag; this
         // handler passes false.
-        var overwritten = await _gateway.ApplyAsync(command.Context, type, manifest.AtVersion(), command.Force, false, cancellationToken);
+        var overwritten = await _gateway.ApplyAsync(command.Context, type, manifest.AtVersion(null), command.Force, false, cancellationToken);
 
         return ManifestApplications.Of(type, overwritten);
     }

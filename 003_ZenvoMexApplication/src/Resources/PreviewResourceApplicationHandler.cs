@@ -59,7 +59,7 @@ internal sealed class PreviewResourceApplicationHandler : IQueryHandler<PreviewR
             return Refused(ManifestApplications.Refused(discovery.Outcome.Error!));
         }
 
-        m = m.AtVersion();
+        m = m.AtVersion(null);
 
         if (address is null)
         {
@@ -137,7 +137,7 @@ internal sealed class PreviewResourceApplicationHandler : IQueryHandler<PreviewR
     private string Normalized(string yaml)
     {
         var m = _reader.Read(yaml).Manifest;
-        return m is null ? yaml : _writer.Write(m.AtVersion().Body);
+        return m is null ? yaml : _writer.Write(m.AtVersion(null).Body);
     }
 
     private static ResourceApplicationPreview Refused(ResourceApplication refused)

@@ -37,7 +37,7 @@ internal sealed class ResourceFollower
     public bool MetadataOnly { get; init; }
 
     /// <summary>
-    /// Gets the name handed on when only the metadata is followed. Only ever with <see cref="MetadataOnly"/>.
+    /// Gets the name handed on when only the metadata is followed, or none for all of them. Only ever with <see cref="MetadataOnly"/>.
     /// </summary>
     public string? Name { get; init; }
 
@@ -116,12 +116,12 @@ internal sealed class ResourceFollower
             }
             else
             {
-                // Each shape watches the way it was listed; the pod-state and metadata branches
-                // rely on the namespace and Name having been given for them.
+                // Each shape watches the way it was listed; the pod-state branch relies on the
+                // namespace having been given, and metadata without a Name follows every one.
                 var events = PodStates
                     ? gateway.WatchPodStatesAsync(context, @namespace!, version, cancellationToken)
                     : MetadataOnly
-                        ? gateway.WatchMetadataAsync(context, kind, @namespace, Name!, version, cancellationToken)
+                        ? gateway.WatchMetadataAsync(context, kind, @namespace, Name, version, cancellationToken)
                         : gateway.WatchAsync(context, kind, @namespace, null, labels, version, cancellationToken);
 
                 await foreach (var occurrence in events)
@@ -192,7 +192,7 @@ internal sealed class ResourceFollower
         => PodStates
             ? gateway.ListPodStatesAsync(context, @namespace!, cancellationToken)
             : MetadataOnly
-                ? gateway.ListMetadataAsync(context, kind, @namespace, Name!, cancellationToken)
+                ? gateway.ListMetadataAsync(context, kind, @namespace, Name, cancellationToken)
                 : gateway.ListAsync(context, kind, @namespace, labels, cancellationToken);
 
     private static FollowedResources Listed(ResourceListing listing) => new() { Kind = FollowedKind.Listed, Listing = listing };

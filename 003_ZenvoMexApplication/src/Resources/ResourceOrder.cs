@@ -145,8 +145,8 @@ internal sealed class ResourceOrder : IComparer<ResourceSummaryView>
     private static int RankOf(ResourceHealth health) => health switch
     {
         ResourceHealth.Failing => 0,
-        ResourceHealth.Unknown => 1,
-        ResourceHealth.Running => 2,
+        ResourceHealth.Warning => 1,
+        ResourceHealth.Progressing => 2,
         ResourceHealth.Healthy => 3,
         _ => 4,
     };

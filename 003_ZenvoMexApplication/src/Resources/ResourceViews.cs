@@ -1,6 +1,7 @@
 using ZenvoMex.Contracts.Resources;
 using ZenvoMex.Domain.Resources;
 using Jalronor.Sdk.Domain;
+using ResourceSnapshot = ZenvoMex.Domain.Resources.ResourceSnapshot;
 
 namespace ZenvoMex.Application.Resources;
 

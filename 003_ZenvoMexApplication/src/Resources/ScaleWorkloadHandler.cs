@@ -23,9 +23,9 @@ internal sealed class ScaleWorkloadHandler : ICommandHandler<ScaleWorkload, Work
     {
         ArgumentNullException.ThrowIfNull(command);
         var kind = ResourceKinds.Named(command.Kind);
-        // Only kinds scaled by replicas or externally pass. An unknown name yields no kind, which
+        // Only kinds scaled by replicas or parallelism pass. An unknown name yields no kind, which
         // this pattern also refuses, so `kind` is never null below.
-        if (kind is not { Scaling: Scaling.Replicas or Scaling.External })
+        if (kind is not { Scaling: Scaling.Replicas or Scaling.Parallelism })
         {
             return new WorkloadReplicas { Refusal = WorkloadRefusals.Of(WorkloadRefusalKind.KindNotScaled, $"Telnerix scales no kind named '{command.Kind}'.") };
         }
@@ -38,9 +38,9 @@ internal sealed class ScaleWorkloadHandler : ICommandHandler<ScaleWorkload, Work
             return new WorkloadReplicas { Refusal = WorkloadRefusals.Of(WorkloadRefusalKind.ReplicasOutOfRange, $"Telnerix scales to a whole number of replicas from 0 to 1000, and was asked for {command.Replicas}.") };
         }
 
-        // Externally scaled kinds get their parallelism set rather than their replica count. Both
+        // Parallelism-scaled kinds get their parallelism set rather than their replica count. Both
         // calls take the same arguments.
-        var reading = kind.Scaling is Scaling.External
+        var reading = kind.Scaling is Scaling.Parallelism
             ? await gateway.SetParallelismAsync(command.Context, kind.Type, command.Namespace, command.Name, replicas, cancellationToken)
             : await gateway.ScaleAsync(command.Context, kind.Type, command.Namespace, command.Name, replicas, cancellationToken);
         // When the cluster gives back no count, the gateway's error becomes the refusal, so a

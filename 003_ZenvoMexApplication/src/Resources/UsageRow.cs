@@ -18,8 +18,8 @@ internal static class UsageRow
         foreach (var reading in usage.Pods)
         {
             // Without full availability every pod is checked for a missing base. With it, only
-            // pods whose metric is Identical are checked.
-            var measured = !whole || reading.Metric == PodMetricKind.Identical;
+            // pods whose metric is Ready are checked.
+            var measured = !whole || reading.Metric == PodMetricKind.Ready;
             // A repeated namespace and name overwrites the earlier row.
             rows[new NamedResource { Namespace = reading.Namespace, Name = reading.Name }] = new()
             {

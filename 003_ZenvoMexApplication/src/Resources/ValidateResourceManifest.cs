@@ -3,6 +3,7 @@ using Jalronor.Sdk.Application.Queries;
 using ZenvoMex.Application.Clusters;
 using ZenvoMex.Contracts.Resources;
 using ZenvoMex.Domain.Resources;
+using ManifestProblem = ZenvoMex.Contracts.Resources.ManifestProblem;
 
 namespace ZenvoMex.Application.Resources;
 

@@ -38,7 +38,7 @@ internal sealed class WatchPodFailuresHandler : IStreamQueryHandler<
             query.Context,
             ResourceKinds.Pods,
             query.Namespace,
-            target: null,
+            labels: null,
             cancellationToken);
 
         await foreach (var update in updates)

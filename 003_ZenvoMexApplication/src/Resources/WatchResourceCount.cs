@@ -82,8 +82,8 @@ internal sealed class WatchResourceCountHandler(IClusterGateway gateway, TimePro
         // a count, an outcome and whether the view was cut short -- never an identity.
         var follower = new ResourceFollower(gateway, time) { MetadataOnly = true };
 
-        // With no field selector, every resource of the kind in scope is counted.
-        await foreach (var followed in follower.FollowAsync(query.Context, kind, inNamespace, fieldSelector: null, cancellationToken))
+        // With no label selector and no name, every resource of the kind in scope is counted.
+        await foreach (var followed in follower.FollowAsync(query.Context, kind, inNamespace, labels: null, cancellationToken))
         {
             if (followed is null)
             {
@@ -114,11 +114,11 @@ internal sealed class WatchResourceCountHandler(IClusterGateway gateway, TimePro
                         next = new ResourceCount { Count = observed.Count, IsTruncated = listing.IsTruncated };
                         if (listing.Outcome.Error is { } error)
                         {
-                            next.Refusal = ResourceViews.RefusalOf(error);
+                            next = next with { Refusal = ResourceViews.RefusalOf(error) };
                         }
                         // Otherwise a re-list that arrives while reconnecting would report the
                         // connection as healthy before any Resumed.
-                        next.Reconnecting = current.Reconnecting;
+                        next = next with { Reconnecting = current.Reconnecting };
                         break;
                     }
 

@@ -1,4 +1,10 @@
 using System.Runtime.CompilerServices;
+using System.Threading.Channels;
+using Jalronor.Sdk.Application.Handlers;
+using ZenvoMex.Application.Clusters;
+using ZenvoMex.Contracts.Resources;
+using ZenvoMex.Domain.Resources;
+using ResourceSnapshot = ZenvoMex.Contracts.Resources.ResourceSnapshot;
 
 namespace ZenvoMex.Application.Resources;
 
@@ -181,7 +187,7 @@ internal sealed class WatchResourcesHandler(IClusterGateway gateway, TimeProvide
                             ? status!.Filter
                             : condition.Filter;
 
-                        var rows = layout.Lay(filter, condition.Order, relayout: !lay);
+                        var rows = layout.Lay(filter, condition.Order, mark: !lay);
 
                         status = condition with { Filter = filter };
 
@@ -297,7 +303,7 @@ internal sealed class WatchResourcesHandler(IClusterGateway gateway, TimeProvide
     {
         ResourceEventKind.Added => ResourceChangeKind.Added,
         ResourceEventKind.Modified => ResourceChangeKind.Modified,
-        _ => ResourceChangeKind.Removed
+        _ => ResourceChangeKind.Deleted
     };
 
     private ResourceSnapshot SnapshotOf(ResourceKind kind, ResourceListing listing)

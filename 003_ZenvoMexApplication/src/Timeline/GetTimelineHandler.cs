@@ -143,7 +143,7 @@ internal sealed class GetTimelineHandler : IQueryHandler<GetTimeline, TimelineVi
         // A fresh inspection of the whole context is used for every asked resource; otherwise one
         // inspection per namespace is taken and reused for the rest of this query, with a null
         // namespace stored under the empty key.
-        var fresh = recentInspections.FreshOf(context);
+        var fresh = recentInspections.FreshOf(context, null);
         if (fresh != null)
         {
             return fresh.Inspection;
@@ -163,34 +163,34 @@ internal sealed class GetTimelineHandler : IQueryHandler<GetTimeline, TimelineVi
 
     private static TimelineEntryView ViewOf(TimelineEntry entry)
     {
+        var workload = entry.Workload;
         TimelineEntryView result = new()
         {
             Key = entry.Key,
             Start = entry.Start,
             End = entry.End,
-            IsOpen = entry.IsOpen
+            IsOpen = entry.IsOpen,
+            Resource = new()
+            {
+                Kind = entry.Resource.Kind,
+                Namespace = entry.Resource.Namespace,
+                Name = entry.Resource.Name
+            },
+            Workload = workload == null ? null : new()
+            {
+                Kind = workload.Kind,
+                Namespace = workload.Namespace,
+                Name = workload.Name
+            },
+            Container = entry.Container,
+            // Contract and domain enums are mapped by member name, so both must declare the same names
+            // or Enum.Parse throws.
+            Kind = Enum.Parse<ZenvoMex.Contracts.Timeline.TimelineEntryKind>(entry.Kind.ToString()),
+            Severity = Enum.Parse<ZenvoMex.Contracts.Timeline.TimelineSeverity>(entry.Severity.ToString()),
+            Reason = entry.Reason,
+            Message = entry.Message,
+            Count = entry.Count
         };
-        result.Resource = new()
-        {
-            Kind = entry.Resource.Kind,
-            Namespace = entry.Resource.Namespace,
-            Name = entry.Resource.Name
-        };
-        var workload = entry.Workload;
-        result.Workload = workload == null ? null : new()
-        {
-            Kind = workload.Kind,
-            Namespace = workload.Namespace,
-            Name = workload.Name
-        };
-        result.Container = entry.Container;
-        // Contract and domain enums are mapped by member name, so both must declare the same names
-        // or Enum.Parse throws.
-        result.Kind = Enum.Parse<ZenvoMex.Contracts.Timeline.TimelineEntryKind>(entry.Kind.ToString());
-        result.Severity = Enum.Parse<ZenvoMex.Contracts.Timeline.TimelineSeverity>(entry.Severity.ToString());
-        result.Reason = entry.Reason;
-        result.Message = entry.Message;
-        result.Count = entry.Count;
         return result;
     }
 

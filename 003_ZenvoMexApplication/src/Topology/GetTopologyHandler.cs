@@ -94,31 +94,20 @@ internal sealed class GetTopologyHandler(RecentInspections recent)
     };
 
     /// <summary>
-    /// Any health this switch does not list is shown as Unknown rather than failing.
+    /// Any health this switch does not list is shown as Neutral rather than failing.
     /// </summary>
     private static ZenvoMex.Contracts.Resources.ResourceHealth ViewOf(ResourceHealth health) => health switch
     {
         ResourceHealth.Healthy => Contracts.Resources.ResourceHealth.Healthy,
-        ResourceHealth.Attention => Contracts.Resources.ResourceHealth.Attention,
-        ResourceHealth.Unhealthy => Contracts.Resources.ResourceHealth.Unhealthy,
+        ResourceHealth.Warning => Contracts.Resources.ResourceHealth.Warning,
+        ResourceHealth.Failing => Contracts.Resources.ResourceHealth.Failing,
         ResourceHealth.Progressing => Contracts.Resources.ResourceHealth.Progressing,
-        _ => Contracts.Resources.ResourceHealth.Unknown
+        _ => Contracts.Resources.ResourceHealth.Neutral
     };
 
     /// <summary>
-    /// Every relation not listed here, including any added later, falls through to AppliesTo, so a
-    /// new relation needs its own arm.
+    /// The contract's relations are the domain's, member by member, so each is mapped by its name.
     /// </summary>
-    private static Contracts.Topology.TopologyRelation ViewOf(Domain.Topology.TopologyRelation relation) => relation switch
-    {
-        Domain.Topology.TopologyRelation.Owns => Contracts.Topology.TopologyRelation.Owns,
-        Domain.Topology.TopologyRelation.Joins => Contracts.Topology.TopologyRelation.Joins,
-        Domain.Topology.TopologyRelation.Runs => Contracts.Topology.TopologyRelation.Runs,
-        Domain.Topology.TopologyRelation.Mounts => Contracts.Topology.TopologyRelation.Mounts,
-        Domain.Topology.TopologyRelation.References => Contracts.Topology.TopologyRelation.References,
-        Domain.Topology.TopologyRelation.Serves => Contracts.Topology.TopologyRelation.Serves,
-        Domain.Topology.TopologyRelation.Provides => Contracts.Topology.TopologyRelation.Provides,
-        Domain.Topology.TopologyRelation.Selects => Contracts.Topology.TopologyRelation.Selects,
-        _ => Contracts.Topology.TopologyRelation.AppliesTo
-    };
+    private static Contracts.Topology.TopologyRelation ViewOf(Domain.Topology.TopologyRelation relation) =>
+        Enum.Parse<Contracts.Topology.TopologyRelation>(relation.ToString());
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ZenvoMex.Domain.Manifests;
 
 namespace ZenvoMex.Domain.Analysis;
 

@@ -1,5 +1,3 @@
-using ZenvoMex.Domain.Manifests;
-
 namespace ZenvoMex.Domain.Analysis;
 
 /// <summary>A finding's <em>subject</em>: the one object it concerns.</summary>

@@ -45,14 +45,14 @@ public sealed record PodInspection
     public OwnerInspection? Owner { get; init; }
 
     /// <summary>The Node this Pod was scheduled to (its
-    /// spec.nodeName). Empty until it is bound.
+    /// spec.nodeName). Null until it is bound.
     /// </summary>
-    public string Node { get; init; } = "";
+    public string? Node { get; init; }
 
     /// <summary>The ServiceAccount this Pod's identity is bound to —
-    /// the workload's principal. Empty when it names none.
+    /// the workload's principal. Null when it names none.
     /// </summary>
-    public string ServiceAccount { get; init; } = "";
+    public string? ServiceAccount { get; init; }
 
     /// <summary>The ConfigMaps the Pod reads as data (valueFrom +
     /// envFrom + configMap volumes). The workload's edges INTO each.

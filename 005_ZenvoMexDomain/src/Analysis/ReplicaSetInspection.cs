@@ -13,10 +13,10 @@ public sealed record ReplicaSetInspection
     public required string Name      { get; init; }
 
     /// <summary>The Deployment that owns this ReplicaSet in the same
-    /// namespace — the controlling ownerReference's name, or empty
+    /// namespace — the controlling ownerReference's name, or null
     /// when the ReplicaSet carries none (not owned by a Deployment).
     /// </summary>
-    public string Deployment { get; init; } = "";
+    public string? Deployment { get; init; }
 
     /// <summary>metadata.generation — bumped by the API server on
     /// every ReplicaSet spec change.

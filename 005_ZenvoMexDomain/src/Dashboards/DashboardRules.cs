@@ -1,30 +1,5 @@
 namespace ZenvoMex.Domain.Dashboards;
 
-/// <summary>Why a piece of a dashboard is refused — tested and labelled by the shell.</summary>
-public enum DashboardRefusal
-{
-    /// <summary>The name is empty.</summary>
-    NameRequired,
-
-    /// <summary>The name is not held in so many letters as fit a tab — <see cref="DashboardRules.MaxNameLength"/>.</summary>
-    NameTooLong,
-
-    /// <summary>The name is kept by another dashboard.</summary>
-    NameTaken,
-
-    /// <summary>The title of a chart is empty.</summary>
-    TitleRequired,
-
-    /// <summary>The title of a chart is not held in so many letters as fit its head — <see cref="DashboardRules.MaxTitleLength"/>.</summary>
-    TitleTooLong,
-
-    /// <summary>The PromQL of a chart is empty.</summary>
-    QueryRequired,
-
-    /// <summary>The PromQL of a chart is not held in so many letters as fit the prompt field — <see cref="DashboardRules.MaxQueryLength"/>.</summary>
-    QueryTooLong,
-}
-
 /// <summary>
 /// The pure rules of dashboards (ADR-0026): the limits of their ground — both
 /// ends of the chain, and the caps the picture can hold — and the single

@@ -1,5 +1,3 @@
-using ZenvoMex.Domain.Operations;
-
 namespace ZenvoMex.Domain.Metrics;
 
 /// <summary>

@@ -128,10 +128,7 @@ public sealed class UsageHistory
       .GroupBy(each => each.Item2, each => each.Item3)
       .Select(series =>
       {
-        UsageSeries state = new() { Key = series.Key };
-        state.Samples = [.. series];
-        state.FiveMinutes = [];
-        state.Hours = [];
+        UsageSeries state = new() { Key = series.Key, Samples = [.. series], FiveMinutes = [], Hours = [] };
         return state;
       }));
     return newer;

@@ -1,7 +1,5 @@
 using System.Linq;
 
-using Jalronor.Domain;
-
 namespace ZenvoMex.Domain.Metrics;
 
 /// <summary>One point of an usage series: the average and the peak a sampling saw.</summary>

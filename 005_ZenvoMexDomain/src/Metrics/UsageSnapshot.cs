@@ -1,5 +1,3 @@
-using Jalronor.Domain;
-
 namespace ZenvoMex.Domain.Metrics;
 
 /// <summary>

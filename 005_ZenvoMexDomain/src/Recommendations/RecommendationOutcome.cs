@@ -1,5 +1,3 @@
-using ZenvoMex.Domain.Common;
-
 namespace ZenvoMex.Domain.Recommendations;
 
 /// <summary>Whether a container had enough history to produce a recommendation at all.</summary>

@@ -9,7 +9,7 @@ public sealed record AppKubeconfig
     private readonly IReadOnlyList<string> _files = [];
     public static AppKubeconfig Default { get; } = new();
 
-    /// <summary>Which source the config comes from. <see cref="Files"/> only matter for <c>Custom</c>.</summary>
+    /// <summary>Which source the config comes from. <see cref="Files"/> only matter for <c>Files</c>.</summary>
     public AppKubeconfigSource Source { get; init; }
 
     /// <summary>Paths, deduped; the order you chose them in is the order wanted on the command line.</summary>
@@ -27,11 +27,11 @@ public sealed record AppKubeconfig
     }
 
     /// <summary>
-    /// True once there is something for the app to pass: always for <c>UseShell</c> (it defers to
-    /// the shell), only when at least one file is chosen for <c>Custom</c>.
+    /// True once there is something for the app to pass: always for <c>Environment</c> (it defers to
+    /// the shell), only when at least one file is chosen for <c>Files</c>.
     /// </summary>
     public bool IsComplete =>
-        Source is AppKubeconfigSource.UseShell || _files.Count > 0;
+        Source is AppKubeconfigSource.Environment || _files.Count > 0;
 
     /// <summary>A copy with <paramref name="path"/> added at the end (a no-op if already there).</summary>
     public AppKubeconfig Adding(string path)

@@ -108,8 +108,8 @@ public static class TimelineChanges
             Resource = node,
             Kind = TimelineEntryKind.NodeCondition,
 
-            // A node that is not Ready is critical; a pressure condition is a warning.
-            Severity = condition.Type == "Ready" ? TimelineSeverity.Critical : TimelineSeverity.Warning,
+            // A node that is not Ready is an error; a pressure condition is a warning.
+            Severity = condition.Type == "Ready" ? TimelineSeverity.Error : TimelineSeverity.Warning,
 
             Reason = condition.Type,
             Message = string.Join(": ",
@@ -130,7 +130,7 @@ public static class TimelineChanges
             Kind = TimelineEntryKind.ContainerTerminated,
             Severity = end.ExitCode == 0 && end.Reason is null or "Completed"
                 ? TimelineSeverity.Normal
-                : TimelineSeverity.Critical,
+                : TimelineSeverity.Error,
             Reason = end.Reason ?? "Terminated",
             Message = end.ExitCode.ToString(CultureInfo.InvariantCulture)
         };

@@ -115,7 +115,7 @@ public static class TimelineDerivation
                     Workload = new WorkloadReference { Kind = "Job", Namespace = job.Namespace, Name = job.Name },
                     Kind = TimelineEntryKind.JobFinished,
                     Severity = finished == job.Failure
-                        ? TimelineSeverity.Critical
+                        ? TimelineSeverity.Error
                         : TimelineSeverity.Normal,
                     Reason = finished.Type,
                     Message = finished.Message ?? finished.Reason ?? string.Empty

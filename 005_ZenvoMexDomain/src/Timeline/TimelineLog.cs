@@ -89,12 +89,12 @@ public sealed class TimelineLog
         {
             if (_entries.TryGetValue(entry.Key, out var existing))
             {
-                // Observations merge by keeping the higher count, the later end and the message of
+                // Events merge by keeping the higher count, the later end and the message of
                 // whichever side happened later. An open entry only takes an end, clamped so it
                 // never falls before its start; anything else stays as it was.
                 var updated = existing switch
                 {
-                    { Kind: TimelineEntryKind.Observation } => existing with
+                    { Kind: TimelineEntryKind.Event } => existing with
                     {
                         Count = Math.Max(existing.Count, entry.Count),
                         End = Latest(existing.End, entry.End),

@@ -1,5 +1,3 @@
-using ZenvoMex.Domain.Common;
-
 namespace ZenvoMex.Domain.Topology;
 
 /// <summary>

@@ -95,13 +95,16 @@ internal sealed partial record ApiStatus
     private static ResourceConflict ConflictOf(string field, string message)
     {
         // Only one leading dot is dropped, so ".spec.replicas" becomes "spec.replicas".
-        var conflict = new ResourceConflict { Field = field.StartsWith('.') ? field[1..] : field };
         // The first double-quoted text in the message is taken as the manager's name. A message
         // with quotes but nothing inside them yields an empty manager.
         var quoted = AManagerQuoted().Match(message);
         // With no quotes at all, the whole message stands in as the manager, so the detail is
         // kept.
-        conflict.Manager = quoted.Success ? quoted.Groups[1].Value : message;
+        var conflict = new ResourceConflict
+        {
+            Field = field.StartsWith('.') ? field[1..] : field,
+            Manager = quoted.Success ? quoted.Groups[1].Value : message,
+        };
 
         return conflict;
     }

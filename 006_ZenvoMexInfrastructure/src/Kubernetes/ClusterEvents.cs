@@ -29,7 +29,7 @@ internal static class ClusterEvents
                 {
                     try
                     {
-                        return ObservedKind.PageOf(
+                        return ObservedKind.PageOf<Eventsv1EventList, Eventsv1Event>(
                             await client.EventsV1.ListEventForAllNamespacesAsync(continueParameter: from, limit: limit, cancellationToken: token).ConfigureAwait(false),
                             ObservedStates.Of);
                     }
@@ -42,7 +42,7 @@ internal static class ClusterEvents
 
                 // Reached either when the newer family was refused earlier or when this call's
                 // first page was just refused.
-                return ObservedKind.PageOf(
+                return ObservedKind.PageOf<Corev1EventList, Corev1Event>(
                     await client.CoreV1.ListEventForAllNamespacesAsync(continueParameter: from, limit: limit, cancellationToken: token).ConfigureAwait(false),
                     ObservedStates.Of);
             },

@@ -61,20 +61,19 @@ internal sealed partial class ClusterGateway : IClusterGateway, IDisposable
         }
     }
 
-    public async IAsyncEnumerable<PodLogEntry> LogsAsync(
-        string context, string @namespace, string pod, string container,
+    public async IAsyncEnumerable<PodLogEntry> FollowLogAsync(
+        string context, string? @namespace, string pod, string container,
         int tailLines, bool previous, bool timestamps,
         [EnumeratorCancellation] CancellationToken cancellationToken)
     {
         ArgumentNullException.ThrowIfNull(context);
-        ArgumentException.ThrowIfNullOrWhiteSpace(@namespace);
         ArgumentException.ThrowIfNullOrWhiteSpace(pod);
         ArgumentException.ThrowIfNullOrWhiteSpace(container);
         ArgumentOutOfRangeException.ThrowIfNegative(tailLines);
 
         if (!_clients.TryGetValue(context, out var client))
         {
-            yield return PodLogEntry.Refused(PodLogEntryKind.Lost, NotOpen(context));
+            yield return PodLogEntry.Refused(PodLogEntryKind.Failed, NotOpen(context));
             yield break;
         }
 
@@ -84,10 +83,11 @@ internal sealed partial class ClusterGateway : IClusterGateway, IDisposable
         {
             // A previous run has ended, so its log is read once; the current run is followed until
             // the stream closes or the token is cancelled.
+            // A tail of 0 is "All": the whole log, so no tail is asked for.
             stream = await client.CoreV1.ReadNamespacedPodLogAsync(
-                pod, @namespace, container,
+                pod, SpaceOf(@namespace), container,
                 follow: !previous, previous: previous,
-                tailLines: tailLines, timestamps: timestamps,
+                tailLines: tailLines == 0 ? null : tailLines, timestamps: timestamps,
                 cancellationToken: cancellationToken);
         }
         catch (HttpOperationException failure)
@@ -98,14 +98,14 @@ internal sealed partial class ClusterGateway : IClusterGateway, IDisposable
         }
         catch (Exception failure) when (Lost(failure, cancellationToken))
         {
-            refusal = PodLogEntry.Refused(PodLogEntryKind.Lost, Innermost(failure).Message);
+            refusal = PodLogEntry.Refused(PodLogEntryKind.Failed, Innermost(failure).Message);
         }
 
         // Iterators cannot yield inside a catch, so failures are recorded and yielded here
         // instead.
         if (refusal is not null || stream is null)
         {
-            yield return refusal ?? PodLogEntry.Refused(PodLogEntryKind.Lost, $"The log of '{pod}' answered no body.");
+            yield return refusal ?? PodLogEntry.Refused(PodLogEntryKind.Failed, $"The log of '{pod}' answered no body.");
             yield break;
         }
 
@@ -123,7 +123,7 @@ internal sealed partial class ClusterGateway : IClusterGateway, IDisposable
                 {
                     // A read failure ends the loop like end of stream, and the refusal is yielded
                     // in place of the end entry.
-                    refusal = PodLogEntry.Refused(PodLogEntryKind.Lost, Innermost(failure).Message);
+                    refusal = PodLogEntry.Refused(PodLogEntryKind.Failed, Innermost(failure).Message);
                     line = null;
                 }
 

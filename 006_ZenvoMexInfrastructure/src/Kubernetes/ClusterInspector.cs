@@ -223,7 +223,7 @@ internal sealed class ClusterInspector(ClusterGateway gateway, TimeProvider time
         Version = "v1",
         Plural = plural,
         IsNamespaced = namespaced,
-        Category = ResourceCategory.Other,
+        Category = ResourceCategory.Cluster,
     };
 
     /// <summary>A kind the user may not list is absent from the result.</summary>

@@ -374,7 +374,7 @@ internal sealed class KeptKind<TItem> where TItem : class, IKubernetesObject<V1O
 
     private KeptList<TItem> Snapshot() => new()
     {
-        Items = new KubeResourceList<TItem>([.. _items.Values]),
+        Items = [.. _items.Values],
         Version = _version,
         Truncated = _truncated,
     };

@@ -339,7 +339,7 @@ internal sealed class Kubeconfig
         var chosen = _chosen();
 
         // A null choice falls back to the environment, the same as a non-file source.
-        return chosen is not null && chosen.Source == AppKubeconfigSource.File
+        return chosen is not null && chosen.Source == AppKubeconfigSource.Files
             ? [.. chosen.Files.Select(Resolved).Distinct(StringComparer.Ordinal)]
             : FromTheEnvironment();
     }

@@ -219,12 +219,12 @@ internal static partial class ManifestYaml
             : ReadsAsAnotherType(text)
                 ? ScalarStyle.DoubleQuoted
                 : ScalarStyle.Plain;
-        emitter.Emit(new Scalar(null, null, text, style, isPlainImplicit: true, quotedImplicit: true));
+        emitter.Emit(new Scalar(null, null, text, style, isPlainImplicit: true, isQuotedImplicit: true));
     }
 
     // A number, truth or null keeps its own words — only its collection is taken apart.
     private static void Plain(IEmitter emitter, string text) =>
-        emitter.Emit(new Scalar(null, null, text, ScalarStyle.Plain, isPlainImplicit: true, quotedImplicit: false));
+        emitter.Emit(new Scalar(null, null, text, ScalarStyle.Plain, isPlainImplicit: true, isQuotedImplicit: false));
 
     // Core schema readings only: the YAML every client reads these documents against.
     private static bool ReadsAsAnotherType(string text) =>

@@ -58,9 +58,9 @@ internal sealed class ObservationMailbox
             {
                 // Changed again or gone again while waiting: the latest state supersedes
                 // the earlier one, and its place in line is kept.
-                held.Value = observation is { Gone: false, Baseline: null }
-                    && held.Value is { Gone: false, Baseline: { } previous }
-                    ? observation with { Baseline = previous }
+                held.Value = observation is { Gone: false, Baseline: false }
+                    && held.Value is { Gone: false, Baseline: true }
+                    ? observation with { Baseline = true }
                     : observation;
             }
 

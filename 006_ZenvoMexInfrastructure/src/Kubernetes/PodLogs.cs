@@ -42,12 +42,12 @@ internal static class PodLogs
         PodLogEntryKind kind = status switch
         {
             HttpStatusCode.Forbidden => PodLogEntryKind.Forbidden,
-            HttpStatusCode.NotFound => PodLogEntryKind.ContainerUnavailable,
+            HttpStatusCode.NotFound => PodLogEntryKind.NotFound,
 
             // The message is the only distinction the API offers; the streaming endpoints
             // refuse a container that has not started with exactly this text.
             HttpStatusCode.BadRequest when message.Contains(TheWaitingToStart, StringComparison.OrdinalIgnoreCase)
-                => PodLogEntryKind.ContainerWaiting,
+                => PodLogEntryKind.NotStarted,
 
             _ => PodLogEntryKind.Failed,
         };

@@ -70,12 +70,15 @@ internal static class PodStates
 
         // With no metadata the default element makes both reads below give null.
         var next = root.TryGetProperty("metadata", out var meta) ? meta : default;
-        var page = new ResourcePage { Items = items };
         var changed = LeanWatches.TextOf(next, "continue");
-        // An empty continue is kept as null, so a caller can stop paging on null alone.
-        page.Continue = changed is { Length: > 0 } ? changed : null;
         var changesAt = LeanWatches.TextOf(next, "resourceVersion");
-        page.Version = changesAt is { Length: > 0 } ? changesAt : null;
+        var page = new ResourcePage
+        {
+            Items = items,
+            // An empty continue is kept as null, so a caller can stop paging on null alone.
+            Continue = changed is { Length: > 0 } ? changed : null,
+            Version = changesAt is { Length: > 0 } ? changesAt : null,
+        };
         return page;
     }
 

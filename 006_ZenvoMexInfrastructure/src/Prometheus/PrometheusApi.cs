@@ -55,8 +55,7 @@ internal sealed class PrometheusApi(IKubernetes client, PrometheusEndpoint endpo
     /// </summary>
     private static string RangePath(string query, DateTimeOffset start, DateTimeOffset end, TimeSpan step)
         => FormattableString.Invariant(
-            $"api/v1/query_range?query={Uri.EscapeDataString(query)}&start={start.ToUnixTimeSeconds()}" +
-            $"&end={end.ToUnixTimeSeconds()}&step={(long)step.TotalSeconds}s");
+            $"api/v1/query_range?query={Uri.EscapeDataString(query)}&start={start.ToUnixTimeSeconds()}&end={end.ToUnixTimeSeconds()}&step={(long)step.TotalSeconds}s");
 
     /// <summary>
     /// What a reading of Prometheus says for itself when it has been refused, or <c>null</c> when it cannot

@@ -113,7 +113,7 @@ public sealed partial class AzureCli : IAzureCli
         string? az = await LocatedAsync(CancellationToken.None);
         if (az is null)
         {
-            return new(AzureCliOutcome.StoodDown, Task.CompletedTask);
+            return AzureCliLogin.NotSignedIn("No folder of the PATH holds the Azure CLI (az).");
         }
 
         string[] scope = ScopeOf(signIn);
@@ -127,7 +127,7 @@ public sealed partial class AzureCli : IAzureCli
         catch (Exception exception) when (exception is InvalidOperationException or System.ComponentModel.Win32Exception)
         {
             TheAzureCliCouldNotRun(_log, exception, az);
-            return new(AzureCliOutcome.StoodDown, Task.CompletedTask);
+            return AzureCliLogin.NotSignedIn(exception.Message);
         }
 
         // Both streams are drained while it runs, so a filled pipe cannot stall it.
@@ -142,18 +142,18 @@ public sealed partial class AzureCli : IAzureCli
         }
         catch (OperationCanceledException)
         {
-            // The process is ended before the cancellation is rethrown, so no sign-in is left
+            // The process is ended before the cancellation is answered, so no sign-in is left
             // running once the caller has given up.
             await StopAsync(process, az);
-            throw;
+            return AzureCliLogin.Cancelled;
         }
 
         // Both drains are awaited after the exit so their tasks do not outlive the disposed
-        // process; their text is not used.
+        // process; what az wrote on its error stream is why a failed sign-in failed.
         await output;
-        await errors;
+        string said = await errors;
 
-        return new(AzureCliOutcome.Ended, Task.CompletedTask);
+        return process.ExitCode == 0 ? AzureCliLogin.SignedIn : AzureCliLogin.NotSignedIn(said);
     }
 
     /// <summary>

@@ -42,4 +42,9 @@ public sealed record DesktopWindowOptions
     /// Gets the smallest size a window can be resized to.
     /// </summary>
     public Size Smallest { get; init; }
+
+    /// <summary>
+    /// Gets the path of the product's logo among the web assets, if it has one.
+    /// </summary>
+    public string? Logo { get; init; }
 }

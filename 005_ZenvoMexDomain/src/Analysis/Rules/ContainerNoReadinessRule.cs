@@ -1,5 +1,3 @@
-using ZenvoMex.Domain.Kubernetes;
-
 namespace ZenvoMex.Domain.Analysis.Rules;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using ZenvoMex.Domain.Kubernetes;
 using ZenvoMex.Domain.Metrics;
 
 namespace ZenvoMex.Domain.Analysis.Rules;

@@ -1,5 +1,4 @@
 using ZenvoMex.Domain.Clusters;
-using ZenvoMex.Domain.Kubernetes;
 
 namespace ZenvoMex.Domain.Analysis.Rules;
 

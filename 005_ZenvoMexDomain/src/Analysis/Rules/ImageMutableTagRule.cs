@@ -1,5 +1,3 @@
-using ZenvoMex.Domain.Kubernetes;
-
 namespace ZenvoMex.Domain.Analysis.Rules;
 
 /// <summary>A container image referenced by a mutable tag — <c>latest</c>, or no tag at all.</summary>

@@ -1,5 +1,3 @@
-using ZenvoMex.Domain.Kubernetes;
-
 namespace ZenvoMex.Domain.Analysis.Rules;
 
 /// <summary>A Job carrying a standing <c>Failed</c> condition — its work did not finish.</summary>

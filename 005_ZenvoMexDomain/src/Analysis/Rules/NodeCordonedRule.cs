@@ -1,5 +1,3 @@
-using ZenvoMex.Domain.Kubernetes;
-
 namespace ZenvoMex.Domain.Analysis.Rules;
 
 /// <summary>A node marked unschedulable — cordoned either by hand or by the autoscaler draining it.</summary>

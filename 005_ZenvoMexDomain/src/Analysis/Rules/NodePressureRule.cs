@@ -1,5 +1,3 @@
-using ZenvoMex.Domain.Kubernetes;
-
 namespace ZenvoMex.Domain.Analysis.Rules;
 
 /// <summary>A node reporting one of the pressure conditions, such as memory, disk or PID pressure.</summary>

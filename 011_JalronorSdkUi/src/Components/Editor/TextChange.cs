@@ -1,6 +1,5 @@
 namespace Jalronor.Sdk.Ui.Components.Editor;
 
-using Jalronor.Sdk.Composition;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;

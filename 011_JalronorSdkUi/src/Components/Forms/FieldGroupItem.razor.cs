@@ -7,15 +7,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 
 namespace Jalronor.Sdk.Ui.Components.Forms;
 
-/// <summary>Which of the two sets of columns of it a <see cref="FieldGroupItem" /> occupies.</summary>
-public enum FieldGroupColumn
-{
-    /// <summary>The narrow one at the start, where the labels live.</summary>
-    Labels,
-
-    /// <summary>What is left over, which the inputs split between them.</summary>
-    Controls
-}
+// FieldGroupColumn is declared once, in FieldGroupColumn.cs, where Controls comes first and so is an item's default.
 
 /// <summary>A row of a <see cref="FieldGroup" />.</summary>
 public sealed class FieldGroupItem : ComponentBase

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Jalronor.Sdk.Ui.Primitives.I18n;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;

@@ -96,7 +96,7 @@ public sealed partial class Splitter : IAsyncDisposable
 
     private bool IsHorizontal => Orientation == SplitterOrientation.Horizontal;
 
-    private bool IsAfter => Side == SplitterSide.After;
+    private bool IsAfter => Side == SplitterSide.End;
 
     private string AriaOrientation =>
         IsHorizontal ? "horizontal" : "vertical";

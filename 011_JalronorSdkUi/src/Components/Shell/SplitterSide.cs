@@ -8,6 +8,6 @@ public enum SplitterSide
 	/// <summary>
 	/// The two sides a splitter separates.
 	/// </summary>
-	Before,
-	After,
+	Start,
+	End,
 }

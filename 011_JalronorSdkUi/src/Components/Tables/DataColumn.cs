@@ -6,6 +6,6 @@ public sealed record DataColumn
     /// Required, so every object initializer must set Label to compile.
     /// </summary>
     public required string Label { get; init; }
-    public bool Numeric { get; }
-    public string?         Width   { get; }
+    public bool Numeric { get; init; }
+    public string?         Width   { get; init; }
 }

@@ -1,4 +1,3 @@
-using Jalronor.Sdk.Ui.Components.Events;
 using Jalronor.Sdk.Ui.Primitives.Icons;
 using Jalronor.Sdk.Ui.Primitives.Tables;
 using Microsoft.AspNetCore.Components;

@@ -52,6 +52,9 @@ public sealed class TableSort
 			select open.Column == x ? open with { Direction = direction!.Value } : open]);
 	}
 
+	/// <summary>Whether <paramref name="x"/> sorts by the same columns, in the same places and directions.</summary>
+	public bool SameAs(TableSort? x) => x is not null && Columns.SequenceEqual(x.Columns);
+
 	/// <summary>One column gone from the sort, the rest keeping their place and their direction.</summary>
 	public TableSort Without(string x) => PositionOf(x) is null ? this : new TableSort([.. from each in Columns where each.Column != x select each]);
 

@@ -10,7 +10,7 @@ public sealed record HeaderTabItem
     /// <summary>
     /// Not required, so it stays null when an initializer omits it.
     /// </summary>
-    public string Title { get; init; }
-    public string Controls { get; }
-    public bool Invalid { get; }
+    public string? Title { get; init; }
+    public string? Controls { get; init; }
+    public bool Invalid { get; init; }
 }

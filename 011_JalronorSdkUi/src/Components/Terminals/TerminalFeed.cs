@@ -8,6 +8,8 @@ public sealed class TerminalFeed
     private readonly Queue<(long Id, byte[] Bytes)> _kept = new();
     private long _last;
     private long _size;
+    private long _read;
+    private TaskCompletionSource _room = NewRoom();
 
     /// <summary>Raised after every append that added bytes.</summary>
     public event Action? Appended;
@@ -24,6 +26,13 @@ public sealed class TerminalFeed
         // Chunk ids increase by one per append and start at 1, so a cursor of 0 takes everything
         // still kept.
         var bytes = _kept.Where(chunk => chunk.Id > after).Select(chunk => chunk.Bytes).ToArray();
+
+        // What is handed out is read, which makes room for a writer waiting in WaitForRoomAsync.
+        if (bytes.Length > 0 && _last > _read)
+        {
+            _read = _last;
+            _room.TrySetResult();
+        }
 
         // With nothing new, the caller's cursor is returned unchanged rather than _last, so a
         // caller cannot skip ahead past chunks that were never handed out.
@@ -59,4 +68,37 @@ public sealed class TerminalFeed
         // gate is held.
         Appended?.Invoke();
     }
+
+    /// <summary>
+    /// Completes once less than the 4 MiB kept is still unread, so a writer never outpaces the
+    /// terminal that reads the feed and nothing is dropped unread.
+    /// </summary>
+    public async Task WaitForRoomAsync(CancellationToken cancellationToken)
+    {
+        while (true)
+        {
+            Task room;
+            using (_gate.EnterScope())
+            {
+                if (Unread() < Ceiling)
+                {
+                    return;
+                }
+
+                if (_room.Task.IsCompleted)
+                {
+                    _room = NewRoom();
+                }
+
+                room = _room.Task;
+            }
+
+            await room.WaitAsync(cancellationToken).ConfigureAwait(false);
+        }
+    }
+
+    /// <summary>The bytes kept that no read has handed out yet; called under the gate.</summary>
+    private long Unread() => _kept.Where(chunk => chunk.Id > _read).Sum(chunk => (long)chunk.Bytes.Length);
+
+    private static TaskCompletionSource NewRoom() => new(TaskCreationOptions.RunContinuationsAsynchronously);
 }

@@ -24,7 +24,7 @@ public sealed class Tree : ComponentBase, IAsyncDisposable
 
     private static int _trees;
 
-    private readonly string _generated;
+    private readonly string _generated = FormattableString.Invariant($"tree-{Interlocked.Increment(ref _trees)}");
     private ElementReference _tree;
     private IJSObjectReference? _module;
 
@@ -385,6 +385,7 @@ public sealed class Tree : ComponentBase, IAsyncDisposable
         if (row.Item.Hint is { } hint)
         {
             builder.OpenElement(42, "span");
+            builder.AddMultipleAttributes(43, row.Item.HintAttributes!);
             builder.AddAttribute(43, "class", "tree-node-hint");
             builder.OpenComponent<Hint>(44);
             builder.AddComponentParameter(45, "Text", hint);
@@ -623,8 +624,8 @@ public sealed class Tree : ComponentBase, IAsyncDisposable
         row.Item.Placeholder
             ? "tree-node tree-node-placeholder"
             : row.Item.Key == Selected
-                ? "tree-node tree-node-selected"
-                : "tree-node";
+                ? "tree-node tree-node-selected" + (row.Item.Muted ? " tree-node-muted" : null)
+                : "tree-node" + (row.Item.Muted ? " tree-node-muted" : null);
 
     /// <summary>
     /// E a indentacao do nivel em que esta, dada ao CSS em variaveis.

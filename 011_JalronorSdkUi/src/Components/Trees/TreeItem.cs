@@ -16,7 +16,7 @@ public sealed record TreeItem
     /// Gets the character position range to highlight within
     /// <see cref="Label"/>.
     /// </summary>
-    public Range? Highlight { get; }
+    public Range? Highlight { get; init; }
     
     /// <summary>Gets or sets the icon identifier to render before the label.</summary>
     public string? Icon { get; init; }
@@ -27,24 +27,30 @@ public sealed record TreeItem
     /// <summary>
     /// Gets the tooltip text displayed by the <c>title</c> attribute.
     /// </summary>
-    public string? Title { get; }
+    public string? Title { get; init; }
 
     /// <summary>Gets child items rendered under this item.</summary>
     public IReadOnlyList<TreeItem>? Children { get; init; }
     
     /// <summary>Gets a value indicating whether child items are still loading.</summary>
-    public bool Loading { get; }
+    public bool Loading { get; init; }
 
     /// <summary>Gets a value indicating whether this item is an empty placeholder.</summary>
-    public bool Placeholder { get; }
+    public bool Placeholder { get; init; }
 
     /// <summary>Gets a value indicating whether this item follows a separator.</summary>
-    public bool SeparatorBefore { get; }
+    public bool SeparatorBefore { get; init; }
 
     /// <summary>
     /// Gets the value rendered to the right of the label as a percent bar.
     /// </summary>
-    public double? Share { get; }
+    public double? Share { get; init; }
+
+    /// <summary>Gets a value indicating whether the item is drawn dimmed, as one that holds nothing.</summary>
+    public bool Muted { get; init; }
+
+    /// <summary>Gets attributes written onto the hint's element, for the things it counts.</summary>
+    public IReadOnlyDictionary<string, object?>? HintAttributes { get; init; }
 
     /// <inheritdoc />
     public override string ToString()

@@ -13,4 +13,7 @@ public enum ButtonVariant
 
 	/// <summary>Прозрачная кнопка.</summary>
 	Ghost,
+
+	/// <summary>Action that destroys what it names.</summary>
+	Destructive,
 }

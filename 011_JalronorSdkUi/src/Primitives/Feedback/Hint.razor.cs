@@ -58,6 +58,8 @@ public sealed class Hint : ComponentBase
    {
       HintStatus.Success => "status/success",
       HintStatus.Error => "status/error",
+      HintStatus.Warning => "status/warning",
+      HintStatus.Info => "status/info",
       _ => null
    };
 
@@ -86,6 +88,8 @@ public sealed class Hint : ComponentBase
    {
       HintStatus.Success => "hint-success",
       HintStatus.Error => "hint-error",
+      HintStatus.Warning => "hint-warning",
+      HintStatus.Info => "hint-info",
       _ => null
    };
 }

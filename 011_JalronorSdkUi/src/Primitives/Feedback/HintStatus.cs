@@ -13,4 +13,10 @@ public enum HintStatus
 
 	/// <summary>Ошибочный статус: подсказка указывает на ошибку.</summary>
 	Error,
+
+	/// <summary>A warning: something the reader should know before going on.</summary>
+	Warning,
+
+	/// <summary>A fact the hint adds, neither good nor bad.</summary>
+	Info,
 }

@@ -1,0 +1,8 @@
+namespace ZenvoMex.Contracts.Recommendations;
+
+/// <summary>What a rightsizing came to. The members mirror the domain's by name.</summary>
+public enum RecommendationOutcome
+{
+    Recommended,
+    InsufficientHistory,
+}

@@ -1,0 +1,106 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+
+namespace Jalronor.Sdk.Desktop.Connections.Tls;
+
+/// <summary>Loads the TLS material a connection's settings name from the machine's files.</summary>
+public sealed class TlsMaterial
+{
+    /// <summary>
+    /// The certificate of <paramref name="identity"/>, read from its certificate file. With a
+    /// <paramref name="password"/>, the key (from its own file or after the certificate) must be
+    /// an encrypted one that the password opens and that belongs to the certificate.
+    /// </summary>
+    public async Task<TlsMaterialReading> LoadClientCertificateAsync(
+        ClientIdentity identity, string? password, CancellationToken cancellationToken)
+    {
+        ArgumentNullException.ThrowIfNull(identity);
+        if (identity.Kind == ClientIdentityKind.None || string.IsNullOrWhiteSpace(identity.CertificateFile))
+            throw new ArgumentException("The identity names no certificate file.", nameof(identity));
+        var file = identity.CertificateFile;
+        var (text, refusal) = await ReadAsync(file, cancellationToken).ConfigureAwait(false);
+        if (text is null)
+            return TlsMaterialReading.Refused(refusal!.Value, file);
+        X509Certificate2 certificate;
+        try
+        {
+            certificate = X509Certificate2.CreateFromPem(text);
+        }
+        catch (CryptographicException)
+        {
+            return TlsMaterialReading.Refused(TlsMaterialRefusal.NoCertificate, file);
+        }
+        if (password is null)
+            return TlsMaterialReading.Loaded(certificate, file);
+        var keyFile = string.IsNullOrWhiteSpace(identity.KeyFile) ? file : identity.KeyFile;
+        var keyText = keyFile == file ? text : null;
+        if (keyText is null)
+        {
+            (keyText, refusal) = await ReadAsync(keyFile, cancellationToken).ConfigureAwait(false);
+            if (keyText is null)
+            {
+                certificate.Dispose();
+                return TlsMaterialReading.Refused(refusal!.Value, keyFile);
+            }
+        }
+        var keyRefusal = KeyRefusalOf(certificate, keyText, password);
+        if (keyRefusal is { } refused)
+        {
+            certificate.Dispose();
+            return TlsMaterialReading.Refused(refused, keyFile);
+        }
+        return TlsMaterialReading.Loaded(certificate, file);
+    }
+
+    static async Task<(string? Text, TlsMaterialRefusal? Refusal)> ReadAsync(string file, CancellationToken cancellationToken)
+    {
+        if (!File.Exists(file))
+            return (null, TlsMaterialRefusal.FileMissing);
+        try
+        {
+            return (await File.ReadAllTextAsync(file, cancellationToken).ConfigureAwait(false), null);
+        }
+        catch (Exception failure) when (failure is IOException or UnauthorizedAccessException)
+        {
+            return (null, TlsMaterialRefusal.FileUnreadable);
+        }
+    }
+
+    static TlsMaterialRefusal? KeyRefusalOf(X509Certificate2 certificate, string pem, string password)
+    {
+        if (!pem.Contains("-----BEGIN ENCRYPTED PRIVATE KEY-----", StringComparison.Ordinal))
+            return pem.Contains("PRIVATE KEY-----", StringComparison.Ordinal)
+                ? TlsMaterialRefusal.IdentityKeyNotEncrypted
+                : TlsMaterialRefusal.Unreadable;
+        try
+        {
+            using var paired = X509Certificate2.CreateFromEncryptedPem(certificate.ExportCertificatePem(), pem, password);
+            return null;
+        }
+        catch (CryptographicException failure) when (failure.Message.Contains("public key", StringComparison.OrdinalIgnoreCase))
+        {
+            return TlsMaterialRefusal.IdentityKeyDoesNotMatch;
+        }
+        catch (CryptographicException)
+        {
+            return TlsMaterialRefusal.IdentityPasswordRefused;
+        }
+    }
+}
+
+/// <summary>What loading TLS material gave: the certificate, or why not, and the file it came to.</summary>
+public sealed record TlsMaterialReading
+{
+    public X509Certificate2? Content { get; init; }
+
+    public TlsMaterialRefusal? Refusal { get; init; }
+
+    /// <summary>The file read last: the one refused, or the certificate's.</summary>
+    public string? File { get; init; }
+
+    public bool IsRefused => Refusal is not null;
+
+    public static TlsMaterialReading Loaded(X509Certificate2 certificate, string file) => new() { Content = certificate, File = file };
+
+    public static TlsMaterialReading Refused(TlsMaterialRefusal refusal, string file) => new() { Refusal = refusal, File = file };
+}
