@@ -111,18 +111,19 @@ public sealed partial class Metrics(Store store)
         // The client may send the Prometheus path and its query escaped inside the proxy path.
         var whole = path.Replace("%2F", "/", StringComparison.OrdinalIgnoreCase) + context.Request.QueryString.Value;
         var cut = whole.IndexOf('?');
-        var query = QueryHelpers.ParseQuery(cut < 0 ? "" : whole[cut..]);
-        var asked = (string?)query["query"] ?? "";
+        var parameters = QueryHelpers.ParseQuery(cut < 0 ? "" : whole[cut..]);
+        string? Parameter(string name) => parameters.TryGetValue(name, out var value) ? value.ToString() : null;
+        var asked = Parameter("query") ?? "";
         var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         JsonObject? data = null;
         if ((cut < 0 ? whole : whole[..cut]).TrimEnd('/') is "api/v1/query" or "api/v1/query_range" && Evaluate(asked) is { } series)
         {
             var range = whole.StartsWith("api/v1/query_range", StringComparison.Ordinal);
             var times = new List<double>();
-            if (range && double.TryParse(query["start"], CultureInfo.InvariantCulture, out var start) && double.TryParse(query["end"], CultureInfo.InvariantCulture, out var end)
-                && double.TryParse(((string?)query["step"] ?? "").TrimEnd('s'), CultureInfo.InvariantCulture, out var step) && step > 0)
+            if (range && double.TryParse(Parameter("start"), CultureInfo.InvariantCulture, out var start) && double.TryParse(Parameter("end"), CultureInfo.InvariantCulture, out var end)
+                && double.TryParse((Parameter("step") ?? "").TrimEnd('s'), CultureInfo.InvariantCulture, out var step) && step > 0)
                 for (var time = start; time <= end && times.Count < 11000; time += step) times.Add(time);
-            else if (!range) times.Add(double.TryParse(query["time"], CultureInfo.InvariantCulture, out var at) ? at : now);
+            else if (!range) times.Add(double.TryParse(Parameter("time"), CultureInfo.InvariantCulture, out var at) ? at : now);
             var result = new JsonArray();
             foreach (var (metric, value) in series)
             {
@@ -137,7 +138,7 @@ public sealed partial class Metrics(Store store)
 
         if (data is null)
         {
-            await Api.JsonAsync(context, 400, new JsonObject { ["status"] = "error", ["errorType"] = "bad_data", ["error"] = $"1:1: parse error: this Prometheus cannot evaluate \"{asked}\"" });
+            await Api.JsonAsync(context, 400, new JsonObject { ["status"] = "error", ["errorType"] = "bad_data", ["error"] = $"unsupported query \"{asked}\": this Prometheus answers vector(N) and sums of container_cpu_usage_seconds_total or container_memory_working_set_bytes" });
             return;
         }
 

@@ -34,7 +34,7 @@ internal sealed class MoveDashboardChartHandler : ICommandHandler<MoveDashboardC
         // reaching WithChartMoved.
         return m_changes.ChangeAsync(command.Dashboard, (dashboard, _) =>
             dashboard.ChartOf(command.Chart) is not null
-                ? (dashboard.WithChartMoved(command.Chart, command.Move == DashboardChartMove.Backward), null)
+                ? (dashboard.WithChartMoved(command.Chart, command.Move == DashboardChartMove.Down), null)
                 : (null, DashboardRefusal.Missing), cancellationToken);
     }
 }

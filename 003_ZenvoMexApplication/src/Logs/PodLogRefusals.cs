@@ -13,7 +13,7 @@ internal static class PodLogRefusals
         {
             PodLogEntryKind.Forbidden => PodLogRefusalKind.Forbidden,
             PodLogEntryKind.NotFound => PodLogRefusalKind.NotFound,
-            PodLogEntryKind.NotStarted => PodLogRefusalKind.NotStarted,
+            PodLogEntryKind.NotStarted => PodLogRefusalKind.ContainerNotYetStarted,
             _ => PodLogRefusalKind.Other,
         },
         Message = entry?.Text is { Length: > 0 } text ? text : "The log could not be read.",

@@ -2,6 +2,7 @@ using ZenvoMex.Application.Resources;
 using ZenvoMex.Contracts.Logs;
 using ZenvoMex.Contracts.Resources;
 using ZenvoMex.Domain.Resources;
+using ResourceSnapshot = ZenvoMex.Contracts.Resources.ResourceSnapshot;
 using Jalronor.Sdk.Application.Dispatching;
 using Jalronor.Sdk.Application.Queries;
 using System.Threading;
@@ -566,10 +567,10 @@ internal sealed class WorkloadPods
                     each.Name == container)?.State;
 
             // The pod is read again only when the listing succeeded and names the container in a
-            // state other than Exited. A refused listing, a missing container or an exited one
+            // state other than Terminated. A refused listing, a missing container or an exited one
             // ends the pod.
             if (latest.Refusal is null &&
-                state is not null and not PodContainerState.Exited)
+                state is not null and not PodContainerState.Terminated)
             {
                 // The pod is still there and its container has not exited - read again.
                 return false;

@@ -3,6 +3,7 @@ using ZenvoMex.Contracts.Metrics;
 using ZenvoMex.Domain.Analysis;
 using ZenvoMex.Domain.Metrics;
 using ZenvoMex.Domain.Recommendations;
+using UsageWindow = ZenvoMex.Contracts.Metrics.UsageWindow;
 
 namespace ZenvoMex.Application.Recommendations;
 

@@ -35,7 +35,7 @@ internal sealed class DecodeSecretManifestHandler(ManifestTexts texts)
         // their encoded text.
         var rewritten = SecretManifestText.Rewritten(
             query.Yaml, documents.Documents, IsASecret,
-            decode: (_, text, indentation, inFlow) =>
+            rewrite: (_, text, indentation, inFlow) =>
             {
                 var value = SecretData.Decode(text);
                 // Returning null leaves the value as written. That happens when it doesn't decode,

@@ -1,5 +1,6 @@
 using ZenvoMex.Contracts.Resources;
 using ZenvoMex.Domain.Resources;
+using ResourceCategory = ZenvoMex.Contracts.Resources.ResourceCategory;
 
 namespace ZenvoMex.Application.Resources;
 

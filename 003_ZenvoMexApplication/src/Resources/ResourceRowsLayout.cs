@@ -87,9 +87,9 @@ internal sealed class ResourceRowsLayout
         }
 
         _usageOf = usage;
-        // Usage that is absent or disabled joins nothing, and neither does any kind besides Pods
+        // Usage that is absent joins nothing, and neither does any kind besides Pods
         // and Nodes. The rows then carry null usage.
-        IReadOnlyDictionary<NamedResource, ResourceRowUsageView> joined = usage is null || usage.Availability is UsageAvailabilityKind.Disabled
+        IReadOnlyDictionary<NamedResource, ResourceRowUsageView> joined = usage is null
             ? new Dictionary<NamedResource, ResourceRowUsageView>()
             : _kind switch
             {

@@ -2,6 +2,8 @@ using ZenvoMex.Contracts.Resources;
 using ZenvoMex.Domain.Resources;
 using Jalronor.Sdk.Domain;
 using ResourceSnapshot = ZenvoMex.Domain.Resources.ResourceSnapshot;
+using AgeUnit = ZenvoMex.Contracts.Resources.AgeUnit;
+using ResourceHealth = ZenvoMex.Contracts.Resources.ResourceHealth;
 
 namespace ZenvoMex.Application.Resources;
 

@@ -24,14 +24,14 @@ public static class WorkloadViews
 
         // The flags are combined, so both unreadable bounds are reported together; the range
         // faults are judged only when both counts read.
-        return (leastCount is null ? AutoscalerBoundsFault.MinimumUnreadable : 0)
-               | (mostCount is null ? AutoscalerBoundsFault.MaximumUnreadable : 0)
+        return (leastCount is null ? AutoscalerBoundsFault.LeastNotWhole : 0)
+               | (mostCount is null ? AutoscalerBoundsFault.MostNotWhole : 0)
                | (leastCount is null || mostCount is null
                    ? AutoscalerBoundsFault.None
                    : AutoscalerBounds.Of(leastCount.Value, mostCount.Value) is not null
                        ? AutoscalerBoundsFault.None
                        : leastCount.Value < 1
-                           ? AutoscalerBoundsFault.MinimumBelowOne
-                           : AutoscalerBoundsFault.MaximumBelowMinimum);
+                           ? AutoscalerBoundsFault.LeastTooSmall
+                           : AutoscalerBoundsFault.LeastAboveMost);
     }
 }

@@ -48,7 +48,7 @@ public sealed partial class AboutDialog : ComponentBase
     /// <summary>
     /// The color the brand heading is tinted by.
     /// </summary>
-    [Parameter] public ProjectColor Color { get; set; } = ProjectColor.Blue;
+    [Parameter] public ProjectColor Color { get; set; } = ProjectColor.Cobalt;
 
     /// <summary>
     /// The rows the host presents about <u>itself</u>, in the order they read, after the SDK's own rows.

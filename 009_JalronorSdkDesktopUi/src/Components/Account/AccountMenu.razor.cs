@@ -1,5 +1,4 @@
 using Jalronor.Sdk.ApiClient.ProductAccess;
-using Jalronor.Sdk.Desktop.Ui.Resources;
 using Jalronor.Sdk.Desktop.Ui.Screens.Account;
 using Jalronor.Sdk.Ui.Components.Overlays;
 using Jalronor.Sdk.Ui.Primitives.Actions;

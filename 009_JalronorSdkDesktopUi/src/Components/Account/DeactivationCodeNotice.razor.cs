@@ -1,4 +1,3 @@
-using Jalronor.Sdk.Desktop.Ui.Locales;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;

@@ -1,4 +1,3 @@
-using Jalronor.Sdk.Desktop.Ui.Locales;
 using Jalronor.Sdk.Ui.Components.Feedback;
 using Jalronor.Sdk.Ui.Primitives.Actions;
 using Microsoft.AspNetCore.Components;

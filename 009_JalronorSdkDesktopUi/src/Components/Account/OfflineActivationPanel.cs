@@ -84,16 +84,16 @@ public sealed class OfflineActivationPanel : ComponentBase
     private bool Filled => !string.IsNullOrWhiteSpace(_key);
 
     /// <summary>
-    /// NotFound and ProductMismatch share one message, and any value not listed falls back to it,
+    /// Malformed and Signature share one message, and any value not listed falls back to it,
     /// so a refusal added later still shows a sentence instead of an empty alert.
     /// </summary>
     private string RefusalText(OfflineActivationRefusal refusal) => refusal switch
     {
-        OfflineActivationRefusal.NotFound or OfflineActivationRefusal.ProductMismatch => Text["Offline_Refusal_NotAKey", Product],
+        OfflineActivationRefusal.Malformed or OfflineActivationRefusal.Signature => Text["Offline_Refusal_NotAKey", Product],
         OfflineActivationRefusal.OtherProduct => Text["Offline_Refusal_OtherProduct"],
-        OfflineActivationRefusal.NoLongerIncluded => Text["Offline_Refusal_NoFeature", Product],
-        OfflineActivationRefusal.ForOtherMachine => Text["Offline_Refusal_OtherMachine"],
-        OfflineActivationRefusal.WrongCode => Text["Offline_Refusal_OtherCode"],
+        OfflineActivationRefusal.NoFeature => Text["Offline_Refusal_NoFeature", Product],
+        OfflineActivationRefusal.OtherMachine => Text["Offline_Refusal_OtherMachine"],
+        OfflineActivationRefusal.OtherCode => Text["Offline_Refusal_OtherCode"],
         OfflineActivationRefusal.NotOffline => Text["Offline_Refusal_NotOffline"],
         OfflineActivationRefusal.Expired => Text["Offline_Refusal_Expired"],
         OfflineActivationRefusal.ClockBehind => Text["Offline_Refusal_ClockBehind"],
@@ -176,7 +176,7 @@ public sealed class OfflineActivationPanel : ComponentBase
                 {
                     input.OpenComponent<Hint>(32);
                     input.AddComponentParameter(33, "Text", copied ? Text["Offline_Copied"].Value : Text["Offline_NotCopied"].Value);
-                    input.AddComponentParameter(34, "Status", copied ? HintStatus.Success : HintStatus.Danger);
+                    input.AddComponentParameter(34, "Status", copied ? HintStatus.Success : HintStatus.Error);
                     input.AddComponentParameter(35, "role", "status");
                     input.CloseComponent();
                 }
@@ -211,7 +211,7 @@ public sealed class OfflineActivationPanel : ComponentBase
                     input.AddAttribute(50, "role", "alert");
                     input.OpenComponent<Hint>(51);
                     input.AddComponentParameter(52, "Text", RefusalText(refusal));
-                    input.AddComponentParameter(53, "Status", HintStatus.Danger);
+                    input.AddComponentParameter(53, "Status", HintStatus.Error);
                     input.CloseComponent();
                     input.CloseElement();
                 }

@@ -1,5 +1,4 @@
 using Jalronor.Sdk.Ui.Primitives.Feedback;
-using Jalronor.Sdk.Ui.Primitives.Typography;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
@@ -24,7 +23,7 @@ public sealed class ProductBrand : ComponentBase
 
     /// <summary>The brand color — defaults to blue.</summary>
     [Parameter]
-    public ProjectColor Color { get; set; } = ProjectColor.Blue;
+    public ProjectColor Color { get; set; } = ProjectColor.Cobalt;
 
     [Inject] private IStringLocalizer<ProductBrand> Text { get; set; } = null!;
 
@@ -35,7 +34,7 @@ public sealed class ProductBrand : ComponentBase
         builder.OpenComponent<ProjectIcon>(2);
         builder.AddComponentParameter(3, nameof(ProjectIcon.Initials), Initials);
         builder.AddComponentParameter(4, nameof(ProjectIcon.Color), Color);
-        builder.AddComponentParameter(5, nameof(ProjectIcon.Size), ProjectIconSize.Default);
+        builder.AddComponentParameter(5, nameof(ProjectIcon.Size), ProjectIconSize.Large);
         builder.CloseComponent();
         // Literal whitespace keeps the icon and the text block apart the same way a hand-written
         // template would.

@@ -1,10 +1,6 @@
-using Jalronor.Sdk.Application.Account.Confirmations;
-using Jalronor.Sdk.Confirmations;
 using Jalronor.Sdk.Desktop.Confirmations;
-using Jalronor.Sdk.Desktop.Ui.Resources;
 using Jalronor.Sdk.Ui.Primitives.Feedback;
 using Jalronor.Sdk.Ui.Primitives.Inputs;
-using Jalronor.Sdk.Ui.Primitives.Typography;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;

@@ -94,7 +94,7 @@ public sealed class WindowNotifications : ComponentBase, IDisposable
     private NotificationItem ItemOf(OfferedDesktopUpdate offered) => new()
     {
         Key = Update,
-        Kind = NotificationKind.Attention,
+        Kind = NotificationKind.Info,
         Title = Text["WindowNotifications_UpdateAvailable", Product, offered.Update.Version],
         Error = offered.Failed ? Text["WindowNotifications_DownloadFailed"].Value : null,
         Action = new NotificationAction

@@ -161,7 +161,7 @@ public sealed partial class SettingsDialog : ComponentBase, IDisposable
     };
 
     private HintStatus ResultStatus
-        => _check?.Outcome is DesktopUpdateCheckOutcome.Failed ? HintStatus.Error : HintStatus.Default;
+        => _check?.Outcome is DesktopUpdateCheckOutcome.Failed ? HintStatus.Error : HintStatus.None;
 
     private string? LastCheckText
         => Offer.LastChecked is { } lastChecked

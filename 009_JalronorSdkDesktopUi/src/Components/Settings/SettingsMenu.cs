@@ -34,7 +34,7 @@ public sealed class SettingsMenu : ComponentBase
 
     /// <summary>The accent of the About dialog's mark. Defaults to the neutral shade.</summary>
     [Parameter]
-    public ProjectColor Color { get; set; } = ProjectColor.Gray;
+    public ProjectColor Color { get; set; } = ProjectColor.None;
 
     /// <summary>The product's name, as the About dialog presents it. Required.</summary>
     [Parameter, EditorRequired]

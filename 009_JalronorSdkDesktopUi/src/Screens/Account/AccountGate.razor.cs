@@ -1,6 +1,5 @@
 using Jalronor.Sdk.ApiClient.ProductAccess;
 using Jalronor.Sdk.Identity.Contracts;
-using Jalronor.Sdk.Localization.Ui.Screens.Account;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 

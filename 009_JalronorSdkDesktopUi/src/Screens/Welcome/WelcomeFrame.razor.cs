@@ -80,7 +80,7 @@ public sealed class WelcomeFrame : ComponentBase, IDisposable
     /// Gets the color of the product mark.
     /// </summary>
     [Parameter]
-    public ProjectColor BrandColor { get; set; } = ProjectColor.Default;
+    public ProjectColor BrandColor { get; set; } = ProjectColor.None;
 
     /// <summary>
     /// Gets the surface hung at the bottom of the menu rail.
@@ -300,7 +300,7 @@ public sealed class WelcomeFrame : ComponentBase, IDisposable
         builder.AddAttribute(21, "class", "welcome-toolbar");
         builder.AddAttribute(22, Scope);
         builder.OpenComponent<SearchField>(23);
-        builder.AddComponentParameter(24, "Variant", SearchFieldVariant.Find);
+        builder.AddComponentParameter(24, "Variant", SearchFieldVariant.Toolbar);
         builder.AddComponentParameter(25, "Label", SearchLabel);
         builder.AddComponentParameter(26, "Placeholder", SearchLabel);
         builder.AddComponentParameter(27, "Value", Search);

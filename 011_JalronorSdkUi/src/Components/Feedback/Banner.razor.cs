@@ -28,6 +28,12 @@ public sealed partial class Banner : ComponentBase
     public required BannerKind Kind { get; set; }
 
     /// <summary>
+    /// Attributes written onto the banner, such as a <c>data-message</c> a test finds it by.
+    /// </summary>
+    [Parameter(CaptureUnmatchedValues = true)]
+    public IReadOnlyDictionary<string, object>? AdditionalAttributes { get; set; }
+
+    /// <summary>
     /// The message, short enough to sit as one line.
     /// </summary>
     [Parameter, EditorRequired]

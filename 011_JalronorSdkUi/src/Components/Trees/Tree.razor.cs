@@ -48,8 +48,19 @@ public sealed class Tree : ComponentBase, IAsyncDisposable
     /// <summary>
     /// E o que esta na arvore.
     /// </summary>
-    [Parameter, EditorRequired]
-    public required IReadOnlyList<TreeItem> Items { get; set; }
+    [Parameter]
+    public IReadOnlyList<TreeItem> Items { get; set; } = [];
+
+    /// <summary>
+    /// The items and the open branches laid out together; given, they stand in for
+    /// <see cref="Items"/> and <see cref="Expanded"/>.
+    /// </summary>
+    [Parameter]
+    public TreeRows? Rows { get; set; }
+
+    /// <summary>Whether a click on a leaf also activates it, as a double click does.</summary>
+    [Parameter]
+    public bool ActivatesOnClick { get; set; }
 
     /// <summary>
     /// E o que esta aberto, e chega por ligacao: e da quem pergunta dizer que
@@ -119,7 +130,7 @@ public sealed class Tree : ComponentBase, IAsyncDisposable
     private string TheId =>
         Id is { Length: > 0 } id ? id : _generated;
 
-    private IReadOnlyList<Row> Rows =>
+    private IReadOnlyList<Row> Shown =>
         _rows;
 
     /// <summary>
@@ -180,7 +191,7 @@ public sealed class Tree : ComponentBase, IAsyncDisposable
 
         // Walk goes into a branch only when it is open, so _rows holds just the visible rows, in
         // the order they are drawn. Keyboard movement and reveal depend on that order.
-        Walk(Items, 1, null);
+        Walk(Rows?.Items ?? Items, 1, null);
 
         _rows = rows;
 
@@ -252,7 +263,7 @@ public sealed class Tree : ComponentBase, IAsyncDisposable
         builder.AddEventPreventDefaultAttribute(10, "oncontextmenu", true);
         builder.AddElementReferenceCapture(11, reference => _tree = reference);
 
-        foreach (var row in Rows)
+        foreach (var row in Shown)
         {
             //-
             // O que separa vem antes do item, numa linha a parte com a sua
@@ -415,7 +426,10 @@ public sealed class Tree : ComponentBase, IAsyncDisposable
     };
 
     private bool IsOpen(TreeItem item) =>
-        IsBranch(item) && Expanded?.Contains(item.Key) == true;
+        IsBranch(item) && Open?.Contains(item.Key) == true;
+
+    /// <summary>The open branches, from <see cref="Rows"/> when it is given.</summary>
+    private IReadOnlySet<string>? Open => Rows?.Expanded ?? Expanded;
 
     private Task SelectAsync(string key)
     {
@@ -431,7 +445,7 @@ public sealed class Tree : ComponentBase, IAsyncDisposable
         // The set is copied with ordinal comparison, and a new set is sent each time, so the host
         // never gets back the instance it passed in.
         HashSet<string> expanded = new(
-            Expanded ?? Enumerable.Empty<string>(), StringComparer.Ordinal);
+            Open ?? Enumerable.Empty<string>(), StringComparer.Ordinal);
 
         // If Remove fails, the branch was closed, so it is opened. If Remove succeeds, the branch
         // is being closed.
@@ -564,12 +578,15 @@ public sealed class Tree : ComponentBase, IAsyncDisposable
         }
     }
 
-    private Task ClickAsync(Row row)
+    private async Task ClickAsync(Row row)
     {
-        if (!row.Item.Placeholder)
-            return SelectAsync(row.Item.Key);
+        if (row.Item.Placeholder)
+            return;
 
-        return Task.CompletedTask;
+        await SelectAsync(row.Item.Key);
+
+        if (ActivatesOnClick && row.Item.Children is null)
+            await OnActivate.InvokeAsync(row.Item.Key);
     }
 
     private Task ChevronAsync(Row row) =>

@@ -28,6 +28,8 @@ public sealed class Checkbox : ComponentBase, IAsyncDisposable {
 	[Parameter] public bool Checked { get; set; }
 	[Parameter] public EventCallback<bool> CheckedChanged { get; set; }
 	[Parameter, EditorRequired] public required string Label { get; set; }
+	/// <summary>Attributes written onto the root element, such as a <c>data-field</c> a test finds it by.</summary>
+	[Parameter(CaptureUnmatchedValues = true)] public IReadOnlyDictionary<string, object>? AdditionalAttributes { get; set; }
 	[Parameter] public bool LabelHidden { get; set; }
 	[Parameter] public string? Hint { get; set; }
 	[Parameter] public string? Id { get; set; }
@@ -90,6 +92,7 @@ public sealed class Checkbox : ComponentBase, IAsyncDisposable {
 
 	protected override void BuildRenderTree(RenderTreeBuilder builder) {
 		builder.OpenElement(0, "div");
+		builder.AddMultipleAttributes(1, AdditionalAttributes);
 		builder.AddAttribute(1, "class", "checkbox " + States);
 
 		builder.OpenElement(2, "span");

@@ -60,6 +60,9 @@ public sealed class Dropdown : ComponentBase, IAsyncDisposable
     /// <summary>The options themselves.</summary>
     [Parameter, EditorRequired] public required IReadOnlyList<DropdownOption> Options { get; set; }
 
+    /// <summary>Attributes written onto the root element, such as a <c>data-field</c> a test finds it by.</summary>
+    [Parameter(CaptureUnmatchedValues = true)] public IReadOnlyDictionary<string, object>? AdditionalAttributes { get; set; }
+
     /// <summary>The value of the chosen option, or <see langword="null"/> when nothing is chosen.</summary>
     [Parameter] public string Value { get; set; }
 
@@ -255,6 +258,7 @@ public sealed class Dropdown : ComponentBase, IAsyncDisposable
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "div");
+        builder.AddMultipleAttributes(1, AdditionalAttributes);
         builder.AddAttribute(1, "class", "dropdown " + States);
         // Key presses stop bubbling only while the list is open, so keys like Escape do not also
         // reach an enclosing dialog or grid.

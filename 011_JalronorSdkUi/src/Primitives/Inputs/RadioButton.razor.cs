@@ -26,6 +26,9 @@ public sealed class RadioButton : ComponentBase
     /// <summary>Whether the button is disabled; nothing answers it.</summary>
     [Parameter] public bool Disabled { get; set; }
 
+    /// <summary>Attributes written onto the root element, such as a <c>data-field</c> a test finds it by.</summary>
+    [Parameter(CaptureUnmatchedValues = true)] public IReadOnlyDictionary<string, object>? AdditionalAttributes { get; set; }
+
     /// <summary>Raised when the button is chosen.</summary>
     [Parameter] public EventCallback OnSelect { get; set; }
 
@@ -48,6 +51,7 @@ public sealed class RadioButton : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "div");
+        builder.AddMultipleAttributes(1, AdditionalAttributes);
         // When not disabled the class string ends in a trailing space, which the browser ignores.
         builder.AddAttribute(1, "class", "radio-button " + (Disabled ? "radio-button-disabled" : null));
         builder.AddAttribute(2, Scope);
