@@ -158,7 +158,7 @@ public sealed partial class ProductAccess
     /// <summary>
     /// Where the product stands, weighed against the non-commercial declaration.
     /// </summary>
-    public async Task<ProductStanding> StandingAsync(CancellationToken cancellationToken)
+    public async Task<ProductStanding> StandingAsync(CancellationToken cancellationToken = default)
     {
         var account = await AccountAsync(cancellationToken).ConfigureAwait(false);
         var standing = await WeighedAsync(account, cancellationToken).ConfigureAwait(false);
@@ -168,7 +168,7 @@ public sealed partial class ProductAccess
     /// <summary>
     /// Asks again where the user stands: what the signed-in account kept is let go of first, keeping the saved session, so a user who has since put the entitlement in is found entitled.
     /// </summary>
-    public async Task<ProductStanding> CheckAgainAsync(CancellationToken cancellationToken)
+    public async Task<ProductStanding> CheckAgainAsync(CancellationToken cancellationToken = default)
     {
         await ForgetWhatWasKeptAsync(cancellationToken).ConfigureAwait(false);
         var account = await AccountAsync(cancellationToken).ConfigureAwait(false);
@@ -177,7 +177,7 @@ public sealed partial class ProductAccess
     }
 
     public async Task<ProductAnswer> SignInAsync(SignInRequest request,
-                                                 CancellationToken cancellationToken)
+                                                 CancellationToken cancellationToken = default)
     {
         ArgumentNullException.ThrowIfNull(request);
         var result = await _identity.SignInAsync(request, cancellationToken).ConfigureAwait(false);
@@ -208,13 +208,13 @@ public sealed partial class ProductAccess
             : new ProductAnswer { Standing = Standing };
     }
 
-    public async Task<ProductAnswer> ResendVerificationAsync(CancellationToken cancellationToken)
+    public async Task<ProductAnswer> ResendVerificationAsync(CancellationToken cancellationToken = default)
     {
         var result = await _identity.ResendEmailVerificationAsync(cancellationToken).ConfigureAwait(false);
         return result.IsSuccess ? new() { Standing = Standing } : Refused(result.Problem);
     }
 
-    public async Task SignOutAsync(CancellationToken cancellationToken)
+    public async Task SignOutAsync(CancellationToken cancellationToken = default)
     {
         // What the account kept is let go of whatever the service answered to the sign-out.
         await _identity.SignOutAsync(cancellationToken).ConfigureAwait(false);
@@ -233,7 +233,7 @@ public sealed partial class ProductAccess
     /// <summary>
     /// The code to hand over for an offline activation of this machine.
     /// </summary>
-    public async Task<string> OfflineMachineCodeAsync(CancellationToken cancellationToken)
+    public async Task<string> OfflineMachineCodeAsync(CancellationToken cancellationToken = default)
     {
         var machine = await _machine.MachineAsync(cancellationToken).ConfigureAwait(false);
 
@@ -262,7 +262,7 @@ public sealed partial class ProductAccess
     /// Takes a key carried in by hand; <see cref="OfflineActivation.Refusal"/> says why one is not.
     /// </summary>
     public async Task<OfflineActivation> ActivateOfflineAsync(string key,
-                                                               CancellationToken cancellationToken)
+                                                               CancellationToken cancellationToken = default)
     {
         ArgumentNullException.ThrowIfNull(key);
 
@@ -298,7 +298,7 @@ public sealed partial class ProductAccess
     /// Nothing composed the dialogs or the files - a host with no route into the file system, or a test.
     /// </exception>
     public async Task<OfflineActivation?> ActivateOfflineFromFileAsync(
-        CancellationToken cancellationToken)
+        CancellationToken cancellationToken = default)
     {
         if (_dialogs is null || _files is null)
             throw new InvalidOperationException(
@@ -328,7 +328,7 @@ public sealed partial class ProductAccess
     /// <exception cref="InvalidOperationException">
     /// No license key carried in by hand is kept on the machine.
     /// </exception>
-    public async Task<string> DeactivateOfflineAsync(CancellationToken cancellationToken)
+    public async Task<string> DeactivateOfflineAsync(CancellationToken cancellationToken = default)
     {
         var kept = await _licenses.ReadAsync(cancellationToken).ConfigureAwait(false);
         if (kept is null || !SignedEnvelope.TryOpen(kept.Token, _keys.Trusted(), out var body) ||
@@ -356,7 +356,7 @@ public sealed partial class ProductAccess
     /// <summary>
     /// Lets go of the pending deactivation code once it has been delivered or walked away from.
     /// </summary>
-    public async Task ForgetDeactivationCodeAsync(CancellationToken cancellationToken)
+    public async Task ForgetDeactivationCodeAsync(CancellationToken cancellationToken = default)
     {
         await _licenses.ForgetPendingDeactivationCodeAsync(cancellationToken).ConfigureAwait(false);
         PendingDeactivationCode = null;
@@ -365,7 +365,7 @@ public sealed partial class ProductAccess
     /// <summary>
     /// Declares the use of the product for non-commercial purposes and keeps the declaration on this machine.
     /// </summary>
-    public async Task<ProductStanding> UseNonCommercialAsync(CancellationToken cancellationToken)
+    public async Task<ProductStanding> UseNonCommercialAsync(CancellationToken cancellationToken = default)
     {
         // An entitled product is never declared non-commercial, and the call leaves the standing
         // unchanged.
@@ -381,7 +381,7 @@ public sealed partial class ProductAccess
     /// <summary>
     /// Withdraws the non-commercial declaration and reviews where the product then stands; SignedOut is told when that leaves the user signed out and they were not before.
     /// </summary>
-    public async Task<ProductStanding> LeaveNonCommercialAsync(CancellationToken cancellationToken)
+    public async Task<ProductStanding> LeaveNonCommercialAsync(CancellationToken cancellationToken = default)
     {
         var before = Standing;
         await _declaration.WithdrawAsync(cancellationToken).ConfigureAwait(false);

@@ -176,6 +176,27 @@ public sealed class Keyboard
     }
 
     /// <summary>
+    /// Gets the shortcut that deletes the selected item, the one <see cref="Deletes"/> hears.
+    /// </summary>
+    public KeyShortcut DeleteShortcut => IsMac
+        ? new KeyShortcut { Key = "Backspace", Command = true }
+        : new KeyShortcut { Key = "Delete" };
+
+    /// <summary>
+    /// Gets whether the '<paramref name="x"/>' event presses the '<paramref name="shortcut"/>': its key, without regard to case,
+    /// with exactly its modifiers, Command being ⌘ on macOS and <strong>CTRL</strong> elsewhere.
+    /// </summary>
+    public bool Presses(KeyShortcut shortcut, KeyboardEventArgs x)
+    {
+        ArgumentNullException.ThrowIfNull(shortcut, nameof(shortcut));
+        ArgumentNullException.ThrowIfNull(x, "key");
+        var command = IsMac ? x.MetaKey : x.CtrlKey;
+        var other = IsMac ? x.CtrlKey : x.MetaKey;
+        return string.Equals(x.Key, shortcut.Key, StringComparison.OrdinalIgnoreCase)
+               && command == shortcut.Command && x.ShiftKey == shortcut.Shift && x.AltKey == shortcut.Alt && !other;
+    }
+
+    /// <summary>
     /// Gets the <see cref="string"/> representation of the '<paramref name="shortcut"/>'.
     /// </summary>
     public string Write(KeyShortcut shortcut)

@@ -69,12 +69,23 @@ internal sealed class ClusterKinds(IClusterGateway gateway)
         var listing = await gateway.ListAsync(context, ResourceKinds.CustomResourceDefinitions, null, null, cancellationToken);
         lock (_gate)
         {
-            var kept = _kept.TryGetValue(context, out var was) ? was : _kept[context] = new Kept();
-            if (listing.Outcome.Error is { } error)
+            var stops = listing.Outcome.Error is { Code: ResourceErrors.ForbiddenCode or ResourceErrors.NotServedCode };
+            if (!_kept.TryGetValue(context, out var kept))
+            {
+                // A cluster that did not answer is not held, so the next ask reads it again.
+                if (listing.Outcome.IsFailure && !stops)
+                {
+                    return listing;
+                }
+
+                kept = _kept[context] = new Kept();
+            }
+
+            if (listing.Outcome.IsFailure)
             {
                 // A refusal that asking again will not change stops the watch; a cluster that did not answer keeps
                 // what it had.
-                kept.Stopped = error.Code is ResourceErrors.ForbiddenCode or ResourceErrors.NotServedCode;
+                kept.Stopped = stops;
                 kept.Token = null;
                 return listing;
             }

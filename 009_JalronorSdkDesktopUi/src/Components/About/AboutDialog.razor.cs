@@ -29,8 +29,11 @@ public sealed partial class AboutDialog : ComponentBase
     /// <summary>The application technical name, always supplied.</summary>
     [Parameter, EditorRequired] public required string Name { get; set; }
 
-    /// <summary>The application initials, always supplied.</summary>
-    [Parameter, EditorRequired] public required string Initials { get; set; }
+    /// <summary>The application initials, when it has no <see cref="Logo"/>.</summary>
+    [Parameter] public string? Initials { get; set; }
+
+    /// <summary>The address of the application's mark, drawn instead of the initials when supplied.</summary>
+    [Parameter] public string? Logo { get; set; }
 
     /// <summary>
     /// The version of <u>the application</u> the dialog is about.

@@ -43,11 +43,11 @@ public sealed class AccountMenu : ComponentBase
     [Parameter]
     public bool Light { get; set; }
 
-    /// <summary>Fires when the user picks sign-out from the menu.</summary>
+    /// <summary>Fires when the user picks sign-out from the menu, once the account has signed out.</summary>
     [Parameter]
     public EventCallback OnSignOut { get; set; }
 
-    /// <summary>Fires when a non-commercial user picks sign-in from the menu.</summary>
+    /// <summary>Fires when a non-commercial user picks sign-in from the menu, once the declaration is withdrawn.</summary>
     [Parameter]
     public EventCallback OnLeaveNonCommercial { get; set; }
 
@@ -171,11 +171,25 @@ public sealed class AccountMenu : ComponentBase
         {
             Manage => Site.SubscriptionAsync(CancellationToken.None),
             Pricing => Site.PricingAsync(CancellationToken.None),
-            SignOut => OnSignOut.InvokeAsync(),
-            SignIn => OnLeaveNonCommercial.InvokeAsync(),
+            SignOut => SignOutAsync(),
+            SignIn => LeaveNonCommercialAsync(),
             Deactivate => Confirm(),
             _ => Task.CompletedTask,
         };
+    }
+
+    /// <summary>Signs out through the account, which tells the gate; then the host hears of it.</summary>
+    private async Task SignOutAsync()
+    {
+        await Account.SignOutAsync(CancellationToken.None);
+        await OnSignOut.InvokeAsync();
+    }
+
+    /// <summary>Withdraws the non-commercial declaration, so the gate asks for a sign-in; then the host hears of it.</summary>
+    private async Task LeaveNonCommercialAsync()
+    {
+        await Account.LeaveNonCommercialAsync(CancellationToken.None);
+        await OnLeaveNonCommercial.InvokeAsync();
     }
 
     /// <summary>Puts the keyboard focus back on the dropdown once the confirmation dialog has been cancelled.</summary>
@@ -271,7 +285,7 @@ public sealed class AccountMenu : ComponentBase
         if (_confirming)
         {
             builder.OpenComponent<Alert>(15);
-            builder.AddComponentParameter(16, nameof(Alert.Kind), AlertKind.Confirm);
+            builder.AddComponentParameter(16, nameof(Alert.Kind), AlertKind.Question);
             builder.AddComponentParameter(17, nameof(Alert.Title), Text["AccountMenu_Deactivate_Title"].Value);
             builder.AddComponentParameter(18, nameof(Alert.Text), Text["AccountMenu_Deactivate_Text", Product].Value);
             // Escape or outside-dismiss goes through the same guarded cancel as the cancel button.
@@ -286,7 +300,7 @@ public sealed class AccountMenu : ComponentBase
                 builder2.AddMarkupContent(25, "\n                ");
                 builder2.OpenComponent<Button>(26);
                 builder2.AddComponentParameter(27, nameof(Button.Label), Text["AccountMenu_Deactivate_Confirm"].Value);
-                builder2.AddComponentParameter(28, nameof(Button.Variant), ButtonVariant.Filled);
+                builder2.AddComponentParameter(28, nameof(Button.Variant), ButtonVariant.Primary);
                 builder2.AddComponentParameter(29, nameof(Button.Disabled), _deactivating);
                 builder2.AddComponentParameter(30, nameof(Button.Busy), _deactivating);
                 builder2.AddComponentParameter(31, nameof(Button.OnClick), EventCallback.Factory.Create(this, DeactivateAsync));

@@ -13,9 +13,13 @@ public sealed class ProductBrand : ComponentBase
     [Parameter, EditorRequired]
     public required string Name { get; set; }
 
-    /// <summary>One or two characters standing in the icon.</summary>
-    [Parameter, EditorRequired]
-    public required string Initials { get; set; }
+    /// <summary>One or two characters standing in the icon, when there is no <see cref="Logo"/>.</summary>
+    [Parameter]
+    public string? Initials { get; set; }
+
+    /// <summary>The address of the product's mark, drawn instead of the icon when supplied.</summary>
+    [Parameter]
+    public string? Logo { get; set; }
 
     /// <summary>Shown underneath as a <c>Hint</c> when supplied.</summary>
     [Parameter]
@@ -31,11 +35,23 @@ public sealed class ProductBrand : ComponentBase
     {
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "product-brand");
-        builder.OpenComponent<ProjectIcon>(2);
-        builder.AddComponentParameter(3, nameof(ProjectIcon.Initials), Initials);
-        builder.AddComponentParameter(4, nameof(ProjectIcon.Color), Color);
-        builder.AddComponentParameter(5, nameof(ProjectIcon.Size), ProjectIconSize.Large);
-        builder.CloseComponent();
+        if (Logo is not null)
+        {
+            // The name stands beside the mark, so the image itself says nothing more.
+            builder.OpenElement(14, "img");
+            builder.AddAttribute(15, "class", "product-brand-logo");
+            builder.AddAttribute(16, "src", Logo);
+            builder.AddAttribute(17, "alt", string.Empty);
+            builder.CloseElement();
+        }
+        else
+        {
+            builder.OpenComponent<ProjectIcon>(2);
+            builder.AddComponentParameter(3, nameof(ProjectIcon.Initials), Initials ?? string.Empty);
+            builder.AddComponentParameter(4, nameof(ProjectIcon.Color), Color);
+            builder.AddComponentParameter(5, nameof(ProjectIcon.Size), ProjectIconSize.Large);
+            builder.CloseComponent();
+        }
         // Literal whitespace keeps the icon and the text block apart the same way a hand-written
         // template would.
         builder.AddMarkupContent(6, "\n    ");

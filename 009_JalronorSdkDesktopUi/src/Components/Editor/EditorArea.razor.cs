@@ -129,7 +129,7 @@ public sealed class EditorArea<TTab> : ComponentBase, IAsyncDisposable where TTa
 	bool _asking, _disposed;
 
 
-	string OrientationClass => Workspace.Orientation == EditorSplitOrientation.Side ? "editor-area-vertical" : "editor-area-horizontal";
+	string OrientationClass => Workspace.Orientation == EditorSplitOrientation.Right ? "editor-area-vertical" : "editor-area-horizontal";
 
 
 	/// <summary>
@@ -137,7 +137,7 @@ public sealed class EditorArea<TTab> : ComponentBase, IAsyncDisposable where TTa
 	/// is assumed to be until then.
 	/// </summary>
 	int Length =>
-		_length ?? (Workspace.Orientation == EditorSplitOrientation.Side ? UnmeasuredWidth : UnmeasuredHeight);
+		_length ?? (Workspace.Orientation == EditorSplitOrientation.Right ? UnmeasuredWidth : UnmeasuredHeight);
 
 
 	/// <summary>
@@ -373,7 +373,7 @@ public sealed class EditorArea<TTab> : ComponentBase, IAsyncDisposable where TTa
 			if (at == 1)
 			{
 				builder.OpenComponent<Splitter>(5);
-				builder.AddComponentParameter(6, "Orientation", Workspace.Orientation == EditorSplitOrientation.Side ? SplitterOrientation.Vertical : SplitterOrientation.Horizontal);
+				builder.AddComponentParameter(6, "Orientation", Workspace.Orientation == EditorSplitOrientation.Right ? SplitterOrientation.Vertical : SplitterOrientation.Horizontal);
 				builder.AddComponentParameter(7, "Side", SplitterSide.Start);
 				builder.AddComponentParameter(8, "Size", Pixels(Workspace.SplitFraction));
 				builder.AddComponentParameter(9, "Limits", Limits);

@@ -40,9 +40,13 @@ public sealed class SettingsMenu : ComponentBase
     [Parameter, EditorRequired]
     public required string Product { get; set; }
 
-    /// <summary>The mark on the About dialog. Required.</summary>
-    [Parameter, EditorRequired]
-    public required string Initials { get; set; }
+    /// <summary>The mark on the About dialog, when it has no <see cref="Logo"/>.</summary>
+    [Parameter]
+    public string? Initials { get; set; }
+
+    /// <summary>The address of the image the About dialog draws as the mark. Absent by default.</summary>
+    [Parameter]
+    public string? Logo { get; set; }
 
     /// <summary>The product's version, as the About dialog reports it. Absent by default.</summary>
     [Parameter]
@@ -195,6 +199,7 @@ public sealed class SettingsMenu : ComponentBase
             builder.OpenComponent<AboutDialog>(24);
             builder.AddComponentParameter(25, "Name", Product);
             builder.AddComponentParameter(26, "Initials", Initials);
+            builder.AddComponentParameter(32, "Logo", Logo);
             builder.AddComponentParameter(27, "Color", Color);
             builder.AddComponentParameter(28, "Version", Version);
             builder.AddComponentParameter(29, "Facts", Facts);

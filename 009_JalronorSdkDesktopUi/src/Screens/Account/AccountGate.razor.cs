@@ -83,8 +83,7 @@ public sealed partial class AccountGate : ComponentBase, IDisposable
             : _standing switch
             {
                 ProductStanding.SignedOut => _activatingOffline ? "offline-activation" : "signed-out",
-                ProductStanding.Deactivated => "deactivation-code",
-                ProductStanding.NoPlan => "no-plan",
+                ProductStanding.NotEntitled => "no-plan",
                 ProductStanding.Unverified => "unverified",
                 ProductStanding.MachineLimitReached => "machine-limit",
                 ProductStanding.Unreachable => "unreachable",
@@ -92,19 +91,18 @@ public sealed partial class AccountGate : ComponentBase, IDisposable
             };
 
     /// <summary>
-    /// Whether <see cref="ChildContent"/> is shown: when the person is entitled, or when their device was
-    /// deactivated and no device code is held any more.
+    /// Whether <see cref="ChildContent"/> is shown: when the person is entitled, or when they declared their use
+    /// non-commercial.
     /// </summary>
     private bool RoutesOpen =>
-        _standing is ProductStanding.Entitled
-        || (_standing is ProductStanding.Deactivated && Account.PendingDeactivationCode is null);
+        _standing is ProductStanding.Entitled or ProductStanding.NonCommercial;
 
     /// <summary>
-    /// The held device code, while the person is signed out or their device was deactivated — reachable without
-    /// signing in, since the code is the one thing the person needs to finish releasing the device.
+    /// The held device code, while the person is signed out — reachable without signing in, since the code is the
+    /// one thing the person needs to finish releasing the device.
     /// </summary>
     private string? PendingCode =>
-        _standing is ProductStanding.SignedOut or ProductStanding.Deactivated
+        _standing is ProductStanding.SignedOut
             ? Account.PendingDeactivationCode
             : null;
 
@@ -180,7 +178,7 @@ public sealed partial class AccountGate : ComponentBase, IDisposable
             _refusal = answer.Refusal switch
             {
                 null => null, // signed in
-                ProductRefusal.CannotReachJalronor =>
+                ProductRefusal.Unreachable =>
                     Text["Gate_SignIn_Unreachable"],
                 ProductRefusal.InvalidCredential =>
                     Text["Gate_SignIn_InvalidCredential"],
@@ -243,7 +241,7 @@ public sealed partial class AccountGate : ComponentBase, IDisposable
             _resent = answer.Refusal switch
             {
                 null => Text["Gate_Unverified_Resent"],
-                ProductRefusal.CannotReachJalronor => Text["Gate_Unreachable_Text"],
+                ProductRefusal.Unreachable => Text["Gate_Unreachable_Text"],
                 _ => answer.Detail ?? Text["Gate_Unverified_NotResent"],
             };
         }
@@ -355,8 +353,7 @@ public sealed partial class AccountGate : ComponentBase, IDisposable
 
         try
         {
-            // Once the code is forgotten, a deactivated standing opens the routes, because
-            // RoutesOpen checks for a held code.
+            // Once the code is forgotten, the notice that shows it goes.
             await Account.ForgetDeactivationCodeAsync();
         }
         finally

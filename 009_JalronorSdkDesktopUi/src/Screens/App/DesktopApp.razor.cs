@@ -180,18 +180,18 @@ public sealed class DesktopApp : ComponentBase, IAsyncDisposable
     {
         DesktopTheme.Dark => ThemeAppearance.Dark,
         DesktopTheme.Light => ThemeAppearance.Light,
-        DesktopTheme.HighContrast => ThemeAppearance.HighContrast,
-        _ => ThemeAppearance.Auto,
+        DesktopTheme.LightWithLightHeader => ThemeAppearance.LightWithLightHeader,
+        _ => ThemeAppearance.System,
     };
 
     /// <summary>
-    /// Comfortable and any unknown density both map to Default; only Compact changes the page.
+    /// Comfortable and any unknown density both map to Comfortable; only Compact changes the page.
     /// </summary>
     private static ThemeDensity DensityOf(DesktopDensity density) => density switch
     {
         DesktopDensity.Compact => ThemeDensity.Compact,
-        DesktopDensity.Comfortable => ThemeDensity.Default,
-        _ => ThemeDensity.Default,
+        DesktopDensity.Comfortable => ThemeDensity.Comfortable,
+        _ => ThemeDensity.Comfortable,
     };
 
     /// <summary>

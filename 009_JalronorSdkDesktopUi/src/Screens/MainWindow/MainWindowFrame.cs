@@ -78,14 +78,17 @@ public sealed class MainWindowFrame : ComponentBase, IDisposable
     /// <summary>The product named in the settings menu.</summary>
     [Parameter, EditorRequired] public required string Product { get; set; }
 
-    /// <summary>What goes in the settings menu’s badge.</summary>
-    [Parameter, EditorRequired] public required string Initials { get; set; }
+    /// <summary>What goes in the settings menu’s badge, when there is no <see cref="Logo"/>.</summary>
+    [Parameter] public string? Initials { get; set; }
+
+    /// <summary>The address of the image the settings menu’s About window draws as the mark.</summary>
+    [Parameter] public string? Logo { get; set; }
 
     /// <summary>The version shown in the settings menu.</summary>
     [Parameter] public string? Version { get; set; }
 
     /// <summary>The settings menu’s colour.</summary>
-    [Parameter] public ProjectColor BrandColor { get; set; } = ProjectColor.Red;
+    [Parameter] public ProjectColor BrandColor { get; set; } = ProjectColor.Rust;
 
     /// <summary>The libraries and projects listed in the settings menu’s About window.</summary>
     [Parameter] public IReadOnlyList<ThirdPartyNotice> Notices { get; set; } = [];
@@ -874,6 +877,7 @@ public sealed class MainWindowFrame : ComponentBase, IDisposable
         builder.AddComponentParameter(5, "InHeader", true);
         builder.AddComponentParameter(6, "Product", Product);
         builder.AddComponentParameter(7, "Initials", Initials);
+        builder.AddComponentParameter(12, "Logo", Logo);
         builder.AddComponentParameter(8, "Color", BrandColor);
         builder.AddComponentParameter(9, "Version", Version);
         builder.AddComponentParameter(10, "Notices", Notices);

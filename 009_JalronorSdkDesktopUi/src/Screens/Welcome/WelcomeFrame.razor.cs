@@ -67,8 +67,14 @@ public sealed class WelcomeFrame : ComponentBase, IDisposable
     /// <summary>
     /// Gets the letters the product mark carries when it is not an image.
     /// </summary>
-    [Parameter, EditorRequired]
-    public required string Initials { get; set; }
+    [Parameter]
+    public string? Initials { get; set; }
+
+    /// <summary>
+    /// Gets the address of the product mark's image, or <see langword="null"/>.
+    /// </summary>
+    [Parameter]
+    public string? Logo { get; set; }
 
     /// <summary>
     /// Gets the version the brand's tooltip shows, or <see langword="null"/>.
@@ -280,6 +286,7 @@ public sealed class WelcomeFrame : ComponentBase, IDisposable
         builder.OpenComponent<ProductBrand>(6);
         builder.AddComponentParameter(7, "Name", Product);
         builder.AddComponentParameter(8, "Initials", Initials);
+        builder.AddComponentParameter(47, "Logo", Logo);
         builder.AddComponentParameter(9, "Color", BrandColor);
         builder.AddComponentParameter(10, "Version", Version);
         builder.CloseComponent();

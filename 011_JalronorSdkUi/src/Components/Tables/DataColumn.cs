@@ -1,6 +1,6 @@
 namespace Jalronor.Sdk.Ui.Components.Tables;
 
-public sealed record DataColumn
+public record DataColumn
 {
     /// <summary>
     /// Required, so every object initializer must set Label to compile.

@@ -5,7 +5,7 @@ namespace Jalronor.Sdk.Ui.Components.Tables;
 /// alongside it — the anchor a shift-click extends from and the lead the selection rests on.
 /// The state is immutable, so every command returns a new one.
 /// </summary>
-public sealed record RowSelection
+public sealed partial record RowSelection
 {
     /// <summary>Nothing selected, with no navigation state.</summary>
     public static RowSelection None { get; } = new();
