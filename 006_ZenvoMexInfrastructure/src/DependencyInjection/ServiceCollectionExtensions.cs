@@ -18,8 +18,10 @@ using ZenvoMex.Infrastructure.Shell;
 using ZenvoMex.Infrastructure.Timeline;
 using Jalronor.Sdk.Composition.Time;
 using Jalronor.Sdk.Desktop.DependencyInjection;
+using Jalronor.Sdk.Desktop.Files;
 using Jalronor.Sdk.Desktop.Layout;
 using Jalronor.Sdk.Desktop.Lifetime;
+using Jalronor.Sdk.Desktop.Network;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
@@ -76,6 +78,10 @@ public static class ServiceCollectionExtensions
         services.TryAddSingleton<LoginShellPath>();
         services.TryAddSingleton<IAzureCli, AzureCli>();
         services.TryAddSingleton<IEarlierWindowLayout, EarlierLayoutFile>();
+        // The machine's files and its loopback listeners, which the file reads and the port
+        // forwards of the Application go through.
+        services.TryAddSingleton<IMachineFiles, MachineFiles>();
+        services.TryAddSingleton<ILoopbackListeners, LoopbackListeners>();
         services.AddDesktopWindowLayout(TelnerixWindowLayout.Declare);
         services.AddDesktopEditorSessions<TelnerixSession>(TelnerixEditorSessions.TypeInfo, TelnerixSession.Fresh);
 

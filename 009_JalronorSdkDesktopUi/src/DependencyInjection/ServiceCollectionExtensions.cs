@@ -1,6 +1,7 @@
 using Jalronor.Sdk.Desktop.Links;
 using Jalronor.Sdk.Desktop.Ui.Components.Feedback;
 using Jalronor.Sdk.Desktop.Ui.Components.Help;
+using Jalronor.Sdk.Desktop.Ui.Components.Updates;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 
@@ -63,6 +64,21 @@ public static class ServiceCollectionExtensions
         // keeps a registration made beforehand.
         services.TryAddScoped(provider => new WindowNotificationCentre(provider.GetService<TimeProvider>() ?? TimeProvider.System));
         services.TryAddScoped<WindowCopying>();
+
+        return services;
+    }
+
+    /// <summary>
+    /// Registers the version that runs, read from the update settings.
+    /// </summary>
+    /// <param name="services">The services to configure.</param>
+    /// <returns><c>services</c> itself, so it chains.</returns>
+    public static IServiceCollection AddDesktopVersionRunning(this IServiceCollection services)
+    {
+        ArgumentNullException.ThrowIfNull(services);
+
+        services.AddOptions();
+        services.TryAddSingleton<VersionRunning>();
 
         return services;
     }

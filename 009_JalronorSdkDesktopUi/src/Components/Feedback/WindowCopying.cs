@@ -49,4 +49,23 @@ public sealed class WindowCopying
             Title = copied ? _text["WindowCopying_Copied", what] : _text["WindowCopying_Failed", what],
         });
     }
+
+    /// <summary>
+    /// Copies <paramref name="text"/> that holds secrets, like <see cref="CopyAsync"/>; the success entry is a warning
+    /// that says the clipboard now holds them readable.
+    /// </summary>
+    public async Task CopySecretAsync(string text, string what, CancellationToken cancellationToken)
+    {
+        ArgumentNullException.ThrowIfNull(text);
+        ArgumentException.ThrowIfNullOrWhiteSpace(what);
+
+        var copied = await _clipboard.WriteAsync(text, cancellationToken);
+        _notifications.Show(new()
+        {
+            Key = "",
+            Kind = copied ? NotificationKind.Warning : NotificationKind.Error,
+            Title = copied ? _text["WindowCopying_Copied", what] : _text["WindowCopying_Failed", what],
+            Text = copied ? _text["WindowCopying_Secret"] : null,
+        });
+    }
 }

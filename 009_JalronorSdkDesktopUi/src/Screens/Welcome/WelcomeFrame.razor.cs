@@ -138,6 +138,18 @@ public sealed class WelcomeFrame : ComponentBase, IDisposable
     [Parameter]
     public bool Loading { get; set; }
 
+    /// <summary>
+    /// Gets the sentence under the loader saying what is being read, or <see langword="null"/>.
+    /// </summary>
+    [Parameter]
+    public string? LoadingText { get; set; }
+
+    /// <summary>
+    /// Gets a value indicating whether the body shows a failure, which is never dimmed as stale.
+    /// </summary>
+    [Parameter]
+    public bool Failed { get; set; }
+
     [Inject]
     private TimeProvider Clock { get; set; } = null!;
 
@@ -149,7 +161,7 @@ public sealed class WelcomeFrame : ComponentBase, IDisposable
     /// <summary>
     /// Gets a value indicating whether the body shows dimmed while loading.
     /// </summary>
-    private bool Dimmed => _shown && !_inPlace;
+    private bool Dimmed => _shown && !_inPlace && !Failed;
 
     /// <summary>
     /// Moves the keyboard to the search field.
@@ -325,7 +337,7 @@ public sealed class WelcomeFrame : ComponentBase, IDisposable
         builder.AddMarkupContent(35, "\n\n        ");
 
         builder.OpenElement(36, "div");
-        builder.AddAttribute(37, "class", "welcome-body " + (Dimmed ? "welcome-body-stale" : null));
+        builder.AddAttribute(37, "class", "welcome-body " + (Dimmed ? "welcome-body-stale" : null) + (Failed ? " welcome-body-failed" : null));
         // A null value leaves the attribute out. The body is marked busy in both the in-place and
         // the dimmed mode.
         builder.AddAttribute(38, "aria-busy", _shown ? "true" : null);
@@ -337,6 +349,15 @@ public sealed class WelcomeFrame : ComponentBase, IDisposable
             builder.AddAttribute(42, Scope);
             builder.OpenComponent<Loader>(43);
             builder.CloseComponent();
+            if (LoadingText is not null)
+            {
+                builder.OpenElement(48, "p");
+                builder.AddAttribute(49, "class", "welcome-loading-text");
+                builder.AddAttribute(50, "role", "status");
+                builder.AddAttribute(51, Scope);
+                builder.AddContent(52, LoadingText);
+                builder.CloseElement();
+            }
             builder.CloseElement();
         }
         else

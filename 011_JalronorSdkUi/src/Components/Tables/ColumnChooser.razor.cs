@@ -49,6 +49,13 @@ public sealed class ColumnChooser : ComponentBase
     public required IReadOnlyList<ChooserColumn> Columns { get; set; }
 
     /// <summary>
+    /// Columns the listing does not hold here, listed in the menu as unavailable, with where they
+    /// are shown.
+    /// </summary>
+    [Parameter]
+    public IReadOnlyList<ElsewhereColumn> Elsewhere { get; set; } = [];
+
+    /// <summary>
     /// The keys of the columns the user has chosen to hide: what the hint's
     /// count and every box in the menu are read from.
     /// </summary>
@@ -139,6 +146,18 @@ public sealed class ColumnChooser : ComponentBase
                     Label = column.Label,
                     Checked = visible,
                     Unavailable = visible ? exempt : null
+                });
+            }
+
+            foreach (var column in Elsewhere
+                .Where(column => column.Label.Contains(_search, StringComparison.OrdinalIgnoreCase)))
+            {
+                items.Add(new PopupLine
+                {
+                    Key = TheColumn + column.Key,
+                    Label = column.Label,
+                    Checked = false,
+                    Unavailable = column.Where
                 });
             }
 

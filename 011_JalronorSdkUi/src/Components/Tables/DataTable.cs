@@ -87,11 +87,11 @@ public sealed partial class DataTable<TItem> : ComponentBase, IAsyncDisposable
     private object? SelectedKey => Selected is { } item ? Key(item) : null;
 
     // Column widths as an inline custom property; a column without a width shares the rest evenly.
-    private string ColumnsStyle => "--table-columns: "
-        + string.Join(' ', Columns.Select(column => column.Width ?? "minmax(0, 1fr)"));
+    private string ColumnsStyle => _layout?.Style ?? "--table-columns: "
+        + string.Join(' ', Shown.Select(column => column.Width ?? "minmax(0, 1fr)"));
 
     /// <summary>Keys the script forwards to the component; none when disabled or when no interaction is offered.</summary>
-    private string? KeysAnswered => Disabled ? null : (Selects, Opens) switch
+    private string? KeysAnswered => Disabled || Multiple ? null : (Selects, Opens) switch
     {
         (true, true) => "ArrowDown ArrowUp Enter",
         (true, false) => "ArrowDown ArrowUp",
@@ -100,7 +100,7 @@ public sealed partial class DataTable<TItem> : ComponentBase, IAsyncDisposable
     };
 
     /// <summary>Under selecting a double click adds actuation; a lone click hands the whole reaction to the component.</summary>
-    private string? ClicksAnswered => Disabled ? null : (Selects, Opens) switch
+    private string? ClicksAnswered => Disabled || Multiple ? null : (Selects, Opens) switch
     {
         (true, true) => "click dblclick",
         (true, _) or (_, true) => "click",
@@ -113,9 +113,9 @@ public sealed partial class DataTable<TItem> : ComponentBase, IAsyncDisposable
         get
         {
             var style = new StringBuilder();
-            for (var index = 0; index < Columns.Count; index++)
+            for (var index = 0; index < Shown.Count; index++)
             {
-                if (!Columns[index].Numeric) continue;
+                if (!Shown[index].Numeric) continue;
                 style.Append(CultureInfo.InvariantCulture, $"#{_id} > .table-header > :nth-child({index + 1}), ")
                      .Append(CultureInfo.InvariantCulture, $"#{_id} > .data-table-item > :nth-child({index + 1}) ")
                      .Append("{ text-align: end; } ");
@@ -199,6 +199,8 @@ public sealed partial class DataTable<TItem> : ComponentBase, IAsyncDisposable
     {
         if (_disposed) return;
 
+        await TellTheRowsDrawnAsync();
+
         if (firstRender)
         {
             var module = await Script.InvokeAsync<IJSObjectReference>("import", TheModule);
@@ -244,7 +246,7 @@ public sealed partial class DataTable<TItem> : ComponentBase, IAsyncDisposable
         catch (JSDisconnectedException) { }
     }
 
-    private bool IsSelected(TItem item) => Selects && Equals(Key(item), SelectedKey);
+    private bool IsSelected(TItem item) => Multiple ? Chosen(item) : Selects && Equals(Key(item), SelectedKey);
 
     private bool Drawn(object key) => Items?.Any(item => Equals(Key(item), key)) is true;
 
@@ -268,7 +270,7 @@ public sealed partial class DataTable<TItem> : ComponentBase, IAsyncDisposable
     {
         get
         {
-            var at = Selects ? SelectedKey : _stop;
+            var at = Multiple ? LeadKey : Selects ? SelectedKey : _stop;
             if (at is not null && Drawn(at)) return at;
 
             return Items is { Count: >= 1 } drawn ? Key(drawn[0]) : null;
@@ -279,8 +281,11 @@ public sealed partial class DataTable<TItem> : ComponentBase, IAsyncDisposable
     {
         var attributes = new Dictionary<string, object?>(StringComparer.Ordinal) { ["id"] = RowId(item) };
 
-        if (!Disabled && (Selects || Opens))
+        if (!Disabled && (Selects || Opens || Multiple))
             attributes["tabindex"] = Equals(Key(item), StopKey) ? "0" : "-1";
+
+        if (!Disabled && Multiple)
+            Choosing(attributes, item);
 
         return attributes;
     }

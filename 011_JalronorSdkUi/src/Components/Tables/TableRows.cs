@@ -11,10 +11,12 @@ public sealed class TableRows<T> : IReadOnlyList<T>
     private readonly T[] _rows;
     private readonly string[] _keys;
     private readonly Dictionary<string, int> _places;
+    private readonly Func<T, string> _key;
 
-    private TableRows(T[] rows, string[] keys)
+    private TableRows(T[] rows, string[] keys, Func<T, string> key)
     {
         _rows = rows;
+        _key = key;
         _keys = keys;
         _places = new Dictionary<string, int>(rows.Length, StringComparer.Ordinal);
 
@@ -34,13 +36,16 @@ public sealed class TableRows<T> : IReadOnlyList<T>
         ArgumentNullException.ThrowIfNull(key);
 
         var laid = rows.ToArray();
-        return new(laid, [.. laid.Select(key)]);
+        return new(laid, [.. laid.Select(key)], key);
     }
 
     /// <summary>The place of the row keyed <paramref name="key"/>, or -1 when no row is.</summary>
     public int IndexOf(string key) => _places.TryGetValue(key, out var place) ? place : -1;
 
     public string KeyAt(int place) => _keys[place];
+
+    /// <summary>The key of a row, as the listing was given it.</summary>
+    internal string KeyOf(T row) => _key(row);
 
     public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)_rows).GetEnumerator();
 
