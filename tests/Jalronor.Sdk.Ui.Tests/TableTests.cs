@@ -67,4 +67,35 @@ public sealed class TableTests : KitContext
         Assert.Equal("db", selected!.Name);
         Assert.Equal("true", table.FindAll(".data-table-item")[1].GetAttribute("aria-selected"));
     }
+
+    [Fact]
+    public void Listed_rows_select_several_with_shift_and_a_shortcut_acts_on_the_selection()
+    {
+        var rows = TableRows<Pod>.Of(Pods, pod => pod.Name);
+        var selection = RowSelection.Of(0);
+        TableRowShortcut<Pod>? pressed = null;
+        var delete = new KeyShortcut { Key = "Delete" };
+        var table = Render<DataTable<Pod>>(p => p
+            .Add(t => t.Label, "Pods").Add(t => t.Rows, rows)
+            .Add(t => t.Columns, [
+                new DataColumn<Pod> { Key = "name", Label = "Name", Cell = pod => b => b.AddContent(0, pod.Name) },
+                new DataColumn<Pod> { Key = "restarts", Label = "Restarts", Cell = pod => b => b.AddContent(0, pod.Restarts) }])
+            .Add(t => t.HiddenColumns, new HashSet<string> { "restarts" })
+            .Add(t => t.Selection, selection).Add(t => t.SelectionChanged, next => selection = next)
+            .Add(t => t.RowShortcuts, [delete]).Add(t => t.OnRowShortcut, shortcut => pressed = shortcut));
+        Assert.Equal("webdbcache", string.Concat(table.FindAll(".data-table-item").Select(row => row.TextContent.Trim())));
+
+        table.Find("[role=grid]").KeyDown(new KeyboardEventArgs { Key = "ArrowDown", ShiftKey = true });
+        Assert.Equal([0, 1], selection.Indexes);
+        table.Render(p => p.Add(t => t.Selection, selection));
+        Assert.Equal(["true", "true", "false"], table.FindAll(".data-table-item").Select(row => row.GetAttribute("aria-selected")));
+
+        table.Find("[role=grid]").KeyDown(new KeyboardEventArgs { Key = "Delete" });
+        Assert.Same(delete, pressed!.Shortcut);
+        Assert.Equal(2, pressed.Selection.Count);
+
+        table.Find("[role=grid]").KeyDown(new KeyboardEventArgs { Key = "Escape" });
+        Assert.Equal([1], selection.Indexes);
+        Assert.Equal([0], selection.Following(rows, TableRows<Pod>.Of(Pods[1..], pod => pod.Name)).Indexes);
+    }
 }

@@ -1,3 +1,6 @@
+using System.Reflection;
+using Jalronor.Sdk.Desktop.Files;
+using Jalronor.Sdk.Desktop.Lifetime;
 using Jalronor.Sdk.Desktop.Storage;
 using Microsoft.Extensions.DependencyInjection;
 using ZenvoMex.Application.DependencyInjection;
@@ -13,20 +16,28 @@ public sealed class ContainerTests : IDisposable
     public void Dispose() => Directory.Delete(_folder, recursive: true);
 
     [Fact]
-    public void EveryRegisteredServiceResolvesInAValidatedContainer()
+    public async Task EveryRegisteredServiceResolvesInAValidatedContainer()
     {
         var services = new ServiceCollection();
-        // The host's own part: the folder the app keeps its files in.
+        // The host's own part: the folder the app keeps its files in, its dialogs and its lifetime.
         services.AddSingleton<IAppDataFolder>(new Folder(_folder));
+        services.AddSingleton(DispatchProxy.Create<IFileDialogs, HostOnly>());
+        services.AddSingleton(DispatchProxy.Create<IDesktopLifetime, HostOnly>());
         services.AddZenmeViapplication();
         services.AddTelnerixInfrastructure();
 
-        using var provider = services.BuildServiceProvider(new ServiceProviderOptions { ValidateOnBuild = true, ValidateScopes = true });
-        using var scope = provider.CreateScope();
+        await using var provider = services.BuildServiceProvider(new ServiceProviderOptions { ValidateOnBuild = true, ValidateScopes = true });
+        await using var scope = provider.CreateAsyncScope();
         foreach (var type in services.Select(service => service.ServiceType).Where(type => !type.IsGenericTypeDefinition).Distinct())
         {
             Assert.NotEmpty(scope.ServiceProvider.GetServices(type));
         }
+    }
+
+    /// <summary>A part only the desktop host has; nothing here calls it.</summary>
+    public class HostOnly : DispatchProxy
+    {
+        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => throw new NotSupportedException();
     }
 
     private sealed class Folder(string path) : IAppDataFolder

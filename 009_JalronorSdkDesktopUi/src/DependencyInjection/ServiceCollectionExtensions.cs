@@ -1,4 +1,5 @@
 using Jalronor.Sdk.Desktop.Links;
+using Jalronor.Sdk.Desktop.Ui.Components.Documentation;
 using Jalronor.Sdk.Desktop.Ui.Components.Feedback;
 using Jalronor.Sdk.Desktop.Ui.Components.Help;
 using Jalronor.Sdk.Desktop.Ui.Components.Updates;
@@ -79,6 +80,31 @@ public static class ServiceCollectionExtensions
 
         services.AddOptions();
         services.TryAddSingleton<VersionRunning>();
+
+        return services;
+    }
+
+    /// <summary>
+    /// Registers the documentation topics the builder defines, their texts taken from the resources of
+    /// <typeparamref name="TTexts"/>, along with the topic set.
+    /// </summary>
+    /// <param name="services">The services to configure.</param>
+    /// <param name="topics">Configures the topics to register.</param>
+    /// <returns><c>services</c> itself, so it chains.</returns>
+    public static IServiceCollection AddDocumentation<TTexts>(this IServiceCollection services, Action<DocumentationBuilder> topics)
+    {
+        ArgumentNullException.ThrowIfNull(services);
+        ArgumentNullException.ThrowIfNull(topics);
+
+        var builder = new DocumentationBuilder(typeof(TTexts));
+        topics(builder);
+
+        foreach (var topic in builder.Registered)
+        {
+            services.AddSingleton(topic);
+        }
+
+        services.TryAddSingleton(provider => new DocumentationTopics(provider.GetServices<DocumentationTopic>()));
 
         return services;
     }

@@ -39,9 +39,7 @@ public sealed class DesktopConfirmations
     {
         var skippable = SkippableOf(confirmation)
             ?? throw new InvalidOperationException($"The confirmation '{confirmation.Key}' cannot be skipped.");
-        Dictionary<string, bool> changed;
-        lock (_lock)
-            changed = new Dictionary<string, bool>(Asked(), StringComparer.Ordinal) { [skippable.Setting] = asked };
+        var changed = new Dictionary<string, bool>(Asked(), StringComparer.Ordinal) { [skippable.Setting] = asked };
         await _file.WriteAsync(Key, changed, DesktopJsonContext.Default.DictionaryStringBoolean, cancellationToken).ConfigureAwait(false);
         lock (_lock)
             _asked = changed;

@@ -7,7 +7,7 @@ using Microsoft.Extensions.Logging;
 namespace Jalronor.Sdk.Desktop.Storage;
 
 /// <summary>
-/// One JSON record in a file of the app's folder. A write goes to a temporary file that then
+/// One JSON record in a file of the app's folder (or of a folder within it). A write goes to a temporary file that then
 /// takes the file's place, so a reader never sees half a record; a read-modify-write holds a lock
 /// that every instance over the same file shares; a file that does not read as a record (or that
 /// <c>readable</c> refuses) is moved aside and the empty record stands in for it.
@@ -33,7 +33,9 @@ public sealed class DesktopJsonFile<TRecord> : IAsyncDisposable
         Func<TRecord, bool>? readable = null, Func<TRecord, TRecord>? upgrade = null)
     {
         ArgumentNullException.ThrowIfNull(folder);
-        Files.FileName.ThrowIfNotAFileName(fileName);
+        ArgumentException.ThrowIfNullOrWhiteSpace(fileName);
+        if (Path.IsPathRooted(fileName) || fileName.Split('/', '\\').Any(part => part is "" or "." or ".."))
+            throw new ArgumentException($"'{fileName}' is not a file within the app's folder.", nameof(fileName));
         ArgumentNullException.ThrowIfNull(typeInfo);
         ArgumentNullException.ThrowIfNull(empty);
         ArgumentNullException.ThrowIfNull(time);

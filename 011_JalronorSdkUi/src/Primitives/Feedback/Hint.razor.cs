@@ -14,6 +14,9 @@ public sealed class Hint : ComponentBase
    /// <summary>How many lines the text is cut to; the whole of it when left out.</summary>
    [Parameter] public int? Lines { get; set; }
 
+   /// <summary>What the hint says on hover, in place of the whole of a cut text.</summary>
+   [Parameter] public string? Tooltip { get; set; }
+
    [Parameter(CaptureUnmatchedValues = true)] public IReadOnlyDictionary<string, object>? AdditionalAttributes { get; set; }
 
 
@@ -46,7 +49,7 @@ public sealed class Hint : ComponentBase
       builder.OpenElement(5, "span");
       builder.AddAttribute(6, "class", "hint-text " + CutClass);
       builder.AddAttribute(7, "style", CutStyle);
-      builder.AddAttribute(8, "title", CutTitle);
+      builder.AddAttribute(8, "title", Tooltip ?? CutTitle);
       builder.AddContent(9, Text);
       builder.CloseElement();
 
