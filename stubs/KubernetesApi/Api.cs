@@ -26,7 +26,11 @@ public sealed class Api(Store store, Pods pods, Metrics metrics)
                 await JsonAsync(context, 200, new JsonObject { ["kind"] = "APIGroupList", ["apiVersion"] = "v1", ["groups"] = new JsonArray(Groups().ToArray<JsonNode?>()) });
                 return;
             case ["apis", var named]:
-                if (Groups().FirstOrDefault(each => (string?)each["name"] == named) is { } one) await JsonAsync(context, 200, one);
+                if (Groups().FirstOrDefault(each => (string?)each["name"] == named) is { } one)
+                {
+                    one["kind"] = "APIGroup";
+                    await JsonAsync(context, 200, one);
+                }
                 else await StatusAsync(context, 404, "NotFound", "the server could not find the requested resource");
                 return;
             case ["api", var v, ..]: (group, version, rest) = ("", v, steps[2..]); break;
@@ -123,7 +127,15 @@ public sealed class Api(Store store, Pods pods, Metrics metrics)
         var query = context.Request.Query;
         var resourceVersion = store.Version.ToString();
         var items = Selected(context, kind, space);
-        var from = query["continue"] is [{ Length: > 0 } token] ? int.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(token))) : 0;
+        var from = 0;
+        var token = (string?)query["continue"] ?? "";
+        var buffer = new byte[token.Length];
+        if (token.Length > 0 && !(Convert.TryFromBase64String(token, buffer, out var length) && int.TryParse(Encoding.UTF8.GetString(buffer, 0, length), out from)))
+        {
+            await StatusAsync(context, 400, "BadRequest", "continue key is not valid");
+            return;
+        }
+
         var limit = int.TryParse(query["limit"], out var asked) && asked > 0 ? asked : int.MaxValue;
         var page = items.Skip(from).Take(limit).ToList();
         var metadata = new JsonObject { ["resourceVersion"] = resourceVersion };
@@ -318,17 +330,30 @@ public sealed class Api(Store store, Pods pods, Metrics metrics)
         if (kind.Namespaced) metadata["namespace"] = space;
         if (request.Path.Value!.EndsWith("/status", StringComparison.Ordinal) is false && current?["spec"] is { } spec && !JsonNode.DeepEquals(spec, result["spec"]))
             metadata["generation"] = ((long?)metadata["generation"] ?? 1) + 1;
+        if (current is null)
+        {
+            metadata["uid"] = Guid.NewGuid().ToString();
+            metadata["creationTimestamp"] = DateTimeOffset.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+        }
+
         Settle(result);
         if (request.Query["dryRun"] is not ["All"]) result = store.Put(kind, result, owners);
         await JsonAsync(context, current is null ? 201 : 200, Versioned(result, kind, version));
     }
 
-    /// <summary>What the controllers would report once a workload settled: its replicas all there, its generation seen.</summary>
+    /// <summary>
+    /// What the controllers would report once a workload settled: as many replicas as asked, its
+    /// generation seen; a workload that was wholly ready stays so, one that was not keeps what it had.
+    /// </summary>
     private static void Settle(JsonObject item)
     {
         if (item["spec"]?["replicas"] is not JsonValue replicas || item["status"] is not JsonObject status) return;
-        foreach (var field in new[] { "replicas", "readyReplicas", "availableReplicas", "updatedReplicas", "currentReplicas" })
-            if (status.ContainsKey(field) || field != "currentReplicas") status[field] = replicas.DeepClone();
+        var count = (int)replicas;
+        var before = (int?)status["replicas"] ?? 0;
+        foreach (var field in new[] { "readyReplicas", "availableReplicas", "currentReplicas" })
+            if (status[field] is JsonValue value) status[field] = (int)value >= before ? count : Math.Min((int)value, count);
+        status["replicas"] = count;
+        status["updatedReplicas"] = count;
         status["observedGeneration"] = item["metadata"]?["generation"]?.DeepClone();
     }
 

@@ -186,7 +186,7 @@ public sealed class Pods(Store store, JsonNode data)
         var start = new ProcessStartInfo { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Path.GetTempPath() };
         start.Environment["TERM"] = "xterm-256color";
         start.Environment["SHELL"] = "/bin/sh";
-        if (tty)
+        if (tty && Located("script") is not null)
         {
             // script gives the command a terminal of its own, as a container's tty would.
             start.FileName = "script";

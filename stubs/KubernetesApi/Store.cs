@@ -39,7 +39,7 @@ public sealed class Store
         new("apps", ["v1"], "controllerrevisions", "ControllerRevision", true),
         new("batch", ["v1"], "jobs", "Job", true, ["status"]),
         new("batch", ["v1"], "cronjobs", "CronJob", true, ["status"]),
-        new("autoscaling", ["v2", "v1"], "horizontalpodautoscalers", "HorizontalPodAutoscaler", true, ["status"]),
+        new("autoscaling", ["v2"], "horizontalpodautoscalers", "HorizontalPodAutoscaler", true, ["status"]),
         new("policy", ["v1"], "poddisruptionbudgets", "PodDisruptionBudget", true, ["status"]),
         new("networking.k8s.io", ["v1"], "ingresses", "Ingress", true, ["status"]),
         new("networking.k8s.io", ["v1"], "networkpolicies", "NetworkPolicy", true),

@@ -1,5 +1,5 @@
 using Jalronor.Sdk.Ui.Components.Feedback;
-using ZenvoMex.Contracts.Clusters;
+using Jalronor.Sdk.Desktop.Connections;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
@@ -7,16 +7,20 @@ using Microsoft.Extensions.Localization;
 namespace ZenvoMex.Ui.Components.Clusters;
 
 /// <summary>
-/// A banner saying that connecting to a context was refused, naming the context and, in its detail,
-/// why - with the message the refusal carried where there is one.
+/// A banner saying that connecting to a context was refused, under the title it is given and, in its
+/// detail, why - with the message the refusal carried where there is one.
 /// </summary>
 public sealed class ConnectionRefusalBanner : ComponentBase
 {
     [Parameter, EditorRequired]
-    public required string Context { get; set; }
+    public required string Title { get; set; }
 
     [Parameter, EditorRequired]
     public required ConnectionRefusal Refusal { get; set; }
+
+    /// <summary>The text of an app's own refusal code, null for a code it has no text for.</summary>
+    [Parameter]
+    public Func<string, string?>? OtherText { get; set; }
 
     /// <summary>Laid beside the form instead of above the stack.</summary>
     [Parameter]
@@ -30,13 +34,18 @@ public sealed class ConnectionRefusalBanner : ComponentBase
 
     // What the refusal says happened; an unreachable cluster and a failed plugin carry their message.
     private string Detail =>
-        Refusal.Kind switch
+        Refusal.Reason switch
         {
-            ConnectionRefusalKind.Incomplete => Text["ConnectionRefusalBanner_Incomplete"],
-            ConnectionRefusalKind.Unknown => Text["ConnectionRefusalBanner_Unknown"],
-            ConnectionRefusalKind.Unreachable => Text["ConnectionRefusalBanner_Unreachable", Refusal.Message ?? string.Empty],
-            ConnectionRefusalKind.CredentialRefused => Text["ConnectionRefusalBanner_CredentialRefused"],
-            ConnectionRefusalKind.PluginFailed => Text["ConnectionRefusalBanner_PluginFailed", Refusal.Message ?? string.Empty],
+            ConnectionRefusalReason.Other => Refusal.Code switch
+            {
+                nameof(RefusalCode.IncompleteContext) => Text["ConnectionRefusalBanner_Incomplete"],
+                nameof(RefusalCode.UnknownContext) => Text["ConnectionRefusalBanner_Unknown"],
+                nameof(RefusalCode.CredentialPluginFailed) => Text["ConnectionRefusalBanner_PluginFailed", Refusal.Detail ?? string.Empty],
+                { } code when OtherText?.Invoke(code) is { } other => other,
+                _ => Refusal.Detail ?? Refusal.Code ?? string.Empty,
+            },
+            ConnectionRefusalReason.ConnectionFailed => Text["ConnectionRefusalBanner_Unreachable", Refusal.Detail ?? string.Empty],
+            ConnectionRefusalReason.SecretRejected => Text["ConnectionRefusalBanner_CredentialRefused"],
             _ => Text["ConnectionRefusalBanner_TimedOut"]
         };
 
@@ -45,7 +54,7 @@ public sealed class ConnectionRefusalBanner : ComponentBase
         builder.OpenComponent<Banner>(0);
         builder.AddComponentParameter(1, "Kind", BannerKind.Error);
         builder.AddComponentParameter(2, "Inline", Inline);
-        builder.AddComponentParameter(3, "Text", Text["ConnectionRefusalBanner_Text", Context].Value);
+        builder.AddComponentParameter(3, "Text", Title);
         builder.AddComponentParameter(4, "Detail", Detail);
         builder.AddComponentParameter(5, "OnClose", EventCallback.Factory.Create(this, OnClose));
         builder.CloseComponent();

@@ -207,7 +207,7 @@ public sealed class ContextDialog : ComponentBase, IDisposable
         // refusal that opened the dialog or came back from a test still stands against it. It
         // stays silent until the field has been typed at or named by a refusal.
         ServerRefusal = _newCluster && Says(TheServer) && (!IsAnAddressOfHttps(_server)
-            || Refused() is { Kind: ContextRefusalKind.ServerIsNotAnAddressOfHttps })
+            || Refused() is { Kind: ContextRefusalKind.InvalidServer })
                 ? Say("ContextDialog_Server_Invalid") : null;
         AuthorityRefusal = WhatIsWrongWithTheAuthority();
         UserNameRefusal = WhatIsWrongWithTheUserName();
@@ -216,7 +216,7 @@ public sealed class ContextDialog : ComponentBase, IDisposable
         // an empty token is only refused without one.
         TokenRefusal = _newUser && Says(TheToken) && (_token.Trim().Length == 0
             && _tls.ClientIdentity.Kind == ClientIdentityKind.None
-            || Refused() is { Kind: ContextRefusalKind.TokenMissing })
+            || Refused() is { Kind: ContextRefusalKind.EmptyToken })
                 ? Say("ContextDialog_Token_Empty") : null;
         ClientCertificateRefusal = WhatIsWrongWithTheClientCertificate();
 
@@ -258,8 +258,8 @@ public sealed class ContextDialog : ComponentBase, IDisposable
 
         return Refused() switch
         {
-            { Kind: ContextRefusalKind.Blank } => Say("ContextDialog_Empty"),
-            { Kind: ContextRefusalKind.Duplicate } r => Say("ContextDialog_Duplicate", r.Subject ?? name),
+            { Kind: ContextRefusalKind.EmptyName } => Say("ContextDialog_Empty"),
+            { Kind: ContextRefusalKind.DuplicateName } r => Say("ContextDialog_Duplicate", r.Subject ?? name),
             _ => null,
         };
     }
@@ -282,8 +282,8 @@ public sealed class ContextDialog : ComponentBase, IDisposable
 
         return Refused() switch
         {
-            { Kind: ContextRefusalKind.ClusterNameRequired } => Say("ContextDialog_ClusterName_Empty"),
-            { Kind: ContextRefusalKind.ClusterNameDuplicate } r =>
+            { Kind: ContextRefusalKind.EmptyClusterName } => Say("ContextDialog_ClusterName_Empty"),
+            { Kind: ContextRefusalKind.DuplicateCluster } r =>
                 Say("ContextDialog_ClusterName_Duplicate", r.Subject ?? name),
             _ => null,
         };
@@ -306,9 +306,8 @@ public sealed class ContextDialog : ComponentBase, IDisposable
         return _authority?.Refusal switch
         {
             CertificateFileRefusal.Unreadable => Say("ContextDialog_Authority_Unreadable"),
-            CertificateFileRefusal.NotACertificate => Say("ContextDialog_Authority_NotACertificate"),
-            CertificateFileRefusal.FileSystemUnavailable => Say("ContextDialog_Authority_Unavailable"),
-            _ when Refused() is { Kind: ContextRefusalKind.AuthorityBundleUnreadable } =>
+            CertificateFileRefusal.NotCertificates => Say("ContextDialog_Authority_NotACertificate"),
+            _ when Refused() is { Kind: ContextRefusalKind.UnreadableAuthority } =>
                 Say("ContextDialog_Authority_NotACertificate"),
             _ => null,
         };
@@ -332,8 +331,8 @@ public sealed class ContextDialog : ComponentBase, IDisposable
 
         return Refused() switch
         {
-            { Kind: ContextRefusalKind.UserNameRequired } => Say("ContextDialog_UserName_Empty"),
-            { Kind: ContextRefusalKind.UserNameDuplicate } r =>
+            { Kind: ContextRefusalKind.EmptyUserName } => Say("ContextDialog_UserName_Empty"),
+            { Kind: ContextRefusalKind.DuplicateUser } r =>
                 Say("ContextDialog_UserName_Duplicate", r.Subject ?? name),
             _ => null,
         };
@@ -531,14 +530,14 @@ public sealed class ContextDialog : ComponentBase, IDisposable
     {
         return kind switch
         {
-            ContextRefusalKind.Blank or ContextRefusalKind.Duplicate => TheName,
-            ContextRefusalKind.ClusterNameRequired or ContextRefusalKind.ClusterNameDuplicate =>
+            ContextRefusalKind.EmptyName or ContextRefusalKind.DuplicateName => TheName,
+            ContextRefusalKind.EmptyClusterName or ContextRefusalKind.DuplicateCluster =>
                 TheClusterName,
-            ContextRefusalKind.ServerIsNotAnAddressOfHttps => TheServer,
-            ContextRefusalKind.AuthorityBundleUnreadable => TheAuthority,
-            ContextRefusalKind.UserNameRequired or ContextRefusalKind.UserNameDuplicate =>
+            ContextRefusalKind.InvalidServer => TheServer,
+            ContextRefusalKind.UnreadableAuthority => TheAuthority,
+            ContextRefusalKind.EmptyUserName or ContextRefusalKind.DuplicateUser =>
                 TheUserName,
-            ContextRefusalKind.TokenMissing => TheToken,
+            ContextRefusalKind.EmptyToken => TheToken,
             _ => null,
         };
     }
@@ -889,9 +888,9 @@ public sealed class ContextDialog : ComponentBase, IDisposable
                 _testSubject = refusal.Subject;
                 var code = refusal.Kind switch
                 {
-                    ContextRefusalKind.FileUnreadable => TheUnreadableFile,
-                    ContextRefusalKind.ClusterUnknown => TheUnknownCluster,
-                    ContextRefusalKind.UserUnknown => TheUnknownUser,
+                    ContextRefusalKind.UnreadableFile => TheUnreadableFile,
+                    ContextRefusalKind.UnknownCluster => TheUnknownCluster,
+                    ContextRefusalKind.UnknownUser => TheUnknownUser,
                     var other => other.ToString(),
                 };
                 return ConnectionTestOutcome.Refused(ConnectionRefusal.Other(code));

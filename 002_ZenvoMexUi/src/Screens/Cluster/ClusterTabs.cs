@@ -6,6 +6,7 @@ using ZenvoMex.Contracts.Recommendations;
 using ZenvoMex.Contracts.Timeline;
 using ZenvoMex.Domain.Metrics;
 using ZenvoMex.Domain.Sessions;
+using UsageWindow = ZenvoMex.Contracts.Metrics.UsageWindow;
 using ZenvoMex.Ui.Components.Metrics;
 using System.Collections.Immutable;
 using Microsoft.AspNetCore.Components;
@@ -152,7 +153,7 @@ internal sealed class OverviewTab : ClusterTab, IHistoryTab
 
     /// <summary>The drawing the page shows, compared by reference so every new drawing counts as a change.</summary>
     public ObservedState<ClusterOverviewDrawing> Shown { get; } = new(
-        ClusterOverviewDrawing.Before(UsageWindow.LastMinute, withCurves: true, ClusterOverview.TheFirstSort),
+        ClusterOverviewDrawing.Before(UsageWindow.OneHour, withCurves: true, ClusterOverview.TheFirstSort),
         ReferenceEqualityComparer.Instance);
 
     /// <summary>The ticks the tab's pages read on, separate from <see cref="Shown"/>.</summary>
@@ -291,7 +292,7 @@ internal sealed class MetricsTab : ClusterTab, IHistoryTab
 
     /// <summary>The drawing the page shows, compared by reference so every new drawing counts as a change.</summary>
     public ObservedState<WorkloadMetricsDrawing> Shown { get; } = new(
-        WorkloadMetricsDrawing.Before(UsageWindow.LastMinute, withCurves: true),
+        WorkloadMetricsDrawing.Before(UsageWindow.OneHour, withCurves: true),
         ReferenceEqualityComparer.Instance);
 
     /// <summary>The ticks the tab's pages read on, separate from <see cref="Shown"/>.</summary>

@@ -1,5 +1,6 @@
 using ZenvoMex.Ui.Components.Logs;
 using ZenvoMex.Application.Logs;
+using ZenvoMex.Contracts.Logs;
 using Jalronor.Sdk.Application.Commands;
 
 namespace ZenvoMex.Ui.Screens.Cluster;

@@ -3,7 +3,6 @@ namespace ZenvoMex.Ui.Screens.Cluster;
 using Contracts.Logs;
 using Jalronor.Sdk.Application.Handlers;
 using Jalronor.Sdk.Application.Queries;
-using Domain.Cluster;
 using ZenvoMex.Application.Logs;
 using ZenvoMex.Ui.Components.Logs;
 

@@ -1,6 +1,5 @@
 using Jalronor.Sdk.Ui.Components.Trees;
 using ZenvoMex.Contracts.Resources;
-using ZenvoMex.Ui.Design;
 
 namespace ZenvoMex.Ui.Screens.Cluster;
 

@@ -1,6 +1,5 @@
 using ZenvoMex.Contracts.Recommendations;
 using ZenvoMex.Domain.Metrics;
-using ZenvoMex.Ui.Design;
 
 namespace ZenvoMex.Ui.Screens.Cluster;
 

@@ -33,7 +33,7 @@ internal sealed class TerminalTab
     // each key arrives would run at once instead.
     public Task Told { get; set; } = Task.CompletedTask;
 
-    public TerminalSize Size { get; set; } = new()
+    public ZenvoMex.Contracts.Terminals.TerminalSize Size { get; set; } = new()
     {
         Columns = 120,
         Rows = 40,

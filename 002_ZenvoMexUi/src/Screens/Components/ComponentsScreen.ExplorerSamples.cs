@@ -10,7 +10,6 @@ using ZenvoMex.Ui.Screens;
 using Jalronor.Sdk.Desktop.Layout;
 using Jalronor.Sdk.Ui.Components.Editor;
 using Jalronor.Sdk.Ui.Components.Feedback;
-using Jalronor.Sdk.Ui.Components.Filtering;
 using Jalronor.Sdk.Ui.Components.Shell;
 using Jalronor.Sdk.Ui.Components.Tabs;
 using Jalronor.Sdk.Ui.Components.Tables;

@@ -135,7 +135,7 @@ public sealed partial class WelcomeScreen : IDisposable
     string ProductName => AppText["App_ProductName"];
 
     // Read from files, the sentence names them; read from the environment, it says so.
-    string LoadingText => _kubeconfig.Source == AppKubeconfigSource.File
+    string LoadingText => _kubeconfig.Source == AppKubeconfigSource.Files
         ? Text["Welcome_Loading_Files", string.Join(", ", _kubeconfig.Files)]
         : Text["Welcome_Loading_Environment"];
 
@@ -441,7 +441,7 @@ public sealed partial class WelcomeScreen : IDisposable
         {
             _list.Set(new WelcomeList(welcome, _selected, _connectingShown ? _connecting : null,
                 _connectingShown && _inBrowser, _shownSearch, _refused,
-                _kubeconfig.Source == AppKubeconfigSource.File
+                _kubeconfig.Source == AppKubeconfigSource.Files
                     ? "Welcome_Empty_Files" : "Welcome_Empty_Text"));
         }
 
@@ -593,8 +593,8 @@ public sealed partial class WelcomeScreen : IDisposable
         // so OpenAsync treats it as the user giving up, with no refusal banner.
         return signedIn.Outcome switch
         {
-            AzureSignInOutcome.Signed => await ConnectAsync(name, cancellationToken),
-            AzureSignInOutcome.Failed => ConnectionAttempt<ZenvoMex.Contracts.Clusters.ClusterConnection>
+            AzureSignInOutcome.SignedIn => await ConnectAsync(name, cancellationToken),
+            AzureSignInOutcome.Refused => ConnectionAttempt<ZenvoMex.Contracts.Clusters.ClusterConnection>
                 .Refused(signedIn.Refusal),
             _ => throw new OperationCanceledException(cancellationToken)
         };
@@ -848,7 +848,7 @@ public sealed partial class WelcomeScreen : IDisposable
             Message = key,
             Kind = NotificationKind.Error,
             Title = Text[key, name],
-            Text = refusal.Kind is ContextRefusalKind.UnreadableFile or ContextRefusalKind.Unwritable
+            Text = refusal.Kind is ContextRefusalKind.UnreadableFile or ContextRefusalKind.UnwritableFile
                 ? refusal.Message
                 : null
         });
@@ -866,7 +866,7 @@ public sealed partial class WelcomeScreen : IDisposable
     /// </summary>
     static string KeyOf(ContextRefusalKind kind) => kind switch
     {
-        ContextRefusalKind.Unwritable => "Welcome_Unwritable",
+        ContextRefusalKind.UnwritableFile => "Welcome_Unwritable",
         ContextRefusalKind.UnreadableFile => "Welcome_UnreadableFile",
         ContextRefusalKind.UnknownContext => "Welcome_UnknownContext",
         ContextRefusalKind.UnknownCluster => "Welcome_UnknownCluster",
