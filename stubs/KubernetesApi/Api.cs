@@ -274,6 +274,7 @@ public sealed class Api(Store store, Pods pods, Metrics metrics)
     {
         var request = context.Request;
         var current = store.Get(kind, space, name);
+        var stored = current;
         var type = request.Method == "PUT" ? "application/merge-patch+json" : request.ContentType ?? "";
         var applying = type.StartsWith("application/apply-patch", StringComparison.Ordinal);
         if (current is null && !applying)
@@ -328,9 +329,15 @@ public sealed class Api(Store store, Pods pods, Metrics metrics)
         var metadata = (result["metadata"] ??= new JsonObject()).AsObject();
         metadata["name"] = name;
         if (kind.Namespaced) metadata["namespace"] = space;
-        if (request.Path.Value!.EndsWith("/status", StringComparison.Ordinal) is false && current?["spec"] is { } spec && !JsonNode.DeepEquals(spec, result["spec"]))
-            metadata["generation"] = ((long?)metadata["generation"] ?? 1) + 1;
-        if (current is null)
+        // What a write of the object itself cannot change: who it is, when it came, and its status;
+        // a change of its spec is a new generation.
+        var onStatus = request.Path.Value!.EndsWith("/status", StringComparison.Ordinal);
+        var generation = (long?)stored?["metadata"]!["generation"] ?? 1;
+        metadata["generation"] = !onStatus && stored?["spec"] is { } spec && !JsonNode.DeepEquals(spec, result["spec"]) ? generation + 1 : generation;
+        metadata["uid"] = stored?["metadata"]!["uid"]?.DeepClone();
+        metadata["creationTimestamp"] = stored?["metadata"]!["creationTimestamp"]?.DeepClone();
+        if (stored?["status"] is { } status && !onStatus) result["status"] = status.DeepClone();
+        if (stored is null)
         {
             metadata["uid"] = Guid.NewGuid().ToString();
             metadata["creationTimestamp"] = DateTimeOffset.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
@@ -338,7 +345,7 @@ public sealed class Api(Store store, Pods pods, Metrics metrics)
 
         Settle(result);
         if (request.Query["dryRun"] is not ["All"]) result = store.Put(kind, result, owners);
-        await JsonAsync(context, current is null ? 201 : 200, Versioned(result, kind, version));
+        await JsonAsync(context, stored is null ? 201 : 200, Versioned(result, kind, version));
     }
 
     /// <summary>

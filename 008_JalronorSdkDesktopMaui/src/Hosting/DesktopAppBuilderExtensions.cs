@@ -47,6 +47,12 @@ public static class DesktopAppBuilderExtensions
         // Blocks until the saved culture is applied. Task.Run keeps the awaited work off the
         // calling context, so blocking on it cannot wait on that context.
         Task.Run(async () => await app.Services.UseJalronorCultureAsync().ConfigureAwait(false)).GetAwaiter().GetResult();
+        // The startup work runs once the culture is in place, before the first window is shown.
+        Task.Run(async () =>
+        {
+            foreach (var work in app.Services.GetServices<Jalronor.Sdk.Desktop.Lifetime.IDesktopStartupWork>())
+                await work.RunAsync(CancellationToken.None).ConfigureAwait(false);
+        }).GetAwaiter().GetResult();
         return app;
     }
 

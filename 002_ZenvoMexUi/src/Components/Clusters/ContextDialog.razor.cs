@@ -951,7 +951,7 @@ public sealed class ContextDialog : ComponentBase, IDisposable
         content.AddAttribute(2, "ChildContent", (RenderFragment)(group =>
         {
             group.OpenComponent<FieldGroupItem>(0);
-            group.AddComponentParameter(1, "Column", FieldGroupColumn.First);
+            group.AddComponentParameter(1, "Column", FieldGroupColumn.Controls);
             group.AddAttribute(2, "ChildContent", (RenderFragment)(item =>
             {
                 item.OpenElement(0, "div");
@@ -1016,7 +1016,7 @@ public sealed class ContextDialog : ComponentBase, IDisposable
                 item.AddComponentParameter(6, "ValueChanged", EventCallback.Factory.Create<string>(this, TypeTheClusterName));
                 item.AddComponentParameter(7, "Error", Worded(ClusterNameRefusal));
                 item.AddComponentParameter(8, "Disabled", !_newCluster);
-                item.AddComponentReferenceCapture(9, field => _clusterNameField = (TextField)field);
+                item.AddComponentReferenceCapture(9, @field => _clusterNameField = (TextField)@field);
                 item.CloseComponent();
             }));
             group.CloseComponent();
@@ -1037,7 +1037,7 @@ public sealed class ContextDialog : ComponentBase, IDisposable
                 item.AddComponentParameter(7, "Placeholder", Text["ContextDialog_Server_Placeholder"].Value);
                 item.AddComponentParameter(8, "Error", Worded(ServerRefusal));
                 item.AddComponentParameter(9, "Disabled", !_newCluster);
-                item.AddComponentReferenceCapture(10, field => _serverField = (TextField)field);
+                item.AddComponentReferenceCapture(10, @field => _serverField = (TextField)@field);
                 item.CloseComponent();
             }));
             group.CloseComponent();
@@ -1076,7 +1076,7 @@ public sealed class ContextDialog : ComponentBase, IDisposable
         content.AddAttribute(5, "ChildContent", (RenderFragment)(group =>
         {
             group.OpenComponent<FieldGroupItem>(0);
-            group.AddComponentParameter(1, "Column", FieldGroupColumn.First);
+            group.AddComponentParameter(1, "Column", FieldGroupColumn.Controls);
             group.AddAttribute(2, "ChildContent", (RenderFragment)(item =>
             {
                 item.OpenElement(0, "div");
@@ -1139,7 +1139,7 @@ public sealed class ContextDialog : ComponentBase, IDisposable
                 item.AddComponentParameter(6, "ValueChanged", EventCallback.Factory.Create<string>(this, TypeTheUserName));
                 item.AddComponentParameter(7, "Error", Worded(UserNameRefusal));
                 item.AddComponentParameter(8, "Disabled", !_newUser);
-                item.AddComponentReferenceCapture(9, field => _userNameField = (TextField)field);
+                item.AddComponentReferenceCapture(9, @field => _userNameField = (TextField)@field);
                 item.CloseComponent();
             }));
             group.CloseComponent();
@@ -1161,7 +1161,7 @@ public sealed class ContextDialog : ComponentBase, IDisposable
                 item.AddComponentParameter(8, "Hint", Text["ContextDialog_Token_Hint"].Value);
                 item.AddComponentParameter(9, "Error", Worded(TokenRefusal));
                 item.AddComponentParameter(10, "Disabled", !_newUser);
-                item.AddComponentReferenceCapture(11, field => _tokenField = (TextField)field);
+                item.AddComponentReferenceCapture(11, @field => _tokenField = (TextField)@field);
                 item.CloseComponent();
 
                 if (ClientCertificateRefusal is { } refusal)

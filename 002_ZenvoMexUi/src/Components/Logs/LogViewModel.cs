@@ -56,7 +56,7 @@ internal sealed class LayLogRowsHandler : IQueryHandler<LayLogRows, LogRowsLaid>
             LogViewLine line = entry.Line;
             // Both the old rows and the entries ascend by line number, so one forward cursor is
             // enough to skip rows of lines that are gone.
-            while (atNext < standing.Count && standing[atNext].Key.Line < line.Number)
+            while (atNext < standing.Count && standing[atNext].Key.Id < line.Number)
             {
                 atNext++;
             }
@@ -66,7 +66,7 @@ internal sealed class LayLogRowsHandler : IQueryHandler<LayLogRows, LogRowsLaid>
             if (before is not null && line.Number <= before.Last && line.Number <= before.MarkedUpTo
                 && line.Number != before.Selected?.Line && line.Number != selected?.Line)
             {
-                while (atNext < standing.Count && standing[atNext].Key.Line == line.Number)
+                while (atNext < standing.Count && standing[atNext].Key.Id == line.Number)
                 {
                     rows.Add(standing[atNext]);
                     atNext++;

@@ -68,6 +68,9 @@ public sealed partial class DeleteDialog : ComponentBase
     [Parameter]
     public int? Done { get; set; }
 
+    /// <summary>Whether a deletion is running: only then is there a count of those done.</summary>
+    private bool Deleting => Done is not null;
+
     [Parameter]
     public EventCallback<DeletionChoice> OnDelete { get; set; }
 
@@ -309,7 +312,7 @@ public sealed partial class DeleteDialog : ComponentBase
         builder.OpenComponent<Button>(81);
         builder.AddComponentParameter(82, "data-action", "confirm");
         builder.AddComponentParameter(83, "Label", Text["DeleteDialog_Confirm"].Value);
-        builder.AddComponentParameter(84, "Variant", ButtonVariant.Danger);
+        builder.AddComponentParameter(84, "Variant", ButtonVariant.Destructive);
         // Confirm stays off while the grace period fails to parse or a deletion is running.
         builder.AddComponentParameter(85, "Disabled", _invalid || Deleting);
         builder.AddComponentParameter(86, "OnClick", EventCallback.Factory.Create(this, DeleteAsync));

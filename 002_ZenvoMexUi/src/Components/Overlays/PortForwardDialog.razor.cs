@@ -86,7 +86,7 @@ public sealed partial class PortForwardDialog
 
     // The remote field's own fault first, else any standing refusal that is not about the local port.
     private string? RemoteError =>
-        RemoteFault?.Value ?? (Standing is { Kind: not PortForwardRefusalKind.InUse } standing ? standing.Message : null);
+        RemoteFault?.Value ?? (Standing is { Kind: not PortForwardRefusalKind.LocalPortInUse } standing ? standing.Message : null);
 
     // The remote field's own words, resolved per access so a culture change is picked up.
     private LocalizedString? RemoteFault => _remoteInvalid ? Text["PortForwardDialog_RemoteInvalid"] : null;
@@ -95,7 +95,7 @@ public sealed partial class PortForwardDialog
     // The local field's own fault first, else an in-use refusal naming the port it was about.
     private LocalizedString? LocalFault => _localInvalid
         ? Text["PortForwardDialog_LocalInvalid"]
-        : Standing is { Kind: PortForwardRefusalKind.InUse }
+        : Standing is { Kind: PortForwardRefusalKind.LocalPortInUse }
             ? Text["PortForwardDialog_InUse", _refusedPort.ToString(CultureInfo.InvariantCulture)]
             : null;
 
@@ -126,7 +126,7 @@ public sealed partial class PortForwardDialog
         _remoteInvalid = false;
         // Only a refusal shown on the remote field is dismissed here; an in-use refusal stays on
         // the local field while the remote is edited.
-        if (_refusal is not null and not { Kind: PortForwardRefusalKind.InUse }) _typedSinceTheRefusal = true;
+        if (_refusal is not null and not { Kind: PortForwardRefusalKind.LocalPortInUse }) _typedSinceTheRefusal = true;
     }
 
     private void TypeTheLocal(string text)
@@ -134,7 +134,7 @@ public sealed partial class PortForwardDialog
         _local = text;
         _localInvalid = false;
         // Typing the local port dismisses only an in-use refusal, the one shown on this field.
-        if (_refusal is { Kind: PortForwardRefusalKind.InUse }) _typedSinceTheRefusal = true;
+        if (_refusal is { Kind: PortForwardRefusalKind.LocalPortInUse }) _typedSinceTheRefusal = true;
     }
 
     private Task KeyAsync(KeyboardEventArgs key)

@@ -59,7 +59,7 @@ public sealed class ReplicasDialog : ComponentBase
     ///     Whether the count requested is replicas or parallelism.
     /// </summary>
     [Parameter]
-    public ResourceScaling Scaling { get; set; } = ResourceScaling.Deployment;
+    public ResourceScaling Scaling { get; set; } = ResourceScaling.Replicas;
 
     [Parameter]
     public bool Sending { get; set; }
@@ -93,15 +93,15 @@ public sealed class ReplicasDialog : ComponentBase
     /// </summary>
     private string? ShownRefusal => _typedSinceTheRefusal ? null : Refusal;
 
-    private string Label => Scaling == ResourceScaling.Job
+    private string Label => Scaling == ResourceScaling.Parallelism
         ? Text["ReplicasDialog_Parallelism"]
         : Text["ReplicasDialog_Replicas"];
 
-    private string FieldName => Scaling == ResourceScaling.Job
+    private string FieldName => Scaling == ResourceScaling.Parallelism
         ? Text["ReplicasDialog_Parallelism_Name"]
         : Text["ReplicasDialog_Replicas_Name"];
 
-    private string HelpTopic => Scaling == ResourceScaling.Job
+    private string HelpTopic => Scaling == ResourceScaling.Parallelism
         ? "telnerix.parallelism"
         : "telnerix.scale";
 
@@ -113,7 +113,7 @@ public sealed class ReplicasDialog : ComponentBase
     {
         get
         {
-            (LocalizedString, string?)[] job = Scaling == ResourceScaling.Job
+            (LocalizedString, string?)[] job = Scaling == ResourceScaling.Parallelism
                 ? new[] { (Text["ReplicasDialog_JobHint"], (string?)null) }
                 : Array.Empty<(LocalizedString, string?)>();
             LocalizedString? warning = OwnerWarning;

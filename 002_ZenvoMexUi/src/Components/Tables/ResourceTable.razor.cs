@@ -425,7 +425,7 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
             {
                 return Usage?.Availability switch
                 {
-                    UsageAvailabilityKind.NoServer =>
+                    UsageAvailabilityKind.MetricsServerMissing =>
                         ((LocalizedString Message, DateTimeOffset? Lost)?)(
                             (Text["ResourceTable_MetricsServerMissing"], null)),
 
@@ -451,7 +451,7 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
     /// </summary>
     private bool OffersTheMetricsServer =>
         UsageColumns != UsageColumns.None
-        && Usage?.Availability == UsageAvailabilityKind.NoServer
+        && Usage?.Availability == UsageAvailabilityKind.MetricsServerMissing
         && OnInstallMetricsServer.HasDelegate;
 
     private string LabelOf(ResourceColumn column) =>
@@ -499,7 +499,7 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
             // The exited wording comes after the measured cases, so an exited pod that still has a
             // number shows the number.
             case ResourceColumn.CpuUse or ResourceColumn.MemoryUse
-                when usage?.Metric == PodMetricKind.Exited:
+                when usage?.Metric == PodMetricKind.Failed:
                 return Text["ResourceTable_Usage_Ended"];
             default:
                 return null;
@@ -518,11 +518,11 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
         {
             return null;
         }
-        else if (usage.Metric == PodMetricKind.Awaits)
+        else if (usage.Metric == PodMetricKind.Pending)
         {
             return ((Text["ResourceTable_Usage_Awaiting"], Text["ResourceTable_Usage_Awaiting_Tooltip"].Value));
         }
-        else if (usage.Metric == PodMetricKind.Missing)
+        else if (usage.Metric == PodMetricKind.Unknown)
         {
             return ((Text["ResourceTable_Usage_Missing"], Text["ResourceTable_Usage_Missing_Tooltip"].Value));
         }
