@@ -73,7 +73,7 @@ public sealed class Api(Store store, Pods pods, Metrics metrics)
         switch (sub)
         {
             case "log": await pods.LogAsync(context, space!, name!); return;
-            case "exec" or "attach": await pods.ExecAsync(context, space!, name!); return;
+            case "exec": await pods.ExecAsync(context, space!, name!); return;
             case "portforward": await pods.ForwardAsync(context, space!, name!); return;
             case "proxy" when kind.Plural == "services": await metrics.ProxyAsync(context, space!, name!, string.Join('/', rest[3..])); return;
             case "scale": await ScaleAsync(context, kind, space, name!); return;

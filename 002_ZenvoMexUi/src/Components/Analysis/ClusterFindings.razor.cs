@@ -7,7 +7,7 @@ using Jalronor.Sdk.Ui.Primitives.Actions;
 using Jalronor.Sdk.Ui.Primitives.Feedback;
 using Jalronor.Sdk.Ui.Primitives.Inputs;
 using ZenvoMex.Contracts.Analysis;
-using ZenvoMex.Domain.Analysis;
+using FindingRules = ZenvoMex.Domain.Analysis.FindingRules;
 using ZenvoMex.Ui.Components.Metrics;
 using ZenvoMex.Ui.Components.Topology;
 using Microsoft.AspNetCore.Components;

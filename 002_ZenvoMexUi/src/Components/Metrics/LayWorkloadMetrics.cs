@@ -2,7 +2,7 @@ using Jalronor.Sdk.Application.Queries;
 using ZenvoMex.Contracts.Metrics;
 using ZenvoMex.Contracts.Recommendations;
 using ZenvoMex.Contracts.Timeline;
-using ZenvoMex.Domain.Metrics;
+using WorkloadReference = ZenvoMex.Domain.Metrics.WorkloadReference;
 
 namespace ZenvoMex.Ui.Components.Metrics;
 

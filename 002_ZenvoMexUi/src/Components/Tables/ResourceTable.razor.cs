@@ -151,8 +151,8 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
             [ResourceColumn.Name] = 200,
             [ResourceColumn.Namespace] = 180,
             [ResourceColumn.Status] = 240,
-            [ResourceColumn.CpuUse] = 144,
-            [ResourceColumn.MemoryUse] = 144,
+            [ResourceColumn.Cpu] = 144,
+            [ResourceColumn.Memory] = 144,
             [ResourceColumn.CpuShare] = 140,
             [ResourceColumn.MemoryShare] = 140,
             [ResourceColumn.Pods] = 80,
@@ -330,8 +330,8 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
             ResourceColumn.Namespace => "namespace",
             ResourceColumn.Status => "status",
             ResourceColumn.Age => "age",
-            ResourceColumn.CpuUse => "cpu",
-            ResourceColumn.MemoryUse => "memory",
+            ResourceColumn.Cpu => "cpu",
+            ResourceColumn.Memory => "memory",
             ResourceColumn.CpuShare => "cpu-share",
             ResourceColumn.MemoryShare => "memory-share",
             ResourceColumn.Pods => "pods",
@@ -374,8 +374,8 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
             "namespace" => ResourceColumn.Namespace,
             "status" => ResourceColumn.Status,
             "age" => ResourceColumn.Age,
-            "cpu" => ResourceColumn.CpuUse,
-            "memory" => ResourceColumn.MemoryUse,
+            "cpu" => ResourceColumn.Cpu,
+            "memory" => ResourceColumn.Memory,
             "cpu-share" => ResourceColumn.CpuShare,
             "memory-share" => ResourceColumn.MemoryShare,
             "pods" => ResourceColumn.Pods,
@@ -476,8 +476,8 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
             ResourceColumn.MemoryShare => UsageColumns == UsageColumns.Nodes
                 ? Text["ResourceTable_MemoryOfTheNode"]
                 : Text["ResourceTable_MemoryOfTheLimit"],
-            ResourceColumn.CpuUse => Text["ResourceTable_Cpu"],
-            ResourceColumn.MemoryUse => Text["ResourceTable_Memory"],
+            ResourceColumn.Cpu => Text["ResourceTable_Cpu"],
+            ResourceColumn.Memory => Text["ResourceTable_Memory"],
             _ => Text["ResourceTable_Pods"],
         };
 
@@ -490,15 +490,15 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
     {
         switch (column)
         {
-            case ResourceColumn.CpuUse when usage is not null && usage.CpuMillicores is { } cpu:
+            case ResourceColumn.Cpu when usage is not null && usage.CpuMillicores is { } cpu:
                 return CpuOf(cpu);
-            case ResourceColumn.MemoryUse when usage is not null && usage.MemoryBytes is { } memory:
+            case ResourceColumn.Memory when usage is not null && usage.MemoryBytes is { } memory:
                 return MemoryOf(memory);
             case ResourceColumn.Pods when usage is not null && usage.Pods is { } pods && usage.PodCapacity is { } capacity:
                 return Text["ResourceTable_PodsOf", pods.ToString("N0", CultureInfo.CurrentCulture), capacity.ToString("N0", CultureInfo.CurrentCulture)];
             // The exited wording comes after the measured cases, so an exited pod that still has a
             // number shows the number.
-            case ResourceColumn.CpuUse or ResourceColumn.MemoryUse
+            case ResourceColumn.Cpu or ResourceColumn.Memory
                 when usage?.Metric == PodMetricKind.Failed:
                 return Text["ResourceTable_Usage_Ended"];
             default:
@@ -514,7 +514,7 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
     {
         // Awaiting and missing apply only to the cpu and memory readings, never to share columns
         // or pods.
-        if (column is not (ResourceColumn.CpuUse or ResourceColumn.MemoryUse) || usage is null)
+        if (column is not (ResourceColumn.Cpu or ResourceColumn.Memory) || usage is null)
         {
             return null;
         }
@@ -822,18 +822,16 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
     /// </summary>
     private PopupLine TerminalItemOf(ResourceSummaryView row)
     {
-        var item = new PopupLine { Key = TheTerminal, Label = Text["ResourceTable_Terminal"] };
-
         // A submenu appears only for more than one container, and only when they were read for
         // this row. A single container is chosen without asking.
-        item.Children = _menuContainers is { Item1: var pod, Item2.Count: > 1 } read && pod == row
+        var item = new PopupLine { Key = TheTerminal, Label = Text["ResourceTable_Terminal"], Children = _menuContainers is { Item1: var pod, Item2.Count: > 1 } read && pod == row
             ? [.. read.Item2.Select(container => (PopupCell)new PopupLine
               {
                   // The chosen container rides on the key.
                   Key = TheTerminalIn + container,
                   Label = container,
               })]
-            : null;
+            : null };
 
         return item;
     }
@@ -1480,8 +1478,8 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
                 content.OpenElement(191, "span");
                 content.AddAttribute(192, "class", "resource-table-value");
                 content.AddAttribute(193, "data-message", value.Name);
-                content.AddAttribute(194, "data-millicores", column == ResourceColumn.CpuUse ? usage?.CpuMillicores : null);
-                content.AddAttribute(195, "data-bytes", column == ResourceColumn.MemoryUse ? usage?.MemoryBytes : null);
+                content.AddAttribute(194, "data-millicores", column == ResourceColumn.Cpu ? usage?.CpuMillicores : null);
+                content.AddAttribute(195, "data-bytes", column == ResourceColumn.Memory ? usage?.MemoryBytes : null);
                 content.AddAttribute(196, "data-count", column == ResourceColumn.Pods ? usage?.Pods : null);
                 content.AddAttribute(197, "data-capacity", column == ResourceColumn.Pods ? usage?.PodCapacity : null);
                 content.AddContent(199, value.Value);
@@ -1801,6 +1799,15 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
         Selection = _given = selection;
         _carried = selection;
     }
+
+    /// <summary>The usage columns the table draws: use and share for pods,
+    /// and for nodes also the pods they hold; none for other kinds.</summary>
+    private IReadOnlyList<ResourceColumn> UsageColumnsOfTheTable => UsageColumns switch
+    {
+        UsageColumns.Pods => [ResourceColumn.Cpu, ResourceColumn.Memory, ResourceColumn.CpuShare, ResourceColumn.MemoryShare],
+        UsageColumns.Nodes => [ResourceColumn.Cpu, ResourceColumn.Memory, ResourceColumn.CpuShare, ResourceColumn.MemoryShare, ResourceColumn.Pods],
+        _ => [],
+    };
 
     /// <summary>The columns the table draws: the name, the namespace where
     /// shown, the status, the usage columns, and the age last.</summary>

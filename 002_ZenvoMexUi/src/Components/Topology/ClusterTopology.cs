@@ -5,7 +5,6 @@ using ZenvoMex.Contracts.Recommendations;
 using ZenvoMex.Contracts.Resources;
 using ZenvoMex.Contracts.Topology;
 using ZenvoMex.Ui.Components.Metrics;
-using ZenvoMex.Ui.Components.Resources;
 using Jalronor.Sdk.Ui;
 using Jalronor.Sdk.Ui.Components.Graphs;
 using Jalronor.Sdk.Ui.Components.Overlays;

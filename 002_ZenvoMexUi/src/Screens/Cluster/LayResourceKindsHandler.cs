@@ -71,7 +71,7 @@ internal sealed class LayResourceKindsHandler(IStringLocalizer<ClusterScreen> te
 
         // Only the custom-resources category gets an extra level, one folder per API group,
         // labelled with the raw group key.
-        branch.Children = category.Key is not ResourceCategory.CustomResources
+        branch = branch with { Children = category.Key is not ResourceCategory.Custom
             ? category.Select(kind => LeafOf(kind, labels)).ToList()
             : category.GroupBy(kind => kind.Group).Select(group => new TreeItem
             {
@@ -79,7 +79,7 @@ internal sealed class LayResourceKindsHandler(IStringLocalizer<ClusterScreen> te
                 Label = group.Key,
                 Icon = "nodes/folder",
                 Children = group.Select(kind => LeafOf(kind, labels)).ToList(),
-            }).ToList();
+            }).ToList() };
 
         return branch;
     }

@@ -647,10 +647,10 @@ public class ComponentSamples : SamplesOfThePage
 
     private static IReadOnlyList<ClusterContextView> Contexts { get; } =
     [
-        new() { Name = "kind-dev", Cluster = "kind-dev", Server = "https://127.0.0.1:6443", Initials = "KD", Colour = IdentityColor.Cyan },
-        new() { Name = "minikube", Cluster = "minikube", Server = "https://192.168.49.2:8443", Initials = "MI", Colour = IdentityColor.Pink, IsCurrent = true },
-        new() { Name = "orphan", Cluster = "gone", Initials = "OR", Colour = IdentityColor.Orange, Reason = new IncompleteReason { Kind = IncompleteReasonKind.MissingCluster, Name = "gone" } },
-        new() { Name = "prod", Cluster = "prod", Server = "https://prod.example:6443", Initials = "PR", Colour = IdentityColor.Teal }
+        new() { Name = "kind-dev", Cluster = "kind-dev", Server = "https://127.0.0.1:6443", Initials = "KD", Colour = IdentityColor.Sky },
+        new() { Name = "minikube", Cluster = "minikube", Server = "https://192.168.49.2:8443", Initials = "MI", Colour = IdentityColor.Plum, IsCurrent = true },
+        new() { Name = "orphan", Cluster = "gone", Initials = "OR", Colour = IdentityColor.Amber, Reason = new IncompleteReason { Kind = IncompleteReasonKind.Cluster, Name = "gone" } },
+        new() { Name = "prod", Cluster = "prod", Server = "https://prod.example:6443", Initials = "PR", Colour = IdentityColor.Ocean }
     ];
 
     private static IReadOnlyList<ClusterContextView> s_complete;

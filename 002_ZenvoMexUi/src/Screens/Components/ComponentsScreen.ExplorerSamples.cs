@@ -152,7 +152,7 @@ public class ExplorerSamples : SamplesOfThePage
                 actions.OpenComponent<ToolbarButton>(0);
                 actions.AddComponentParameter(1, "Icon", "general/collapseAll");
                 actions.AddComponentParameter(2, "Label", (string)Text["Components_Tree_CollapseAll"]);
-                actions.AddComponentParameter(3, "TooltipPlacement", TooltipPlacement.End);
+                actions.AddComponentParameter(3, "TooltipPlacement", TooltipPlacement.BelowEnd);
                 // An empty key set collapses every branch, because Expand lays the tree out again
                 // with nothing expanded.
                 actions.AddComponentParameter(4, "OnClick", EventCallback.Factory.Create(this, () => Expand(Keys())));
@@ -526,7 +526,7 @@ public class ExplorerSamples : SamplesOfThePage
             "template" => new ManifestFieldDocumentation
             {
                 Path = "spec.template",
-                Type = ManifestValueType.Block,
+                Type = ManifestValueType.Object,
                 Required = true,
                 Description = (string)Text["Components_Editor_Documentation_Template"],
             },
@@ -559,8 +559,8 @@ public class ExplorerSamples : SamplesOfThePage
         ("paused", ManifestValueType.Boolean),
         ("progressDeadlineSeconds", ManifestValueType.Number),
         ("revisionHistoryLimit", ManifestValueType.Number),
-        ("selector", ManifestValueType.Block),
-        ("strategy", ManifestValueType.Block),
+        ("selector", ManifestValueType.Object),
+        ("strategy", ManifestValueType.Object),
     ];
 
     private Task<ManifestCompletion?> SampleCompletionAsync(string yaml, int line, int column, CancellationToken cancellationToken)
@@ -595,7 +595,7 @@ public class ExplorerSamples : SamplesOfThePage
             Options = [.. TheSpecNotWritten.Select(field => new ManifestCompletionOption
             {
                 Text = field.Key,
-                Insert = field.Type == ManifestValueType.Block ? field.Key + ":\n    " : field.Key + ": ",
+                Insert = field.Type == ManifestValueType.Object ? field.Key + ":\n    " : field.Key + ": ",
                 Kind = ManifestCompletionKind.Field,
                 Type = field.Type,
             })],
@@ -656,7 +656,7 @@ public class ExplorerSamples : SamplesOfThePage
                 },
                 new()
                 {
-                    Kind = ManifestProblemKind.Unknown,
+                    Kind = ManifestProblemKind.UnknownField,
                     Severity = ManifestProblemSeverity.Warning,
                     Subject = "replicaz",
                     Line = 7,
@@ -666,7 +666,7 @@ public class ExplorerSamples : SamplesOfThePage
                 },
                 new()
                 {
-                    Kind = ManifestProblemKind.Required,
+                    Kind = ManifestProblemKind.MissingField,
                     Severity = ManifestProblemSeverity.Error,
                     Subject = "name",
                     Line = 11,
@@ -708,12 +708,12 @@ public class ExplorerSamples : SamplesOfThePage
     /// it words itself, one with nothing to say, and a namespace to the side of the age.
     /// </summary>
     private static IReadOnlyList<ResourceSummaryView> Rows { get; } = [
-        Row("coredns-5f7d8-abcde", "kube-system", ResourceHealth.Healthy, "Running 1/1", AgeUnit.Day, 26),
-        Row("metrics-server-6d94-ghijk", "kube-system", ResourceHealth.Critical, "CrashLoopBackOff", AgeUnit.Hour, 3),
-        Row("web-7d4b9-x2x8k", "default", ResourceHealth.Warning, "Running 1/2", AgeUnit.Minute, 12),
-        Row("web.17a9", "default", ResourceHealth.Unknown, "BackOff: Pod/web-7d4b9-x2x8k", AgeUnit.Second, 40),
-        Row("kubernetes", "default", ResourceHealth.None, "ClusterIP", AgeUnit.Month, 1),
-        Row("settings", "default", ResourceHealth.None, null, AgeUnit.Day, 4) with { StatusKeys = 3 },
+        Row("coredns-5f7d8-abcde", "kube-system", ResourceHealth.Healthy, "Running 1/1", AgeUnit.Days, 26),
+        Row("metrics-server-6d94-ghijk", "kube-system", ResourceHealth.Failing, "CrashLoopBackOff", AgeUnit.Hours, 3),
+        Row("web-7d4b9-x2x8k", "default", ResourceHealth.Warning, "Running 1/2", AgeUnit.Minutes, 12),
+        Row("web.17a9", "default", ResourceHealth.Unknown, "BackOff: Pod/web-7d4b9-x2x8k", AgeUnit.Seconds, 40),
+        Row("kubernetes", "default", ResourceHealth.Neutral, "ClusterIP", AgeUnit.Days, 30),
+        Row("settings", "default", ResourceHealth.Neutral, null, AgeUnit.Days, 4) with { StatusKeys = 3 },
     ];
 
     /// <summary>
@@ -795,7 +795,7 @@ public class ExplorerSamples : SamplesOfThePage
         var rows = Laid;
         var selected = RowSelection.None;
         foreach (var key in keys)
-            selected = selected.Toggled(rows.IndexOf(key));
+            selected = selected.Toggled(key);
         return new ResourceSelection { Selected = selected, Among = rows };
     }
 

@@ -936,7 +936,7 @@ public sealed class MainWindowFrame : ComponentBase, IDisposable
 
         builder.OpenComponent<ToolWindowStack<MainWindowToolWindow>>(5);
         builder.AddComponentParameter(6, "Items", docked);
-        builder.AddComponentParameter(7, "Orientation", side == ToolWindowSide.Bottom ? SplitterOrientation.Horizontal : SplitterOrientation.Vertical);
+        builder.AddComponentParameter(7, "Orientation", side == ToolWindowSide.Bottom ? SplitterOrientation.Vertical : SplitterOrientation.Horizontal);
         builder.AddComponentParameter(8, "Shares", SharesOn(side));
         builder.AddComponentParameter(9, "Limits", SplitsOn(side));
         builder.AddComponentParameter(10, "IdOf", (Func<MainWindowToolWindow, string>)(tool => IdOf(tool.Name)));
@@ -956,7 +956,7 @@ public sealed class MainWindowFrame : ComponentBase, IDisposable
     private RenderFragment GripOf(ToolWindowSide side) => builder =>
     {
         builder.OpenComponent<Splitter>(0);
-        builder.AddComponentParameter(1, "Orientation", side == ToolWindowSide.Bottom ? SplitterOrientation.Vertical : SplitterOrientation.Horizontal);
+        builder.AddComponentParameter(1, "Orientation", side == ToolWindowSide.Bottom ? SplitterOrientation.Horizontal : SplitterOrientation.Vertical);
         builder.AddComponentParameter(2, "Side", side == ToolWindowSide.Left ? SplitterSide.Start : SplitterSide.End);
         // The grip is hidden while its side has nothing docked, and while any window is maximized.
         builder.AddComponentParameter(3, "Hidden", DockedOpenOn(side).Count == 0 || MaximizedNow is not null);

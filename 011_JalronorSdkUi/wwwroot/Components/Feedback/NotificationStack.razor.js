@@ -13,7 +13,12 @@ export function watch(stack) {
     };
     stack.addEventListener("focusin", onFocus);
     stack.addEventListener("focusout", event => {
-        if (!stack.contains(event.relatedTarget)) watched.set(stack, null);
+        // Focus leaving for elsewhere forgets the notification; a notification that left the page
+        // with the focus in it is kept, for restore to find its successor.
+        const item = event.target instanceof Element ? event.target.closest("[data-notification]") : null;
+        setTimeout(() => {
+            if ((!item || item.isConnected) && !stack.contains(document.activeElement)) watched.set(stack, null);
+        }, 0);
     });
     watched.set(stack, null);
 }
