@@ -20,6 +20,11 @@ public sealed class Keyboard
     public required bool IsMac { get; init; }
 
     /// <summary>
+    /// Gets what a page script needs to tell this machine's shortcuts: whether Cmd or Ctrl is the command key.
+    /// </summary>
+    public object ForScripts => new { isMac = IsMac };
+
+    /// <summary>
     /// Gets the <see cref="Keyboard"/> of this machine.
     /// </summary>
     public static Keyboard OfThisMachine() => new() { IsMac = OperatingSystem.IsMacOS() || OperatingSystem.IsMacCatalyst() || OperatingSystem.IsIOS() };

@@ -29,8 +29,8 @@ public sealed class ResourceTableTests : UiContext
             .Add(t => t.Label, "Pods").Add(t => t.EmptyText, new LocalizedString("empty", "empty"))
             .Add(t => t.Rows, rows).Add(t => t.Total, 2).Add(t => t.UsageColumns, usage)
             .Add(t => t.SortChanged, sort => sorted = sort).Add(t => t.FilterChanged, filter => filtered = filter));
-        string?[] Columns(IRenderedComponent<ResourceTable> table) =>
-            [.. table.FindAll(".sortable-header-button").Select(button => button.GetAttribute("data-column"))];
+        string[] Columns(IRenderedComponent<ResourceTable> table) =>
+            [.. table.FindAll(".sortable-header-button").Select(button => button.GetAttribute("data-column")!)];
 
         var pods = Table(UsageColumns.Pods);
         Assert.Equal(["name", "status", "cpu", "memory", "cpu-share", "memory-share", "age"], Columns(pods));

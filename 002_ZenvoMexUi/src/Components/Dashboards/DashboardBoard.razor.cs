@@ -86,7 +86,7 @@ public sealed class DashboardBoard : ComponentBase, IAsyncDisposable
     /// </summary>
     public static bool HasNoPrometheus(MetricsSourcesView? sources) =>
         sources is { } s
-        && (s.Chosen.Kind == MetricsSourceKind.None || (s.Chosen.Kind == MetricsSourceKind.Automatic && s.Automatic is null));
+        && (s.Chosen.Kind == MetricsSourceKind.Sampled || (s.Chosen.Kind == MetricsSourceKind.Automatic && s.Automatic is null));
 
     /// <summary>
     /// How a chart's values are formatted, by the kind the contract names — one mapping, here, so every place that
@@ -94,10 +94,9 @@ public sealed class DashboardBoard : ComponentBase, IAsyncDisposable
     /// </summary>
     public static ChartValueFormat FormatOf(DashboardChartFormatKind format) => format switch
     {
-        DashboardChartFormatKind.Percentage => ChartValueFormat.Percentage,
+        DashboardChartFormatKind.Percent => ChartValueFormat.Percentage,
         DashboardChartFormatKind.Bytes => ChartValueFormat.Bytes,
-        DashboardChartFormatKind.Duration => ChartValueFormat.Duration,
-        DashboardChartFormatKind.Rate => ChartValueFormat.Rate,
+        DashboardChartFormatKind.PerSecond => ChartValueFormat.Rate,
         _ => ChartValueFormat.Number,
     };
 

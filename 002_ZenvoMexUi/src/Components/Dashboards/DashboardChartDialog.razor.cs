@@ -278,7 +278,7 @@ public sealed partial class DashboardChartDialog
             {
                 // The server text is not a resource key, so it is marked as not found. The markup
                 // then leaves data-message empty instead of showing the text as a key.
-                _tested = new Tested(HintStatus.Attention, new LocalizedString(string.Empty, text, true));
+                _tested = new Tested(HintStatus.Warning, new LocalizedString(string.Empty, text, true));
             }
             else if (view.Cut)
             {
@@ -291,8 +291,8 @@ public sealed partial class DashboardChartDialog
                 _tested = series switch
                 {
                     0 => new Tested(HintStatus.Info, Text["DashboardChartDialog_TestSeries", series], series),
-                    1 => new Tested(HintStatus.Confirmation, Text["DashboardChartDialog_TestOneSeries"], series),
-                    _ => new Tested(HintStatus.Confirmation, Text["DashboardChartDialog_TestSeries", series], series)
+                    1 => new Tested(HintStatus.Success, Text["DashboardChartDialog_TestOneSeries"], series),
+                    _ => new Tested(HintStatus.Success, Text["DashboardChartDialog_TestSeries", series], series)
                 };
             }
         }

@@ -134,7 +134,7 @@ internal sealed class LayDashboardChartHandler : IQueryHandler<LayDashboardChart
         {
             Chart = drawing,
             Empty = query.NoPrometheus ? DashboardChartEmptyKind.NoPrometheus : read is null ? DashboardChartEmptyKind.NotRead : DashboardChartEmptyKind.Nothing,
-            Error = read?.Error,
+            Error = string.IsNullOrEmpty(read?.Error) ? null : read.Error,
             Unanswered = read?.Unanswered == true,
             LeftOut = read?.LeftOut ?? 0,
             Drawn = series.Count,

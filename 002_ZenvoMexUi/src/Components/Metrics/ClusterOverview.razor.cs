@@ -256,7 +256,7 @@ public sealed class ClusterOverview : ComponentBase, IAsyncDisposable
     /// The lead index can outlast the rows it pointed into, so it is checked against the current
     /// count; an out-of-range lead marks no active row.
     /// </summary>
-    private string? ActiveRow => _selection.Lead is { } lead && lead < _nodes.Count
+    private string? ActiveRow => _selection.LeadIndex is { } lead && lead < _nodes.Count
         ? RowId(_nodes.KeyAt(lead)) : null;
 
     private void Click(string name, MouseEventArgs pointer)
@@ -288,7 +288,7 @@ public sealed class ClusterOverview : ComponentBase, IAsyncDisposable
         // Enter opens the lead row and never moves the selection, so it is handled before the
         // empty-table check and the key handling.
         if (key.Key == "Enter")
-            return _selection.Lead is { } lead && lead < _nodes.Count
+            return _selection.LeadIndex is { } lead && lead < _nodes.Count
                 ? OnOpenNode.InvokeAsync(_nodes[lead]) : Task.CompletedTask;
 
         // With no rows there is nothing to move to; TableKeys is never asked about an empty table.
@@ -307,9 +307,9 @@ public sealed class ClusterOverview : ComponentBase, IAsyncDisposable
 
     private static string? GlyphOf(ResourceHealth health) => health switch
     {
-        ResourceHealth.Positive => "status/success",
-        ResourceHealth.Negative => "status/info",
-        ResourceHealth.Error => "status/error",
+        ResourceHealth.Healthy => "status/success",
+        ResourceHealth.Progressing => "status/info",
+        ResourceHealth.Failing => "status/error",
         ResourceHealth.Warning => "status/warning",
         _ => null,
     };
@@ -952,26 +952,26 @@ public sealed class ClusterOverview : ComponentBase, IAsyncDisposable
         builder.CloseElement();
         builder.OpenElement(11, "span");
         builder.AddAttribute(12, "class", "cluster-overview-tile-value");
-        builder.AddAttribute(13, "data-millicores", capacity.UsedMillicores);
-        builder.AddAttribute(14, "data-bytes", capacity.UsedBytes);
+        builder.AddAttribute(13, "data-millicores", name == "cpu" ? capacity.Used : null);
+        builder.AddAttribute(14, "data-bytes", name == "cpu" ? null : capacity.Used);
         builder.AddAttribute(15, Scope);
         // A missing figure is shown as zero rather than leaving the tile empty.
-        builder.AddContent(16, write(capacity.UsedMillicores ?? 0));
+        builder.AddContent(16, write(capacity.Used ?? 0));
         builder.OpenElement(17, "span");
         builder.AddAttribute(18, "class", "cluster-overview-tile-detail");
         builder.AddAttribute(19, Scope);
         // The writer can give no text for an amount; both figures then read as a plain 0, so the
         // sentence is always complete.
-        builder.AddContent(20, Text["ClusterOverview_Requested", write(capacity.RequestedMillicores ?? 0) ?? "0", write(capacity.AvailableMillicores ?? 0) ?? "0"].Value);
+        builder.AddContent(20, Text["ClusterOverview_Requested", write(capacity.Requested) ?? "0", write(capacity.Allocatable) ?? "0"].Value);
         builder.CloseElement();
         builder.CloseElement();
         builder.CloseElement();
         builder.OpenComponent<ProgressBar>(21);
         builder.AddComponentParameter(22, "class", "cluster-overview-capacity-bar");
-        builder.AddComponentParameter(23, "Value", capacity.UsedOfAvailable);
+        builder.AddComponentParameter(23, "Value", !nodesForbidden && capacity is { Used: { } used, Allocatable: > 0 } ? used * 100d / capacity.Allocatable : (double?)null);
         // With nothing chargeable, the bar is labelled as measured against nothing rather than
         // against a schedulable amount.
-        builder.AddComponentParameter(24, "IndicatedLabel", capacity.ChargedLabel is { } charged
+        builder.AddComponentParameter(24, "IndicatedLabel", !nodesForbidden && capacity.Allocatable > 0 && write(capacity.Allocatable) is { } charged
             ? Text["ClusterOverview_OfSchedulable", charged].Value
             : Text["ClusterOverview_OfNothing"].Value);
         builder.CloseComponent();

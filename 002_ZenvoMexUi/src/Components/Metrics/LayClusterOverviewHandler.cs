@@ -196,5 +196,5 @@ internal sealed class LayClusterOverviewHandler(IStringLocalizer<ClusterOverview
     /// </summary>
     /// <param name="analysis">The analysis.</param>
     /// <returns>The findings.</returns>
-    private static ClusterOverviewFindings FindingsOf(ClusterAnalysisView analysis) => new(analysis.CountOf(FindingSeverity.Error), analysis.CountOf(FindingSeverity.Warning), analysis.CountOf(FindingSeverity.Note), analysis.CpuSlackMillicores, analysis.MemorySlackBytes);
+    private static ClusterOverviewFindings FindingsOf(ClusterAnalysisView analysis) => new(analysis.CountOf(FindingSeverity.Error), analysis.CountOf(FindingSeverity.Warning), analysis.CountOf(FindingSeverity.Information), analysis.CpuSlackMillicores, analysis.MemorySlackBytes);
 }

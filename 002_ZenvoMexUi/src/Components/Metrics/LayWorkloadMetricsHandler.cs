@@ -132,16 +132,16 @@ internal sealed class LayWorkloadMetricsHandler : IQueryHandler<LayWorkloadMetri
 
         // The previous Applicable list is kept when it holds the same recommendations in the same
         // order, so anything comparing by reference sees no change.
-        drawing2.Applicable = previous is not null && previous.Applicable.SequenceEqual(applicable) ? previous.Applicable : applicable;
+        drawing2 = drawing2 with { Applicable = previous is not null && previous.Applicable.SequenceEqual(applicable) ? previous.Applicable : applicable };
         // Entries are re-indexed only when the timeline instance changed since the previous
         // drawing.
-        drawing2.Marked = previous is not null && drawn ? previous.Marked : MarkedOf(query.Timeline);
+        drawing2 = drawing2 with { Marked = previous is not null && drawn ? previous.Marked : MarkedOf(query.Timeline) };
 
         // The query remembered is the painting's own and with nothing behind it: a chain
         // built out of successive repaints would keep every drawing the page ever showed
         // alive – and each drawing its own container keys are built upon – for however
         // long the page is kept open, when the next repaint needs only the last.
-        drawing2.Of = query with { Previous = null };
+        drawing2 = drawing2 with { Of = query with { Previous = null } };
 
         return Task.FromResult(drawing2);
     }
@@ -296,8 +296,8 @@ internal sealed class LayWorkloadMetricsHandler : IQueryHandler<LayWorkloadMetri
         {
             TimelineEntryKind.RolloutStarted => (StatusTone.Info, text["WorkloadMetrics_Mark_RolloutStarted", entry.Message]),
             TimelineEntryKind.RolloutCompleted => (StatusTone.Info, text["WorkloadMetrics_Mark_RolloutCompleted", entry.Message]),
-            TimelineEntryKind.Terminated => (entry.Severity is TimelineSeverity.Danger ? StatusTone.Negative : StatusTone.Neutral, entry.Reason is OutOfMemory || entry.Message.Length is 0 ? entry.Reason : text["WorkloadMetrics_Mark_Terminated", entry.Reason, entry.Message]),
-            TimelineEntryKind.Restarted => (StatusTone.Warning, text["WorkloadMetrics_Mark_Restarted"]),
+            TimelineEntryKind.ContainerTerminated => (entry.Severity is TimelineSeverity.Error ? StatusTone.Negative : StatusTone.Neutral, entry.Reason is OutOfMemory || entry.Message.Length is 0 ? entry.Reason : text["WorkloadMetrics_Mark_Terminated", entry.Reason, entry.Message]),
+            TimelineEntryKind.ContainerRestarted => (StatusTone.Warning, text["WorkloadMetrics_Mark_Restarted"]),
             TimelineEntryKind.Scaled => (StatusTone.Neutral, text["WorkloadMetrics_Mark_Scaled", entry.Message]),
             _ => null,
         };

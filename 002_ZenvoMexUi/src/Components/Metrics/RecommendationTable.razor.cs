@@ -123,7 +123,7 @@ public sealed partial class RecommendationTable : ComponentBase
         var days = Math.Max(
             1,
             (int)
-                Math.Round(recommendation.CoveredHours / TheHoursNeeded, MidpointRounding.AwayFromZero)
+                Math.Round(recommendation.CoveredHours / (double)TheHoursNeeded, MidpointRounding.AwayFromZero)
         );
         var duration =
             days == 1
@@ -138,6 +138,18 @@ public sealed partial class RecommendationTable : ComponentBase
 
         return Text["RecommendationTable_Sampled", duration];
     }
+
+    /// <summary>
+    /// Whether <paramref name="recommendation"/> can be applied: it recommends values, and one of them differs from
+    /// what the container declares now.
+    /// </summary>
+    public static bool Applies(RecommendationView recommendation) =>
+        recommendation is { Outcome: RecommendationOutcome.Recommended, Recommended: { } recommended }
+        && (Differs(recommended.CpuRequestMillicores, recommendation.Current.CpuRequestMillicores)
+            || Differs(recommended.MemoryRequestBytes, recommendation.Current.MemoryRequestBytes)
+            || Differs(recommended.MemoryLimitBytes, recommendation.Current.MemoryLimitBytes));
+
+    private static bool Differs(long? recommended, long? current) => recommended is { } value && value != current;
 
     /// <summary>
     /// Key identifies the row to the table and is also written as data-row.

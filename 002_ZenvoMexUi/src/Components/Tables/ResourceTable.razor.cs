@@ -1315,7 +1315,7 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
             content.OpenComponent<ObservedRegion<RowMark>>(106);
             content.AddComponentParameter(107, "State", MarkOf(row.Key));
             // Marks redraw with no debounce, so a mark appears as soon as the row changes.
-            content.AddComponentParameter(108, "Debounce", TimeSpan.Zero);
+            content.AddComponentParameter(108, "Delay", (TimeSpan?)TimeSpan.Zero);
             content.AddComponentParameter(109, "ChildContent", _mark);
             content.CloseComponent();
             content.AddContent(110, row.Item.Name);
@@ -1382,7 +1382,7 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
         {
             content.OpenComponent<ObservedRegion<long>>(142);
             content.AddComponentParameter(143, "State", _ages);
-            content.AddComponentParameter(144, "Debounce", TimeSpan.Zero);
+            content.AddComponentParameter(144, "Delay", (TimeSpan?)TimeSpan.Zero);
             content.AddComponentParameter(145, "ChildContent", AgeOf(row.Item.CreatedAt));
             content.CloseComponent();
         }));

@@ -371,7 +371,7 @@ public sealed partial class ClusterTimeline : ComponentBase, IAsyncDisposable
 
     /// <summary>Something that took time, which gets a duration and an end rather than a time and an occurrence count.</summary>
     private static bool IsInterval(TimelineEntryView entry) =>
-        entry.Kind is TimelineEntryKind.Restart or TimelineEntryKind.RolloutFailure;
+        entry.Kind is TimelineEntryKind.PodPending or TimelineEntryKind.NodeCondition;
 
     /// <summary>A trouble's glyph; an entry that is no trouble gets none.</summary>
     private static string? GlyphOf(TimelineSeverity severity) => severity switch
@@ -388,8 +388,8 @@ public sealed partial class ClusterTimeline : ComponentBase, IAsyncDisposable
     private string WindowLabelOf(UsageWindow window) => window switch
     {
         UsageWindow.SixHours => Text["Timeline_Window_SixHours"],
-        UsageWindow.Day => Text["Timeline_Window_OneDay"],
-        UsageWindow.Week => Text["Timeline_Window_SevenDays"],
+        UsageWindow.OneDay => Text["Timeline_Window_OneDay"],
+        UsageWindow.SevenDays => Text["Timeline_Window_SevenDays"],
         _ => Text["Timeline_Window_OneHour"],
     };
 
@@ -521,7 +521,7 @@ public sealed partial class ClusterTimeline : ComponentBase, IAsyncDisposable
         var place = Drawing.PlaceOf(Drawing.Selected);
         var current = place >= 0 ? RowSelection.Of(place) : RowSelection.None;
         // Null when the keyboard helper does not handle that key, so selection stays put.
-        var to = TableKeys.Pressed(current, key, rows.Length)?.Lead;
+        var to = TableKeys.Pressed(current, key, rows.Length)?.LeadIndex;
         if (to is not null)
         {
             // A row out of view is still in the rows, so the next drawing puts it there.

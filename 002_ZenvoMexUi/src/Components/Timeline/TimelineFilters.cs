@@ -51,5 +51,5 @@ public sealed record TimelineFilters
 
     /// <summary>Empty means any reading at all; otherwise only warnings and failures.</summary>
     public IReadOnlyList<TimelineSeverity> Severities =>
-        WarningsOnly ? [TimelineSeverity.Warning, TimelineSeverity.Failure] : [];
+        WarningsOnly ? [TimelineSeverity.Warning, TimelineSeverity.Error] : [];
 }

@@ -431,7 +431,7 @@ public sealed class ClusterTopology : ComponentBase, IDisposable
     /// </summary>
     private static string GlyphOf(FindingSeverity severity) => severity switch
     {
-        FindingSeverity.Failing => "status/error",
+        FindingSeverity.Error => "status/error",
         FindingSeverity.Warning => "status/warning",
         _ => "status/info",
     };
@@ -1000,7 +1000,7 @@ public sealed class ClusterTopology : ComponentBase, IDisposable
     private RenderFragment FieldOf((string Text, bool Invalid) searched) => builder =>
     {
         builder.OpenComponent<SearchField>(0);
-        builder.AddComponentParameter(1, "Variant", SearchFieldVariant.Compact);
+        builder.AddComponentParameter(1, "Variant", SearchFieldVariant.Toolbar);
         builder.AddComponentParameter(2, "Label", Text["Topology_Find"].Value);
         builder.AddComponentParameter(3, "Placeholder", Text["Topology_Find"].Value);
         builder.AddComponentParameter(4, "Value", searched.Text);

@@ -2,6 +2,7 @@ using System.Globalization;
 using Jalronor.Sdk.Application.Dispatching;
 using Jalronor.Sdk.Application.Handlers;
 using ZenvoMex.Application.Logs;
+using ZenvoMex.Contracts.Logs;
 using ZenvoMex.Ui.Components.Logs;
 
 namespace ZenvoMex.Ui.Screens.Cluster;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Jalronor.Sdk.Ui;
 using Jalronor.Sdk.Ui.Components.Tabs;
 using Jalronor.Sdk.Ui.Components.Terminals;
 using ZenvoMex.Contracts.Analysis;
@@ -22,26 +23,25 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             builder.AddComponentParameter(118, "Lines", log.Lines);
             builder.AddComponentParameter(119, "Containers", log.ContainerNames);
             builder.AddComponentParameter(120, "Container", log.Container);
-            // The container, previous and following callbacks discard their task, so the event
-            // completes at once and any fault in those calls is not observed by the event
-            // callback.
-            builder.AddComponentParameter(121, "ContainerChanged", EventCallback.Factory.Create<string>(this, new Action<string>(t => _ = ChangeContainerAsync(t))));
+            // The container, previous and following callbacks change the tab at once, so the event
+            // completes as soon as they return.
+            builder.AddComponentParameter(121, "ContainerChanged", EventCallback.Factory.Create<string>(this, new Action<string>(t => ChooseContainer(log, t))));
             // Earlier output is offered only for a log that is not a workload log.
             builder.AddComponentParameter(122, "OffersPrevious", !log.IsWorkload);
             builder.AddComponentParameter(123, "Previous", log.Previous);
             builder.AddComponentParameter(124, "ReadingPrevious", log.ReadingPrevious);
-            builder.AddComponentParameter(125, "ReadingPreviousChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(t => _ = ChangePreviousAsync(t))));
+            builder.AddComponentParameter(125, "ReadingPreviousChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(t => ReadPrevious(log, t))));
             builder.AddComponentParameter(126, "Following", log.Following);
-            builder.AddComponentParameter(127, "FollowingChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(t => _ = ChangeFollowingAsync(t))));
+            builder.AddComponentParameter(127, "FollowingChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(t => FollowTheEnd(log, t))));
             builder.AddComponentParameter(128, "SoftWrap", log.SoftWrap);
             // Soft wrap and timestamps hand their task back, so the event callback awaits the
             // change before it re-renders.
-            builder.AddComponentParameter(129, "SoftWrapChanged", EventCallback.Factory.Create<bool>(this, new Func<bool, Task>(t => ChangeSoftWrapAsync(t))));
+            builder.AddComponentParameter(129, "SoftWrapChanged", EventCallback.Factory.Create<bool>(this, new Func<bool, Task>(t => WrapAsync(log, t))));
             builder.AddComponentParameter(130, "Timestamps", log.Timestamps);
-            builder.AddComponentParameter(131, "TimestampsChanged", EventCallback.Factory.Create<bool>(this, new Func<bool, Task>(t => ChangeTimestampsAsync(t))));
-            builder.AddComponentParameter(132, "OnClear", EventCallback.Factory.Create(this, new Action(Clear)));
+            builder.AddComponentParameter(131, "TimestampsChanged", EventCallback.Factory.Create<bool>(this, new Func<bool, Task>(t => ShowTimestampsAsync(log, t))));
+            builder.AddComponentParameter(132, "OnClear", EventCallback.Factory.Create(this, new Action(() => Clear(log))));
             builder.AddComponentParameter(133, "Downloading", log.Downloading);
-            builder.AddComponentParameter(134, "OnDownload", EventCallback.Factory.Create(this, new Func<Task>(async () => await Within(Regions.None, DownloadReportAsync))));
+            builder.AddComponentParameter(134, "OnDownload", EventCallback.Factory.Create(this, new Func<Task>(async () => await Within(Regions.None, () => DownloadAsync(log)))));
             builder.AddComponentParameter(135, "Notice", NoticeOf(log));
             // Keying on the log object makes a newly opened log build a fresh LogView instead of
             // reusing the old one's state; while the same log stays open, the view keeps its
@@ -140,10 +140,10 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         // RefreshOfTheAnalysis, which drives the analysis refresh independently of the findings
         // drawn below.
         builder.OpenComponent<ObservedRegion<long>>(168);
-        builder.AddComponentParameter(169, "Value", _analysisTicks);
-        builder.AddComponentParameter(170, "ValueChanged", RefreshOfTheAnalysis);
-        builder.AddComponentParameter(171, "Poll", (TimeSpan?)AnalysisInterval);
-        builder.AddComponentParameter(172, "CadencedContent", NoUsageContent);
+        builder.AddComponentParameter(169, "State", _analysisTicks);
+        builder.AddComponentParameter(170, "Refresh", RefreshOfTheAnalysis);
+        builder.AddComponentParameter(171, "Interval", (TimeSpan?)AnalysisInterval);
+        builder.AddComponentParameter(172, "ChildContent", NoUsageContent);
         builder.CloseComponent();
 
         builder.OpenComponent<ClusterFindings>(174);

@@ -334,10 +334,10 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         var workload = rightsizing.Workload;
         switch (application.Refusal)
         {
-            // Changed and FieldManagerConflict are answered by computing again from the current
+            // Changed and Conflict are answered by computing again from the current
             // manifest with the change warning, instead of refusing.
             case { Kind: ResourceApplyRefusalKind.Changed
-                       or ResourceApplyRefusalKind.FieldManagerConflict }:
+                       or ResourceApplyRefusalKind.Conflict }:
                 // The live manifest moved on, or another field manager took a field, while the
                 // comparison was on screen: compute it again from the manifest as it is now.
                 await CompareTheRightsizedManifestAsync(comparing, rightsizing, changed: true);

@@ -284,7 +284,7 @@ public sealed partial class ClusterScreen : IClusterTabNames
             NotifyError(reading.Refusal switch
             {
                 ManifestFileRefusal.TooLarge => Text["Cluster_OpenFile_TooLarge"],
-                ManifestFileRefusal.Unavailable => Text["Cluster_OpenFile_Unavailable"],
+                ManifestFileRefusal.NotFound => Text["Cluster_OpenFile_Unavailable"],
                 _ => Text["Cluster_OpenFile_Unreadable"],
             }, reading.Name);
             return;
@@ -353,7 +353,7 @@ public sealed partial class ClusterScreen : IClusterTabNames
     private RenderFragment? NoticeOfTheReading(ManifestTab tab) => tab.Refusal switch
     {
         null => null,
-        { Kind: ResourceManifestRefusalKind.Gone } => InlineBanner(BannerKind.Warning, Text["Cluster_Manifest_Gone"], null, [], null),
+        { Kind: ResourceManifestRefusalKind.NotFound } => InlineBanner(BannerKind.Warning, Text["Cluster_Manifest_Gone"], null, [], null),
         { Kind: ResourceManifestRefusalKind.Forbidden } => InlineBanner(BannerKind.Warning, tab.Namespace is { } inNamespace
             ? Text["Cluster_Manifest_Forbidden_InNamespace", KindLabel(tab.Kind.Name), inNamespace]
             : Text["Cluster_Manifest_Forbidden_InCluster", KindLabel(tab.Kind.Name)], null, [], null),

@@ -354,7 +354,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         // workload.
         if (resource.Kind == "Pod")
         {
-            OpenLogsOf(space, resource.Name, containerName: null, previous: false);
+            OpenLogsOf(space, resource.Name, container: null, previous: false);
         }
         else
         {
@@ -508,7 +508,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
     private static void Take(ResourceTab tab, ResourceUsageView usage)
     {
         // An unavailable answer does not replace numbers that were available — they are marked lost instead
-        if (usage.Availability == UsageAvailabilityKind.Unavailable
+        if (usage.Availability != UsageAvailabilityKind.Available
             && tab.Usage?.Availability == UsageAvailabilityKind.Available)
         {
             tab.UsageLost = true;
@@ -561,7 +561,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         _statusSlot = Status;
         DrawTheTop();
         DrawTheStatus();
-        var overlays = Region(_overlaysRegion, _ => Properties());
+        var overlays = Region(_overlaysRegion, _ => Overlays());
         var failures = Gathered(_failuresHeard, HeardOf);
         // Overlays and gathered failures share the frame's child content, each in its own observed
         // region so either can be rebuilt alone.
@@ -587,8 +587,8 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
                 Title = Text["Cluster_Logs"],
                 Icon = "toolwindow/run@20x20",
                 ScrollsItself = true,
-                Tabs = Region(_logTabsRegion, _ => LogTabs()),
-                Content = Region(_logRegion, _ => Logs())
+                Tabs = Region(_logTabsRegion, _ => LogStrip()),
+                Content = Region(_logRegion, _ => RenderLog)
             },
             new MainWindowToolWindow
             {
@@ -596,8 +596,8 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
                 Title = Text["Cluster_Terminal"],
                 Icon = "toolwindow/terminal",
                 ScrollsItself = true,
-                Tabs = Region(_terminalTabsRegion, _ => TerminalTabs()),
-                Content = Region(_terminalsRegion, _ => Terminals())
+                Tabs = Region(_terminalTabsRegion, TerminalTabsContent),
+                Content = Region(_terminalsRegion, TerminalsContent)
             },
             new MainWindowToolWindow
             {
@@ -605,7 +605,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
                 Title = Text["Cluster_Analysis"],
                 Icon = "toolwindow/problems@20x20",
                 ScrollsItself = true,
-                Content = Region(_analysisRegion, _ => Analysis())
+                Content = Region(_analysisRegion, AnalysisContent)
             }
         };
     }
@@ -614,14 +614,22 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
     private static RenderFragment Region(ObservedState<long> state, RenderFragment<long> drawn) => __builder2 =>
     {
         // A zero interval rebuilds the region on every change of the signal.
-        global::__Blazor.ZenvoMex.Ui.Screens.Cluster.ClusterScreen.TypeInference.CreateObservedRegion_3(__builder2, 199, 200, state, 201, System.TimeSpan.Zero, 202, drawn);
+        __builder2.OpenComponent<ObservedRegion<long>>(199);
+        __builder2.AddComponentParameter(200, nameof(ObservedRegion<long>.State), state);
+        __builder2.AddComponentParameter(201, nameof(ObservedRegion<long>.Delay), (TimeSpan?)TimeSpan.Zero);
+        __builder2.AddComponentParameter(202, nameof(ObservedRegion<long>.ChildContent), drawn);
+        __builder2.CloseComponent();
     };
 
     /// <summary>Wraps a gathered state in an observed region, rebuilt at most once per change interval.</summary>
     private static RenderFragment Gathered<T>(ObservedState<T> state, RenderFragment<T> drawn) => __builder2 =>
     {
         // The change interval limits rebuilds while failures arrive in quick succession.
-        global::__Blazor.ZenvoMex.Ui.Screens.Cluster.ClusterScreen.TypeInference.CreateObservedRegion_4(__builder2, 203, 204, state, 205, ChangeInterval, 206, drawn);
+        __builder2.OpenComponent<ObservedRegion<T>>(203);
+        __builder2.AddComponentParameter(204, nameof(ObservedRegion<T>.State), state);
+        __builder2.AddComponentParameter(205, nameof(ObservedRegion<T>.Delay), (TimeSpan?)ChangeInterval);
+        __builder2.AddComponentParameter(206, nameof(ObservedRegion<T>.ChildContent), drawn);
+        __builder2.CloseComponent();
     };
 
     /// <summary>What the frame's editor slot holds — the screen's center, its fragments made again only where the arrangement changed.</summary>

@@ -4,29 +4,18 @@ using Jalronor.Sdk.Desktop.Settings;
 using Jalronor.Sdk.Ui;
 using Jalronor.Sdk.Ui.Components.Feedback;
 using Jalronor.Sdk.Ui.Components.Forms;
-using Jalronor.Sdk.Ui.Components.Lists;
 using Jalronor.Sdk.Ui.Components.Shell;
 using Jalronor.Sdk.Ui.Primitives.Actions;
-using Jalronor.Sdk.Ui.Primitives.Layout;
-using Jalronor.Sdk.Ui.Primitives.Text;
-using ZenvoMex.Application.Cluster;
-using ZenvoMex.Application.Contexts;
-using ZenvoMex.Application.Diagnostics;
 using ZenvoMex.Application.Forwarding;
 using ZenvoMex.Application.Logs;
 using ZenvoMex.Application.Resources;
-using ZenvoMex.Application.Terminal;
 using ZenvoMex.Contracts.Clusters;
-using ZenvoMex.Contracts.Diagnostics;
-using ZenvoMex.Contracts.Events;
 using ZenvoMex.Contracts.Forwarding;
 using ZenvoMex.Contracts.Logs;
 using ZenvoMex.Contracts.Resources;
 using ZenvoMex.Domain.Settings;
 using ZenvoMex.Ui.Components.Logs;
 using ZenvoMex.Ui.Components.Overlays;
-using ZenvoMex.Ui.Components.Terminal;
-using ZenvoMex.Ui.Navigation;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
@@ -473,23 +462,23 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         // capped notice only shows when there is no refusal.
         return tab.Refusal?.Kind switch
         {
-            PodLogRefusalKind.NotStarted => InlineBanner(
-                BannerKind.Neutral,
+            PodLogRefusalKind.ContainerNotYetStarted => InlineBanner(
+                BannerKind.Info,
                 Text["Cluster_Logs_NotStarted", tab.Container ?? tab.Title],
                 null,
                 [retry]),
             PodLogRefusalKind.Forbidden => InlineBanner(
-                BannerKind.Neutral,
+                BannerKind.Info,
                 Text["Cluster_Logs_Forbidden", tab.Title],
                 null,
                 []),
             PodLogRefusalKind.NotFound when tab.IsWorkload => InlineBanner(
-                BannerKind.Neutral,
+                BannerKind.Info,
                 Text["Cluster_Logs_WorkloadNotFound", tab.Title],
                 null,
                 []),
             PodLogRefusalKind.NotFound => InlineBanner(
-                BannerKind.Neutral,
+                BannerKind.Info,
                 Text["Cluster_Logs_NotFound", tab.Title],
                 null,
                 []),
@@ -526,7 +515,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         return refusal.Kind switch
         {
             ResourceListRefusalKind.Forbidden => InlineBanner(
-                BannerKind.Neutral,
+                BannerKind.Info,
                 tab.Namespace is { } forbidden
                     ? Text["Cluster_Forbidden_InNamespace", kind, forbidden]
                     : Text["Cluster_Forbidden_InCluster", kind],
@@ -682,7 +671,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
     }
 
     /// <summary>Gives the Top the current Connection, the current Namespace, and whether the Context can be switched right now.</summary>
-    private void DrawTheTop() => _topRegion.Set(new TopView(Session.Connection, Session.Namespace, Switchable));
+    private void DrawTheTop() => _topRegion.Set(new TopView(Session.Connection, Session.Namespace, _switchable));
 
     /// <summary>Gives the Status the current '<see cref="Breadcrumb"/>' and '<see cref="Widgets"/>', unless nothing they show has changed.</summary>
     private void DrawTheStatus()

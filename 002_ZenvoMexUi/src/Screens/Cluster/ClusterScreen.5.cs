@@ -98,7 +98,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             Kinds = TheKindsMarkedOnAWorkload
         }, cancellationToken);
 
-        if (tab.ReadContext != context || !tab.TakeHistory(reading, read => read with { Marks = marks.Events }))
+        if (tab.ReadContext != context || !tab.TakeHistory(reading, read => read with { Timeline = marks }))
         {
             return;
         }

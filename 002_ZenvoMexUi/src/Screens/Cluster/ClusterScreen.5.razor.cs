@@ -5,14 +5,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using ZenvoMex.Application;
 using ZenvoMex.Application.Dashboards;
-using ZenvoMex.Application.EntityKinds;
-using ZenvoMex.Application.Entities;
-using ZenvoMex.Application.Entitlements;
-using ZenvoMex.Contracts.Diagnosis.Entities;
-using ZenvoMex.Application.Resources.Management;
 using ZenvoMex.Contracts.Dashboards;
-using ZenvoMex.Contracts.EntityKinds;
-using ZenvoMex.Contracts.Entities;
 using ZenvoMex.Contracts.Resources;
 using Jalronor.Sdk.Ui.Components.Overlays;
 using ZenvoMex.Ui.Components.Dashboards;
@@ -23,33 +16,11 @@ using Jalronor.Sdk.Ui.Primitives.Actions;
 using ZenvoMex.Ui.Components.Confirmations;
 using Jalronor.Sdk.Ui.Primitives.Feedback;
 using Jalronor.Sdk.Ui.Primitives.Inputs;
-using Jalronor.Sdk.Ui.Primitives.Containers;
-using ZenvoMex.Ui.Components.Resources.Diagnosis;
-using ZenvoMex.Ui.Components.Overlays.Diagnosis;
-using ZenvoMex.Ui.Components.Resources.Lifecycle;
-using ZenvoMex.Ui.Accessibility;
-using ZenvoMex.Ui.Components.Resources.Logs;
-using ZenvoMex.Contracts.Resources.Logs;
-using ZenvoMex.Ui.Components.Resources.Yaml;
 using ZenvoMex.Ui.Components.Clusters;
-using ZenvoMex.Ui.Components.Entities;
-using ZenvoMex.Ui.Components.Overlays.Entities;
-using ZenvoMex.Ui.Components.Resources.Entitlements;
-using ZenvoMex.Ui.Components.Reusables;
 using Jalronor.Sdk.Ui.Components.Feedback;
-using ZenvoMex.Ui.Components.Resources;
 using Jalronor.Sdk.Ui.Primitives.Navigation;
-using Jalronor.Sdk.Ui.Foundation;
-using Jalronor.Sdk.Ui.Foundation.Menus;
-using Jalronor.Sdk.Ui.Composition;
-using Jalronor.Sdk.Ui.Navigation;
-using Jalronor.Sdk.Ui.OperationFlow;
-using Jalronor.Sdk.Navigation;
-using Jalronor.Sdk.Ui.State;
 using Jalronor.Sdk.Ui.Primitives;
-using Jalronor.Sdk.Desktop.Ui.Content;
 using ZenvoMex.Ui.Components;
-using Jalronor.Sdk.Ui.Primitives.Overlays;
 using ZenvoMex.Contracts;
 
 namespace ZenvoMex.Ui.Screens.Cluster;
@@ -178,7 +149,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             // The test closes over this charting state, so a test always runs against the
             // dashboard and chart id that opened the dialog, even if the draft changes them.
             builder.AddComponentParameter(286, "Test", new Func<DashboardChartDraft, Task<DashboardChartReadView>>(
-                drafted => _dashboards.TestThe(charting.Dashboard, charting.Chart.Id, drafted)));
+                drafted => TestTheChartAsync(charting.Tab, drafted)));
             builder.AddComponentParameter(287, "OnSave", EventCallback.Factory.Create<DashboardChartDraft>(this, SaveTheChartAsync));
             builder.AddComponentParameter(288, "OnCancel", EventCallback.Factory.Create(this, KeepTheChart));
             // Keying on the state rather than the chart also means a retry after a refusal keeps
@@ -229,7 +200,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             builder.AddComponentParameter(310, "ConfirmLabel", (string)Text["Cluster_Discard_Confirm"]);
             // Confirming goes on to close the tab; cancelling through KeepTheChanges leaves the
             // tab and its changes open.
-            builder.AddComponentParameter(311, "OnConfirm", EventCallback.Factory.Create(this, () => ClosingTheTabAfterTheChangesLostAsync()));
+            builder.AddComponentParameter(311, "OnConfirm", EventCallback.Factory.Create(this, () => DiscardAsync(closing)));
             builder.AddComponentParameter(312, "OnCancel", EventCallback.Factory.Create(this, KeepTheChanges));
             // Keyed so a second close with unsaved changes raises a new confirmation instead of
             // reusing the last one.
@@ -237,19 +208,14 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             builder.CloseComponent();
         }
 
-        // The deletion's progress is polled every ChangeInterval and the detail row is drawn again
-        // from the deletion state each time; the observed value itself is not read.
+        // The deletion's progress is drawn at most once every ChangeInterval, the dialog drawn again
+        // from the deletion state and the count done.
         if (_deleting is { } deletion)
         {
-            builder.OpenComponent<Jalronor.Sdk.Ui.Components.Overlays.ObservedRegion<int?>>(313);
-            builder.AddComponentParameter(314, "Observe", deletion.Progress);
-            builder.AddComponentParameter(315, "Interval", ChangeInterval);
-            builder.AddComponentParameter(316, "ChildContent", (RenderFragment<int?>)(progress => detail =>
-            {
-                detail.OpenComponent<DetailRow>(317);
-                detail.AddComponentParameter(318, "ChildContent", (RenderFragment)(row => row.AddContent(319, Detail(deletion))));
-                detail.CloseComponent();
-            }));
+            builder.OpenComponent<Jalronor.Sdk.Ui.ObservedRegion<int?>>(313);
+            builder.AddComponentParameter(314, "State", deletion.Progress);
+            builder.AddComponentParameter(315, "Delay", (TimeSpan?)ChangeInterval);
+            builder.AddComponentParameter(316, "ChildContent", (RenderFragment<int?>)(progress => DeleteDialogOf(deletion, progress)));
             // Keyed on the deletion, so a new deletion starts a new observer and never shows the
             // previous one's progress.
             builder.SetKey(deletion);
@@ -273,7 +239,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             builder.AddComponentParameter(338, "Applying", comparing.Tab?.Applying ?? comparing.Applying);
             // Apply and cancel both act on the held comparison; nothing from the dialog is passed
             // back.
-            builder.AddComponentParameter(339, "OnApply", EventCallback.Factory.Create(this, () => ApplyTheManifestAsync()));
+            builder.AddComponentParameter(339, "OnApply", EventCallback.Factory.Create(this, () => ApplyTheComparisonAsync(comparing)));
             builder.AddComponentParameter(340, "OnCancel", EventCallback.Factory.Create(this, KeepTheManifest));
             builder.CloseComponent();
         }
@@ -291,7 +257,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             builder.AddComponentParameter(346, "Sending", scaling.Sending);
             builder.AddComponentParameter(347, "Refusal", scaling.Refusal);
             // The chosen count is passed on unchecked here; bounds are the dialog's concern.
-            builder.AddComponentParameter(348, "OnScale", EventCallback.Factory.Create<int>(this, count => SendTheReplicasAsync(count)));
+            builder.AddComponentParameter(348, "OnScale", EventCallback.Factory.Create<int>(this, count => ScaleAsync(scaling, count)));
             builder.AddComponentParameter(349, "OnCancel", EventCallback.Factory.Create(this, KeepTheReplicas));
             builder.CloseComponent();
         }
@@ -305,7 +271,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             builder.AddComponentParameter(354, "Sending", revising.Sending);
             builder.AddComponentParameter(355, "Refusal", revising.Refusal);
             // A revision is a long number, handed straight to RollBackAsync.
-            builder.AddComponentParameter(356, "OnRollBack", EventCallback.Factory.Create<long>(this, revision => RollBackAsync(revision)));
+            builder.AddComponentParameter(356, "OnRollBack", EventCallback.Factory.Create<long>(this, revision => RollBackAsync(revising, revision)));
             builder.AddComponentParameter(357, "OnCancel", EventCallback.Factory.Create(this, KeepTheRevision));
             builder.CloseComponent();
         }
@@ -320,7 +286,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             builder.AddComponentParameter(363, "Refusal", bounding.Refusal);
             // The lower and upper bounds come back as one pair, in that order, and are sent
             // together.
-            builder.AddComponentParameter(364, "OnScale", EventCallback.Factory.Create<(int, int)>(this, pair => SendTheBoundsAsync(pair)));
+            builder.AddComponentParameter(364, "OnScale", EventCallback.Factory.Create<(int, int)>(this, pair => ScaleAutoscalerAsync(bounding, pair.Item1, pair.Item2)));
             builder.AddComponentParameter(365, "OnCancel", EventCallback.Factory.Create(this, KeepTheBounds));
             builder.CloseComponent();
         }
@@ -335,7 +301,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             builder.AddComponentParameter(369, "Sending", dialog.Sending);
             builder.AddComponentParameter(370, "Refusal", dialog.Refusal);
             builder.AddComponentParameter(371, "OnForward", EventCallback.Factory.Create<ZenvoMex.Ui.Components.Overlays.PortForwardChoice>(
-                this, chosen => RequestANewForwardAsync(chosen)));
+                this, chosen => ForwardAsync(dialog, chosen)));
             builder.AddComponentParameter(372, "OnCancel", EventCallback.Factory.Create(this, KeepFromForwarding));
             builder.CloseComponent();
         }
@@ -348,22 +314,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             builder.AddComponentParameter(375, "Title", (string)Text["Cluster_StopForwards_Title", stopping.Context]);
             builder.AddComponentParameter(376, "Text", StopTextOf(stopping));
             builder.AddComponentParameter(377, "OnCancel", EventCallback.Factory.Create(this, KeepForwarding));
-            builder.AddAttribute(378, "Buttons", (RenderFragment)(buttons =>
-            {
-                buttons.OpenComponent<Jalronor.Sdk.Ui.Primitives.Actions.Button>(379);
-                buttons.AddComponentParameter(380, "data-action", "cancel");
-                buttons.AddComponentParameter(381, "Label", (string)Text["Cluster_StopForwards_Cancel"]);
-                buttons.AddComponentParameter(382, "OnClick", EventCallback.Factory.Create(this, KeepForwarding));
-                buttons.CloseComponent();
-                buttons.OpenComponent<Jalronor.Sdk.Ui.Primitives.Actions.Button>(384);
-                buttons.AddComponentParameter(385, "data-action", "confirm");
-                buttons.AddComponentParameter(386, "Label", (string)Text["Cluster_StopForwards_Confirm"]);
-                buttons.AddComponentParameter(387, "Variant", Jalronor.Sdk.Ui.Primitives.Actions.ButtonVariant.Primary);
-                // The indices are captured when the alert is drawn, so confirm stops and closes
-                // exactly the forwards listed then.
-                buttons.AddComponentParameter(388, "OnClick", EventCallback.Factory.Create(this, () => ClosingTheTabsAfterStoppingAsync(stopping.Indices)));
-                buttons.CloseComponent();
-            }));
+            builder.AddAttribute(378, "Buttons", StopForwardsActionsOf(stopping));
             builder.CloseComponent();
         }
 
@@ -377,7 +328,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             builder.AddComponentParameter(394, "ConfirmLabel", (string)Text["Cluster_Restart_Confirm"]);
             // Help opens the topic for restarting.
             builder.AddComponentParameter(395, "OnHelp", EventCallback.Factory.Create(this, Topics.HelpFor("telnerix.restart")));
-            builder.AddComponentParameter(396, "OnConfirm", EventCallback.Factory.Create(this, () => RestartTheResourceAsync()));
+            builder.AddComponentParameter(396, "OnConfirm", EventCallback.Factory.Create(this, () => RestartAsync(restarting)));
             builder.AddComponentParameter(397, "OnCancel", EventCallback.Factory.Create(this, KeepRunning));
             // If the confirmation choice cannot be kept, the failure is reported through
             // SayTheConfirmationsUnsaved rather than stopping the restart.

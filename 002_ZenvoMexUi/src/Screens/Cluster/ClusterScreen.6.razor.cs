@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Jalronor.Sdk.Desktop.Layout;
-using Jalronor.Sdk.Desktop.Ui.Components.Actions;
-using Jalronor.Sdk.Desktop.Ui.Components.Controls;
 using Jalronor.Sdk.Desktop.Ui.Components.Editor;
 using Jalronor.Sdk.Desktop.Ui.Components.Feedback;
-using Jalronor.Sdk.Desktop.Ui.Components.Panels;
+using Jalronor.Sdk.Ui;
 using Jalronor.Sdk.Ui.Components.Graphs;
 using Jalronor.Sdk.Ui.Components.Tables;
 using ZenvoMex.Contracts.Analysis;
@@ -19,6 +17,7 @@ using ZenvoMex.Ui.Components.Timeline;
 using ZenvoMex.Ui.Components.Topology;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using UsageWindow = ZenvoMex.Contracts.Metrics.UsageWindow;
 
 namespace ZenvoMex.Ui.Screens.Cluster
 {
@@ -40,8 +39,8 @@ namespace ZenvoMex.Ui.Screens.Cluster
                     // fragment from DrawnOf takes that value as its argument, so content is
                     // redrawn when the counter changes rather than whenever the screen renders.
                     builder.OpenComponent<ObservedRegion<long>>(3);
-                    builder.AddComponentParameter(4, "Value", panel.Tab.Drawn);
-                    builder.AddComponentParameter(5, "InitialSince", TimeSpan.Zero);
+                    builder.AddComponentParameter(4, "State", panel.Tab.Drawn);
+                    builder.AddComponentParameter(5, "Delay", TimeSpan.Zero);
                     builder.AddComponentParameter(6, "ChildContent", DrawnOf(panel.Tab, panel.Group, arranged));
                     // Keying on the tab object makes Blazor keep each panel's component instance
                     // with its tab when panels are reordered or moved between groups. Without the

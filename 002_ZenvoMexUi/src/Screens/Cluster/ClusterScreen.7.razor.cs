@@ -36,13 +36,13 @@ public sealed partial class ClusterScreen
             if (UsageColumnsOf(tab) != UsageColumns.None)
             {
                 builder.OpenComponent<ObservedRegion<long>>(1);
-                builder.AddComponentParameter(2, "Value", tab.UsageReadings);
+                builder.AddComponentParameter(2, "State", tab.UsageReadings);
                 builder.AddComponentParameter(3, "Refresh", new Func<CancellationToken, Task<long>>(cancellation => RefreshTheUsageAsync(tab, cancellation)));
                 builder.AddComponentParameter(4, "Interval", (TimeSpan?)UsageInterval);
                 // Watches ties polling to the rows in view, so usage reads follow what the table
                 // currently shows.
-                builder.AddComponentParameter(5, "Watches", tab.Shown);
-                builder.AddComponentParameter(6, "NoContent", NoUsageContent);
+                builder.AddComponentParameter(5, "Active", tab.Shown);
+                builder.AddComponentParameter(6, "ChildContent", NoUsageContent);
                 builder.CloseComponent();
             }
             builder.OpenComponent<ResourceTable>(7);
@@ -111,72 +111,72 @@ public sealed partial class ClusterScreen
             // interval and bumps Ticks, the second redraws from Shown. A zero Delay lets the
             // drawing follow each new value at once.
             builder.OpenComponent<ObservedRegion<long>>(53);
-            builder.AddComponentParameter(54, "Value", overview.Ticks);
+            builder.AddComponentParameter(54, "State", overview.Ticks);
             builder.AddComponentParameter(55, "Refresh", RefreshOf(overview));
             builder.AddComponentParameter(56, "Interval", (TimeSpan?)UsageInterval);
-            builder.AddComponentParameter(57, "NoContent", NoUsageContent);
+            builder.AddComponentParameter(57, "ChildContent", NoUsageContent);
             builder.CloseComponent();
             builder.OpenComponent<ObservedRegion<ClusterOverviewDrawing>>(58);
-            builder.AddComponentParameter(59, "Value", overview.Shown);
+            builder.AddComponentParameter(59, "State", overview.Shown);
             builder.AddComponentParameter(60, "Delay", TimeSpan.Zero);
-            builder.AddComponentParameter(61, "Drawn", DrawnOf(overview));
+            builder.AddComponentParameter(61, "ChildContent", DrawnOf(overview));
             builder.CloseComponent();
         }
         else if (shown is MetricsTab metrics)
         {
             builder.OpenComponent<ObservedRegion<long>>(62);
-            builder.AddComponentParameter(63, "Value", metrics.Ticks);
+            builder.AddComponentParameter(63, "State", metrics.Ticks);
             builder.AddComponentParameter(64, "Refresh", RefreshOf(metrics));
             builder.AddComponentParameter(65, "Interval", (TimeSpan?)UsageInterval);
-            builder.AddComponentParameter(66, "NoContent", NoUsageContent);
+            builder.AddComponentParameter(66, "ChildContent", NoUsageContent);
             builder.CloseComponent();
             builder.OpenComponent<ObservedRegion<WorkloadMetricsDrawing>>(67);
-            builder.AddComponentParameter(68, "Value", metrics.Shown);
+            builder.AddComponentParameter(68, "State", metrics.Shown);
             builder.AddComponentParameter(69, "Delay", TimeSpan.Zero);
-            builder.AddComponentParameter(70, "Drawn", DrawnOf(metrics));
+            builder.AddComponentParameter(70, "ChildContent", DrawnOf(metrics));
             builder.CloseComponent();
         }
         else if (shown is TopologyTab topology)
         {
             builder.OpenComponent<ObservedRegion<long>>(71);
-            builder.AddComponentParameter(72, "Value", topology.Ticks);
+            builder.AddComponentParameter(72, "State", topology.Ticks);
             builder.AddComponentParameter(73, "Refresh", RefreshOf(topology));
             builder.AddComponentParameter(74, "Interval", (TimeSpan?)UsageInterval);
             // Topology and timeline poll only while in view, unlike the overview and metrics tabs,
             // whose regions pass no Watches.
-            builder.AddComponentParameter(75, "Watches", topology.InView);
-            builder.AddComponentParameter(76, "NoContent", NoUsageContent);
+            builder.AddComponentParameter(75, "Active", topology.InView);
+            builder.AddComponentParameter(76, "ChildContent", NoUsageContent);
             builder.CloseComponent();
             builder.OpenComponent<ObservedRegion<ClusterTopologyDrawing>>(77);
-            builder.AddComponentParameter(78, "Value", topology.Shown);
+            builder.AddComponentParameter(78, "State", topology.Shown);
             builder.AddComponentParameter(79, "Delay", TimeSpan.Zero);
-            builder.AddComponentParameter(80, "Drawn", DrawnOf(topology));
+            builder.AddComponentParameter(80, "ChildContent", DrawnOf(topology));
             builder.CloseComponent();
         }
         else if (shown is TimelineTab timeline)
         {
             builder.OpenComponent<ObservedRegion<long>>(81);
-            builder.AddComponentParameter(82, "Value", timeline.Ticks);
+            builder.AddComponentParameter(82, "State", timeline.Ticks);
             builder.AddComponentParameter(83, "Refresh", RefreshOf(timeline));
             // The timeline polls on its own interval, and dashboards use theirs, instead of the
             // usage interval the other tabs share.
             builder.AddComponentParameter(84, "Interval", (TimeSpan?)TimelineInterval);
-            builder.AddComponentParameter(85, "Watches", timeline.InView);
-            builder.AddComponentParameter(86, "NoContent", NoUsageContent);
+            builder.AddComponentParameter(85, "Active", timeline.InView);
+            builder.AddComponentParameter(86, "ChildContent", NoUsageContent);
             builder.CloseComponent();
             builder.OpenComponent<ObservedRegion<ClusterTimelineDrawing>>(87);
-            builder.AddComponentParameter(88, "Value", timeline.Shown);
+            builder.AddComponentParameter(88, "State", timeline.Shown);
             builder.AddComponentParameter(89, "Delay", TimeSpan.Zero);
-            builder.AddComponentParameter(90, "Drawn", DrawnOf(timeline));
+            builder.AddComponentParameter(90, "ChildContent", DrawnOf(timeline));
             builder.CloseComponent();
         }
         else if (shown is DashboardTab dashboard)
         {
             builder.OpenComponent<ObservedRegion<long>>(91);
-            builder.AddComponentParameter(92, "Value", dashboard.Ticks);
+            builder.AddComponentParameter(92, "State", dashboard.Ticks);
             builder.AddComponentParameter(93, "Refresh", RefreshOf(dashboard));
             builder.AddComponentParameter(94, "Interval", (TimeSpan?)DashboardInterval);
-            builder.AddComponentParameter(95, "NoContent", NoUsageContent);
+            builder.AddComponentParameter(95, "ChildContent", NoUsageContent);
             builder.CloseComponent();
             builder.OpenComponent<DashboardBoard>(96);
             builder.AddComponentParameter(97, "Dashboard", dashboard.Dashboard);

@@ -5,36 +5,19 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 using Jalronor.Sdk.ApiClient;
-using Jalronor.Sdk.Desktop.Ui.Components.Action;
 using Jalronor.Sdk.Desktop.Ui.Components.Editor;
-using Jalronor.Sdk.Desktop.Ui.Components.Visibility;
-using Jalronor.Sdk.Desktop.Ui.Platform;
 using Jalronor.Sdk.Desktop.Ui.Screens.MainWindow;
-using Jalronor.Sdk.Desktop.Ui.Screens.Tool;
 using Jalronor.Sdk.Desktop.Sessions;
-using Jalronor.Sdk.Entitlements.Contracts.Features;
 using Jalronor.Sdk.Ui;
-using Jalronor.Sdk.Ui.Components.Actions;
-using Jalronor.Sdk.Ui.Components.Banners;
 using Jalronor.Sdk.Ui.Components.Editor;
 using Jalronor.Sdk.Ui.Components.Forms;
-using Jalronor.Sdk.Ui.Components.Gauges;
-using Jalronor.Sdk.Ui.Components.Navigation;
 using Jalronor.Sdk.Ui.Components.Overlays;
-using Jalronor.Sdk.Ui.Components.Progress;
 using Jalronor.Sdk.Ui.Components.Shell;
-using Jalronor.Sdk.Ui.Components.Status;
 using Jalronor.Sdk.Ui.Components.Tabs;
 using Jalronor.Sdk.Ui.Components.Trees;
-using ZenvoMex.Application.Ai;
-using ZenvoMex.Application.Ai.Ssh;
 using ZenvoMex.Application.Dashboards;
 using ZenvoMex.Application.Metrics;
 using ZenvoMex.Application.Resources;
-using ZenvoMex.Application.Resources.Logs;
-using ZenvoMex.Application.Scaffolding;
-using ZenvoMex.Application.Sessions;
-using ZenvoMex.Application.Shell;
 using ZenvoMex.Contracts.Clusters;
 using ZenvoMex.Contracts.Dashboards;
 using ZenvoMex.Contracts.Forwarding;
@@ -42,13 +25,10 @@ using ZenvoMex.Contracts.Metrics;
 using ZenvoMex.Contracts.Resources;
 using ZenvoMex.Contracts.Topology;
 using ZenvoMex.Domain.Sessions;
-using ZenvoMex.Ui.Assistant.Components;
 using ZenvoMex.Ui.Components.Dashboards;
 using ZenvoMex.Ui.Components.Editor;
-using ZenvoMex.Ui.Components.Resources.Logs;
 using ZenvoMex.Ui.Components.Shell;
 using ZenvoMex.Ui.Components.Topology;
-using ZenvoMex.Ui.Localization;
 
 namespace ZenvoMex.Ui.Screens.Cluster;
 
@@ -58,25 +38,6 @@ namespace ZenvoMex.Ui.Screens.Cluster;
 /// </summary>
 public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, IClusterTabNames
 {
-    /// <summary>
-    /// The strip's tab kinds in display order; each is built once per screen and its instance
-    /// serves as the key for its panels, so these must stay the same objects for the screen's
-    /// lifetime.
-    /// </summary>
-    private IReadOnlyList<ClusterTab> Tabs { get; } =
-    [
-        new ClusterTab.Resource(ResourceKinds.Pods),
-        new ClusterTab.Forwards(ResourceKinds.Forwards),
-        new ClusterTab.Drift("drift"),
-        new ClusterTab.Timeline("timeline"),
-        new ClusterTab.Topology("topology"),
-        new ClusterTab.Kubeconfig("kubeconfig"),
-        new ClusterTab.Manifest("manifest"),
-        new ClusterTab.Dashboard("dashboard"),
-        new ClusterTab.Terminal("terminal"),
-        new ClusterTab.Connection("connection"),
-    ];
-
     /// <summary>The opened cluster's context name from the route — unique per
     /// process, the stacked panel's reuse key. Empty only before the route
     /// parameter binds.</summary>
@@ -288,14 +249,14 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         await InvokeAsync(DrawAll);
     }
 
-    /// <summary>A dashboard being renamed.</summary>
+    /// <summary>A dashboard being named: a new one, or one being renamed.</summary>
     private sealed class DashboardNaming
     {
         /// <summary>
         /// The dashboard as it was when renaming began; the rename form works against this
-        /// snapshot.
+        /// snapshot. Null while a new dashboard is named.
         /// </summary>
-        public required DashboardView Renamed { get; init; }
+        public DashboardView? Renamed { get; init; }
         /// <summary>
         /// Set while the rename is in flight so the form cannot submit twice.
         /// </summary>

@@ -1,8 +1,6 @@
 using Jalronor.Sdk.Desktop.Sessions;
 using Jalronor.Sdk.Ui;
-using Jalronor.Sdk.Ui.Components.Panels;
 using Jalronor.Sdk.Ui.Primitives.Feedback;
-using ZenvoMex.Ui.Components.Rail;
 using Microsoft.Extensions.Logging;
 using ZenvoMex.Ui.Components.Logs;
 using ZenvoMex.Ui.Components.Metrics;

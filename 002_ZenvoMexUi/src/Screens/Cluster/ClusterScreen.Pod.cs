@@ -44,7 +44,7 @@ public sealed partial class ClusterScreen
 
         // Autoscaler kinds ask for their bounds and open the bounds dialog; every other scalable
         // kind asks for its current replica count.
-        if (from.Kind.Scaling == ResourceScaling.Bounds)
+        if (from.Kind.Scaling == ResourceScaling.Autoscaler)
         {
             var bounds = await Dispatcher.QueryAsync(new GetAutoscalerBounds
             {

@@ -4,9 +4,6 @@ using ZenvoMex.Application.Resources;
 using ZenvoMex.Contracts.Clusters;
 using ZenvoMex.Contracts.Resources;
 using ZenvoMex.Ui.Components.Dashboards;
-using ZenvoMex.Ui.Components.Dashboards.Yaml;
-using ZenvoMex.Ui.Components.Observability;
-using ZenvoMex.Ui.Components.Observability.Logs;
 using ZenvoMex.Ui.Components.Tables;
 using Jalronor.Sdk.Application.Dispatching;
 using Jalronor.Sdk.Application.Queries;
@@ -621,14 +618,14 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             if (tab.RefusedDocuments is { Count: > 0 } refusedDocuments)
                 return InlineBanner(BannerKind.Warning,
                     Text["Cluster_Apply_Documents_Refused", refusedDocuments.Count, tab.Documents],
-                    said: tab.RefusedSaid);
+                    tab.RefusedSaid, []);
 
             if (tab.Deleted)
-                return InlineBanner(BannerKind.Warning, Text["Cluster_Manifest_DeletedFromCluster", tab.Kind.ManifestKind, tab.Name]);
+                return InlineBanner(BannerKind.Warning, Text["Cluster_Manifest_DeletedFromCluster", tab.Kind.ManifestKind, tab.Name], null, []);
 
             if (tab.ChangedInCluster)
-                return InlineBanner(BannerKind.Attention,
-                    Text["Cluster_Manifest_ChangedInCluster", tab.Kind.ManifestKind, tab.Name],
+                return InlineBanner(BannerKind.Warning,
+                    Text["Cluster_Manifest_ChangedInCluster", tab.Kind.ManifestKind, tab.Name], null,
                     actions: [
                         BannerLink(Text["Cluster_Apply_Reload"], EventCallback.Factory.Create(this, () => FocusedAsync(() => AskBeforeReloadingAsync(tab)))),
                         BannerLink(Text["Cluster_Apply_Compare"], EventCallback.Factory.Create(this, () => CompareAsync(tab))),

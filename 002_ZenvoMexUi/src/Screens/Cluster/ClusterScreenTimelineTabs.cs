@@ -35,8 +35,8 @@ public sealed partial class ClusterScreen
 				? Text["Cluster_Terminal_Ended", exit.ToString(global::System.Globalization.CultureInfo.CurrentCulture)]
 				: Text["Cluster_Terminal_EndedWithoutCode"];
 
-			return InlineBanner(BannerKind.Information, message, null, [retry],
-				code is { } did ? new() { ["data-code"] = did.ToString(global::System.Globalization.CultureInfo.InvariantCulture) } : null);
+			return InlineBanner(BannerKind.Info, message, null, [retry],
+				code is { } did ? new Dictionary<string, object?> { ["data-code"] = did.ToString(global::System.Globalization.CultureInfo.InvariantCulture) } : null);
 		}
 
 		// With neither an end nor a refusal there is no notice.
@@ -46,13 +46,13 @@ public sealed partial class ClusterScreen
 				InlineBanner(BannerKind.Warning, Text["Cluster_Terminal_Forbidden", tab.Title], null, [], null),
 
 			// No shell at all is not something pressing Reopen again can change.
-			PodTerminalRefusalKind.NoShell =>
+			PodTerminalRefusalKind.ShellNotFound =>
 				InlineBanner(BannerKind.Warning, Text["Cluster_Terminal_NoShell"], null, [], null),
 
-			PodTerminalRefusalKind.NotRunning =>
+			PodTerminalRefusalKind.ContainerNotRunning =>
 				InlineBanner(BannerKind.Warning, Text["Cluster_Terminal_NotRunning", tab.Container], null, [retry], null),
 
-			PodTerminalRefusalKind.NotFound =>
+			PodTerminalRefusalKind.AbsentPod =>
 				InlineBanner(BannerKind.Warning, Text["Cluster_Terminal_NotFound", tab.Title], null, [], null),
 
 			_ when tab.Refusal is { } refused =>
@@ -330,7 +330,7 @@ public sealed partial class ClusterScreen
 
 		try
 		{
-			if (await ReadTheTimelineAsync(tab, context, letGo))
+			if (await ApplyTimeline(tab, context, letGo))
 			{
 				await DrawAsync(tab, letGo);
 			}
@@ -366,7 +366,7 @@ public sealed partial class ClusterScreen
 
 		try
 		{
-			if (await ReadTheTimelineAsync(tab, context, cancellationToken))
+			if (await ApplyTimeline(tab, context, cancellationToken))
 			{
 				await DrawAsync(tab, cancellationToken);
 			}

@@ -74,7 +74,7 @@ public sealed partial class ClusterScreen
         // overlapping reads wins.
         return tab.ReadContext == context && tab.Take(read, known => known with
         {
-            Read = timeline,
+            Timeline = timeline,
             To = to,
             Any = any,
         });

@@ -101,7 +101,7 @@ public class ExplorerSamples : SamplesOfThePage
         builder.AddComponentParameter(sequence + 1, "State", state);
         // A zero delay shows each new state at once instead of holding back an in-between state.
         builder.AddComponentParameter(sequence + 2, "Delay", TimeSpan.Zero);
-        builder.AddComponentParameter(sequence + 3, "Shown", shown);
+        builder.AddComponentParameter(sequence + 3, "ChildContent", shown);
         builder.CloseComponent();
     }
 

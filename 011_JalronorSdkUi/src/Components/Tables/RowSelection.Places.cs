@@ -16,6 +16,9 @@ public sealed partial record RowSelection
         [.. Keys.Select(key => int.TryParse(key, NumberStyles.None, CultureInfo.InvariantCulture, out var place) ? place : -1)
             .Where(place => place >= 0).Order()];
 
+    /// <summary>The place of the lead row, or <see langword="null"/>.</summary>
+    public int? LeadIndex => int.TryParse(Lead, NumberStyles.None, CultureInfo.InvariantCulture, out var place) ? place : null;
+
     /// <summary>Just the row at <paramref name="place"/>, anchored and leading.</summary>
     public static RowSelection Of(int place) => Of(KeyOf(place));
 

@@ -62,6 +62,14 @@ public sealed class TableKeyboard
             : key.ShiftKey ? selection.ExtendedTo(shown[index.Value], shown) : RowSelection.Of(shown[index.Value]);
     }
 
+    /// <summary>A click on the row at <paramref name="place"/> of <paramref name="count"/> rows kept by their places.</summary>
+    public RowSelection Clicked(RowSelection selection, int place, MouseEventArgs click, int count) => Clicked(selection, RowSelection.KeyOf(place), click, PlacesOf(count));
+
+    /// <summary>A key pressed over <paramref name="count"/> rows kept by their places.</summary>
+    public RowSelection? Pressed(RowSelection selection, KeyboardEventArgs key, int count) => Pressed(selection, key, PlacesOf(count));
+
+    private static IReadOnlyList<string> PlacesOf(int count) => [.. Enumerable.Range(0, count).Select(RowSelection.KeyOf)];
+
     private static int IndexOf(IReadOnlyList<string> keys, string key)
     {
         for (var index = 0; index < keys.Count; index++)
