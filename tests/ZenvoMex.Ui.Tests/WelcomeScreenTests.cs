@@ -2,6 +2,7 @@ using Bunit;
 using Jalronor.Sdk.Desktop.DependencyInjection;
 using Jalronor.Sdk.Desktop.Settings;
 using Jalronor.Sdk.Desktop.Storage;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using ZenvoMex.Application.DependencyInjection;
@@ -18,7 +19,8 @@ public sealed class WelcomeScreenTests : UiContext
     public WelcomeScreenTests()
     {
         Services.AddSingleton<IAppDataFolder>(new Folder(_folder));
-        Services.AddDesktopSettings().AddDesktopReopening().AddZenmeViapplication().AddTelnerixInfrastructure();
+        Services.AddDesktopSettings().AddDesktopReopening().AddDesktopUpdates(new ConfigurationBuilder().Build())
+            .AddZenmeViapplication().AddTelnerixInfrastructure();
     }
 
     [Fact]

@@ -1,6 +1,5 @@
 using Jalronor.Sdk.Ui.Components.Editor;
 using Microsoft.Extensions.Localization;
-using ZenvoMex.Contracts;
 using ZenvoMex.Contracts.Resources;
 using SdkQueryHandler = Jalronor.Sdk.Application.Handlers.IQueryHandler<
 	ZenvoMex.Ui.Components.Editor.DrawManifestProblems,

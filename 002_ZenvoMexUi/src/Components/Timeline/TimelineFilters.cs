@@ -25,7 +25,7 @@ public sealed record TimelineFilters
     public bool Pods { get; init; } = true;
 
     /// <summary>
-    /// A new kind flag must also be added to ShowsEverything, ShowsNoKind and KindsShown, or they
+    /// A new kind flag must also be added to ShowsEverything, ShowsNoKind, KindsShown and Shows, or they
     /// miscount.
     /// </summary>
     public bool Nodes { get; init; } = true;
@@ -48,6 +48,22 @@ public sealed record TimelineFilters
     public int KindsShown =>
         (Events ? 1 : 0) + (Rollouts ? 1 : 0) + (Restarts ? 1 : 0) + (Scales ? 1 : 0) +
         (Pods ? 1 : 0) + (Nodes ? 1 : 0) + (Jobs ? 1 : 0);
+
+    /// <summary>Empty means every kind of move; otherwise the kinds of the moves switched on.</summary>
+    public IReadOnlyList<TimelineEntryKind> Kinds =>
+        KindsShown == 7 ? [] : [.. Enum.GetValues<TimelineEntryKind>().Where(Shows)];
+
+    /// <summary>Whether the move a kind of entry records is switched on.</summary>
+    private bool Shows(TimelineEntryKind kind) => kind switch
+    {
+        TimelineEntryKind.RolloutStarted or TimelineEntryKind.RolloutCompleted => Rollouts,
+        TimelineEntryKind.ContainerTerminated or TimelineEntryKind.ContainerRestarted => Restarts,
+        TimelineEntryKind.Scaled => Scales,
+        TimelineEntryKind.PodPending or TimelineEntryKind.PodCreated or TimelineEntryKind.PodDeleted => Pods,
+        TimelineEntryKind.NodeCondition => Nodes,
+        TimelineEntryKind.JobFinished => Jobs,
+        _ => Events,
+    };
 
     /// <summary>Empty means any reading at all; otherwise only warnings and failures.</summary>
     public IReadOnlyList<TimelineSeverity> Severities =>

@@ -841,7 +841,7 @@ public sealed class ClusterTopology : ComponentBase, IDisposable
         builder.AddAttribute(18, "class", "cluster-topology-search");
         builder.OpenComponent<ObservedRegion<(string Text, bool Invalid)>>(19);
         builder.AddComponentParameter(20, "State", _searched);
-        builder.AddComponentParameter(21, "Throttle", TimeSpan.Zero);
+        builder.AddComponentParameter(21, "Delay", TimeSpan.Zero);
         builder.AddComponentParameter(22, "ChildContent", _field);
         builder.CloseComponent();
         builder.CloseElement();

@@ -287,7 +287,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         tab.Selected = id;
         // The selection is drawn at once from the read answer, before the recommendations for it
         // come back.
-        tab.Draw(read => read.Drawing with { Graph = read.Drawing.Graph with { Selected = id } });
+        tab.Draw(read => read with { Selected = id });
 
         var context = tab.ReadContext;
         if (context is null)
@@ -556,7 +556,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
     private void MakeTheRegions()
     {
         _topSlot = Top;
-        _bannerSlot = Region(_bannerRegion, _ => Banner());
+        _bannerSlot = Region(_bannerRegion, _ => RefusalBanner());
         _editorSlot = CenterOf;
         _statusSlot = Status;
         DrawTheTop();

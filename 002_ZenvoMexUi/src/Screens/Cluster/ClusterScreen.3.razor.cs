@@ -246,7 +246,7 @@ public sealed partial class ClusterScreen
 		=> Notifications.Show(new NotificationItem
 		{
 			Key = string.Empty,
-			Text = title.Name,
+			Message = title.Name,
 			Kind = NotificationKind.Success,
 			Title = title,
 		});
@@ -255,7 +255,7 @@ public sealed partial class ClusterScreen
 		=> Notifications.Show(new NotificationItem
 		{
 			Key = string.Empty,
-			Text = title.Name,
+			Message = title.Name,
 			Kind = NotificationKind.Error,
 			Title = title,
 			Text = detail,
@@ -407,7 +407,7 @@ public sealed partial class ClusterScreen
 		return new NotificationItem
 		{
 			Key = key,
-			Text = title.Name,
+			Message = title.Name,
 			Kind = NotificationKind.Error,
 			Title = title,
 			Text = failure.Reason,
@@ -430,7 +430,7 @@ public sealed partial class ClusterScreen
 		return new NotificationItem
 		{
 			Key = key,
-			Text = title.Name,
+			Message = title.Name,
 			Kind = NotificationKind.Error,
 			Title = title,
 			Action = new NotificationAction

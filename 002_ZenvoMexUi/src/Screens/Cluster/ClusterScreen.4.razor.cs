@@ -671,7 +671,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
     }
 
     /// <summary>Gives the Top the current Connection, the current Namespace, and whether the Context can be switched right now.</summary>
-    private void DrawTheTop() => _topRegion.Set(new TopView(Session.Connection, Session.Namespace, _switchable));
+    private void DrawTheTop() => _topRegion.Set(new TopView(Session.Connection, Session.Namespace, Switchable));
 
     /// <summary>Gives the Status the current '<see cref="Breadcrumb"/>' and '<see cref="Widgets"/>', unless nothing they show has changed.</summary>
     private void DrawTheStatus()

@@ -274,7 +274,10 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         /// The dashboard tab holding the chart, so the edit redraws and saves against that tab.
         /// </summary>
         public required DashboardTab Tab { get; init; }
-        public required DashboardChartView Chart { get; init; }
+        /// <summary>
+        /// The chart edited; null while a new one is drawn up.
+        /// </summary>
+        public DashboardChartView? Chart { get; init; }
         /// <summary>
         /// Set while the chart save is in flight.
         /// </summary>

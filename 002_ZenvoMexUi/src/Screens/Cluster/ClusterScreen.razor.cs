@@ -40,11 +40,11 @@ namespace ZenvoMex.Ui.Screens.Cluster;
 [Route("/clusters/{Context}")]
 public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, IClusterTabNames
 {
-    private Task SearchThePrometheusAsync(OverviewTab tab) =>
+    private Task SearchThePrometheusAsync(IHistoryTab tab) =>
         ChangeTheSourcesAsync(tab.ReadContext,
             context => Dispatcher.SendAsync(new SearchPrometheus { Context = context }));
 
-    private Task ChooseTheWindowAsync(OverviewTab tab, UsageWindow window)
+    private Task ChooseTheWindowAsync(IHistoryTab tab, UsageWindow window)
     {
         tab.Window = window;
         // Redrawing and reading the history run at the same time, and the task completes when both
@@ -52,7 +52,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         return Task.WhenAll(DrawNowAsync(tab), ReadTheHistoryNowAsync(tab));
     }
 
-    private Task ToggleTheSeriesAsync(OverviewTab tab, string key)
+    private Task ToggleTheSeriesAsync(IHistoryTab tab, string key)
     {
         // Copies the hidden series into a new ordinal set and assigns it back rather than changing
         // the tab's set in place. A key that was hidden becomes shown, and an unhidden key becomes

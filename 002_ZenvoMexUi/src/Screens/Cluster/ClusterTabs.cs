@@ -153,7 +153,7 @@ internal sealed class OverviewTab : ClusterTab, IHistoryTab
 
     /// <summary>The drawing the page shows, compared by reference so every new drawing counts as a change.</summary>
     public ObservedState<ClusterOverviewDrawing> Shown { get; } = new(
-        ClusterOverviewDrawing.Before(UsageWindow.OneHour, withCurves: true, ClusterOverview.TheFirstSort),
+        ClusterOverviewDrawing.Before(UsageWindow.OneHour, showsEvents: true, ClusterOverview.TheFirstSort),
         ReferenceEqualityComparer.Instance);
 
     /// <summary>The ticks the tab's pages read on, separate from <see cref="Shown"/>.</summary>
@@ -292,7 +292,7 @@ internal sealed class MetricsTab : ClusterTab, IHistoryTab
 
     /// <summary>The drawing the page shows, compared by reference so every new drawing counts as a change.</summary>
     public ObservedState<WorkloadMetricsDrawing> Shown { get; } = new(
-        WorkloadMetricsDrawing.Before(UsageWindow.OneHour, withCurves: true),
+        WorkloadMetricsDrawing.Before(UsageWindow.OneHour, showsEvents: true),
         ReferenceEqualityComparer.Instance);
 
     /// <summary>The ticks the tab's pages read on, separate from <see cref="Shown"/>.</summary>

@@ -24,4 +24,13 @@ internal interface IHistoryTab
 
     /// <summary>Counts the reads, so the chart redraws on each.</summary>
     ObservedState<long> Ticks { get; }
+
+    /// <summary>What usage metrics are there to read.</summary>
+    MetricsSourcesView? Sources { get; set; }
+
+    /// <summary>When the last read was taken; null until one was.</summary>
+    DateTimeOffset? ReadAt { get; set; }
+
+    /// <summary>The number of the next read, so a later read wins over an earlier one.</summary>
+    long NextReading();
 }

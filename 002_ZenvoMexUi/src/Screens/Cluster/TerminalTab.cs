@@ -43,6 +43,9 @@ internal sealed class TerminalTab
 
     public Guid? Shell { get; set; }
 
+    /// <summary>Whether its shell runs on the node: a live tab already has its shell.</summary>
+    public bool IsLive => Shell is not null;
+
     public CancellationTokenSource? Reading { get; set; }
 
     public bool Ended { get; set; }

@@ -233,6 +233,24 @@ internal sealed class TopologyTab : ClusterTab
     }
 
     /// <summary>
+    /// Keeps what a reading brought while that reading is still the tab's latest: false, and
+    /// nothing kept, once a newer reading has started.
+    /// </summary>
+    public Task<bool> KeepAsync(Func<TopologyRead, TopologyRead> kept)
+    {
+        bool took = false;
+        System.Collections.Immutable.ImmutableInterlocked.Update(
+            ref _read,
+            read =>
+            {
+                var next = kept(read);
+                took = next.Reading == Interlocked.Read(ref _readings);
+                return took ? next : read;
+            });
+        return Task.FromResult(took);
+    }
+
+    /// <summary>
     /// Changes the current read in place, whatever reading it was taken under.
     /// </summary>
     public void Keep(Func<TopologyRead, TopologyRead> kept)

@@ -6,7 +6,6 @@ using Jalronor.Sdk.Ui.Primitives.Navigation;
 using ZenvoMex.Contracts.Resources;
 using ZenvoMex.Ui.Components.Editor;
 using ZenvoMex.Ui.Components.Tables;
-using ZenvoMex.Ui.Screens;
 using Jalronor.Sdk.Desktop.Layout;
 using Jalronor.Sdk.Ui.Components.Editor;
 using Jalronor.Sdk.Ui.Components.Feedback;

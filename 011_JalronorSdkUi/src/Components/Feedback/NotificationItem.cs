@@ -11,6 +11,8 @@ public sealed record NotificationItem
     public required NotificationKind Kind { get; init; }
     public required string Title { get; init; }
     public string? Text { get; init; }
+    /// <summary>The name of the message the notice tells, so it can be told apart whatever the language.</summary>
+    public string? Message { get; init; }
     public string? Error { get; init; }
     public NotificationAction? Action { get; init; }
     /// <summary>

@@ -180,7 +180,10 @@ public sealed class GraphDrawing
         return drawing;
     }
 
-    /// <summary>The curve of <paramref name="edge"/> from the far side of its start's box to the near side of its end's box.</summary>
+    /// <summary>
+    /// The curve of <paramref name="edge"/> from the far side of its start's box to the near side of its end's box; the
+    /// bend is held short so an edge back against the direction loops close to its boxes.
+    /// </summary>
     private static PlacedEdge EdgeOf(GraphEdge edge, PlacedNode from, PlacedNode to, GraphDirection direction)
     {
         (double X, double Y) start, end, bend;
@@ -188,13 +191,13 @@ public sealed class GraphDrawing
         {
             start = (from.X + NodeWidth, from.Y + NodeHeight / 2);
             end = (to.X, to.Y + NodeHeight / 2);
-            bend = (Math.Max(Math.Abs(end.X - start.X) / 2, 40), 0);
+            bend = (Math.Clamp(Math.Abs(end.X - start.X) / 2, 40, 120), 0);
         }
         else
         {
             start = (from.X + NodeWidth / 2, from.Y + NodeHeight);
             end = (to.X + NodeWidth / 2, to.Y);
-            bend = (0, Math.Max(Math.Abs(end.Y - start.Y) / 2, 30));
+            bend = (0, Math.Clamp(Math.Abs(end.Y - start.Y) / 2, 30, 120));
         }
 
         var first = (X: start.X + bend.X, Y: start.Y + bend.Y);
