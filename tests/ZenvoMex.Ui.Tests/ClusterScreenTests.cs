@@ -3,7 +3,9 @@ using System.Reflection;
 using Bunit;
 using Jalronor.Sdk.ApiClient.DependencyInjection;
 using Jalronor.Sdk.ApiClient.ProductAccess;
+using Jalronor.Sdk.Desktop;
 using Jalronor.Sdk.Desktop.DependencyInjection;
+using Jalronor.Sdk.Desktop.Lifetime;
 using Jalronor.Sdk.Desktop.Links;
 using Jalronor.Sdk.Desktop.Storage;
 using Microsoft.AspNetCore.Components;
@@ -31,7 +33,10 @@ public sealed class ClusterScreenTests : UiContext
         }).Build();
         Services.AddSingleton<IAppDataFolder>(new Folder(_folder))
             .AddSingleton<ISecretStore, InMemorySecretStore>()
-            .AddSingleton<IExternalLinks>(Browser);
+            .AddSingleton<IExternalLinks>(Browser)
+            .AddSingleton<IDesktopLifetime, StaysOpen>()
+            .AddDesktopHostKind(DesktopHostKind.Maui)
+            .AddDesktopMachineIo();
         Services.AddDesktopSettings().AddDesktopReopening().AddDesktopUpdates(settings)
             .AddZenmeViapplication().AddTelnerixInfrastructure()
             .AddZenmeViaccount(settings,
@@ -49,9 +54,15 @@ public sealed class ClusterScreenTests : UiContext
     public void Opening_a_cluster_shows_its_kinds_with_counts_and_a_kind_lists_its_resources()
     {
         var screen = Open();
-        screen.WaitForAssertion(() => Assert.Contains("Pods", screen.Markup), TimeSpan.FromSeconds(20));
-        screen.WaitForAssertion(() => Assert.Contains("web-6d8f7c9b5-x2k9p", screen.Markup), TimeSpan.FromSeconds(1));
+        screen.WaitForAssertion(() => Assert.Matches(@"^\d+$", Node(screen, "Pods").QuerySelector(".tree-node-hint")?.TextContent.Trim() ?? ""), TimeSpan.FromSeconds(20));
+
+        Node(screen, "Pods").DoubleClick();
+        screen.WaitForAssertion(() => Assert.Contains("web-6d8f7c9b5-x2k9p", screen.Markup), TimeSpan.FromSeconds(10));
     }
+
+    /// <summary>The resources tree's entry labelled <paramref name="label"/>.</summary>
+    static AngleSharp.Dom.IElement Node(IRenderedComponent<ClusterScreen> screen, string label) =>
+        screen.FindAll("[role=treeitem]").First(node => node.QuerySelector(".tree-node-label")?.TextContent.Trim() == label);
 
     protected override void Dispose(bool disposing)
     {
@@ -74,6 +85,18 @@ public sealed class ClusterScreenTests : UiContext
     }
 
     readonly OpenedLinks Browser = new();
+
+    /// <summary>Stands in for the window's lifetime: the test's window is never closed.</summary>
+    sealed class StaysOpen : IDesktopLifetime
+    {
+        public void Quit()
+        {
+        }
+
+        public Task<bool> RequestCloseAsync(CancellationToken cancellationToken) => Task.FromResult(false);
+
+        public IDisposable AddCloseGuard(Func<CancellationToken, Task<bool>> canClose) => new CancellationTokenSource();
+    }
 }
 
 /// <summary>The Kubernetes API stand-in, one process for every test, found by the program through KUBECONFIG.</summary>

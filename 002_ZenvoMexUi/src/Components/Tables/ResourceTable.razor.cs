@@ -1150,7 +1150,7 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
         builder.CloseComponent();
 
         builder.OpenComponent<SearchField>(17);
-        builder.AddComponentParameter(18, "Variant", SearchFieldVariant.Compact);
+        builder.AddComponentParameter(18, "Variant", SearchFieldVariant.Toolbar);
         builder.AddComponentParameter(19, "Label", Text["ResourceTable_Filter"].Value);
         builder.AddComponentParameter(20, "Placeholder", Text["ResourceTable_Filter"].Value);
         builder.AddComponentParameter(21, "Value", Filter);
