@@ -14,16 +14,24 @@ namespace ZenvoMex.Gateway.Tests;
 /// <summary>The application and its gateway joined as the program joins them, in a scope of their own (one window).</summary>
 internal sealed class TheProgram : IAsyncDisposable
 {
-    private readonly string _folder = Directory.CreateTempSubdirectory("gateway-app-").FullName;
+    private readonly string _folder;
+    private readonly bool _ownsTheFolder;
     private readonly ServiceProvider _provider;
     private readonly AsyncServiceScope _scope;
 
-    private TheProgram()
+    /// <summary>The program with no context open yet.</summary>
+    internal TheProgram() : this(null, null)
     {
+    }
+
+    private TheProgram(string? folder, IFileDialogs? files)
+    {
+        _ownsTheFolder = folder is null;
+        _folder = folder ?? Directory.CreateTempSubdirectory("gateway-app-").FullName;
         var services = new ServiceCollection();
         // The host's part: the folder the app keeps its files in, its dialogs and its lifetime.
         services.AddSingleton<IAppDataFolder>(new AppData(_folder));
-        services.AddSingleton(DispatchProxy.Create<IFileDialogs, HostOnly>());
+        services.AddSingleton(files ?? DispatchProxy.Create<IFileDialogs, HostOnly>());
         services.AddSingleton<IDesktopLifetime>(new Lifetime());
         services.AddZenmeViapplication();
         services.AddTelnerixInfrastructure();
@@ -33,10 +41,10 @@ internal sealed class TheProgram : IAsyncDisposable
 
     public IDispatcher Dispatcher => _scope.ServiceProvider.GetRequiredService<IDispatcher>();
 
-    /// <summary>The program with the stand-in's context open, as a window opens it.</summary>
-    public static async Task<TheProgram> ConnectedAsync()
+    /// <summary>The program with the stand-in's context open, as a window opens it; over an app-data folder the test keeps, and the file dialogs it answers, when given.</summary>
+    public static async Task<TheProgram> ConnectedAsync(string? folder = null, IFileDialogs? files = null)
     {
-        var program = new TheProgram();
+        var program = new TheProgram(folder, files);
         var attempt = await program.Dispatcher.SendAsync(new ConnectToCluster { Context = TheCluster.Context });
         Assert.True(attempt.IsReached, attempt.Refusal?.Detail);
         program.Connection = attempt.Reached!;
@@ -49,7 +57,7 @@ internal sealed class TheProgram : IAsyncDisposable
     {
         await _scope.DisposeAsync();
         await _provider.DisposeAsync();
-        Directory.Delete(_folder, recursive: true);
+        if (_ownsTheFolder) Directory.Delete(_folder, recursive: true);
     }
 
     private sealed record AppData(string Path) : IAppDataFolder;
