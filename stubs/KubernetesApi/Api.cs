@@ -218,7 +218,7 @@ public sealed class Api(Store store, Pods pods, Metrics metrics)
             if (!Store.Labelled(item, query["labelSelector"]) || !Store.Fielded(item, query["fieldSelector"])) return;
             JsonObject shown = accept.Contains("as=Table", StringComparison.Ordinal) ? Table(kind, [item])
                 : accept.Contains("as=PartialObjectMetadata", StringComparison.Ordinal) ? Partial(item)
-                : Versioned(item, kind, version);
+                : Versioned(item.DeepClone().AsObject(), kind, version);
             await LineAsync(context, change.Type, shown);
         }
     }

@@ -11,6 +11,7 @@ using Jalronor.Sdk.Desktop.Storage;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Localization;
 using ZenvoMex.Application.DependencyInjection;
 using ZenvoMex.Infrastructure.DependencyInjection;
 using ZenvoMex.Ui.DependencyInjection;
@@ -20,7 +21,7 @@ namespace ZenvoMex.Ui.Tests;
 
 /// <summary>The cluster screen over the Kubernetes API stand-in, with the program's own services.</summary>
 [Collection(nameof(TheCluster))]
-public sealed class ClusterScreenTests : UiContext
+public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
 {
     readonly string _folder = Directory.CreateTempSubdirectory("cluster-screen-").FullName;
 
@@ -47,26 +48,89 @@ public sealed class ClusterScreenTests : UiContext
         SetRendererInfo(new RendererInfo("Server", isInteractive: true));
     }
 
-    IRenderedComponent<ClusterScreen> Open() =>
-        Render<ClusterScreen>(parameters => parameters.Add(screen => screen.Context, TheCluster.Context));
+    /// <summary>The screen of the stand-in's cluster, once its kinds are counted.</summary>
+    IRenderedComponent<ClusterScreen> Opened()
+    {
+        var screen = Render<ClusterScreen>(parameters => parameters.Add(screen => screen.Context, TheCluster.Context));
+        screen.WaitForAssertion(() => Assert.Matches(@"^\d+$", Node(screen, "Pods").QuerySelector(".tree-node-hint")?.TextContent.Trim() ?? ""), TimeSpan.FromSeconds(20));
+        return screen;
+    }
 
     [Fact]
     public void Opening_a_cluster_shows_its_kinds_with_counts_and_a_kind_lists_its_resources()
     {
-        var screen = Open();
-        screen.WaitForAssertion(() => Assert.Matches(@"^\d+$", Node(screen, "Pods").QuerySelector(".tree-node-hint")?.TextContent.Trim() ?? ""), TimeSpan.FromSeconds(20));
+        var screen = Opened();
 
         Node(screen, "Pods").DoubleClick();
         screen.WaitForAssertion(() => Assert.Contains("web-6d8f7c9b5-x2k9p", screen.Markup), TimeSpan.FromSeconds(10));
     }
 
+    [Fact]
+    public void A_dashboard_is_created_renamed_given_a_chart_and_deleted()
+    {
+        var screen = Opened();
+        var text = Services.GetRequiredService<IStringLocalizer<ClusterScreen>>();
+
+        Node(screen, text["Cluster_Dashboards"]).ContextMenu();
+        Line(screen, text["Cluster_NewDashboard"]).Click();
+        screen.WaitForAssertion(() => Assert.False(Button(screen, text["Cluster_NewDashboard_Submit"]).HasAttribute("disabled")));
+        Button(screen, text["Cluster_NewDashboard_Submit"]).Click();
+        screen.WaitForAssertion(() => Node(screen, text["Cluster_DashboardSuggestion", 1]), TimeSpan.FromSeconds(5));
+
+        Node(screen, text["Cluster_DashboardSuggestion", 1]).ContextMenu();
+        Line(screen, text["Cluster_RenameDashboard"]).Click();
+        screen.WaitForElement("[data-field=dashboard-name]").Input("Team board");
+        screen.WaitForAssertion(() => Assert.False(Button(screen, text["Cluster_RenameDashboard_Submit"]).HasAttribute("disabled")));
+        Button(screen, text["Cluster_RenameDashboard_Submit"]).Click();
+        screen.WaitForAssertion(() => Node(screen, "Team board"), TimeSpan.FromSeconds(5));
+
+        screen.WaitForElement("[data-action=add-chart]").Click();
+        screen.WaitForElement("[data-field=title]").Input("Requests");
+        screen.WaitForElement("[data-field=query]").Input("sum(rate(http_requests_total[5m]))");
+        screen.WaitForElement("[data-action=confirm]").Click();
+        screen.WaitForAssertion(() => Assert.Single(screen.FindAll("[data-action=edit]")), TimeSpan.FromSeconds(5));
+
+        Node(screen, "Team board").ContextMenu();
+        Line(screen, text["Cluster_DeleteDashboard"]).Click();
+        screen.WaitForElement("[data-action=confirm]").Click();
+        screen.WaitForAssertion(() => Assert.DoesNotContain(screen.FindAll("[role=treeitem] .tree-node-label"), label => label.TextContent.Trim() == "Team board"), TimeSpan.FromSeconds(5));
+    }
+
+    [Fact]
+    public void An_analysis_lists_the_findings_and_ignoring_one_hides_it()
+    {
+        var screen = Opened();
+        var text = Services.GetRequiredService<IStringLocalizer<ClusterScreen>>();
+        var findings = Services.GetRequiredService<IStringLocalizer<ZenvoMex.Ui.Components.Analysis.ClusterFindings>>();
+        int Shown() => int.Parse(screen.Find(".cluster-findings").GetAttribute("data-findings") ?? "0");
+
+        screen.Find($".stripe-button[aria-label=\"{text["Cluster_Analysis"]}\"]").Click();
+        screen.WaitForAssertion(() => Assert.True(Shown() > 0), TimeSpan.FromSeconds(20));
+        var before = Shown();
+
+        screen.FindAll(".cluster-findings [role=treeitem]").First(node => !node.HasAttribute("aria-expanded")).ContextMenu();
+        Line(screen, findings["Findings_IgnoreResource"]).Click();
+        screen.WaitForAssertion(() => Assert.Equal(before - 1, Shown()), TimeSpan.FromSeconds(10));
+    }
+
+    /// <summary>The open popup's line labelled <paramref name="label"/>.</summary>
+    static AngleSharp.Dom.IElement Line(IRenderedComponent<ClusterScreen> screen, string label) =>
+        screen.WaitForElements(".popup-line-label").First(line => line.TextContent.Trim() == label).Closest("[role]")!;
+
+    /// <summary>The button that reads <paramref name="label"/>.</summary>
+    static AngleSharp.Dom.IElement Button(IRenderedComponent<ClusterScreen> screen, string label) =>
+        screen.FindAll("button").First(button => button.TextContent.Trim() == label);
+
     /// <summary>The resources tree's entry labelled <paramref name="label"/>.</summary>
     static AngleSharp.Dom.IElement Node(IRenderedComponent<ClusterScreen> screen, string label) =>
         screen.FindAll("[role=treeitem]").First(node => node.QuerySelector(".tree-node-label")?.TextContent.Trim() == label);
 
-    protected override void Dispose(bool disposing)
+    Task IAsyncLifetime.InitializeAsync() => Task.CompletedTask;
+
+    /// <summary>Some of the program's services only dispose asynchronously.</summary>
+    async Task IAsyncLifetime.DisposeAsync()
     {
-        base.Dispose(disposing);
+        await DisposeAsync();
         Directory.Delete(_folder, recursive: true);
     }
 

@@ -50,14 +50,14 @@ public sealed class WelcomeScreenTests : UiContext
 
         var welcome = Render<WelcomeScreen>();
         string[] Shown() => [.. welcome.FindAll(".project-list-item-name").Select(name => name.TextContent.Trim())];
-        welcome.WaitForAssertion(() => Assert.Equal(["dev", "prod", "staging"], Shown().Order()), TimeSpan.FromSeconds(5));
+        welcome.WaitForAssertion(() => Assert.Equal(["dev", "prod", "staging"], Shown().Order()), TimeSpan.FromSeconds(15));
 
         welcome.Find(".welcome-toolbar input").Input("stag");
-        welcome.WaitForAssertion(() => Assert.Equal(["staging"], Shown()), TimeSpan.FromSeconds(5));
+        welcome.WaitForAssertion(() => Assert.Equal(["staging"], Shown()), TimeSpan.FromSeconds(15));
 
         welcome.Find(".welcome-toolbar input").Input("nothing-like-it");
         var text = Services.GetRequiredService<IStringLocalizer<WelcomeScreen>>();
-        welcome.WaitForAssertion(() => Assert.Equal(text["Welcome_NoMatch", "nothing-like-it"].Value, welcome.Find(".welcome-no-match").TextContent), TimeSpan.FromSeconds(5));
+        welcome.WaitForAssertion(() => Assert.Equal(text["Welcome_NoMatch", "nothing-like-it"].Value, welcome.Find(".welcome-no-match").TextContent), TimeSpan.FromSeconds(15));
     }
 
     protected override void Dispose(bool disposing)

@@ -589,7 +589,7 @@ public sealed partial class WelcomeScreen : IDisposable
         _inBrowser = false;
         Show();
 
-        // Signed connects a second time with the same token. Any other outcome counts as a cancel,
+        // SignedIn connects a second time with the same token. Any other outcome counts as a cancel,
         // so OpenAsync treats it as the user giving up, with no refusal banner.
         return signedIn.Outcome switch
         {
