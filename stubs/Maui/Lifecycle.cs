@@ -1,5 +1,4 @@
-// Stand-in for Microsoft.Maui.LifecycleEvents: the iOS handlers are kept; the browser host raises FinishedLaunching
-// once the app is built and SceneOnActivated when a browser connects.
+// Stand-in for Microsoft.Maui.LifecycleEvents: the iOS handlers are accepted; nothing off Apple fires them.
 using Microsoft.Maui.Hosting;
 using UIKit;
 using Foundation;
@@ -31,21 +30,9 @@ namespace Microsoft.Maui.LifecycleEvents
 
         sealed class Events : IiOSLifecycleBuilder
         {
-            public IiOSLifecycleBuilder FinishedLaunching(Func<UIApplication, NSDictionary?, bool> handler)
-            {
-                Launched.Add(handler);
-                return this;
-            }
+            public IiOSLifecycleBuilder FinishedLaunching(Func<UIApplication, NSDictionary?, bool> handler) => this;
 
-            public IiOSLifecycleBuilder SceneOnActivated(Action<UIScene> handler)
-            {
-                Activated.Add(handler);
-                return this;
-            }
+            public IiOSLifecycleBuilder SceneOnActivated(Action<UIScene> handler) => this;
         }
-
-        internal static List<Func<UIApplication, NSDictionary?, bool>> Launched { get; } = [];
-
-        internal static List<Action<UIScene>> Activated { get; } = [];
     }
 }

@@ -14,7 +14,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.LifecycleEvents;
 
 namespace UIKit
 {
@@ -46,7 +45,6 @@ namespace Microsoft.Maui.Platform
             var app = appDelegate.Launch();
             IPlatformApplication.Current = appDelegate;
             await using var started = await StartAsync(app);
-            foreach (var launched in LifecycleExtensions.Launched) launched(new UIKit.UIApplication(), null);
             Console.WriteLine($"Open {started.Address} in a browser.");
             await app.Web.WaitForShutdownAsync();
         }
@@ -103,7 +101,6 @@ namespace Microsoft.Maui.Platform
         public override Task OnConnectionUpAsync(Circuit circuit, CancellationToken cancellationToken)
         {
             Application.Current?.OpenedWindow?.RaiseActivated();
-            foreach (var activated in LifecycleExtensions.Activated) activated(new UIKit.UIScene());
             return Task.CompletedTask;
         }
     }
