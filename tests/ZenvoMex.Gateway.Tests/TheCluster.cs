@@ -35,6 +35,15 @@ public sealed class TheCluster : IAsyncLifetime
         Environment.SetEnvironmentVariable("KUBECONFIG", kubeconfig);
     }
 
+    /// <summary>Writes an object's status as its controller would: a merge patch of the status subresource under <paramref name="path"/>.</summary>
+    public async Task SetStatusAsync(string path, string status)
+    {
+        using var client = new HttpClient { BaseAddress = new Uri(Address) };
+        client.DefaultRequestHeaders.Authorization = new("Bearer", "stand-in-token");
+        using var body = new StringContent("{\"status\":" + status + "}", System.Text.Encoding.UTF8, "application/merge-patch+json");
+        (await client.PatchAsync(path + "/status", body)).EnsureSuccessStatusCode();
+    }
+
     public async Task DisposeAsync()
     {
         _server!.Kill(entireProcessTree: true);

@@ -102,6 +102,10 @@ internal sealed class PrometheusApi(IKubernetes client, PrometheusEndpoint endpo
                 PrometheusJsonContext.Default.PrometheusResponse, limited.Token);
             return response ?? throw new InvalidDataException("The Prometheus answered nothing.");
         }
+        catch (k8s.Autorest.HttpOperationException refused) when (ErrorOf(refused.Response.Content) is { } said)
+        {
+            return said;
+        }
         catch (OperationCanceledException) when (expired.IsCancellationRequested && !cancellationToken.IsCancellationRequested)
         {
             throw new TimeoutException($"The Prometheus {endpoint.Name} did not answer within {Limit}.");

@@ -750,7 +750,7 @@ public sealed class ClusterTopology : ComponentBase, IDisposable
             builder.CloseElement();
 
             builder.OpenComponent<Splitter>(40);
-            builder.AddComponentParameter(41, "Orientation", SplitterOrientation.Horizontal);
+            builder.AddComponentParameter(41, "Orientation", SplitterOrientation.Vertical);
             builder.AddComponentParameter(42, "Side", SplitterSide.End);
             builder.AddComponentParameter(43, "Size", DetailShown);
             builder.AddComponentParameter(44, "Limits", Limits);

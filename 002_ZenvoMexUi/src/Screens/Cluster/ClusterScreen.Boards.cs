@@ -34,15 +34,15 @@ public sealed partial class ClusterScreen
     /// <summary>A name no dashboard has yet: "Dashboard 1", "Dashboard 2", …</summary>
     private string SuggestedName()
     {
+        // One of the first count + 1 numbers is always free.
         var taken = _dashboards.Select(dashboard => dashboard.Name).ToHashSet(StringComparer.OrdinalIgnoreCase);
-        for (var number = 1; ; number++)
+        var number = 1;
+        while (number <= _dashboards.Count && taken.Contains(Text["Cluster_DashboardSuggestion", number]))
         {
-            string name = Text["Cluster_DashboardSuggestion", number];
-            if (!taken.Contains(name))
-            {
-                return name;
-            }
+            number++;
         }
+
+        return Text["Cluster_DashboardSuggestion", number];
     }
 
     /// <summary>Why a name cannot be given to the dashboard being named; null when it can.</summary>

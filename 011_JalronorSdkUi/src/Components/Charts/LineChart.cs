@@ -62,12 +62,16 @@ public sealed class LineChart : ComponentBase
             builder.AddAttribute(16, "y2", Number(y));
             builder.AddAttribute(17, "style", "stroke: var(--chart-grid, #8884); stroke-width: 1");
             builder.CloseElement();
-            Text(builder, 18, Left - 6, y + 4, "end", "line-chart-value", text);
+            builder.OpenRegion(18);
+            Text(builder, Left - 6, y + 4, "end", "line-chart-value", text);
+            builder.CloseRegion();
         }
 
         foreach (var (x, text) in drawing.TimeTicks)
         {
-            Text(builder, 19, x, Top + PlotHeight + 18, "middle", "line-chart-time", text);
+            builder.OpenRegion(19);
+            Text(builder, x, Top + PlotHeight + 18, "middle", "line-chart-time", text);
+            builder.CloseRegion();
         }
 
         // The marks go under the lines: a band for a span, a rule for a moment.
@@ -124,7 +128,9 @@ public sealed class LineChart : ComponentBase
             builder.AddAttribute(48, "y2", Number(y));
             builder.AddAttribute(49, "style", "stroke: var(--chart-guide, #888); stroke-width: 1; stroke-dasharray: 2 3");
             builder.CloseElement();
-            Text(builder, 50, Left + PlotWidth - 2, y - 3, "end", "line-chart-guide-label", $"{guide.Name}: {drawing.Say(guide.Value)}");
+            builder.OpenRegion(50);
+            Text(builder, Left + PlotWidth - 2, y - 3, "end", "line-chart-guide-label", $"{guide.Name}: {drawing.Say(guide.Value)}");
+            builder.CloseRegion();
             builder.CloseElement();
         }
 
@@ -177,9 +183,9 @@ public sealed class LineChart : ComponentBase
         builder.CloseElement();
     }
 
-    private static void Text(RenderTreeBuilder builder, int sequence, double x, double y, string anchor, string @class, string text)
+    /// <summary>A word of the chart; each caller sets it in a region of its own, so its sequence numbers stand apart.</summary>
+    private static void Text(RenderTreeBuilder builder, double x, double y, string anchor, string @class, string text)
     {
-        builder.OpenRegion(sequence);
         builder.OpenElement(0, "text");
         builder.AddAttribute(1, "class", @class);
         builder.AddAttribute(2, "x", Number(x));
@@ -188,6 +194,5 @@ public sealed class LineChart : ComponentBase
         builder.AddAttribute(5, "style", "fill: currentColor; font-size: 11px");
         builder.AddContent(6, text);
         builder.CloseElement();
-        builder.CloseRegion();
     }
 }
