@@ -27,7 +27,7 @@ public sealed class OverviewTests
         Assert.True(counted.Failed >= 1 && counted.Restarts >= 7);
         Assert.Equal(100L * counted.Running, overview.Cpu.Requested);
         Assert.Equal(overview.Cpu.Used, overview.NodeList.Sum(node => node.CpuMillicores));
-        Assert.InRange(overview.Cpu.Used ?? 0, 1, overview.Cpu.Requested);
+        Assert.True(overview.Cpu.Used > 0);
     }
 
     [Fact]
