@@ -56,7 +56,12 @@ namespace Microsoft.Maui.Hosting
             return this;
         }
 
-        public MauiApp Build() => new(Web.Build());
+        public MauiApp Build()
+        {
+            // The environment comes last, so a setting given there (BrowserHost__Port) overrides the embedded settings files.
+            Web.Configuration.AddEnvironmentVariables();
+            return new(Web.Build());
+        }
     }
 }
 

@@ -85,4 +85,22 @@ public sealed class ResourceTests
         async Task<IEnumerable<string>> NamesAsync(string kind) =>
             (await program.Dispatcher.QueryAsync(new ListResources { Context = Context, Kind = kind, Namespace = "shop" })).Items.Select(item => item.Name);
     }
+
+    [Fact]
+    public async Task AnOpenedManifestFollowsItsChangesAndItsDeletion()
+    {
+        await using var program = await TheProgram.ConnectedAsync();
+        var created = await program.Dispatcher.SendAsync(new CreateResourceFromManifest { Context = Context, Namespace = "default", Yaml = "apiVersion: v1\nkind: ConfigMap\nmetadata:\n  name: followed\ndata:\n  a: b\n" });
+        var read = await program.Dispatcher.QueryAsync(new GetResourceManifest { Context = Context, Kind = "ConfigMaps", Namespace = "default", Name = "followed" });
+        using var stop = new CancellationTokenSource(TimeSpan.FromSeconds(20));
+        await using var follow = program.Dispatcher.Stream(new WatchResourceManifest { Context = Context, Kind = "ConfigMaps", Namespace = "default", Name = "followed", Yaml = read.Yaml!, Version = read.Version }, stop.Token).GetAsyncEnumerator(stop.Token);
+
+        await program.Dispatcher.SendAsync(new ApplyResourceManifest { Context = Context, Resource = created.Identity!, Yaml = "apiVersion: v1\nkind: ConfigMap\nmetadata:\n  name: followed\ndata:\n  a: c\n" });
+        Assert.True(await follow.MoveNextAsync());
+        Assert.Contains("a: c", Assert.IsType<ResourceManifestChanged>(follow.Current).Yaml);
+
+        await program.Dispatcher.SendAsync(new DeleteResource { Context = Context, Kind = "ConfigMaps", Namespace = "default", Name = "followed" });
+        Assert.True(await follow.MoveNextAsync());
+        Assert.IsType<ResourceManifestDeleted>(follow.Current);
+    }
 }

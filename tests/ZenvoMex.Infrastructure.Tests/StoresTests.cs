@@ -1,7 +1,13 @@
 using System.Text.Json;
+using Jalronor.Sdk.Application.Dispatching;
+using Jalronor.Sdk.Desktop.Sessions;
 using Jalronor.Sdk.Desktop.Storage;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
+using ZenvoMex.Application.DependencyInjection;
 using ZenvoMex.Domain.Analysis;
+using ZenvoMex.Domain.Sessions;
+using ZenvoMex.Infrastructure.DependencyInjection;
 using ZenvoMex.Infrastructure.Analysis;
 using ZenvoMex.Infrastructure.Kubernetes;
 using ZenvoMex.Infrastructure.Prometheus;
@@ -63,6 +69,23 @@ public sealed class StoresTests : IDisposable
             [(DateTimeOffset.FromUnixTimeSeconds(1700000000), 0.5), (DateTimeOffset.FromUnixTimeSeconds(1700000060), 2.0)],
             series.Samples());
         Assert.Equal(("error", "parse error", null), (refused.Status, refused.Error, refused.Data));
+    }
+
+    [Fact]
+    public async Task ASessionsTabsReadBackAsTheKindsOfPageTheyWere()
+    {
+        var services = new ServiceCollection().AddSingleton<IAppDataFolder>(new Folder(_folder));
+        await using var provider = services.AddZenmeViapplication().AddTelnerixInfrastructure().BuildServiceProvider();
+        var dispatcher = provider.GetRequiredService<IDispatcher>();
+        TelnerixTab[] tabs = [TelnerixTab.Overview, TelnerixTab.OfKind("Deployment"), TelnerixTab.OfResource("v1", "ConfigMap", "shop", "settings")];
+        var session = TelnerixSession.Fresh with { Editor = EditorSession<TelnerixTab>.Of([EditorTabGroup<TelnerixTab>.Of(tabs, tabs[1].Key)], 0, EditorSplitOrientation.Side, true) };
+
+        await dispatcher.SendAsync(new SaveEditorSession<TelnerixSession>("stand-in", session));
+        var read = await dispatcher.QueryAsync(new GetEditorSession<TelnerixSession>("stand-in"));
+
+        var group = Assert.Single(read.Editor.Groups);
+        Assert.Equal(tabs, group.Tabs);
+        Assert.Equal(tabs[1].Key, group.Selected);
     }
 
     private string Write(string name, string text)

@@ -22,7 +22,7 @@ internal sealed class ReadClientCertificateHandler(TlsMaterial material, IMachin
     {
         ArgumentNullException.ThrowIfNull(query);
         var identity = query.Identity;
-        if (identity.Kind != ClientIdentityKind.Certificate || string.IsNullOrWhiteSpace(identity.CertificateFile))
+        if (identity.Kind == ClientIdentityKind.None || string.IsNullOrWhiteSpace(identity.CertificateFile))
             throw new ArgumentException("The certificate of a user of the kubeconfig is a certificate in PEM and its key.", nameof(query));
 
         var read = await material.LoadClientCertificateAsync(identity, query.Password, cancellationToken);

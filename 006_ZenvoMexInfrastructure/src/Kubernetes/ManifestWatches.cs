@@ -15,7 +15,7 @@ internal static class ManifestWatches
         Accepted = "application/json",
         Version = version,
         Fields = "metadata.name=" + name,
-        Read = (change, resource, _) => ValueTask.FromResult(change == ResourceEventKind.Deleted
+        Read = (change, resource, _) => ValueTask.FromResult(change is ResourceEventKind.Bookmark
                 || resource.ValueKind != JsonValueKind.Object
             ? ResourceEvent.Bookmark(LeanWatches.VersionOf(resource))
             : ResourceEvent.Changed(

@@ -229,11 +229,9 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         var workload = WorkloadOf(tab);
         if (workload is null)
         {
-            // With nothing to ask, the caller still needs a redraw where recommendations were
-            // shown before, so true is returned only when something was cleared.
-            var nothing = tab.Read.Recommendations is not null;
+            // With nothing to ask, the recommendations are cleared and the caller still draws what it read.
             tab.Keep(read => read with { Recommendations = null });
-            return nothing;
+            return true;
         }
 
         var recommendations = await Dispatcher.QueryAsync(

@@ -141,7 +141,7 @@ public sealed partial class ClusterScreen
 
         var overview = await Dispatcher.QueryAsync(new GetClusterOverview { Context = context }, cancellationToken);
         var sources = tab.Sources ?? await Dispatcher.QueryAsync(new GetMetricsSources { Context = context }, cancellationToken);
-        if (tab.ReadContext != context || !tab.TakeSummary(reading, read => read with { Overview = overview, Sources = sources }))
+        if (tab.ReadContext != context || !tab.TakeSummary(reading, read => read with { Overview = overview, Sources = sources, To = read.To == default ? Time.GetUtcNow() : read.To }))
         {
             return;
         }

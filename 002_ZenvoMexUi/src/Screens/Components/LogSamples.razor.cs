@@ -60,9 +60,9 @@ public partial class LogSamples : ComponentBase
     /// below its min, so the upper bound never drops below Minimum.
     /// </summary>
     private int ToolWindowHeight { get => Math.Clamp(_toolWindowHeight, _limits.Minimum, Math.Max(_limits.Minimum, _limits.Maximum)); }
-    private string _tab = null!;
+    private string _tab = TheFirst;
     private string _container = TheContainer;
-    private IReadOnlyList<Jalronor.Sdk.Ui.Components.Tabs.HeaderTabItem> Tabs { get; set; } = null!;
+    private IReadOnlyList<Jalronor.Sdk.Ui.Components.Tabs.HeaderTabItem> Tabs { get; set; } = [new() { Key = TheFirst, Label = TheFirst }, new() { Key = TheSecond, Label = TheSecond }];
     private bool _following, _followingTheSecond, _readingPrevious;
     private bool _softWrap, _timestamps, _softWrapTheSecond, _timestampsTheSecond;
     private bool _started;

@@ -212,7 +212,8 @@ public sealed class DesktopApp : ComponentBase, IAsyncDisposable
 
         try
         {
-            await _module.InvokeVoidAsync("apply", classes);
+            // One argument, the array: a string[] passed as params would be spread into many.
+            await _module.InvokeVoidAsync("apply", (object)classes);
         }
         catch (JSDisconnectedException) { }
     }
