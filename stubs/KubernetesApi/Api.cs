@@ -1,6 +1,6 @@
 // Stands in for a Kubernetes API server's REST front: routes /version, discovery, the resource
 // paths (by group, version and plural, namespaced or not) and their subresources to the store,
-// the pod sessions and the metrics.
+// the pod sessions and the metrics; /openapi/v3 answers from openapi.json.
 using System.Text;
 using System.Text.Json.Nodes;
 
@@ -32,6 +32,12 @@ public sealed class Api(Store store, Pods pods, Metrics metrics)
                     await JsonAsync(context, 200, one);
                 }
                 else await StatusAsync(context, 404, "NotFound", "the server could not find the requested resource");
+                return;
+            case ["openapi", "v3"]:
+                await JsonAsync(context, 200, new JsonObject { ["paths"] = new JsonObject(OpenApi.Select(each => KeyValuePair.Create(each.Key, (JsonNode?)new JsonObject { ["serverRelativeURL"] = "/openapi/v3/" + each.Key + "?hash=stand-in" }))) });
+                return;
+            case ["openapi", "v3", .. var path] when OpenApi[string.Join('/', path)] is { } document:
+                await JsonAsync(context, 200, document.DeepClone());
                 return;
             case ["api", var v, ..]: (group, version, rest) = ("", v, steps[2..]); break;
             case ["apis", var g, var v, ..]: (group, version, rest) = (g, v, steps[3..]); break;
@@ -90,6 +96,9 @@ public sealed class Api(Store store, Pods pods, Metrics metrics)
         else if (method == "DELETE") await DeleteAsync(context, kind, space, name!);
         else await StatusAsync(context, 405, "MethodNotAllowed", "the server does not allow this method on the requested resource");
     }
+
+    /// <summary>The OpenAPI v3 documents by group version (openapi.json beside the program): the schemas of a few kinds, enough to validate, describe and complete them.</summary>
+    private static readonly JsonObject OpenApi = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "openapi.json")))!.AsObject();
 
     private IEnumerable<JsonObject> Groups() =>
         store.Kinds().Where(kind => kind.Group.Length > 0).GroupBy(kind => kind.Group).Select(each =>

@@ -51,6 +51,7 @@ public sealed class WelcomeScreenTests : UiContext
         var welcome = Render<WelcomeScreen>();
         string[] Shown() => [.. welcome.FindAll(".project-list-item-name").Select(name => name.TextContent.Trim())];
         welcome.WaitForAssertion(() => Assert.Equal(["dev", "prod", "staging"], Shown().Order()), TimeSpan.FromSeconds(15));
+        Assert.Equal("local · https://127.0.0.1:6443", welcome.Find(".project-list-item-detail").TextContent.Trim());
 
         welcome.Find(".welcome-toolbar input").Input("stag");
         welcome.WaitForAssertion(() => Assert.Equal(["staging"], Shown()), TimeSpan.FromSeconds(15));

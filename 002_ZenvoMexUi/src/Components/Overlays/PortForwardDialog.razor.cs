@@ -150,7 +150,8 @@ public sealed partial class PortForwardDialog
         if (Sending) return;
 
         int? remote = PortForwardViews.RemotePortOf(_remote);
-        int? local = PortForwardViews.LocalPortOf(Local);
+        // An emptied local field asks for any free port, as its hint says.
+        int? local = string.IsNullOrWhiteSpace(Local) ? PortForwardViews.AnyFreePort : PortForwardViews.LocalPortOf(Local);
 
         // Both flags are set before either is checked, so one Enter marks every bad field at once
         // rather than only the first.

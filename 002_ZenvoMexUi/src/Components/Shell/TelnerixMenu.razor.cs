@@ -54,6 +54,7 @@ public sealed class TelnerixMenu : ComponentBase, IDisposable
         // Null on the render that happens before the read finishes, and filled in on the render
         // after it.
         builder.AddComponentParameter(3, "Version", _version);
+        builder.AddComponentParameter(4, "Notices", ZenvoMex.Application.About.ThirdPartyNotices.All);
         builder.CloseComponent();
     }
 }

@@ -547,6 +547,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         __builder.AddComponentParameter(10, "Editor", (object)_editorSlot);
         __builder.AddComponentParameter(11, "StatusBar", (object)_statusSlot);
         __builder.AddComponentParameter(12, "ChildContent", (object)_overlaysSlot);
+        __builder.AddComponentParameter(14, "Notices", ZenvoMex.Application.About.ThirdPartyNotices.All);
         __builder.AddComponentReferenceCapture(13, __value => { _frame = (MainWindowFrame)__value; });
         __builder.CloseComponent();
     }
@@ -567,6 +568,14 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         {
             __builder2.AddContent(0, overlays);
             __builder2.AddContent(1, failures);
+            // The window's notifications (pod failures, forwards, downloads) sit above the status bar.
+            __builder2.OpenElement(2, "div");
+            __builder2.AddAttribute(3, "class", "cluster-notifications");
+            __builder2.OpenComponent<Jalronor.Sdk.Desktop.Ui.Components.Feedback.WindowNotifications>(4);
+            __builder2.AddComponentParameter(5, "Product", ProductName);
+            __builder2.AddComponentParameter(6, "AboveStatusBar", true);
+            __builder2.CloseComponent();
+            __builder2.CloseElement();
         };
 
         _toolWindows = new List<MainWindowToolWindow>
