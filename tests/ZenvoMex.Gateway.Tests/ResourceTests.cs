@@ -103,4 +103,19 @@ public sealed class ResourceTests
         Assert.True(await follow.MoveNextAsync());
         Assert.IsType<ResourceManifestDeleted>(follow.Current);
     }
+
+    [Fact]
+    public async Task AManifestIsCheckedDescribedAndCompletedAgainstTheClustersSchema()
+    {
+        await using var program = await TheProgram.ConnectedAsync();
+        const string Yaml = "apiVersion: apps/v1\nkind: Deployment\nmetadata:\n  name: web\nspec:\n  replicas: many\n  pau\n";
+
+        var problems = await program.Dispatcher.QueryAsync(new ValidateResourceManifest { Context = Context, Yaml = Yaml.Replace("  pau\n", "") });
+        var described = await program.Dispatcher.QueryAsync(new DescribeManifestField { Context = Context, Yaml = Yaml, Line = 6, Column = 4 });
+        var completed = await program.Dispatcher.QueryAsync(new CompleteManifestField { Context = Context, Yaml = Yaml, Line = 7, Column = 6 });
+
+        Assert.Contains(problems!, problem => problem.Line == 6);
+        Assert.Contains("desired pods", described!.Description);
+        Assert.Contains(completed!.Options, option => option.Text == "paused");
+    }
 }

@@ -32,7 +32,8 @@ public sealed partial class ClusterScreen : IClusterTabNames
             _ = CountAsync(tab, text);
         }
         KeepTheSession();
-        Typed(tab, was);
+        // The panel is drawn again with each tell, so the editor validates what was typed.
+        Typed(tab, was, panel: true);
     }
 
     private void Typed(ManifestTab tab, (bool Modified, bool Applicable) was, bool panel = false)
