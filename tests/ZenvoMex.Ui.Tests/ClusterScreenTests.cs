@@ -66,6 +66,17 @@ public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
     }
 
     [Fact]
+    public void The_overview_and_the_topology_draw_what_they_read()
+    {
+        var screen = Opened();
+
+        Node(screen, "Overview").DoubleClick();
+        screen.WaitForAssertion(() => Assert.Contains("node-a", screen.Markup), TimeSpan.FromSeconds(20));
+        Node(screen, "Topology").DoubleClick();
+        screen.WaitForAssertion(() => Assert.Contains("PersistentVolumeClaim", screen.Markup), TimeSpan.FromSeconds(20));
+    }
+
+    [Fact]
     public void A_dashboard_is_created_renamed_given_a_chart_and_deleted()
     {
         var screen = Opened();

@@ -283,7 +283,7 @@ public sealed partial class Popup : ComponentBase, IAsyncDisposable
                 await _module.InvokeVoidAsync("release", [_id, Trigger]).AsTask();
                 await _module.DisposeAsync().AsTask();
             }
-            catch (JSDisconnectedException)
+            catch (Exception lost) when (lost is JSDisconnectedException or TaskCanceledException)
             {
                 // The circuit is gone already: there is nothing left to unhook.
             }
