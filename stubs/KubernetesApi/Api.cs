@@ -306,6 +306,14 @@ public sealed class Api(Store store, Pods pods, Metrics metrics)
             current = new JsonObject { ["metadata"] = current!["metadata"]!.DeepClone() };
         }
 
+        // An apply that names a resourceVersion is refused, as by the API server, once the object has moved on.
+        if (applying && current is not null && (string?)Patches.Body(body)["metadata"]?["resourceVersion"] is { Length: > 0 } applied
+            && applied != (string?)current["metadata"]!["resourceVersion"])
+        {
+            await StatusAsync(context, 409, "Conflict", $"Operation cannot be fulfilled on {Plural(kind)} \"{name}\": the object has been modified; please apply your changes to the latest version and try again");
+            return;
+        }
+
         if (current is null && kind.Namespaced && store.Get(Store.Builtins[0], null, space!) is null)
         {
             await MissingAsync(context, Store.Builtins[0], space!);

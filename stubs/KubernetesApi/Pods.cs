@@ -212,6 +212,7 @@ public sealed class Pods(Store store, JsonNode data)
         {
             await foreach (var message in received.Reader.ReadAllAsync())
             {
+                if (message is [4, ..] && tty && !process.HasExited) Resize(process, message);
                 if (message is not [0, ..] || process.HasExited) continue;
                 try
                 {
@@ -336,6 +337,22 @@ public sealed class Pods(Store store, JsonNode data)
                 await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, new CancellationTokenSource(TimeSpan.FromSeconds(2)).Token);
         }
         catch (Exception failure) when (failure is WebSocketException or IOException or OperationCanceledException or InvalidOperationException)
+        {
+        }
+    }
+
+    /// <summary>Sizes the terminal script gave the command (the tty of script's child) as a later resize says; the kernel tells the command (SIGWINCH).</summary>
+    private static void Resize(Process script, byte[] message)
+    {
+        try
+        {
+            var said = JsonNode.Parse(message.AsSpan(1).ToArray());
+            var children = File.ReadAllText($"/proc/{script.Id}/task/{script.Id}/children").Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (children.Length == 0 || new FileInfo($"/proc/{children[0]}/fd/0").LinkTarget is not { } terminal) return;
+            using var stty = Process.Start("stty", ["-F", terminal, "cols", $"{(int?)said?["Width"] ?? 80}", "rows", $"{(int?)said?["Height"] ?? 24}"]);
+            stty.WaitForExit();
+        }
+        catch (Exception failure) when (failure is IOException or UnauthorizedAccessException or System.Text.Json.JsonException or System.ComponentModel.Win32Exception)
         {
         }
     }

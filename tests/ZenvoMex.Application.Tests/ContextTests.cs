@@ -54,4 +54,47 @@ public sealed class ContextTests
             Environment.SetEnvironmentVariable("KUBECONFIG", null);
         }
     }
+
+    [Fact]
+    public async Task An_edited_context_is_written_back_and_a_removed_one_leaves_its_cluster_and_user()
+    {
+        await using var app = new TheApplication();
+        var file = Path.Combine(app.Folder, "config");
+        File.WriteAllText(file, """
+            apiVersion: v1
+            kind: Config
+            clusters:
+            - name: one
+              cluster:
+                server: https://127.0.0.1:6443
+            users:
+            - name: me
+              user:
+                token: abc
+            contexts:
+            - name: zeta
+              context:
+                cluster: one
+                user: me
+            """);
+        Environment.SetEnvironmentVariable("KUBECONFIG", file);
+        try
+        {
+            var read = (await app.Dispatcher.QueryAsync(new GetContextForEdit { Context = "zeta" })).Context!;
+            Assert.Equal(("one", "me", file), (read.Cluster, read.User, read.Path));
+
+            var edited = await app.Dispatcher.SendAsync(new EditContext { Context = "zeta", Name = "zed", Cluster = "one", User = "me", Namespace = "shop" });
+            Assert.Null(edited.Refusal);
+            Assert.Equal("shop", (await app.Dispatcher.QueryAsync(new GetContextForEdit { Context = "zed" })).Context!.Namespace);
+
+            Assert.Null((await app.Dispatcher.SendAsync(new RemoveContext { Context = "zed" })).Refusal);
+            Assert.Empty((await app.Dispatcher.QueryAsync(new ListClusterContexts())).Contexts);
+            Assert.Contains("name: one", File.ReadAllText(file));
+            Assert.Contains("name: me", File.ReadAllText(file));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("KUBECONFIG", null);
+        }
+    }
 }

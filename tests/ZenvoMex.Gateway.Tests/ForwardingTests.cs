@@ -1,5 +1,8 @@
 using System.Net;
 using System.Net.Sockets;
+using Jalronor.Sdk.Application.Dispatching;
+using Microsoft.Extensions.DependencyInjection;
+using ZenvoMex.Application.Clusters;
 using ZenvoMex.Application.Forwarding;
 using ZenvoMex.Contracts.Forwarding;
 
@@ -34,5 +37,24 @@ public sealed class ForwardingTests
         Assert.Empty((await NextAsync()).Forwards);
 
         async Task<WatchedPortForwards> NextAsync() => await watched.MoveNextAsync() ? watched.Current : throw new InvalidOperationException("the watch ended");
+    }
+
+    [Fact]
+    public async Task AForwardBelongsToTheWindowThatStartedItAndEndsWhenThatWindowCloses()
+    {
+        await using var program = await TheProgram.ConnectedAsync();
+        var window = program.NewWindow();
+        var other = window.ServiceProvider.GetRequiredService<IDispatcher>();
+        Assert.True((await other.SendAsync(new ConnectToCluster { Context = Context })).IsReached);
+        var started = await other.SendAsync(new StartPortForward { Context = Context, Kind = ForwardTargetKind.Pod, Namespace = "shop", Name = "db-0", RemotePort = 5432, LocalPort = 0 });
+        Assert.Null(started.Refusal);
+        using var stop = new CancellationTokenSource(TimeSpan.FromSeconds(20));
+        await using var watched = program.Dispatcher.Stream(new WatchPortForwards(), stop.Token).GetAsyncEnumerator(stop.Token);
+        Assert.True(await watched.MoveNextAsync());
+        Assert.Empty(watched.Current.Forwards);
+
+        await window.DisposeAsync();
+        using var client = new TcpClient();
+        await Assert.ThrowsAsync<SocketException>(() => client.ConnectAsync(IPAddress.Loopback, started.Forward!.LocalPort));
     }
 }

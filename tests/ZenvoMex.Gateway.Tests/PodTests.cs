@@ -63,6 +63,25 @@ public sealed class PodTests
     }
 
     [Fact]
+    public async Task AResizedTerminalIsTheSizeTheShellSees()
+    {
+        await using var program = await TheProgram.ConnectedAsync();
+        var started = await program.Dispatcher.SendAsync(new StartPodTerminal { Context = Context, Namespace = "shop", Pod = "db-0", Container = "postgres", Size = new TerminalSize { Columns = 80, Rows = 24 } });
+        var terminal = started.Terminal!.Value;
+        using var stop = new CancellationTokenSource(TimeSpan.FromSeconds(20));
+        await using var read = program.Dispatcher.Stream(new ReadPodTerminal { Terminal = terminal }, stop.Token).GetAsyncEnumerator(stop.Token);
+        var output = new StringBuilder();
+
+        await program.Dispatcher.SendAsync(new TypeIntoPodTerminal { Terminal = terminal, Text = "stty size\n" });
+        while (!output.ToString().Contains("24 80") && await read.MoveNextAsync()) output.Append(read.Current is PodTerminalOutput chunk ? Encoding.UTF8.GetString(chunk.Bytes) : "");
+        await program.Dispatcher.SendAsync(new ResizePodTerminal { Terminal = terminal, Size = new TerminalSize { Columns = 120, Rows = 40 } });
+        await program.Dispatcher.SendAsync(new TypeIntoPodTerminal { Terminal = terminal, Text = "stty size; exit\n" });
+        while (await read.MoveNextAsync()) output.Append(read.Current is PodTerminalOutput chunk ? Encoding.UTF8.GetString(chunk.Bytes) : "");
+
+        Assert.Contains("40 120", output.ToString());
+    }
+
+    [Fact]
     public async Task AForwardedServicePortCarriesBytesToThePodAndBack()
     {
         await using var program = await TheProgram.ConnectedAsync();

@@ -41,6 +41,9 @@ internal sealed class TheProgram : IAsyncDisposable
 
     public IDispatcher Dispatcher => _scope.ServiceProvider.GetRequiredService<IDispatcher>();
 
+    /// <summary>Another window of the same program: a scope of its own over the same services.</summary>
+    public AsyncServiceScope NewWindow() => _provider.CreateAsyncScope();
+
     /// <summary>The program with the stand-in's context open, as a window opens it; over an app-data folder the test keeps, and the file dialogs it answers, when given.</summary>
     public static async Task<TheProgram> ConnectedAsync(string? folder = null, IFileDialogs? files = null)
     {

@@ -5,15 +5,20 @@ using Jalronor.Sdk.ApiClient.DependencyInjection;
 using Jalronor.Sdk.ApiClient.ProductAccess;
 using Jalronor.Sdk.Desktop;
 using Jalronor.Sdk.Desktop.DependencyInjection;
+using Jalronor.Sdk.Desktop.Files;
 using Jalronor.Sdk.Desktop.Lifetime;
 using Jalronor.Sdk.Desktop.Links;
 using Jalronor.Sdk.Desktop.Storage;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using ZenvoMex.Application.DependencyInjection;
+using ZenvoMex.Application.Forwarding;
+using ZenvoMex.Contracts.Forwarding;
 using ZenvoMex.Infrastructure.DependencyInjection;
+using ZenvoMex.Ui.Components.Editor;
 using ZenvoMex.Ui.DependencyInjection;
 using ZenvoMex.Ui.Screens.Cluster;
 
@@ -37,7 +42,8 @@ public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
             .AddSingleton<IExternalLinks>(Browser)
             .AddSingleton<IDesktopLifetime, StaysOpen>()
             .AddDesktopHostKind(DesktopHostKind.Maui)
-            .AddDesktopMachineIo();
+            .AddDesktopMachineIo()
+            .AddSingleton<IFileDialogs>(Picked);
         Services.AddDesktopSettings().AddDesktopReopening().AddDesktopUpdates(settings)
             .AddZenmeViapplication().AddTelnerixInfrastructure()
             .AddZenmeViaccount(settings,
@@ -77,7 +83,23 @@ public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
     }
 
     [Fact]
-    public void A_dashboard_is_created_renamed_given_a_chart_and_deleted()
+    public void The_overviews_tiles_open_the_warnings_on_the_timeline_and_the_recommendations_of_the_analysis()
+    {
+        var screen = Opened();
+        var timeline = Services.GetRequiredService<IStringLocalizer<ZenvoMex.Ui.Components.Timeline.ClusterTimeline>>();
+        var findings = Services.GetRequiredService<IStringLocalizer<ZenvoMex.Ui.Components.Analysis.ClusterFindings>>();
+
+        Node(screen, "Overview").DoubleClick();
+        screen.WaitForElement(".cluster-overview-recent-warnings .link", TimeSpan.FromSeconds(20)).Click();
+        screen.WaitForAssertion(() => Assert.Contains(timeline["Timeline_WarningsAndErrors"].Value, screen.Find(".cluster-timeline .toolbar").TextContent), TimeSpan.FromSeconds(10));
+
+        Node(screen, "Overview").DoubleClick();
+        screen.WaitForElement(".cluster-overview-slack .link", TimeSpan.FromSeconds(20)).Click();
+        screen.WaitForAssertion(() => Assert.Equal(findings["Findings_CategoryRecommendation"].Value, screen.Find(".cluster-findings [role=radio][aria-checked=true]").TextContent.Trim()), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task A_dashboard_is_created_renamed_given_a_chart_edited_and_removed_and_deleted()
     {
         var screen = Opened();
         var text = Services.GetRequiredService<IStringLocalizer<ClusterScreen>>();
@@ -87,6 +109,8 @@ public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
         screen.WaitForAssertion(() => Assert.False(Button(screen, text["Cluster_NewDashboard_Submit"]).HasAttribute("disabled")));
         Button(screen, text["Cluster_NewDashboard_Submit"]).Click();
         screen.WaitForAssertion(() => Node(screen, text["Cluster_DashboardSuggestion", 1]), TimeSpan.FromSeconds(5));
+        // The board's source chooser shows the sources its tab reads once they are read.
+        screen.WaitForElement(".dashboard-board .toolbar-dropdown", TimeSpan.FromSeconds(10));
 
         Node(screen, text["Cluster_DashboardSuggestion", 1]).ContextMenu();
         Line(screen, text["Cluster_RenameDashboard"]).Click();
@@ -97,18 +121,28 @@ public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
 
         screen.WaitForElement("[data-action=add-chart]").Click();
         screen.WaitForElement("[data-field=title]").Input("Requests");
-        screen.WaitForElement("[data-field=query]").Input("sum(rate(http_requests_total[5m]))");
+        screen.WaitForElement("[data-field=query]").Input("sum(rate(container_cpu_usage_seconds_total[5m]))");
+        screen.WaitForElement("[data-action=test]").Click();
+        screen.WaitForElement(".dashboard-chart-dialog-test [data-series=\"1\"]", TimeSpan.FromSeconds(10));
         screen.WaitForElement("[data-action=confirm]").Click();
         screen.WaitForAssertion(() => Assert.Single(screen.FindAll("[data-action=edit]")), TimeSpan.FromSeconds(5));
 
-        Node(screen, "Team board").ContextMenu();
+        screen.Find("[data-action=edit]").Click();
+        screen.WaitForElement("[data-field=title]").Input("CPU");
+        screen.WaitForElement("[data-action=confirm]").Click();
+        screen.WaitForAssertion(() => Assert.Equal("CPU", screen.Find(".dashboard-board-chart-title").TextContent.Trim()), TimeSpan.FromSeconds(5));
+        screen.Find(".dashboard-board-chart [data-action=remove]").Click();
+        screen.WaitForElement("[data-action=confirm]").Click();
+        screen.WaitForAssertion(() => Assert.Empty(screen.FindAll("[data-action=edit]")), TimeSpan.FromSeconds(5));
+
+        await screen.InvokeAsync(() => Node(screen, "Team board").ContextMenu());
         Line(screen, text["Cluster_DeleteDashboard"]).Click();
         screen.WaitForElement("[data-action=confirm]").Click();
         screen.WaitForAssertion(() => Assert.DoesNotContain(screen.FindAll("[role=treeitem] .tree-node-label"), label => label.TextContent.Trim() == "Team board"), TimeSpan.FromSeconds(5));
     }
 
     [Fact]
-    public void An_analysis_lists_the_findings_and_ignoring_one_hides_it()
+    public async Task An_analysis_lists_the_findings_ignoring_one_hides_it_and_learn_more_opens_its_page()
     {
         var screen = Opened();
         var text = Services.GetRequiredService<IStringLocalizer<ClusterScreen>>();
@@ -122,11 +156,171 @@ public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
         screen.FindAll(".cluster-findings [role=treeitem]").First(node => !node.HasAttribute("aria-expanded")).ContextMenu();
         Line(screen, findings["Findings_IgnoreResource"]).Click();
         screen.WaitForAssertion(() => Assert.Equal(before - 1, Shown()), TimeSpan.FromSeconds(10));
+
+        await screen.InvokeAsync(() => screen.FindAll(".cluster-findings [role=treeitem]").First(node => !node.HasAttribute("aria-expanded")).Click());
+        screen.WaitForElement("[data-action=learn-more]").Click();
+        screen.WaitForAssertion(() => Assert.StartsWith("https://kubernetes.io/docs/", Assert.Single(Browser.Opened).ToString()));
+    }
+
+    [Fact]
+    public async Task Switching_asks_to_stop_the_forwards_and_to_discard_edits_a_refused_switch_says_so_and_closing_leaves()
+    {
+        var kubeconfig = Environment.GetEnvironmentVariable("KUBECONFIG")!;
+        var server = System.Text.RegularExpressions.Regex.Match(File.ReadAllText(kubeconfig), @"server: (\S+)").Groups[1].Value;
+        var more = Path.Combine(_folder, "more-contexts");
+        File.WriteAllText(more, $"apiVersion: v1\nkind: Config\nclusters:\n- name: again\n  cluster:\n    server: {server}\n- name: gone\n  cluster:\n    server: http://127.0.0.1:1\n"
+            + "users:\n- name: again\n  user:\n    token: stand-in-token\ncontexts:\n- name: stand-in-b\n  context:\n    cluster: again\n    user: again\n"
+            + "- name: gone\n  context:\n    cluster: gone\n    user: again\n");
+        Environment.SetEnvironmentVariable("KUBECONFIG", kubeconfig + Path.PathSeparator + more);
+        try
+        {
+            var screen = Opened();
+            var text = Services.GetRequiredService<IStringLocalizer<ClusterScreen>>();
+            var navigation = Services.GetRequiredService<NavigationManager>();
+            void SwitchTo(string line)
+            {
+                screen.Find(".header-dropdown-project").Click();
+                Line(screen, line).Click();
+            }
+
+            await Dispatcher.SendAsync(new StartPortForward { Context = TheCluster.Context, Kind = ForwardTargetKind.Pod, Namespace = "shop", Name = "db-0", RemotePort = 5432, LocalPort = 0 });
+            screen.WaitForAssertion(() => Assert.Contains("port forward", screen.Find(".status-bar-widgets").TextContent), TimeSpan.FromSeconds(10));
+            Node(screen, "Pods").DoubleClick();
+            Row(screen, "db-0").DoubleClick();
+            var editor = screen.WaitForComponent<ManifestEditor>();
+            screen.WaitForAssertion(() => Assert.Contains("postgres", editor.Instance.Yaml), TimeSpan.FromSeconds(10));
+            await screen.InvokeAsync(() => editor.Instance.YamlChanged.InvokeAsync(editor.Instance.Yaml + "# edited\n"));
+
+            SwitchTo("stand-in-b");
+            screen.WaitForAssertion(() => Button(screen, text["Cluster_StopForwards_Confirm"]).Click(), TimeSpan.FromSeconds(5));
+            screen.WaitForAssertion(() => Button(screen, text["Cluster_Discard_Confirm"]).Click(), TimeSpan.FromSeconds(5));
+            screen.WaitForAssertion(() => Assert.EndsWith("/clusters/stand-in-b", navigation.Uri), TimeSpan.FromSeconds(20));
+            screen.WaitForAssertion(() => Assert.DoesNotContain("port forward", screen.Find(".status-bar-widgets").TextContent));
+
+            SwitchTo("gone");
+            screen.WaitForAssertion(() => Assert.Contains("gone", screen.Find(".banner").TextContent), TimeSpan.FromSeconds(20));
+            screen.Find(".banner button").Click();
+            screen.WaitForAssertion(() => Assert.Empty(screen.FindAll(".banner")));
+
+            SwitchTo("Close Cluster");
+            screen.WaitForAssertion(() => Assert.Equal(navigation.BaseUri, navigation.Uri), TimeSpan.FromSeconds(10));
+        }
+        finally { Environment.SetEnvironmentVariable("KUBECONFIG", kubeconfig); }
+    }
+
+    [Fact]
+    public void The_namespace_is_chosen_in_the_header_and_the_breadcrumb_and_the_server_entry_opens_the_nodes()
+    {
+        var screen = Opened();
+        Node(screen, "Pods").DoubleClick();
+        screen.WaitForAssertion(() => Assert.Contains("web-6d8f7c9b5-x2k9p", screen.Markup), TimeSpan.FromSeconds(10));
+
+        screen.Find(".main-toolbar-start .header-dropdown:not(.header-dropdown-project)").Click();
+        Line(screen, "monitoring").Click();
+        screen.WaitForAssertion(() => Assert.Contains("prometheus-", screen.Markup), TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain("web-6d8f7c9b5-x2k9p", screen.Markup);
+        screen.Find("#namespace").Click();
+        Line(screen, "All namespaces").Click();
+        screen.WaitForAssertion(() => Assert.Contains("web-6d8f7c9b5-x2k9p", screen.Markup), TimeSpan.FromSeconds(10));
+        Assert.Contains("prometheus-", screen.Markup);
+
+        screen.Find("#cluster-server").Click();
+        Assert.Contains("v1.31.0", screen.WaitForElement(".popup").TextContent);
+        Line(screen, "Open Nodes").Click();
+        screen.WaitForAssertion(() => Assert.Contains("node-a", screen.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task The_keys_make_a_resource_open_a_file_and_delete_open_or_show_the_menu_of_a_row()
+    {
+        Picked.Path = Path.Combine(_folder, "two.yaml");
+        File.WriteAllText(Picked.Path, "apiVersion: v1\nkind: ConfigMap\nmetadata:\n  name: first\n---\napiVersion: v1\nkind: ConfigMap\nmetadata:\n  name: second\n");
+        var screen = Opened();
+        Task Press(string key) => screen.InvokeAsync(() => screen.Instance.Press(new KeyboardEventArgs { Key = key, CtrlKey = true }));
+
+        await Press("n");
+        screen.WaitForElement(".popup-search input").Input("persistentvolumecl");
+        screen.WaitForAssertion(() => Line(screen, "PersistentVolumeClaim").Click(), TimeSpan.FromSeconds(10));
+        screen.WaitForAssertion(() => Assert.Contains("kind: PersistentVolumeClaim", screen.FindComponent<ManifestEditor>().Instance.Yaml), TimeSpan.FromSeconds(10));
+        await Press("o");
+        screen.WaitForAssertion(() => Assert.Contains(screen.FindComponents<ManifestEditor>(), editor => editor.Instance.Yaml.Contains("name: second")), TimeSpan.FromSeconds(10));
+
+        Node(screen, "Pods").DoubleClick();
+        Row(screen, "db-0").Click();
+        screen.Find("[role=grid]").KeyDown(new KeyboardEventArgs { Key = "Delete" });
+        screen.WaitForAssertion(() => Assert.Contains("db-0", screen.Find("[role=dialog],[role=alertdialog]").TextContent));
+        screen.FindAll("[role=dialog] button,[role=alertdialog] button").First(button => button.TextContent.Trim() == "Cancel").Click();
+        screen.Find("[role=grid]").KeyDown(new KeyboardEventArgs { Key = "ContextMenu" });
+        screen.WaitForAssertion(() => Line(screen, "Forward Port…"));
+        screen.Find("[role=grid]").KeyDown(new KeyboardEventArgs { Key = "Escape" });
+        screen.Find("[role=grid]").KeyDown(new KeyboardEventArgs { Key = "Enter" });
+        screen.WaitForAssertion(() => Assert.Contains(screen.FindComponents<ManifestEditor>(), editor => editor.Instance.Yaml.Contains("name: db-0")), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public void The_tree_opens_the_timeline_and_a_file_and_collapses_every_branch()
+    {
+        Picked.Path = Path.Combine(_folder, "one.yaml");
+        File.WriteAllText(Picked.Path, "apiVersion: v1\nkind: ConfigMap\nmetadata:\n  name: only\n");
+        var screen = Opened();
+
+        Node(screen, "Timeline").DoubleClick();
+        screen.WaitForAssertion(() => Assert.Contains("BackOff", screen.Markup), TimeSpan.FromSeconds(20));
+        screen.Find("[data-action=open-file]").Click();
+        screen.WaitForAssertion(() => Assert.Contains("name: only", screen.FindComponent<ManifestEditor>().Instance.Yaml), TimeSpan.FromSeconds(10));
+        screen.Find("[data-action=collapse-all]").Click();
+        screen.WaitForAssertion(() => Assert.DoesNotContain(screen.FindAll("[role=treeitem] .tree-node-label"), label => label.TextContent.Trim() == "Pods"));
+    }
+
+    [Fact]
+    public void Log_tabs_switch_and_close_a_workload_log_is_saved_merged_and_a_search_without_a_match_says_so()
+    {
+        Picked.Path = Path.Combine(_folder, "web.log");
+        var screen = Opened();
+        AngleSharp.Dom.IElement Tab(string label) => screen.FindAll(".header-tab").First(tab => tab.QuerySelector(".header-tab-label")?.TextContent.Trim() == label);
+        void OpenTheLogOf(string kind, string name)
+        {
+            Node(screen, kind).DoubleClick();
+            screen.WaitForAssertion(() => screen.FindAll("[role=row]").First(row => row.QuerySelector(".resource-table-name")?.TextContent.Trim() == name).ContextMenu(), TimeSpan.FromSeconds(10));
+            Line(screen, "Logs");
+            screen.InvokeAsync(() => Line(screen, "Logs").Click());
+        }
+
+        OpenTheLogOf("Deployments", "web");
+        OpenTheLogOf("Pods", "db-0");
+        screen.WaitForAssertion(() => Assert.Equal("true", Tab("db-0").GetAttribute("aria-selected")));
+        Tab("Deployment/web").Click();
+        screen.WaitForAssertion(() => Assert.Equal("true", Tab("Deployment/web").GetAttribute("aria-selected")));
+        Tab("db-0").QuerySelector(".tab-close")!.Click();
+        screen.WaitForAssertion(() => Assert.Single(screen.FindAll(".header-tab")));
+
+        screen.WaitForAssertion(() => Assert.Contains("GET /products", screen.Find(".log-view").TextContent), TimeSpan.FromSeconds(10));
+        screen.WaitForAssertion(() => Assert.Contains("GET /cart", screen.Find(".log-view").TextContent), TimeSpan.FromSeconds(10));
+        screen.Find(".log-view [data-action=download]").Click();
+        screen.WaitForAssertion(() =>
+        {
+            var saved = File.ReadAllText(Picked.Path);
+            Assert.Contains("q7m4t GET /cart 200 8ms", saved);
+            Assert.Contains("x2k9p GET /products 200 12ms", saved);
+        }, TimeSpan.FromSeconds(10));
+
+        screen.Find(".log-view").KeyDown(new KeyboardEventArgs { Key = "f", CtrlKey = true });
+        screen.WaitForElement(".log-view-search input").Input("no such line");
+        screen.WaitForAssertion(() => Assert.Equal("0", screen.Find(".log-view-search").GetAttribute("data-total")), TimeSpan.FromSeconds(5));
+        Assert.Contains("No results", screen.Find(".log-view-search").TextContent);
     }
 
     /// <summary>The open popup's line labelled <paramref name="label"/>.</summary>
     static AngleSharp.Dom.IElement Line(IRenderedComponent<ClusterScreen> screen, string label) =>
         screen.WaitForElements(".popup-line-label").First(line => line.TextContent.Trim() == label).Closest("[role]")!;
+
+    /// <summary>The table's row that names <paramref name="name"/>, once it is listed.</summary>
+    static AngleSharp.Dom.IElement Row(IRenderedComponent<ClusterScreen> screen, string name)
+    {
+        AngleSharp.Dom.IElement? row = null;
+        screen.WaitForAssertion(() => row = screen.FindAll("[role=row]").First(each => each.TextContent.Contains(name)), TimeSpan.FromSeconds(10));
+        return row!;
+    }
 
     /// <summary>The button that reads <paramref name="label"/>.</summary>
     static AngleSharp.Dom.IElement Button(IRenderedComponent<ClusterScreen> screen, string label) =>
@@ -147,6 +341,21 @@ public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
 
     sealed record Folder(string Path) : IAppDataFolder;
 
+    /// <summary>Stands in for the file dialog: the user picks <see cref="Path"/>.</summary>
+    sealed class PickedFile : IFileDialogs
+    {
+        public string? Path { get; set; }
+
+        public Task<string?> OpenAsync(IReadOnlyList<FileKind> kinds, CancellationToken cancellationToken) => Task.FromResult<string?>(Path);
+
+        public async Task<string?> SaveAsync(string suggestedName, Func<Stream, CancellationToken, Task> write, CancellationToken cancellationToken)
+        {
+            if (Path is null) return null;
+            await using (var file = File.Create(Path)) await write(file, cancellationToken);
+            return Path;
+        }
+    }
+
     /// <summary>Stands in for the browser: keeps the addresses it is asked to open.</summary>
     sealed class OpenedLinks : IExternalLinks
     {
@@ -160,6 +369,8 @@ public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
     }
 
     readonly OpenedLinks Browser = new();
+
+    readonly PickedFile Picked = new();
 
     /// <summary>Stands in for the window's lifetime: the test's window is never closed.</summary>
     sealed class StaysOpen : IDesktopLifetime

@@ -21,4 +21,19 @@ public sealed class PortForwardDialogTests : UiContext
 
         Assert.Equal([(5432, 5432), (5432, 0)], asked.Select(choice => (choice.RemotePort, choice.LocalPort)));
     }
+
+    [Fact]
+    public void AServicePortBelow1024IsNotForwardedFromTheSameLocalPortAndTheFieldSaysWhichPortsItTakes()
+    {
+        var asked = new List<PortForwardChoice>();
+        var dialog = Render<PortForwardDialog>(p => p
+            .Add(d => d.Target, "service web")
+            .Add(d => d.Options, [new DropdownOption { Value = "80", Label = "80 (http)" }])
+            .Add(d => d.OnForward, choice => asked.Add(choice)));
+
+        dialog.Find("button[data-action=confirm]").Click();
+
+        Assert.Empty(asked);
+        Assert.Contains("Enter a port from 1024 to 65535, or leave it empty.", dialog.Find("[data-field=local]").TextContent);
+    }
 }

@@ -1,14 +1,19 @@
 using System.ComponentModel;
 using Bunit;
+using Jalronor.Sdk.Desktop.Links;
 using Jalronor.Sdk.Ui.Components.Tables;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using ZenvoMex.Contracts.Resources;
+using ZenvoMex.Ui.Components.Overlays;
 using ZenvoMex.Ui.Components.Tables;
 
 namespace ZenvoMex.Ui.Tests;
 
 public sealed class ResourceTableTests : UiContext
 {
+    public ResourceTableTests() => Services.AddSingleton<IExternalLinks>(new NoBrowser());
+
     static ResourceRowView Pod(string name, long millicores) => new()
     {
         Item = new ResourceSummaryView
@@ -43,5 +48,46 @@ public sealed class ResourceTableTests : UiContext
 
         pods.Find(".resource-table-toolbar input").Input("web");
         Assert.Equal("web", filtered);
+    }
+    [Fact]
+    public void A_row_menu_closes_once_an_item_is_chosen()
+    {
+        var scaling = new TaskCompletionSource();
+        var rows = TableRows<ResourceRowView>.Of([Pod("web", 250)], row => row.Key);
+        var table = Render<ResourceTable>(p => p
+            .Add(t => t.Label, "Deployments").Add(t => t.EmptyText, new LocalizedString("empty", "empty"))
+            .Add(t => t.Rows, rows).Add(t => t.Total, 1)
+            .Add(t => t.OnScale, (ResourceSummaryView _) => scaling.Task));
+
+        table.Find("[role=row][id$=web]").ContextMenu();
+        table.FindAll("[role=menuitem]").Single(item => item.TextContent.Contains("Scale")).Click();
+        Assert.Empty(table.FindAll("[role=menu]"));
+        scaling.SetResult();
+    }
+    [Fact]
+    public void The_scale_dialogs_refuse_a_wrong_count_and_send_a_right_one()
+    {
+        int? replicas = null;
+        (int, int)? bounds = null;
+        var scale = Render<ReplicasDialog>(p => p.Add(d => d.Name, "db").Add(d => d.Current, 1).Add(d => d.OnScale, count => replicas = count));
+        scale.Find("input").Input("-1");
+        scale.Find("[data-action=confirm]").Click();
+        Assert.Equal("ReplicasDialog_Invalid", scale.Find(".replicas-dialog-field").GetAttribute("data-refusal"));
+        Assert.Null(replicas);
+
+        var autoscaler = Render<AutoscalerDialog>(p => p.Add(d => d.Name, "web").Add(d => d.Least, 1).Add(d => d.Most, 2).Add(d => d.OnScale, range => bounds = range));
+        autoscaler.FindAll("input")[0].Input("5");
+        autoscaler.FindAll("input")[1].Input("3");
+        Assert.True(autoscaler.Find("[data-action=confirm]").HasAttribute("disabled"));
+        autoscaler.FindAll("input")[0].Input("2");
+        autoscaler.FindAll("input")[1].Input("6");
+        autoscaler.Find("[data-action=confirm]").Click();
+        Assert.Equal((2, 6), bounds);
+    }
+
+    /// <summary>Stands in for the browser a dialog's help opens; the help is not pressed here.</summary>
+    sealed class NoBrowser : IExternalLinks
+    {
+        public Task OpenAsync(Uri address, CancellationToken cancellationToken) => Task.CompletedTask;
     }
 }

@@ -106,7 +106,8 @@ public sealed class DesktopJsonFile<TRecord> : IAsyncDisposable
         await _lock.WaitAsync(cancellationToken).ConfigureAwait(false);
         try
         {
-            File.Delete(FullPath);
+            // A file never written may have no folder either, where File.Delete would throw.
+            if (File.Exists(FullPath)) File.Delete(FullPath);
             _last = null;
         }
         finally

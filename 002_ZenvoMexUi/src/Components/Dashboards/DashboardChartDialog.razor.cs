@@ -274,7 +274,7 @@ public sealed partial class DashboardChartDialog
             {
                 _tested = new Tested(HintStatus.Info, Text["DashboardChartDialog_TestUnanswered"]);
             }
-            else if (view.Error is { } text)
+            else if (view.Error is { Length: > 0 } text)
             {
                 // The server text is not a resource key, so it is marked as not found. The markup
                 // then leaves data-message empty instead of showing the text as a key.

@@ -41,7 +41,7 @@ public sealed class ApplyPreviewDialog : ComponentBase
     [Parameter]
     public string? RefusalDetail { get; set; }
 
-    /// <summary>The short form of what to mind before applying; <see cref="WarningMessage"/> holds the full text.</summary>
+    /// <summary>What to mind before applying; <see cref="WarningMessage"/> names the strings it was made of.</summary>
     [Parameter]
     public string? Warning { get; set; }
 
@@ -81,7 +81,7 @@ public sealed class ApplyPreviewDialog : ComponentBase
             builder.AddComponentParameter(11, "data-message", "refusal");
             builder.AddComponentParameter(12, "Kind", BannerKind.Error);
             builder.AddComponentParameter(13, "Inline", true);
-            builder.AddComponentParameter(14, "Text", RefusalMessage ?? Refusal);
+            builder.AddComponentParameter(14, "Text", Refusal);
             builder.AddComponentParameter(15, "Detail", RefusalDetail);
             builder.CloseComponent();
         }
@@ -92,7 +92,7 @@ public sealed class ApplyPreviewDialog : ComponentBase
             builder.AddComponentParameter(21, "data-message", "warning");
             builder.AddComponentParameter(22, "Kind", BannerKind.Warning);
             builder.AddComponentParameter(23, "Inline", true);
-            builder.AddComponentParameter(24, "Text", WarningMessage ?? Warning);
+            builder.AddComponentParameter(24, "Text", Warning);
             builder.CloseComponent();
         }
 

@@ -1130,6 +1130,10 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
+        // What is drawn is recorded as it is drawn: a render queued before the menu opened draws
+        // the open menu, and ShouldRender must not take it for closed.
+        _drawing = Drawing();
+
         builder.OpenElement(0, "section");
         builder.AddAttribute(1, "class", "resource-table");
         builder.AddAttribute(2, "aria-label", Label);
@@ -1617,7 +1621,6 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
             return false;
         }
 
-        _drawing = drawing;
         Renders++;
 
         return true;

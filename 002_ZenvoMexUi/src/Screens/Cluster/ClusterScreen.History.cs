@@ -212,6 +212,8 @@ public sealed partial class ClusterScreen
         tab.ReadAt = to;
         tab.Follow(to);
         tab.Sources ??= await Dispatcher.QueryAsync(new GetMetricsSources { Context = context }, cancellationToken);
+        // The board's source chooser and banner read the tab's sources, which no chart's drawing carries.
+        Draw(tab);
 
         await Task.WhenAll(tab.Dashboard.Charts.Select(async chart =>
         {

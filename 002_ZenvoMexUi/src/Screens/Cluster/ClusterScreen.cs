@@ -288,6 +288,9 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
 
             if (shown && tab.DrawDue) Draw(tab);
         }
+
+        // The usage the tables awaited above is asked for now, not at the next tick of the interval.
+        ReadTheUsageDue();
     }
 
     private async Task SayTheListingIsSlowAsync(ResourceTab tab, CancellationToken over)

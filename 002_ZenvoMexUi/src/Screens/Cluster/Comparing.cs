@@ -29,19 +29,19 @@ internal sealed class Comparing
     public string? Version { get; set; }
 
     /// <summary>
-    /// This is the short form shown inline. WarningMessage holds the full text.
+    /// The text shown inline. WarningMessage names the strings it was made of.
     /// </summary>
     public string? Warning { get; set; }
 
-    /// <summary>The full text behind <see cref="Warning" />, as the tooltip shows it.</summary>
+    /// <summary>The names of the strings behind <see cref="Warning" />.</summary>
     public string? WarningMessage { get; set; }
 
     /// <summary>
-    /// This is the short form shown inline. RefusalMessage holds the full text.
+    /// The text shown inline. RefusalMessage names the string it was made of.
     /// </summary>
     public string? Refusal { get; set; }
 
-    /// <summary>The full text behind <see cref="Refusal" />, as the tooltip shows it.</summary>
+    /// <summary>The name of the string behind <see cref="Refusal" />.</summary>
     public string? RefusalMessage { get; set; }
 
     public string? Detail { get; set; }

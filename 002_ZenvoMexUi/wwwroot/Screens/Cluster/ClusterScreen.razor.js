@@ -7,12 +7,14 @@
 let listening = null;
 let remembered = null;
 
+const openAndCreate = [{ key: "o", command: true }, { key: "n", command: true }];
+
 function shortcutsOf(keys) {
     if (Array.isArray(keys)) return { isMac: null, shortcuts: keys };
     if (keys && typeof keys === "object") {
-        return { isMac: keys.isMac ?? null, shortcuts: keys.shortcuts ?? keys.keys ?? [] };
+        return { isMac: keys.isMac ?? null, shortcuts: keys.shortcuts ?? keys.keys ?? openAndCreate };
     }
-    return { isMac: !!keys, shortcuts: [{ key: "o", command: true }, { key: "n", command: true }] };
+    return { isMac: !!keys, shortcuts: openAndCreate };
 }
 
 function matches(shortcut, event, isMac) {

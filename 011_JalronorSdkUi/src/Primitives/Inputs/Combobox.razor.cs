@@ -200,6 +200,9 @@ public sealed class Combobox : ComponentBase, IAsyncDisposable {
 		builder.AddAttribute(19, "aria-invalid", IsInvalid ? "true" : null);
 		builder.AddAttribute(20, "aria-describedby", IsInvalid ? ErrorId : null);
 		builder.AddAttribute(21, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, TypeAsync));
+		// As a bound value does: what the browser typed counts as drawn, so a render that lags
+		// behind fast typing does not write an older text back into the field.
+		builder.SetUpdatesAttributeName("value");
 		builder.AddAttribute(22, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, PressAsync));
 		builder.AddElementReferenceCapture(23, input => _input = input);
 		builder.CloseElement();

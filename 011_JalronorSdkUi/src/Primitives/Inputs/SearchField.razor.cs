@@ -154,6 +154,9 @@ public sealed class SearchField : ComponentBase
         builder.AddAttribute(13, "aria-controls", ListId);
         builder.AddAttribute(14, "aria-activedescendant", ActiveOptionId);
         builder.AddAttribute(15, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, TypeAsync));
+        // As a bound value does: what the browser typed counts as drawn, so a render that lags
+        // behind fast typing does not write an older query back into the field.
+        builder.SetUpdatesAttributeName("value");
         builder.AddAttribute(16, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, KeyAsync));
         builder.AddAttribute(17, Scope);
         // The captured reference is set only after the first render, so FocusAsync before then has
