@@ -310,6 +310,39 @@ public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
         Assert.Contains("No results", screen.Find(".log-view-search").TextContent);
     }
 
+    [Fact]
+    public void A_pods_table_shows_its_usage_at_once_and_a_rows_menu_copies_its_manifest()
+    {
+        var clipboard = JSInterop.SetupModule("./_content/Jalronor.Sdk.Ui/clipboard.js");
+        clipboard.Setup<bool>("writeText", _ => true).SetResult(true);
+        var screen = Opened();
+
+        Node(screen, "Pods").DoubleClick();
+        screen.WaitForElement(".resource-table-cpu .resource-table-value", TimeSpan.FromSeconds(10));
+        screen.WaitForAssertion(() => Row(screen, "db-0").ContextMenu());
+        screen.WaitForAssertion(() => Line(screen, "Copy").Click());
+        screen.WaitForAssertion(() => Line(screen, "YAML").Click());
+        screen.WaitForAssertion(() => Assert.Contains("name: db-0", (string)clipboard.Invocations["writeText"].Single().Arguments[0]!), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task The_manifest_editor_deletes_its_resource_and_opens_a_workloads_metrics()
+    {
+        var screen = Opened();
+        Assert.Null((await Dispatcher.SendAsync(new ZenvoMex.Application.Resources.CreateResourceFromManifest { Context = TheCluster.Context, Namespace = "shop", Yaml = "apiVersion: apps/v1\nkind: Deployment\nmetadata:\n  name: short-lived\n" })).Refusal);
+
+        Node(screen, "Deployments").DoubleClick();
+        Row(screen, "short-lived").DoubleClick();
+        screen.WaitForElement(".manifest-editor [data-action=delete]", TimeSpan.FromSeconds(10)).Click();
+        screen.WaitForElement("[data-action=confirm]").Click();
+        screen.WaitForAssertion(() => Assert.DoesNotContain(screen.FindAll("[role=row],[role=tab]"), each => each.TextContent.Contains("short-lived")), TimeSpan.FromSeconds(10));
+
+        Node(screen, "Deployments").DoubleClick();
+        Row(screen, "web").DoubleClick();
+        screen.WaitForElement(".manifest-editor [data-action=metrics]", TimeSpan.FromSeconds(10)).Click();
+        screen.WaitForAssertion(() => Assert.Contains("Metrics: web", screen.Markup), TimeSpan.FromSeconds(10));
+    }
+
     /// <summary>The open popup's line labelled <paramref name="label"/>.</summary>
     static AngleSharp.Dom.IElement Line(IRenderedComponent<ClusterScreen> screen, string label) =>
         screen.WaitForElements(".popup-line-label").First(line => line.TextContent.Trim() == label).Closest("[role]")!;
