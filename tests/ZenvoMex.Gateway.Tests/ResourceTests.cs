@@ -87,6 +87,33 @@ public sealed class ResourceTests
     }
 
     [Fact]
+    public async Task AnApplyAtAnOlderVersionIsRefusedAsChangedUntilOverwritten()
+    {
+        await using var program = await TheProgram.ConnectedAsync();
+        var created = await program.Dispatcher.SendAsync(new CreateResourceFromManifest { Context = Context, Namespace = "default", Yaml = "apiVersion: v1\nkind: ConfigMap\nmetadata:\n  name: moved\ndata:\n  a: b\n" });
+        await program.Dispatcher.SendAsync(new ApplyResourceManifest { Context = Context, Resource = created.Identity!, Yaml = "apiVersion: v1\nkind: ConfigMap\nmetadata:\n  name: moved\ndata:\n  a: c\n" });
+
+        var edit = "apiVersion: v1\nkind: ConfigMap\nmetadata:\n  name: moved\ndata:\n  a: d\n";
+        Assert.Equal(ResourceApplyRefusalKind.Changed, (await program.Dispatcher.SendAsync(new ApplyResourceManifest { Context = Context, Resource = created.Identity!, Yaml = edit, Version = created.Version })).Refusal?.Kind);
+        Assert.Null((await program.Dispatcher.SendAsync(new OverwriteResourceManifest { Context = Context, Resource = created.Identity!, Yaml = edit })).Refusal);
+        Assert.Contains("a: d", (await program.Dispatcher.QueryAsync(new GetResourceManifest { Context = Context, Kind = "ConfigMaps", Namespace = "default", Name = "moved" })).Yaml);
+    }
+
+    [Fact]
+    public async Task SeveralResourcesAreDeletedTogether()
+    {
+        await using var program = await TheProgram.ConnectedAsync();
+        foreach (var name in new[] { "gone-a", "gone-b" })
+            await program.Dispatcher.SendAsync(new CreateResourceFromManifest { Context = Context, Namespace = "default", Yaml = $"apiVersion: v1\nkind: ConfigMap\nmetadata:\n  name: {name}\n" });
+
+        var deleted = await program.Dispatcher.SendAsync(new DeleteResources { Context = Context, Kind = "ConfigMaps", GracePeriodSeconds = 0,
+            Resources = [new NamedResource { Namespace = "default", Name = "gone-a" }, new NamedResource { Namespace = "default", Name = "gone-b" }] });
+        Assert.All(deleted.Outcomes, outcome => Assert.Null(outcome.Deletion.Refusal));
+        Assert.Equal(2, deleted.Outcomes.Count);
+        Assert.DoesNotContain((await program.Dispatcher.QueryAsync(new ListResources { Context = Context, Kind = "ConfigMaps", Namespace = "default" })).Items, item => item.Name.StartsWith("gone-"));
+    }
+
+    [Fact]
     public async Task AnOpenedManifestFollowsItsChangesAndItsDeletion()
     {
         await using var program = await TheProgram.ConnectedAsync();

@@ -59,4 +59,20 @@ public sealed class WorkloadTests
         var read = await program.Dispatcher.QueryAsync(web);
         Assert.Equal((2, 5), (read.Least, read.Most));
     }
+    [Fact]
+    public async Task APausedRolloutIsListedPausedUntilResumedAndAJobsParallelismIsSet()
+    {
+        await using var program = await TheProgram.ConnectedAsync();
+        async Task<bool> PausedAsync() => (await program.Dispatcher.QueryAsync(new ListResources { Context = Context, Kind = "Deployments", Namespace = "shop" })).Items.Single(item => item.Name == "api").StatusPaused;
+        Assert.Null((await program.Dispatcher.SendAsync(new PauseRollout { Context = Context, Namespace = "shop", Name = "api" })).Refusal);
+        Assert.True(await PausedAsync());
+        Assert.Null((await program.Dispatcher.SendAsync(new ResumeRollout { Context = Context, Namespace = "shop", Name = "api" })).Refusal);
+        Assert.False(await PausedAsync());
+
+        await program.Dispatcher.SendAsync(new CreateResourceFromManifest { Context = Context, Namespace = "default", Yaml = "apiVersion: batch/v1\nkind: Job\nmetadata:\n  name: wide\nspec:\n  parallelism: 1\n" });
+        var wide = new GetWorkloadReplicas { Context = Context, Kind = "Jobs", Namespace = "default", Name = "wide" };
+        Assert.Equal(1, (await program.Dispatcher.QueryAsync(wide)).Replicas);
+        Assert.Equal(3, (await program.Dispatcher.SendAsync(new ScaleWorkload { Context = Context, Kind = "Jobs", Namespace = "default", Name = "wide", Replicas = 3 })).Replicas);
+        Assert.Equal(3, (await program.Dispatcher.QueryAsync(wide)).Replicas);
+    }
 }

@@ -18,7 +18,9 @@ using ZenvoMex.Application.DependencyInjection;
 using ZenvoMex.Application.Forwarding;
 using ZenvoMex.Contracts.Forwarding;
 using ZenvoMex.Infrastructure.DependencyInjection;
+using Jalronor.Sdk.Desktop.Ui.Components.Settings;
 using ZenvoMex.Ui.Components.Editor;
+using ZenvoMex.Ui.Components.Settings;
 using ZenvoMex.Ui.DependencyInjection;
 using ZenvoMex.Ui.Screens.Cluster;
 
@@ -311,6 +313,28 @@ public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
     }
 
     [Fact]
+    public void The_log_defaults_chosen_in_the_settings_dialog_are_kept_and_a_newly_opened_log_starts_with_them()
+    {
+        var closed = false;
+        var settings = Render<TelnerixSettingsPages>(parameters => parameters.Add(pages => pages.OnClose, () => closed = true));
+        var logs = Services.GetRequiredService<IStringLocalizer<TelnerixSettingsPages>>()["TelnerixSettingsPages_Logs"].Value;
+        settings.WaitForAssertion(() => settings.FindAll("[role=treeitem]").Single(item => item.TextContent.Contains(logs)).Click());
+        settings.Find("[data-field=soft-wrap] .checkbox-row").Click();
+        settings.Find("[data-field=timestamps] .checkbox-row").Click();
+        var ok = Services.GetRequiredService<IStringLocalizer<SettingsDialog>>()["SettingsDialog_Ok"].Value;
+        settings.FindAll("button").Single(button => button.TextContent.Trim() == ok).Click();
+        settings.WaitForAssertion(() => Assert.True(closed));
+
+        var screen = Opened();
+        Node(screen, "Pods").DoubleClick();
+        // The usage read on the table's first showing draws its rows and menu again: a click is tried again on the new ones.
+        AtRow(screen, "db-0", row => row.ContextMenu());
+        screen.WaitForAssertion(() => Line(screen, "Logs").Click());
+        screen.WaitForAssertion(() => Assert.Equal("true", screen.Find(".log-view [data-action=soft-wrap]").GetAttribute("aria-pressed")), TimeSpan.FromSeconds(10));
+        Assert.Equal("true", screen.Find(".log-view [data-action=timestamps]").GetAttribute("aria-pressed"));
+    }
+
+    [Fact]
     public void A_pods_table_shows_its_usage_at_once_and_a_rows_menu_copies_its_manifest()
     {
         var clipboard = JSInterop.SetupModule("./_content/Jalronor.Sdk.Ui/clipboard.js");
@@ -319,7 +343,7 @@ public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
 
         Node(screen, "Pods").DoubleClick();
         screen.WaitForElement(".resource-table-cpu .resource-table-value", TimeSpan.FromSeconds(10));
-        screen.WaitForAssertion(() => Row(screen, "db-0").ContextMenu());
+        AtRow(screen, "db-0", row => row.ContextMenu());
         screen.WaitForAssertion(() => Line(screen, "Copy").Click());
         screen.WaitForAssertion(() => Line(screen, "YAML").Click());
         screen.WaitForAssertion(() => Assert.Contains("name: db-0", (string)clipboard.Invocations["writeText"].Single().Arguments[0]!), TimeSpan.FromSeconds(10));
@@ -332,13 +356,13 @@ public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
         Assert.Null((await Dispatcher.SendAsync(new ZenvoMex.Application.Resources.CreateResourceFromManifest { Context = TheCluster.Context, Namespace = "shop", Yaml = "apiVersion: apps/v1\nkind: Deployment\nmetadata:\n  name: short-lived\n" })).Refusal);
 
         Node(screen, "Deployments").DoubleClick();
-        Row(screen, "short-lived").DoubleClick();
+        AtRow(screen, "short-lived", row => row.DoubleClick());
         screen.WaitForElement(".manifest-editor [data-action=delete]", TimeSpan.FromSeconds(10)).Click();
         screen.WaitForElement("[data-action=confirm]").Click();
         screen.WaitForAssertion(() => Assert.DoesNotContain(screen.FindAll("[role=row],[role=tab]"), each => each.TextContent.Contains("short-lived")), TimeSpan.FromSeconds(10));
 
         Node(screen, "Deployments").DoubleClick();
-        Row(screen, "web").DoubleClick();
+        AtRow(screen, "web", row => row.DoubleClick());
         screen.WaitForElement(".manifest-editor [data-action=metrics]", TimeSpan.FromSeconds(10)).Click();
         screen.WaitForAssertion(() => Assert.Contains("Metrics: web", screen.Markup), TimeSpan.FromSeconds(10));
     }
@@ -353,6 +377,13 @@ public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
         AngleSharp.Dom.IElement? row = null;
         screen.WaitForAssertion(() => row = screen.FindAll("[role=row]").First(each => each.TextContent.Contains(name)), TimeSpan.FromSeconds(10));
         return row!;
+    }
+
+    /// <summary>Does <paramref name="act"/> to the row that names <paramref name="name"/>, again where the table was drawn anew in between.</summary>
+    static void AtRow(IRenderedComponent<ClusterScreen> screen, string name, Action<AngleSharp.Dom.IElement> act)
+    {
+        Row(screen, name);
+        screen.WaitForAssertion(() => act(Row(screen, name)));
     }
 
     /// <summary>The button that reads <paramref name="label"/>.</summary>
@@ -375,7 +406,7 @@ public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
     sealed record Folder(string Path) : IAppDataFolder;
 
     /// <summary>Stands in for the file dialog: the user picks <see cref="Path"/>.</summary>
-    sealed class PickedFile : IFileDialogs
+    internal sealed class PickedFile : IFileDialogs
     {
         public string? Path { get; set; }
 

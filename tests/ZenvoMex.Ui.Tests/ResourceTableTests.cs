@@ -4,6 +4,7 @@ using Jalronor.Sdk.Desktop.Links;
 using Jalronor.Sdk.Ui.Components.Tables;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
+using ZenvoMex.Contracts.Metrics;
 using ZenvoMex.Contracts.Resources;
 using ZenvoMex.Ui.Components.Overlays;
 using ZenvoMex.Ui.Components.Tables;
@@ -49,6 +50,30 @@ public sealed class ResourceTableTests : UiContext
         pods.Find(".resource-table-toolbar input").Input("web");
         Assert.Equal("web", filtered);
     }
+
+    [Fact]
+    public void A_column_is_hidden_from_the_header_menu_brought_back_and_resized_by_its_edge()
+    {
+        IReadOnlySet<string>? hidden = null;
+        Jalronor.Sdk.Ui.Primitives.Tables.ColumnWidth? resized = null;
+        var table = Render<ResourceTable>(p => p
+            .Add(t => t.Label, "Pods").Add(t => t.EmptyText, new LocalizedString("empty", "empty")).Add(t => t.Table, "Pods")
+            .Add(t => t.HiddenChanged, set => hidden = set).Add(t => t.OnResizeColumn, width => resized = width));
+        void Choose(string line) => table.FindAll("[role=menu] [role]").First(each => each.TextContent.Trim().StartsWith(line)).Click();
+
+        table.Find(".sortable-header-button[data-column=age]").ContextMenu();
+        Choose("Hide Age");
+        Assert.Equal(["age"], hidden!);
+        table.Render(p => p.Add(t => t.Hidden, hidden));
+        Assert.Empty(table.FindAll(".sortable-header-button[data-column=age]"));
+        table.Find(".sortable-header-button[data-column=name]").ContextMenu();
+        Choose("Show All Columns");
+        Assert.Empty(hidden!);
+
+        table.Find(".table-cell-resize").KeyDown(new Microsoft.AspNetCore.Components.Web.KeyboardEventArgs { Key = "ArrowRight", AltKey = true });
+        Assert.Equal("name", resized?.Column);
+    }
+
     [Fact]
     public void A_row_menu_closes_once_an_item_is_chosen()
     {
@@ -64,6 +89,21 @@ public sealed class ResourceTableTests : UiContext
         Assert.Empty(table.FindAll("[role=menu]"));
         scaling.SetResult();
     }
+
+    [Fact]
+    public void A_cluster_without_a_metrics_server_is_told_so_and_offered_its_guide()
+    {
+        var guided = false;
+        var table = Render<ResourceTable>(p => p
+            .Add(t => t.Label, "Pods").Add(t => t.EmptyText, new LocalizedString("empty", "empty")).Add(t => t.UsageColumns, UsageColumns.Pods)
+            .Add(t => t.Usage, new ResourceUsageView { Availability = UsageAvailabilityKind.MetricsServerMissing })
+            .Add(t => t.OnInstallMetricsServer, () => guided = true));
+
+        Assert.Equal("ResourceTable_MetricsServerMissing", table.Find(".resource-table-usage").GetAttribute("data-message"));
+        table.Find("[data-action=install-metrics-server]").Click();
+        Assert.True(guided);
+    }
+
     [Fact]
     public void The_scale_dialogs_refuse_a_wrong_count_and_send_a_right_one()
     {

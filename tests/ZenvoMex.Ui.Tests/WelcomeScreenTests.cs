@@ -1,15 +1,19 @@
 using Bunit;
+using Jalronor.Sdk.Desktop;
 using Jalronor.Sdk.Desktop.DependencyInjection;
+using Jalronor.Sdk.Desktop.Files;
 using Jalronor.Sdk.Desktop.Lifetime;
 using Jalronor.Sdk.Desktop.Reopening;
 using Jalronor.Sdk.Desktop.Settings;
 using Jalronor.Sdk.Desktop.Storage;
+using Jalronor.Sdk.Desktop.Ui.Components.Settings;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 using ZenvoMex.Application.DependencyInjection;
 using ZenvoMex.Domain.Settings;
 using ZenvoMex.Infrastructure.DependencyInjection;
+using ZenvoMex.Ui.Components.Settings;
 using ZenvoMex.Ui.Screens.Welcome;
 
 namespace ZenvoMex.Ui.Tests;
@@ -17,10 +21,12 @@ namespace ZenvoMex.Ui.Tests;
 public sealed class WelcomeScreenTests : UiContext
 {
     readonly string _folder = Directory.CreateTempSubdirectory("welcome-").FullName;
+    readonly ClusterScreenTests.PickedFile _picked = new();
 
     public WelcomeScreenTests()
     {
-        Services.AddSingleton<IAppDataFolder>(new Folder(_folder)).AddSingleton<IDesktopLifetime, StaysOpen>();
+        Services.AddSingleton<IAppDataFolder>(new Folder(_folder)).AddSingleton<IDesktopLifetime, StaysOpen>()
+            .AddDesktopHostKind(DesktopHostKind.Maui).AddDesktopMachineIo().AddSingleton<IFileDialogs>(_picked);
         Services.AddDesktopSettings().AddDesktopReopening().AddDesktopUpdates(new ConfigurationBuilder().Build())
             .AddZenmeViapplication().AddTelnerixInfrastructure();
     }
@@ -104,6 +110,49 @@ public sealed class WelcomeScreenTests : UiContext
         welcome.WaitForElement(".project-list-item[aria-busy=true] a, .project-list-item[aria-busy=true] button", TimeSpan.FromSeconds(15)).Click();
         welcome.WaitForAssertion(() => Assert.Empty(welcome.FindAll(".project-list-item[aria-busy=true]")), TimeSpan.FromSeconds(15));
         Assert.Empty(welcome.FindAll(".welcome-refusal"));
+    }
+
+    [Fact]
+    public void The_kubeconfig_files_chosen_in_the_settings_dialog_are_what_the_list_reads_in_their_order()
+    {
+        string Kubeconfig(string name, string only)
+        {
+            File.WriteAllText(Path.Combine(_folder, name), $$"""
+                apiVersion: v1
+                kind: Config
+                clusters: [{ name: {{name}}, cluster: { server: "https://{{name}}:6443" } }]
+                users: [{ name: admin, user: { token: "t" } }]
+                contexts: [{ name: dev, context: { cluster: {{name}}, user: admin } }, { name: {{only}}, context: { cluster: {{name}}, user: admin } }]
+                """);
+            return Path.Combine(_folder, name);
+        }
+
+        var (a, b, c) = (Kubeconfig("a", "alpha"), Kubeconfig("b", "beta"), Kubeconfig("c", "gamma"));
+        var welcome = Render<WelcomeScreen>();
+        var settings = Render<TelnerixSettingsPages>();
+        var kubeconfig = Services.GetRequiredService<IStringLocalizer<TelnerixSettingsPages>>()["TelnerixSettingsPages_Kubeconfig"].Value;
+        settings.WaitForAssertion(() => settings.FindAll("[role=treeitem]").Single(item => item.TextContent.Contains(kubeconfig)).Click());
+        settings.Find("[data-field=files] input").Change(true);
+        string[] Listed() => [.. settings.FindAll(".kubeconfig-path").Select(path => path.TextContent)];
+        void Add(string path)
+        {
+            _picked.Path = path;
+            settings.Find("[data-action=add]").Click();
+            settings.WaitForAssertion(() => Assert.Contains(path, Listed()));
+        }
+
+        Add(a);
+        Add(b);
+        settings.Find("[data-action=move-up]").Click();
+        settings.WaitForAssertion(() => Assert.Equal([b, a], Listed()));
+        settings.Find("[data-action=move-down]").Click();
+        Add(c);
+        settings.Find("[data-action=remove]").Click();
+        var ok = Services.GetRequiredService<IStringLocalizer<SettingsDialog>>()["SettingsDialog_Ok"].Value;
+        settings.FindAll("button").Single(button => button.TextContent.Trim() == ok).Click();
+
+        welcome.WaitForAssertion(() => Assert.Equal(["alpha", "beta", "dev"], welcome.FindAll(".project-list-item-name").Select(name => name.TextContent.Trim()).Order()), TimeSpan.FromSeconds(15));
+        Assert.Contains("https://a:6443", welcome.FindAll(".project-list-item").Single(item => item.QuerySelector(".project-list-item-name")!.TextContent.Trim() == "dev").TextContent);
     }
 
     protected override void Dispose(bool disposing)
