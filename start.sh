@@ -6,7 +6,7 @@
 # on PATH; SHELL is emptied so the program keeps that PATH instead of the login shell's. Ctrl+C stops all.
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet build ZenvoMex.slnx -v q -nologo
+dotnet build ZenvoMex.slnx -v q -nologo -clp:ErrorsOnly
 mkdir -p .run
 trap 'kill $(jobs -p) 2>/dev/null || true' EXIT
 dotnet stubs/KubernetesApi/bin/Debug/net10.0/KubernetesApi.dll --port "${KUBERNETES_API_PORT:-0}" --kubeconfig .run/kubeconfig > .run/kubernetes.log 2>&1 &

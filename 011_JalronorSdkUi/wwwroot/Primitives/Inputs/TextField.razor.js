@@ -17,6 +17,8 @@ export function selectOnFocus(input, on) {
     const onFocus = () => input.select();
     input.addEventListener("focus", onFocus);
     selecting.set(input, onFocus);
+    // A dialog may have focused the field before this listener was added.
+    if (document.activeElement === input) input.select();
 }
 
 export function digitsOnly(input, on) {
