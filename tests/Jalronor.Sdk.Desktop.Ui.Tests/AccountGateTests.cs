@@ -44,6 +44,19 @@ public sealed class AccountGateTests : ShellContext
         gate.WaitForAssertion(() => Assert.Equal("signed-out", StateOf(gate)));
     }
 
+    [Fact]
+    public async Task Offline_activation_shows_the_machine_code_to_take_to_the_site()
+    {
+        var gate = Gate(program => program.AddMarkupContent(0, "<p id=\"program\">the program</p>"));
+        gate.WaitForAssertion(() => Assert.Equal("signed-out", StateOf(gate)));
+
+        Press<SignInPanel>(gate, "SignIn_Offline");
+
+        var code = await Services.GetRequiredService<Jalronor.Sdk.ApiClient.ProductAccess.ProductAccess>().OfflineMachineCodeAsync();
+        gate.WaitForAssertion(() => Assert.Contains(gate.FindAll("textarea, input"), field => field.GetAttribute("value") == code || field.TextContent == code));
+        Assert.Empty(gate.FindAll("#program"));
+    }
+
     private IRenderedComponent<AccountGate> Gate(RenderFragment program) => Render<AccountGate>(parameters => parameters
         .Add(g => g.Product, "Product")
         .Add(g => g.Brand, (RenderFragment)(brand => brand.AddContent(0, "brand")))

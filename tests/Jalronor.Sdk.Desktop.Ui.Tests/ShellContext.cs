@@ -17,9 +17,10 @@ namespace Jalronor.Sdk.Desktop.Ui.Tests;
 
 /// <summary>A bUnit context with the shell's services as a desktop host adds them, over a fresh application data
 /// folder, and script calls answered loosely. The account knows no API: every licence is out of reach.</summary>
-public abstract class ShellContext : BunitContext
+public abstract class ShellContext : BunitContext, IAsyncLifetime, IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("desktop-ui-").FullName;
+    private bool _disposedAsync;
 
     protected ShellContext()
     {
@@ -54,9 +55,18 @@ public abstract class ShellContext : BunitContext
         rendered.FindAll("button").Single(button => button.TextContent.Trim() == label).Click();
     }
 
-    protected override void Dispose(bool disposing)
+    Task IAsyncLifetime.InitializeAsync() => Task.CompletedTask;
+
+    // Disposed asynchronously, so services that only dispose asynchronously (the clipboard) are let go of.
+    async Task IAsyncLifetime.DisposeAsync()
     {
-        base.Dispose(disposing);
+        await DisposeAsync();
+        _disposedAsync = true;
+    }
+
+    void IDisposable.Dispose()
+    {
+        if (!_disposedAsync) Dispose();
         Directory.Delete(_folder, recursive: true);
     }
 

@@ -74,6 +74,49 @@ public sealed class WelcomeScreenTests : UiContext
     }
 
     [Fact]
+    public async Task A_click_and_the_arrows_choose_the_context_that_the_menu_keys_then_remove()
+    {
+        var kubeconfig = Path.Combine(_folder, "config");
+        await File.WriteAllTextAsync(kubeconfig, """
+            apiVersion: v1
+            kind: Config
+            clusters:
+            - name: local
+              cluster: { server: "https://127.0.0.1:6443" }
+            users:
+            - name: admin
+              user: { token: "t" }
+            contexts:
+            - name: dev
+              context: { cluster: local, user: admin }
+            - name: staging
+              context: { cluster: local, user: admin }
+            - name: prod
+              context: { cluster: local, user: admin }
+            """);
+        await Dispatcher.SendAsync(new SaveDesktopSettingsSection<AppKubeconfig>(
+            new AppKubeconfig { Source = AppKubeconfigSource.Files, Files = [kubeconfig] }));
+
+        var welcome = Render<WelcomeScreen>();
+        welcome.WaitForAssertion(() => Assert.Equal(3, welcome.FindAll(".project-list-item").Count), TimeSpan.FromSeconds(15));
+        string[] names = [.. welcome.FindAll(".project-list-item-name").Select(name => name.TextContent.Trim())];
+        string? Chosen() => welcome.FindAll(".project-list-item[aria-selected=true] .project-list-item-name").SingleOrDefault()?.TextContent.Trim();
+
+        welcome.FindAll(".project-list-item")[2].Click();
+        welcome.WaitForAssertion(() => Assert.Equal(names[2], Chosen()));
+        welcome.Find(".project-list").KeyDown(new Microsoft.AspNetCore.Components.Web.KeyboardEventArgs { Key = "ArrowUp" });
+        welcome.WaitForAssertion(() => Assert.Equal(names[1], Chosen()));
+
+        welcome.Find(".project-list").KeyDown(new Microsoft.AspNetCore.Components.Web.KeyboardEventArgs { Key = "F10", ShiftKey = true });
+        welcome.WaitForAssertion(() => welcome.FindAll("[role=menuitem]").Last().Click());
+        welcome.WaitForAssertion(() => welcome.Find(".welcome-removal [data-action=confirm]").Click());
+
+        welcome.WaitForAssertion(() => Assert.Equal(names.Where(name => name != names[1]).Order(),
+            welcome.FindAll(".project-list-item-name").Select(name => name.TextContent.Trim()).Order()), TimeSpan.FromSeconds(15));
+        Assert.DoesNotContain($"name: {names[1]}", await File.ReadAllTextAsync(kubeconfig));
+    }
+
+    [Fact]
     public async Task The_last_context_is_reopened_at_start_an_unreachable_server_is_shown_and_an_opening_without_answer_is_cancelled()
     {
         using var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);

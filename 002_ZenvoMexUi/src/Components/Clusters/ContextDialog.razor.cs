@@ -360,6 +360,7 @@ public sealed class ContextDialog : ComponentBase, IDisposable
             TlsMaterialRefusal.FileMissing => Say("ContextDialog_ClientCertificate_FileMissing", file),
             TlsMaterialRefusal.FileUnreadable => Say("ContextDialog_ClientCertificate_FileUnreadable", file),
             TlsMaterialRefusal.NoCertificate => Say("ContextDialog_ClientCertificate_NoCertificate", file),
+            TlsMaterialRefusal.Unreadable => Say("ContextDialog_ClientCertificate_NoKey", file),
             TlsMaterialRefusal.IdentityPasswordRefused =>
                 Say("ContextDialog_ClientCertificate_PasswordRefused"),
             TlsMaterialRefusal.IdentityKeyDoesNotMatch =>
@@ -852,7 +853,11 @@ public sealed class ContextDialog : ComponentBase, IDisposable
     private async Task<ConnectionTestOutcome?> TestAsync()
     {
         if (!await CheckAllAsync())
+        {
+            // The test is the connection dialog's own event, so the errors are drawn from here.
+            StateHasChanged();
             return null;
+        }
 
         ContextTest? reply;
         try
@@ -880,6 +885,7 @@ public sealed class ContextDialog : ComponentBase, IDisposable
                 _typedSinceTheRefusal = false;
                 _touched.Add(field);
                 Recheck();
+                StateHasChanged();
                 return null;
             // A refusal without a field is turned into a code for ConnectionDialog. Its subject is
             // kept in _testSubject because RefusalText receives only the code. Kinds other than

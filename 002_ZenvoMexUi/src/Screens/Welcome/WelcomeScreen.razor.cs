@@ -694,6 +694,7 @@ public sealed partial class WelcomeScreen : IDisposable
     void Select(ProjectListSelection selection)
     {
         _selected = selection.Project;
+        Show();
     }
 
     async Task EditAsync(string name)

@@ -21,6 +21,7 @@ public sealed class ConnectionDialog : ComponentBase
 
     private TextField? _nameField;
     private bool _testing;
+    private bool _focusTheError;
     private ConnectionTestOutcome? _outcome;
 
     /// <summary>The dialog's title. Required.</summary>
@@ -189,6 +190,15 @@ public sealed class ConnectionDialog : ComponentBase
         if (Unavailable is not null) return;
 
         await OnSave.InvokeAsync();
+        // The host's errors reach this dialog with its next drawing; the keyboard follows them there.
+        _focusTheError = true;
+        StateHasChanged();
+    }
+
+    protected override async Task OnAfterRenderAsync(bool firstRender)
+    {
+        if (!_focusTheError) return;
+        _focusTheError = false;
 
         if (ErrorOf(ConnectionDialogFields.Name) is not null)
         {
