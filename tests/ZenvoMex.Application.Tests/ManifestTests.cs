@@ -19,6 +19,9 @@ public sealed class ManifestTests
 
     const string Broken = "kind: [ConfigMap\n";
 
+    // YamlDotNet's scanner answers this one with an InvalidOperationException, not a YamlException.
+    const string BrokenBeforeMoreLines = "data:\n  greeting: [hello\n  retries: \"3\"\n";
+
     [Fact]
     public async Task Documents_are_counted_and_a_broken_text_is_a_syntax_problem()
     {
@@ -28,6 +31,10 @@ public sealed class ManifestTests
         Assert.Null(await app.Dispatcher.QueryAsync(new CountManifestDocuments { Yaml = Broken }));
 
         var problems = await app.Dispatcher.QueryAsync(new ValidateResourceManifest { Context = "none", Yaml = Broken });
+        Assert.Equal(ManifestProblemKind.Syntax, Assert.Single(problems!).Kind);
+
+        Assert.Null(await app.Dispatcher.QueryAsync(new CountManifestDocuments { Yaml = BrokenBeforeMoreLines }));
+        problems = await app.Dispatcher.QueryAsync(new ValidateResourceManifest { Context = "none", Yaml = BrokenBeforeMoreLines });
         Assert.Equal(ManifestProblemKind.Syntax, Assert.Single(problems!).Kind);
     }
 

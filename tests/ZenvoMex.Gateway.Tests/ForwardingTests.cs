@@ -15,7 +15,7 @@ public sealed class ForwardingTests
     private const string Context = TheCluster.Context;
 
     [Fact]
-    public async Task TheWatchedForwardsShowAStartedForwardUntilItIsStoppedAndATakenLocalPortIsRefused()
+    public async Task TheWatchedForwardsShowAStartedForwardAndItsConnectionsUntilItIsStoppedAndATakenLocalPortIsRefused()
     {
         await using var program = await TheProgram.ConnectedAsync();
         using var stop = new CancellationTokenSource(TimeSpan.FromSeconds(20));
@@ -27,6 +27,13 @@ public sealed class ForwardingTests
         Assert.Null(started.Refusal);
         var shown = Assert.Single((await NextAsync()).Forwards);
         Assert.Equal((started.Forward!.Id, "web-6d8f7c9b5-x2k9p", 8080, started.Forward.LocalPort), (shown.Id, shown.Name, shown.RemotePort, shown.LocalPort));
+
+        using (var client = new TcpClient())
+        {
+            await client.ConnectAsync(IPAddress.Loopback, started.Forward.LocalPort, stop.Token);
+            Assert.Equal(1, Assert.Single((await NextAsync()).Forwards).Connections);
+        }
+        Assert.Equal(0, Assert.Single((await NextAsync()).Forwards).Connections);
 
         using var taken = new TcpListener(IPAddress.Loopback, 0);
         taken.Start();

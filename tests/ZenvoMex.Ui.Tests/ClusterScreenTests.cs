@@ -260,7 +260,7 @@ public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
     }
 
     [Fact]
-    public void The_tree_opens_the_timeline_and_a_file_and_collapses_every_branch()
+    public void The_tree_opens_the_timeline_marking_now_and_a_file_and_collapses_every_branch()
     {
         Picked.Path = Path.Combine(_folder, "one.yaml");
         File.WriteAllText(Picked.Path, "apiVersion: v1\nkind: ConfigMap\nmetadata:\n  name: only\n");
@@ -268,6 +268,7 @@ public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
 
         Node(screen, "Timeline").DoubleClick();
         screen.WaitForAssertion(() => Assert.Contains("BackOff", screen.Markup), TimeSpan.FromSeconds(20));
+        screen.WaitForAssertion(() => Assert.NotEmpty(screen.FindAll(".time-lanes-now")));
         screen.Find("[data-action=open-file]").Click();
         screen.WaitForAssertion(() => Assert.Contains("name: only", screen.FindComponent<ManifestEditor>().Instance.Yaml), TimeSpan.FromSeconds(10));
         screen.Find("[data-action=collapse-all]").Click();

@@ -158,6 +158,9 @@ public sealed class DrawingTests : UiContext
         Assert.Equal((2, 1), (drawn.Drawn, drawn.Shown));
         Assert.Equal(Jalronor.Sdk.Ui.Components.Charts.ChartValueFormat.Rate, drawn.Chart.Format);
         Assert.Equal(DashboardChartEmptyKind.Nothing, drawn.Empty);
+        // A Percent chart's values are 0-to-1 ratios.
+        var ratio = await Dispatcher.QueryAsync(Lay(read) with { Chart = chart with { Format = DashboardChartFormatKind.Percent } });
+        Assert.Equal(42d.ToString("0.#") + " %", ratio.Chart.Say(0.42));
 
         Assert.Equal("no endpoint", (await Dispatcher.QueryAsync(Lay(read with { Error = "no endpoint" }))).Error);
         var none = await Dispatcher.QueryAsync(Lay(read, noPrometheus: true));

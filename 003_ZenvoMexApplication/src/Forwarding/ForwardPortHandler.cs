@@ -285,6 +285,8 @@ internal sealed class ForwardPortHandler : IStreamCommandHandler<ForwardPort, Po
     {
         try
         {
+            await TellAsync(events, new ConnectionOpened(), stop);
+
             // The stream is disposed whether ForwardAsync returns or throws.
             await using (client)
             {

@@ -8,6 +8,8 @@ namespace ZenvoMex.Infrastructure.Kubernetes;
 /// <summary>The YAML headers read with YamlDotNet, the syntax there is.</summary>
 internal sealed class ManifestReader : IManifestReader
 {
+    private const string TheUnfinishedText = "The node started here is not closed before the text goes on.";
+
     /// <inheritdoc/>
     public ManifestReading Read(string yaml)
     {
@@ -33,15 +35,25 @@ internal sealed class ManifestReader : IManifestReader
         ArgumentNullException.ThrowIfNull(yaml);
 
         YamlStream stream = [];
+        var parser = new Parser(new StringReader(yaml));
         try
         {
-            stream.Load(new StringReader(yaml));
+            stream.Load(parser);
         }
         catch (YamlException exception)
         {
             // The message comes from the innermost exception, and the span from the outer
             // exception's marks.
             return ManifestDocuments.Failed(Innermost(exception).Message, SpanOf(exception.Start, exception.End));
+        }
+        catch (InvalidOperationException)
+        {
+            // YamlDotNet's scanner throws this instead of a YamlException for some malformed text,
+            // such as an unclosed flow sequence followed by more lines; the error stands where the
+            // parser stopped.
+            var stopped = parser.Current;
+            return ManifestDocuments.Failed(TheUnfinishedText,
+                stopped is null ? SpanOf(Mark.Empty, Mark.Empty) : SpanOf(stopped.Start, stopped.End));
         }
 
         return ManifestDocuments.Read([.. stream.Documents.Select(document => Node(document.RootNode))]);

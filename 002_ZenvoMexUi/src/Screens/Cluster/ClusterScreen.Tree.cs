@@ -272,6 +272,8 @@ public sealed partial class ClusterScreen
         if (Tabs.OfType<ResourceTab>().FirstOrDefault(tab => tab.Kind.Name == kind.Name) is { } list)
         {
             FilterTheRows(list, name);
+            // The filter draws only its tab; the kind revealed above is drawn as at the kind level.
+            Only(Regions.All);
         }
     }
 

@@ -76,6 +76,7 @@ public sealed partial class ClusterScreen
         {
             Timeline = timeline,
             To = to,
+            Now = now,
             Any = any,
         });
     }

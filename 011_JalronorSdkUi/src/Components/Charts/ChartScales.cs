@@ -47,24 +47,54 @@ internal static class ChartScales
         return ticks;
     }
 
-    /// <summary>The least round number (1, 2, 2.5 or 5 times a power of ten) at or above <paramref name="value"/>; 1 for nothing above zero.</summary>
-    public static double CeilingOf(double value)
+    /// <summary>
+    /// The top of a value axis and the step of its ticks for values up to <paramref name="highest"/>: the step is round
+    /// (1, 2 or 5 times a power of ten) in the unit <paramref name="format"/> words the highest value in, no finer than
+    /// that wording shows, and at most four steps reach the top; one step for nothing above zero.
+    /// </summary>
+    public static (double Ceiling, double Step) ScaleOf(double highest, ChartValueFormat format)
     {
-        if (!(value > 0) || double.IsInfinity(value))
+        var shownHighest = highest > 0 && !double.IsInfinity(highest) ? highest : 0;
+        var unit = UnitOf(shownHighest, format);
+        var finest = format switch
         {
-            return 1;
+            ChartValueFormat.Bytes or ChartValueFormat.Millicores when unit == 1 => 1,
+            ChartValueFormat.Bytes or ChartValueFormat.Percentage => 0.1,
+            ChartValueFormat.Millicores => 0.01,
+            _ => unit == 1 ? 0.001 : 0.01,
+        };
+        var quarter = shownHighest / unit / 4;
+        var step = finest;
+        if (quarter > finest)
+        {
+            var power = Math.Pow(10, Math.Floor(Math.Log10(quarter)));
+            step = new[] { 1, 2, 5, 10 }.Select(each => each * power).First(each => each >= quarter * (1 - 1e-9));
         }
 
-        var power = Math.Pow(10, Math.Floor(Math.Log10(value)));
-        foreach (var step in (ReadOnlySpan<double>)[1, 2, 2.5, 5, 10])
-        {
-            if (step * power >= value)
-            {
-                return step * power;
-            }
-        }
+        var steps = Math.Max(1, Math.Ceiling(shownHighest / unit / step - 1e-9));
+        return (steps * step * unit, step * unit);
+    }
 
-        return 10 * power;
+    /// <summary>What one of the unit that <paramref name="format"/> words <paramref name="value"/> in is worth.</summary>
+    private static double UnitOf(double value, ChartValueFormat format)
+    {
+        switch (format)
+        {
+            case ChartValueFormat.Percentage:
+                return 0.01;
+            case ChartValueFormat.Millicores:
+                return value < 1000 ? 1 : 1000;
+            case ChartValueFormat.Bytes:
+                var unit = 1d;
+                for (var times = 0; value >= unit * 1024 && times < 5; times++)
+                {
+                    unit *= 1024;
+                }
+
+                return unit;
+            default:
+                return value switch { >= 1e9 => 1e9, >= 1e6 => 1e6, >= 1e4 => 1e3, _ => 1 };
+        }
     }
 
     /// <summary><paramref name="value"/> worded in <paramref name="format"/>.</summary>
@@ -74,7 +104,7 @@ internal static class ChartScales
         switch (format)
         {
             case ChartValueFormat.Percentage:
-                return value.ToString("0.#", culture) + " %";
+                return (value * 100).ToString("0.#", culture) + " %";
             case ChartValueFormat.Rate:
                 return Short(value) + "/s";
             case ChartValueFormat.Millicores:

@@ -6,7 +6,7 @@ public enum ChartValueFormat
     /// <summary>A plain number.</summary>
     Number,
 
-    /// <summary>A share out of a hundred.</summary>
+    /// <summary>A share from 0 to 1, worded out of a hundred.</summary>
     Percentage,
 
     /// <summary>An amount of memory, in bytes.</summary>

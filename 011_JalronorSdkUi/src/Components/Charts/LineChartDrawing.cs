@@ -76,7 +76,7 @@ public sealed class LineChartDrawing
             .Concat(inside.Where((_, index) => !series[index].Hidden).SelectMany(points => points.Select(point => point.Value)))
             .DefaultIfEmpty(0)
             .Max();
-        var ceiling = ChartScales.CeilingOf(highest);
+        var (ceiling, step) = ChartScales.ScaleOf(highest, format);
         var drawing = new LineChartDrawing
         {
             Series = series,
@@ -111,7 +111,7 @@ public sealed class LineChartDrawing
         }
 
         drawing.Lines = lines;
-        drawing.ValueTicks = Enumerable.Range(0, 5).Select(step => (drawing.YOf(ceiling * step / 4), ChartScales.Say(ceiling * step / 4, format))).ToArray();
+        drawing.ValueTicks = Enumerable.Range(0, (int)Math.Round(ceiling / step) + 1).Select(each => (drawing.YOf(each * step), ChartScales.Say(each * step, format))).ToArray();
         drawing.TimeTicks = ChartScales.TicksOf(from, to, TimeZoneInfo.Local).Select(tick => (Left + tick.Place * PlotWidth, tick.Text)).ToArray();
         return drawing;
     }
