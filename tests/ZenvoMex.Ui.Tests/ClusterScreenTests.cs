@@ -116,7 +116,10 @@ public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
 
         Node(screen, text["Cluster_DashboardSuggestion", 1]).ContextMenu();
         Line(screen, text["Cluster_RenameDashboard"]).Click();
-        screen.WaitForElement("[data-field=dashboard-name]").Input("Team board");
+        // Refused while typing past the rule's limit, as the command would refuse it.
+        screen.WaitForElement("[data-field=dashboard-name]").Input(new string('n', 90));
+        screen.WaitForAssertion(() => Assert.Contains(text["Cluster_Dashboard_NameTooLong"].Value, screen.Markup));
+        screen.Find("[data-field=dashboard-name]").Input("Team board");
         screen.WaitForAssertion(() => Assert.False(Button(screen, text["Cluster_RenameDashboard_Submit"]).HasAttribute("disabled")));
         Button(screen, text["Cluster_RenameDashboard_Submit"]).Click();
         screen.WaitForAssertion(() => Node(screen, "Team board"), TimeSpan.FromSeconds(5));

@@ -10,7 +10,7 @@ namespace ZenvoMex.Ui.Screens.Cluster;
 public sealed partial class ClusterScreen
 {
     /// <summary>The longest name a dashboard takes.</summary>
-    private const int LongestDashboardName = 100;
+    private const int LongestDashboardName = DashboardChecks.MaxNameLength;
 
     /// <summary>Reads the dashboards again, lays the tree out with them and brings the open boards up to date.</summary>
     private async Task KnowTheDashboardsAsync()

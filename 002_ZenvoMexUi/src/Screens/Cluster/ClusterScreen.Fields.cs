@@ -90,7 +90,7 @@ public sealed partial class ClusterScreen
 
     /// <summary>The attributes of the dashboard name field.</summary>
     private static readonly IReadOnlyDictionary<string, object> TheFieldOfTheName =
-        new Dictionary<string, object> { ["data-field"] = "dashboard-name", ["maxlength"] = 100 };
+        new Dictionary<string, object> { ["data-field"] = "dashboard-name", ["maxlength"] = LongestDashboardName };
 
     /// <summary>How to install the metrics server the usage columns read from.</summary>
     private static readonly Uri MetricsServerGuide = new("https://github.com/kubernetes-sigs/metrics-server#installation");
