@@ -644,7 +644,7 @@ public sealed class ContextDialog : ComponentBase, IDisposable
         if (!tls.CaFiles.SequenceEqual(_tls.CaFiles, StringComparer.Ordinal))
             _authority = null;
 
-        if (tls.ClientIdentity != _tls.ClientIdentity)
+        if (tls.ClientIdentity != _tls.ClientIdentity || tls.NeedsPassword != _tls.NeedsPassword)
             _clientCertificate = null;
 
         _tls = tls;

@@ -187,7 +187,7 @@ public sealed class ConnectionDialog : ComponentBase
     /// <summary>Saves through the host; when an error then stands, the keyboard goes to the first field in error.</summary>
     private async Task SaveAsync()
     {
-        if (Unavailable is not null) return;
+        if (_testing || Unavailable is not null) return;
 
         await OnSave.InvokeAsync();
         // The host's errors reach this dialog with its next drawing; the keyboard follows them there.

@@ -7,9 +7,9 @@ namespace Jalronor.Sdk.Desktop.Connections.Tls;
 public sealed class TlsMaterial
 {
     /// <summary>
-    /// The certificate of <paramref name="identity"/>, read from its certificate file. With a
-    /// <paramref name="password"/>, the key (from its own file or after the certificate) must be
-    /// an encrypted one that the password opens and that belongs to the certificate.
+    /// The certificate of <paramref name="identity"/>, read from its certificate file. The key (from
+    /// its own file or after the certificate) must belong to the certificate; with a
+    /// <paramref name="password"/>, it must be an encrypted one that the password opens.
     /// </summary>
     public async Task<TlsMaterialReading> LoadClientCertificateAsync(
         ClientIdentity identity, string? password, CancellationToken cancellationToken)
@@ -30,8 +30,6 @@ public sealed class TlsMaterial
         {
             return TlsMaterialReading.Refused(TlsMaterialRefusal.NoCertificate, file);
         }
-        if (password is null)
-            return TlsMaterialReading.Loaded(certificate, file);
         var keyFile = string.IsNullOrWhiteSpace(identity.KeyFile) ? file : identity.KeyFile;
         var keyText = keyFile == file ? text : null;
         if (keyText is null)
@@ -66,25 +64,39 @@ public sealed class TlsMaterial
         }
     }
 
-    static TlsMaterialRefusal? KeyRefusalOf(X509Certificate2 certificate, string pem, string password)
+    /// <summary>
+    /// Why the key in <paramref name="pem"/> will not do for <paramref name="certificate"/>. Without a password, only
+    /// a plain key found there is checked, and nothing else is refused: reading the key is left to the caller.
+    /// </summary>
+    static TlsMaterialRefusal? KeyRefusalOf(X509Certificate2 certificate, string pem, string? password)
     {
-        if (!pem.Contains("-----BEGIN ENCRYPTED PRIVATE KEY-----", StringComparison.Ordinal))
-            return pem.Contains("PRIVATE KEY-----", StringComparison.Ordinal)
-                ? TlsMaterialRefusal.IdentityKeyNotEncrypted
-                : TlsMaterialRefusal.Unreadable;
+        var encrypted = pem.Contains("-----BEGIN ENCRYPTED PRIVATE KEY-----", StringComparison.Ordinal);
+        var plain = !encrypted && pem.Contains("PRIVATE KEY-----", StringComparison.Ordinal);
+        if (password is null ? !plain : !encrypted)
+            return password is null ? null : plain ? TlsMaterialRefusal.IdentityKeyNotEncrypted : TlsMaterialRefusal.Unreadable;
+        using AsymmetricAlgorithm? key = certificate.GetKeyAlgorithm() switch
+        {
+            "1.2.840.113549.1.1.1" => RSA.Create(),
+            "1.2.840.10045.2.1" => ECDsa.Create(),
+            _ => null,
+        };
+        if (key is null)
+            return null;
         try
         {
-            using var paired = X509Certificate2.CreateFromEncryptedPem(certificate.ExportCertificatePem(), pem, password);
-            return null;
+            if (password is null)
+                key.ImportFromPem(pem);
+            else
+                key.ImportFromEncryptedPem(pem, password);
         }
-        catch (CryptographicException failure) when (failure.Message.Contains("public key", StringComparison.OrdinalIgnoreCase))
+        catch (Exception failure) when (failure is CryptographicException or ArgumentException)
         {
-            return TlsMaterialRefusal.IdentityKeyDoesNotMatch;
+            return password is null ? null : TlsMaterialRefusal.IdentityPasswordRefused;
         }
-        catch (CryptographicException)
-        {
-            return TlsMaterialRefusal.IdentityPasswordRefused;
-        }
+        // The key belongs to the certificate when their public halves are the same.
+        return key.ExportSubjectPublicKeyInfo().AsSpan().SequenceEqual(certificate.PublicKey.ExportSubjectPublicKeyInfo())
+            ? null
+            : TlsMaterialRefusal.IdentityKeyDoesNotMatch;
     }
 }
 
