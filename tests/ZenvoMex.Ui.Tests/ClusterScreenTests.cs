@@ -201,6 +201,8 @@ public sealed class ClusterScreenTests : UiContext, IAsyncLifetime
             screen.WaitForAssertion(() => Button(screen, text["Cluster_Discard_Confirm"]).Click(), TimeSpan.FromSeconds(5));
             screen.WaitForAssertion(() => Assert.EndsWith("/clusters/stand-in-b", navigation.Uri), TimeSpan.FromSeconds(20));
             screen.WaitForAssertion(() => Assert.DoesNotContain("port forward", screen.Find(".status-bar-widgets").TextContent));
+            // A cluster never opened before starts without the tabs of the one left.
+            screen.WaitForAssertion(() => Assert.Empty(screen.FindComponents<ManifestEditor>()));
 
             SwitchTo("gone");
             screen.WaitForAssertion(() => Assert.Contains("gone", screen.Find(".banner").TextContent), TimeSpan.FromSeconds(20));

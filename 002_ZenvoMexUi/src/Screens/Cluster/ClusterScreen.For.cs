@@ -595,8 +595,13 @@ public sealed partial class ClusterScreen
             : await KeptOfAsync(connection.Context);
         _keptOf = null;
         // Nothing is restored when the session is fresh or unreadable, or when the open connection
-        // changed while it was read.
-        if (kept is null || kept.Equals(TelnerixSession.Fresh) || Session.Connection != connection) return;
+        // changed while it was read; a cluster with nothing kept starts without the tabs of the one left.
+        if (Session.Connection != connection) return;
+        if (kept is null || kept.Equals(TelnerixSession.Fresh))
+        {
+            _editor.CloseWhere(_ => true);
+            return;
+        }
 
         // The namespace goes back first, then the tabs; an unread tab is read when it
         // is shown.

@@ -329,7 +329,11 @@ export function mount(host, value, language, label, readOnly, invalid, selection
     });
     editors.set(host, { view, compartments });
     foldNamed(view, folded);
-    if (selectionFrom != null) view.dispatch({ effects: EditorView.scrollIntoView(from, { y: "center" }) });
+    // A selection given at the start is there to be typed over, so the editor takes the keyboard.
+    if (selectionFrom != null) {
+        view.dispatch({ effects: EditorView.scrollIntoView(from, { y: "center" }) });
+        view.focus();
+    }
 }
 
 function viewOf(host) {
