@@ -65,7 +65,11 @@ export function end(text) {
     // A virtualized list grows as it is scrolled; the end is asked for once more after it has.
     requestAnimationFrame(() => {
         text.scrollTop = text.scrollHeight;
-        if (state) state.lastTop = text.scrollTop;
+        // Already at the end, setting the place fires no scroll to clear this; the next scroll up leaves the end.
+        if (state) {
+            state.lastTop = text.scrollTop;
+            state.ending = false;
+        }
     });
 }
 
