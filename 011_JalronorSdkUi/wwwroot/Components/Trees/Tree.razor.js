@@ -19,7 +19,11 @@ export function keep(tree, isMac) {
 
 export function reveal(tree, rowId) {
     const row = rowId ? document.getElementById(rowId) : null;
-    if (row && tree?.contains(row)) row.scrollIntoView({ block: "nearest", inline: "nearest" });
+    if (!row || !tree?.contains(row)) return;
+    // Only the tree's own box scrolls, never the page around it.
+    const box = tree.getBoundingClientRect(), at = row.getBoundingClientRect();
+    if (at.top < box.top) tree.scrollTop -= box.top - at.top;
+    else if (at.bottom > box.bottom) tree.scrollTop += at.bottom - box.bottom;
 }
 
 export function release(tree) {
