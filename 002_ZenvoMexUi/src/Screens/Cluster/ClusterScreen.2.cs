@@ -669,6 +669,11 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             // new shell replaced it first: the tab records no end of its own.
             return;
         }
+        catch (Exception)
+        {
+            // The output stream failed (the connection dropped, say): the shell is taken as ended,
+            // with the exit code last seen, if any.
+        }
 
         // The tab's state is changed on the renderer's context, since the read continues off it.
         await InvokeAsync(() =>
