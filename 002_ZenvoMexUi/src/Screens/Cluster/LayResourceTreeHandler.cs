@@ -31,8 +31,9 @@ internal sealed class LayResourceTreeHandler(
         var before = query.Before;
         // The name index is rebuilt only when the kinds list is a different instance; the same
         // instance reuses the previous index, so a kinds list changed in place would go unnoticed.
+        // A duplicate name keeps the last entry, as the kinds layout does.
         var named = before is null || !ReferenceEquals(before.Kinds, query.Kinds)
-            ? query.Kinds.ToDictionary(kind => kind.Name, StringComparer.Ordinal)
+            ? query.Kinds.GroupBy(kind => kind.Name, StringComparer.Ordinal).ToDictionary(same => same.Key, same => same.Last(), StringComparer.Ordinal)
             : before.Named;
         var shown = new Dictionary<string, ResourceKindView>(StringComparer.Ordinal);
         // Without a context nothing is shown, so every held count lands in Stop and nothing is
