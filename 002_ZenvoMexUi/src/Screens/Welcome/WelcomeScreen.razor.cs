@@ -512,7 +512,7 @@ public sealed partial class WelcomeScreen : IDisposable
             // handed to GiveUpOnTheOpening.
             result = await answer.WaitAsync(cancelling.Token);
         }
-        catch (OperationCanceledException) when (cancelling.IsCancellationRequested)
+        catch (OperationCanceledException)
         {
             // Stopping the loader timer here means a loader that has not appeared yet never will.
             await shown.CancelAsync();
@@ -521,6 +521,16 @@ public sealed partial class WelcomeScreen : IDisposable
             // A connection that still arrives later is closed, never left open.
             GiveUpOnTheOpening(answer);
             return false;
+        }
+        catch
+        {
+            await shown.CancelAsync();
+            _cancelling = null;
+            _connecting = null;
+            _connectingShown = false;
+            _inBrowser = false;
+            Show();
+            throw;
         }
 
         // The timer is stopped before waiting on it, so a slow answer does not also wait out the
