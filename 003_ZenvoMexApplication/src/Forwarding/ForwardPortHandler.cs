@@ -235,6 +235,12 @@ internal sealed class ForwardPortHandler : IStreamCommandHandler<ForwardPort, Po
                 {
                     break;
                 }
+                catch (SocketException declined) when (OfOneConnection(declined.SocketErrorCode))
+                {
+                    // One connection was declined, not the port; the next one gets its chance.
+                    await Task.Delay(TheRefusalPause, time, CancellationToken.None);
+                    continue;
+                }
 
                 // Added before carrying starts, so a connection accepted just before the ending is
                 // still closed by the finally.
