@@ -200,7 +200,14 @@ internal sealed class WorkloadPods
             // Stops every follower, then completes the channel.
             foreach (Follower follow in _followed.Values)
             {
-                await follow.StopAsync();
+                try
+                {
+                    await follow.StopAsync();
+                }
+                catch (Exception fail)
+                {
+                    failure ??= fail;
+                }
             }
 
             // With a null failure the channel completes normally.
