@@ -67,6 +67,10 @@ public sealed class GatewayRulesTests
         Assert.Equal(yaml + "\n", ManifestYaml.Of(manifest.Body));
         // The same document through the JSON the cluster is sent and answers with.
         Assert.Equal(yaml + "\n", ManifestYaml.Of(ManifestJson.Of(manifest.Body)));
+
+        // A plain value that only starts like a hex number stays the text it is.
+        var commit = new ManifestReader().Read(yaml + "\n  commit: 0x5f3c9a1e2b4d6f8a0c1e3a5b").Manifest!;
+        Assert.Equal("0x5f3c9a1e2b4d6f8a0c1e3a5b", ManifestJson.Of(commit.Body).GetProperty("data").GetProperty("commit").GetString());
     }
 
     [Fact]

@@ -94,8 +94,15 @@ internal static partial class ManifestJson
             // example, 0x1F gives 31 and -0o17 gives -15.
             int radix = based.Groups["base"].Value is "x" or "X" ? 16 : 8;
 
-            long value = Convert.ToInt64(digits, radix);
-            return JsonValue.Create(based.Groups["sign"].Value == "-" ? -value : value);
+            try
+            {
+                long value = Convert.ToInt64(digits, radix);
+                return JsonValue.Create(based.Groups["sign"].Value == "-" ? -value : value);
+            }
+            catch (Exception exception) when (exception is FormatException or OverflowException or ArgumentException)
+            {
+                return JsonValue.Create(representation);
+            }
         }
 
         // A float needs a point or an exponent: .5 and 1e3 become doubles. .inf and .nan are not
