@@ -57,6 +57,29 @@ public sealed class AccountGateTests : ShellContext
         Assert.Empty(gate.FindAll("#program"));
     }
 
+    [Fact]
+    public void Enter_in_a_field_signs_in_and_enter_on_a_link_only_follows_the_link()
+    {
+        var sent = 0;
+        var signedUp = 0;
+        var panel = Render<SignInPanel>(parameters => parameters
+            .Add(p => p.Product, "Product")
+            .Add(p => p.OnSignIn, (Jalronor.Sdk.Identity.Contracts.SignInRequest _) => sent++)
+            .Add(p => p.OnSignUp, () => signedUp++));
+        panel.FindAll("input")[0].Input("ada@example.com");
+        panel.FindAll("input")[1].Input("secret");
+
+        var signUp = Services.GetRequiredService<IStringLocalizer<SignInPanel>>()["SignIn_SignUp"].Value;
+        var link = panel.FindAll("a, button").Single(each => each.TextContent.Trim() == signUp);
+        // bUnit throws when no handler listens to keys on the link or above it; none should.
+        Record.Exception(() => link.KeyDown(new Microsoft.AspNetCore.Components.Web.KeyboardEventArgs { Key = "Enter" }));
+        link.Click();
+        Assert.Equal((0, 1), (sent, signedUp));
+
+        panel.FindAll("input")[1].KeyDown(new Microsoft.AspNetCore.Components.Web.KeyboardEventArgs { Key = "Enter" });
+        Assert.Equal(1, sent);
+    }
+
     private IRenderedComponent<AccountGate> Gate(RenderFragment program) => Render<AccountGate>(parameters => parameters
         .Add(g => g.Product, "Product")
         .Add(g => g.Brand, (RenderFragment)(brand => brand.AddContent(0, "brand")))

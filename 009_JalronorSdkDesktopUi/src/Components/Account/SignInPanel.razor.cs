@@ -67,7 +67,6 @@ public sealed class SignInPanel : ComponentBase
         builder.OpenElement(0, "section");
         builder.AddAttribute(1, "class", "sign-in");
         builder.AddAttribute(2, "aria-labelledby", TitleId);
-        builder.AddAttribute(3, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, PressAsync));
 
         builder.OpenElement(4, "h2");
         builder.AddAttribute(5, "class", "sign-in-title");
@@ -89,9 +88,12 @@ public sealed class SignInPanel : ComponentBase
         else if (Ended)
             AddBanner(builder, 13, "ended", BannerKind.Warning, Say("SignIn_Ended"));
 
-        builder.OpenComponent<FieldGroup>(14);
-        builder.AddComponentParameter(15, "LabelWidth", "var(--space-account-label)");
-        builder.AddComponentParameter(16, "ChildContent", (RenderFragment)(fields =>
+        builder.OpenRegion(14);
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, PressAsync));
+        builder.OpenComponent<FieldGroup>(2);
+        builder.AddComponentParameter(3, "LabelWidth", "var(--space-account-label)");
+        builder.AddComponentParameter(4, "ChildContent", (RenderFragment)(fields =>
         {
             // The value is read through a getter and written back through a setter. Each keystroke
             // updates the field and re-renders, which keeps Filled and the button's Disabled state
@@ -101,6 +103,8 @@ public sealed class SignInPanel : ComponentBase
             AddField(fields, 2, "SignIn_Password", "SignIn_Password_Name", PasswordId, () => _password, value => _password = value, TextFieldType.Password);
         }));
         builder.CloseComponent();
+        builder.CloseElement();
+        builder.CloseRegion();
         builder.AddMarkupContent(17, "\n\n    ");
 
         builder.OpenElement(18, "div");
