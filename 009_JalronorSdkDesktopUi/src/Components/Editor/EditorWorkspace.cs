@@ -302,8 +302,8 @@ public sealed class EditorWorkspace<TTab> where TTab : class, IEditorTab
     {
         ArgumentNullException.ThrowIfNull(argument: session);
 
-        // Nothing guarantees the session holds a group; when it holds none, Focused and the clamp
-        // below have no group to rely on.
+        // Nothing guarantees the session holds a group; when it holds none, an empty one is added
+        // below so Focused and the clamp have a group to rely on.
         _groups.Clear();
         _next = 0;
 
@@ -314,6 +314,11 @@ public sealed class EditorWorkspace<TTab> where TTab : class, IEditorTab
             group.Reset(tabs: layout.Tabs, selected: layout.Selected);
 
             _groups.Add(item: group);
+        }
+
+        if (_groups.Count == 0)
+        {
+            _groups.Add(item: NewGroup());
         }
 
         // A saved focus beyond the restored groups is pulled into range: 3 with two groups becomes
