@@ -181,8 +181,8 @@ public sealed class MainWindowFrame : ComponentBase, IDisposable
         ArgumentNullException.ThrowIfNull(Scope);
         ArgumentNullException.ThrowIfNull(ToolWindows);
 
-        // Nothing to do when this scope is already read or being read.
-        if (Scope == _scopeOf || Scope == _reading) return;
+        // Nothing to do when this scope is being read, or is already read with no other read in flight.
+        if (_reading is null ? Scope == _scopeOf : Scope == _reading) return;
 
         var scope = Scope;
         _reading = scope;
