@@ -224,7 +224,7 @@ public sealed partial class CodeEditorPane : ComponentBase, IDisposable
         // Problems from the JSON read are kept only while JsonAssists is on. ProblemsShown ignores
         // them otherwise.
         _inspected = JsonAssists ? Inspections.Of(text) : Array.Empty<CodeProblem>();
-        _hinted = Values.Of(text);
+        _hinted = ValueHints ? Values.Of(text) : Array.Empty<CodeHint>();
         // Clearing both lists makes Join rebuild them from the fresh read even when the page's
         // collections are the same instances.
         _problemsShown = null;
