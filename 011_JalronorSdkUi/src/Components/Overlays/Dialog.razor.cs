@@ -265,7 +265,8 @@ public sealed class Dialog : ComponentBase, IAsyncDisposable
         // The grips are kept in step on every render, before the first hold.
         await KeepTheGripsAsync(_module, _self);
 
-        if (!_held)
+        // The dialog may have been disposed while the grips were kept, and the module with it.
+        if (!_held && !_disposed)
         {
             // Set before the await, so a render while the hold is pending does not hold the panel
             // twice; DisposeAsync releases the hold whenever this flag is set.
