@@ -173,7 +173,8 @@ public sealed partial class Terminal : ComponentBase, IAsyncDisposable
                 // Since returns every kept chunk past the cursor in one array, so however many
                 // appends landed while the last write was awaiting, this loop makes one browser
                 // call for them.
-                var (bytes, upTo) = _listened.Since(_written);
+                var feed = _listened;
+                var (bytes, upTo) = feed.Since(_written);
                 if (bytes.Length <= 0)
                 {
                     break;
@@ -183,7 +184,10 @@ public sealed partial class Terminal : ComponentBase, IAsyncDisposable
 
                 // The cursor moves only after the browser call returns, so if the circuit drops
                 // mid-write, those bytes still count as unseen.
-                _written = upTo;
+                if (ReferenceEquals(feed, _listened))
+                {
+                    _written = upTo;
+                }
             }
         }
         catch (JSDisconnectedException)
