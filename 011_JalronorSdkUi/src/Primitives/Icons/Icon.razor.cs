@@ -61,7 +61,7 @@ public sealed class Icon : ComponentBase
 
       // Painted takes the single markup even when a dark look exists, since one colour from the
       // text serves both themes.
-      if (Painted)
+      if (Painted || _glyph is { DarkMarkup: null })
       {
          builder.AddContent(6, new MarkupString(_glyph!.Markup));
       }
