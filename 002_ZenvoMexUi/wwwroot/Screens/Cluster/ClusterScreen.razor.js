@@ -1,4 +1,4 @@
-// Screen-wide shortcuts of the cluster screen (ClusterScreen.2.razor.cs): the open and create
+// Screen-wide shortcuts of the cluster screen (ClusterScreen.ManifestEditing.cs): the open and create
 // shortcuts are caught before the browser takes them (its own open-file and new-window) and sent
 // to .NET (Press); remember/restore keep the element that had the focus when the kinds list
 // opened by shortcut, to give the focus back when it closes.
