@@ -5,7 +5,7 @@ namespace ZenvoMex.Contracts.Recommendations;
 /// <summary>The rightsizing recommendations for one kubeconfig context — everything the 
 /// desktop may build from that context's two sources: live usage from the metrics stack, 
 /// declared requests from the same workloads and pods its Workloads view reads. There is 
-/// no history in PLAN.md v3 sprint 10's boundaries, and the declared-resources read lays 
+/// no history, and the declared-resources read lays 
 /// out no percentiles across a window; cost is deliberately absent too. The numbers below 
 /// rest on one window of sustained usage, never a peak; each recommendation names how much
 /// evidence it covered and from where. A context whose workloads declare no requests
@@ -28,13 +28,13 @@ public sealed record RecommendationsView
     public long MemorySlackBytes => this.Recommendations.Sum(recommendation => recommendation.MemorySlackBytes);
 }
 
-/// <summary>One workload container's recommendation. This sprint's one recommendation 
+/// <summary>One workload container's recommendation. The one recommendation 
 /// rule recommends against OBSERVED USAGE: where today's requests sit above a sustained 
 /// percentile of what the container's matching pods actually used over the window, the 
 /// difference is wasted capacity the scheduler still reserves.</summary>
 public sealed record RecommendationView
 {
-    /// <summary>The one rule this sprint's recommendations are named by.</summary>
+    /// <summary>The one rule the recommendations are named by.</summary>
     public const string SlackRule = "requests-above-usage";
 
     /// <summary>
@@ -85,8 +85,8 @@ public sealed record RecommendationView
 /// <summary>A manifest with its Deployment's requests raised to a recommendation, in the 
 /// context the manifest is from — never sent, and the connection is never contacted for 
 /// preparing one: the file already holds the evidence the numbers were read from, and an 
-/// already-open file's question stays readable when the connection is off. Section 1.4 / 
-/// rule 8: the desktop never applies, even on the explicit confirm it adds.</summary>
+/// already-open file's question stays readable when the connection is off. 
+/// The desktop never applies, even on the explicit confirm it adds.</summary>
 public sealed record RightsizedManifest
 {
     public ZenvoMex.Contracts.Resources.ResourceIdentity Resource { get; init; }

@@ -27,7 +27,7 @@ public interface IClusterGateway
 
     /// <summary>Brings up a context as it is being declared, without keeping it open</summary>
     /// <remarks>
-    /// Reads the declaration fresh rather than reusing what an opening already holds - the add screens check a context against exactly what writing it down would declare (<c>contexts.md</c> "Adding a context", "Changing a declaration", 3).
+    /// Reads the declaration fresh rather than reusing what an opening already holds - the add screens check a context against exactly what writing it down would declare (<c>contexts.md</c> "Adding a context", "Changing a declaration").
     /// </remarks>
     /// <param name="context">The declaration being written down - name, cluster, authentication and defaults</param>
     /// <param name="cancellationToken">Whether to stop waiting</param>
@@ -78,9 +78,9 @@ public interface IClusterGateway
     /// <returns>The reading's outcome</returns>
     Task<ResourceReading> ReadAsync(string context, ResourceType type, string? @namespace, string name, CancellationToken cancellationToken);
 
-    /// <summary>Reads which kinds a typed apiVersion serves and the shape of a manifest they accept, from the cluster itself (<c>MANIFEST.md</c> "Review" 1)</summary>
+    /// <summary>Reads which kinds a typed apiVersion serves and the shape of a manifest they accept, from the cluster itself (<c>MANIFEST.md</c> "Review")</summary>
     /// <remarks>
-    /// The cluster's own group/version discovery and its `apiextensions` schemas are what the version answers with (`resources/manifests.md` "Versions and settings", 2).
+    /// The cluster's own group/version discovery and its `apiextensions` schemas are what the version answers with (`resources/manifests.md` "Versions and settings").
     ///
     /// A build that publishes nothing the desktop may read answers with an empty result; grants are the cluster's business, never a reason to refuse, and without them the manifest's only check is the cluster's apply (`contexts.md` "Review and apply").
     ///
@@ -95,14 +95,14 @@ public interface IClusterGateway
     /// <returns>What the document said - empty when the build's document does not name the kind</returns>
     Task<ManifestSchemaReading> ReadSchemaAsync(string context, ResourceType type, CancellationToken cancellationToken);
 
-    /// <summary>Applies a manifest with `kubectl apply`'s field-ownership (<c>MANIFEST.md</c> "Review" 3, 7)</summary>
+    /// <summary>Applies a manifest with `kubectl apply`'s field-ownership (<c>MANIFEST.md</c> "Review")</summary>
     /// <remarks>
     /// The cluster checks what a modifying call carries and what permits it (<c>cluster-component-queries.md</c> "Access control imposed by the broker") - this is the confirmation's apply, never attempted silently.
     /// </remarks>
     /// <param name="context">The opened context's name</param>
     /// <param name="type">The kind's identity and its place in the group's discovery, both from <see cref="DiscoverAsync"/></param>
     /// <param name="manifest">What to apply</param>
-    /// <param name="force">Take the fields other managers own - the confirmation's `Force` checkbox (<c>MANIFEST.md</c> "Review" 7); off, a conflict is the answer (<c>manifests.md#dry-run-and-conflicts</c>)</param>
+    /// <param name="force">Take the fields other managers own - the confirmation's `Force` checkbox (<c>MANIFEST.md</c> "Review"); off, a conflict is the answer (<c>manifests.md#dry-run-and-conflicts</c>)</param>
     /// <param name="dryRun">Check what the call would change without saving anything</param>
     /// <param name="cancellationToken">Whether to stop waiting</param>
     /// <returns>What the cluster said in full - the operator decides what a refusal means</returns>
@@ -277,7 +277,7 @@ public interface IClusterGateway
     /// <param name="timestamps">RFC 3339 prefixes</param>
     Task<PodLogReading> ReadLogAsync(string context, string? @namespace, string pod, string container, bool previous, bool timestamps, CancellationToken cancellationToken);
 
-    /// <summary>The ports a workload declares (<c>ports.md</c> "Ports Tab" 1), shown before anything is forwarded</summary>
+    /// <summary>The ports a workload declares (<c>ports.md</c> "Ports Tab"), shown before anything is forwarded</summary>
     Task<Forwarding.DeclaredPortsReading> ListPortsAsync(string context, Domain.Forwarding.ForwardTargetKind kind, string? @namespace, string name, CancellationToken cancellationToken);
 
     /// <summary>Which pod a forward uses (`ports.md` "Route Detection")</summary>

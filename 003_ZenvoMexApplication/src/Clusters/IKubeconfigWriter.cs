@@ -12,13 +12,13 @@ public interface IKubeconfigWriter
 {
     /// <summary>Finds the file a context is declared in</summary>
     /// <param name="context">The context's name</param>
-    /// <param name="cancellationToken">Whether to stop reading - the file may not be on the device anymore (`contexts.md` "Change" 4)</param>
+    /// <param name="cancellationToken">Whether to stop reading - the file may not be on the device anymore (`contexts.md` "Change")</param>
     /// <returns>What was found - and the choices when the context turned out to be declared in more than one file</returns>
     Task<ContextDeclarationReading> FindAsync(string context, CancellationToken cancellationToken);
 
     /// <summary>Writes the declaration's values - replacing the string values <paramref name="edit"/> lists and removing the ones it marks for removal</summary>
     /// <remarks>
-    /// A failure when the file or the declaration is no longer there exactly as they were found - the screen reloads rather than writing what it read before the file changed under it (`contexts.md` "Change" 4).
+    /// A failure when the file or the declaration is no longer there exactly as they were found - the screen reloads rather than writing what it read before the file changed under it (`contexts.md` "Change").
     /// </remarks>
     /// <param name="declaration">What <see cref="IKubeconfigWriter.FindAsync"/> reported</param>
     /// <param name="edit">What to write</param>
@@ -44,7 +44,7 @@ public interface IKubeconfigWriter
     /// <remarks>
     /// The formats library's own addition - the first file on the platform default (`containers.md` "How Telnerix Reads Text Formats") - so the file keeps what the operator wrote by hand and its indentation. Creates the file and its folder when neither is there, which is what a first add means.
     ///
-    /// A failure when a file the path list resolved exists but does not read back (`reliability.md` "Reaching resources outside local storage", 5) - an addition the operator then finds was never made is too costly to risk.
+    /// A failure when a file the path list resolved exists but does not read back (`reliability.md` "Reaching resources outside local storage") - an addition the operator then finds was never made is too costly to risk.
     /// </remarks>
     /// <param name="context">What the new declaration declares - name, cluster, authentication and defaults</param>
     /// <param name="cancellationToken">Whether to stop reading or writing</param>

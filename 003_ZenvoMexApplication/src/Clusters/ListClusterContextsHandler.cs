@@ -27,8 +27,8 @@ internal sealed class ListClusterContextsHandler : IQueryHandler<ListClusterCont
     {
         ArgumentNullException.ThrowIfNull(query);
 
-        var outcome = await _kubeconfig.ReadAsync(cancellationToken);
-        var error = outcome.Outcome.Error;
+        var reading = await _kubeconfig.ReadAsync(cancellationToken);
+        var error = reading.Outcome.Error;
         
         // A failed reading carries no contexts, so the result is shaped from the error alone.
         if (error is not null)
@@ -64,7 +64,7 @@ internal sealed class ListClusterContextsHandler : IQueryHandler<ListClusterCont
         // their order, e.g. "Dev" before "dev", so equal-looking names never swap between reads.
         return new ClusterContextList
         {
-            Contexts = outcome.Contexts
+            Contexts = reading.Contexts
                 .OrderBy(context => context.Name, StringComparer.OrdinalIgnoreCase)
                 .ThenBy(context => context.Name, StringComparer.Ordinal)
                 .Select(View)
@@ -76,7 +76,7 @@ internal sealed class ListClusterContextsHandler : IQueryHandler<ListClusterCont
     private static ClusterContextView View(
         ClusterContext context)
     {
-        var view = new ClusterContextView
+        return new ClusterContextView
         {
             Name = context.Name,
             Cluster = context.Cluster,
@@ -91,7 +91,5 @@ internal sealed class ListClusterContextsHandler : IQueryHandler<ListClusterCont
                     ? new IncompleteReason { Kind = IncompleteReasonKind.Cluster, Name = context.Missing.Name }
                     : new IncompleteReason { Kind = IncompleteReasonKind.User, Name = context.Missing.Name }
         };
-
-        return view;
     }
 }

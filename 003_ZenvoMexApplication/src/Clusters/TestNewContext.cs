@@ -42,17 +42,17 @@ internal sealed class TestNewContextHandler : IQueryHandler<TestNewContext, Cont
         // One read of what is there, which is what the dialog opens on —
         // never the context's merged form, which carries what the user
         // configured with no account at all.
-        var output = await writer.ReadDeclarationsAsync(cancellationToken);
+        var reading = await writer.ReadDeclarationsAsync(cancellationToken);
         // An unreadable kubeconfig refuses before the draft is checked or any connection is tried.
-        if (output.Outcome.Error is { } unreadable)
+        if (reading.Outcome.Error is { } unreadable)
         {
             return new ContextTest { Refusal = ContextRefusals.Of(unreadable) };
         }
 
-        var pressed = NewContexts.Of(query.Context);
+        var context = NewContexts.Of(query.Context);
         // Credentials the draft refers to must exist in the files just read. A missing one refuses
         // here, without connecting.
-        if (pressed.CheckTheCredentialsAgainst(output.Files).Error is { } missing)
+        if (context.CheckTheCredentialsAgainst(reading.Files).Error is { } missing)
         {
             return new ContextTest { Refusal = ContextRefusals.Of(missing) };
         }
@@ -60,7 +60,7 @@ internal sealed class TestNewContextHandler : IQueryHandler<TestNewContext, Cont
         // The draft rides along as Unwritten, so the lifecycle connects through it while the file
         // stays unchanged.
         var attempt = await lifecycle.TestAsync(
-            new KubeContext { Name = pressed.Name, Unwritten = pressed },
+            new KubeContext { Name = context.Name, Unwritten = context },
             new Dictionary<string, string>(),
             cancellationToken);
 

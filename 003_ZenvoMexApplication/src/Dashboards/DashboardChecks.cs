@@ -14,27 +14,27 @@ public static class DashboardChecks
     /// <summary>
     /// The longest name accepted; it may not hold more than this many characters.
     /// </summary>
-    public const int MaxNameLength = 80;
+    public const int MaxNameLength = DashboardRules.MaxNameLength;
 
     /// <summary>
     /// The longest title accepted; it may not hold more than this many characters.
     /// </summary>
-    public const int MaxTitleLength = 80;
+    public const int MaxTitleLength = DashboardRules.MaxTitleLength;
 
     /// <summary>
     /// The longest query accepted; it may not hold more than this many characters.
     /// </summary>
-    public const int MaxQueryLength = 4000;
+    public const int MaxQueryLength = DashboardRules.MaxQueryLength;
 
     /// <summary>
     /// The most charts a dashboard may hold.
     /// </summary>
-    public const int MaxCharts = 24;
+    public const int MaxCharts = DashboardRules.MaxCharts;
 
     /// <summary>
     /// The most series one chart may combine.
     /// </summary>
-    public const int MaxSeries = 20;
+    public const int MaxSeries = DashboardRules.MaxSeries;
 
     /// <summary>
     /// Checks a name for a dashboard. It refuses a name the rules refuse, then one that one of

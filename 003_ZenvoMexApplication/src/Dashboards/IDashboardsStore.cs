@@ -3,13 +3,13 @@ using ZenvoMex.Domain.Dashboards;
 namespace ZenvoMex.Application.Dashboards;
 
 /// <summary>
-/// Where the metrics dashboards are saved (<c>MAIN.md</c> "Metrics Dashboards" 3).
+/// Where the metrics dashboards are saved (<c>MAIN.md</c> "Metrics Dashboards").
 ///
 /// One document per desktop rather than one per cluster - a board is a way of reading numbers, not about one cluster.
 /// </summary>
 public interface IDashboardsStore
 {
-    /// <summary>The dashboards to show - the built-in presets when nothing was saved (<c>MAIN.md</c> "Metrics Dashboards" 3)</summary>
+    /// <summary>The dashboards to show - the built-in presets when nothing was saved (<c>MAIN.md</c> "Metrics Dashboards")</summary>
     /// <param name="cancellationToken">Whether to stop reading - the screen reads once when it opens</param>
     Task<IReadOnlyList<Dashboard>> ReadAsync(CancellationToken cancellationToken);
 

@@ -3,7 +3,7 @@ using ZenvoMex.Domain.Metrics;
 namespace ZenvoMex.Application.Dashboards;
 
 /// <summary>
-/// Runs a query through Prometheus's own HTTP API, connected the way this client's requests to the cluster are connected (<c>MAIN.md</c> "Metrics Dashboards" 2).
+/// Runs a query through Prometheus's own HTTP API, connected the way this client's requests to the cluster are connected (<c>MAIN.md</c> "Metrics Dashboards").
 ///
 /// Reads only - a query answers with numbers the caller draws, never with anything the caller asked Prometheus to keep.
 /// </summary>

@@ -22,7 +22,7 @@ internal sealed class QueryDashboardChartHandler(UsageHistorySources sources,
     /// Only this many series go to the chart; the rest are counted in LeftOut. With 27 series, 20
     /// are shown and LeftOut is 7.
     /// </summary>
-    private const int SeriesShown = 20;
+    private const int SeriesShown = DashboardChecks.MaxSeries;
 
     /// <summary>Reads the chart, the reachability of the source apart from the points.</summary>
     public async Task<DashboardChartReadView> HandleAsync(

@@ -50,7 +50,7 @@ internal sealed class RemoveDashboardChartHandler(DashboardChanges changes)
             command.Dashboard,
             (dashboard, _) => dashboard.ChartOf(command.Chart) is null
                 ? (null, DashboardRefusal.Missing)
-                : (dashboard.WithoutChart(command.Chart), (DashboardRefusal?)null),
+                : (dashboard.WithoutChart(command.Chart), null),
             cancellationToken);
     }
 }

@@ -11,8 +11,8 @@ namespace ZenvoMex.Application.Files;
 internal sealed class ReadClientCertificateHandler(TlsMaterial material, IMachineFiles files) : IQueryHandler<ReadClientCertificate, ClientCertificateReading>
 {
     /// <summary>
-    /// Checked before the plain key label at 56, since this label also ends with "PRIVATE KEY" and
-    /// would otherwise be returned still encrypted.
+    /// Checked in <see cref="KeyOf"/> before the plain key label's EndsWith check, since this label
+    /// also ends with "PRIVATE KEY" and would otherwise be returned still encrypted.
     /// </summary>
     const string TheEncryptedLabel = "ENCRYPTED PRIVATE KEY";
 

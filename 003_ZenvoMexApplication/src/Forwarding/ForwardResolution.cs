@@ -34,7 +34,7 @@ public sealed class ForwardResolution
         ArgumentException.ThrowIfNullOrWhiteSpace(pod);
         // Valid TCP ports only, 1 to 65535; the 0 that Failed stores never appears on success.
         ArgumentOutOfRangeException.ThrowIfLessThan(port, 1);
-        ArgumentOutOfRangeException.ThrowIfGreaterThan(port, 65535);
+        ArgumentOutOfRangeException.ThrowIfGreaterThan(port, Domain.Forwarding.PortForward.HighestPort);
         return new ForwardResolution(pod, port, Result.Success());
     }
 

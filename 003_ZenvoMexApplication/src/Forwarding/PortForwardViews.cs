@@ -6,7 +6,7 @@ using ZenvoMex.Domain.Forwarding;
 public static class PortForwardViews
 {
     /// <summary>The port that lets the operating system pick a free one.</summary>
-    public const int AnyFreePort = 0;
+    public const int AnyFreePort = PortForward.AnyFreePort;
 
     /// <summary>The target port an editor's text names, when it names one.</summary>
     public static int? RemotePortOf(string text) => PortForward.RemotePortOf(text);

@@ -11,14 +11,13 @@ namespace ZenvoMex.Application.Logs;
 
 /// <summary>Follows every pod of a Deployment, StatefulSet, DaemonSet, ReplicaSet, or Job.</summary>
 /// <remarks>
-/// Kubernetes does not show a workload's logs as its own thing (see
-/// docs/plans/workload-logs.md), so Telnerix finds the running pods that belong
-/// to the workload and follows them all, merged into one stream. It watches
-/// every pod because a rollout replaces them.
+/// Kubernetes does not show a workload's logs as its own thing, so Telnerix
+/// finds the running pods that belong to the workload and follows them all,
+/// merged into one stream. It watches every pod because a rollout replaces
+/// them.
 ///
 /// A stream handler, not a query handler: following is unending, so a query's
-/// answer - loaded to the end - never suits it. The ceiling and which pods are
-/// shown are in docs/plans/kubernetes-log-access.md.
+/// answer - loaded to the end - never suits it.
 /// </remarks>
 internal sealed class FollowWorkloadLogHandler(IDispatcher dispatcher, IClusterGateway gateway, TimeProvider time)
     : IStreamQueryHandler<FollowWorkloadLog, WorkloadLogEvent>

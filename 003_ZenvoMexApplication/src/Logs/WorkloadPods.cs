@@ -23,7 +23,7 @@ internal sealed class WorkloadPods
     /// <summary>
     /// The cap on followed pods. Pods past it stay in order in _pods and wait for a place.
     /// </summary>
-    private const int ChosenMax = 20;
+    private const int ChosenMax = FollowWorkloadLogHandler.MostPods;
 
     private readonly IDispatcher dispatcher;
     private readonly FollowWorkloadLog query;
@@ -84,11 +84,11 @@ internal sealed class WorkloadPods
             };
 
             await foreach (
-                ResourceWatchEvent evary in dispatcher
+                ResourceWatchEvent watched in dispatcher
                 .Stream(pods, cancellationToken)
                 .WithCancellation(cancellationToken))
             {
-                switch (evary)
+                switch (watched)
                 {
                     case ResourceSnapshot { List: { Refusal: { } refused } }:
 
@@ -478,11 +478,11 @@ internal sealed class WorkloadPods
             var wrote = false;
 
             await foreach (
-                PodLogEvent evary in dispatcher
+                PodLogEvent logEvent in dispatcher
                 .Stream(read, cancellationToken)
                 .WithCancellation(cancellationToken))
             {
-                switch (evary)
+                switch (logEvent)
                 {
                     case LogLine line:
                         wrote = true;

@@ -42,8 +42,8 @@ internal sealed class GetClusterOverviewHandler(IClusterGateway gateway, IDispat
     // Pods that ran to the end no longer hold what they requested, so their usage readings are left out
     // of the requested and used figures.
     var nodesHere = nodesDone.Items.OfType<NodeSnapshot>().ToList();
-    var pods_here = podsDone.Items.OfType<PodSnapshot>().ToList();
-    var ended = pods_here
+    var podsHere = podsDone.Items.OfType<PodSnapshot>().ToList();
+    var ended = podsHere
       .Where(static pod => pod.Phase is "Succeeded" or "Failed")
       .Select(static pod => (Namespace: pod.Namespace ?? string.Empty, pod.Name))
       .ToHashSet();
@@ -79,7 +79,7 @@ internal sealed class GetClusterOverviewHandler(IClusterGateway gateway, IDispat
         NotReady = nodesHere.Count(static node => !node.Ready),
         Unschedulable = nodesHere.Count(static node => node.Unschedulable)
       },
-      Pods = PodsOf(pods_here),
+      Pods = PodsOf(podsHere),
       Cpu = new ClusterCapacityView
       {
         Allocatable = nodesForbidden ? 0 : measured.Nodes.Sum(static node => node.AllocatableCpuMillicores),

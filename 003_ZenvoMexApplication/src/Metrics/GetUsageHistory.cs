@@ -88,8 +88,8 @@ internal sealed class GetUsageHistoryHandler : IQueryHandler<GetUsageHistory, Us
         // Each series takes Prometheus first, then the sampled data, and otherwise stays empty,
         // keeping the requested order.
         List<UsageSeriesView> series = requested
-            .Select(key => prometheusSeries.TryGetValue(key, out UsageSeriesRead? prometheused)
-                ? ViewOf(key, prometheused, UsageSourceKind.Prometheus)
+            .Select(key => prometheusSeries.TryGetValue(key, out UsageSeriesRead? prometheusRead)
+                ? ViewOf(key, prometheusRead, UsageSourceKind.Prometheus)
                 : sampledSeries.TryGetValue(key, out UsageSeriesRead? sampledRead)
                     ? ViewOf(key, sampledRead, UsageSourceKind.Sampled)
                     : new UsageSeriesView { Key = key })

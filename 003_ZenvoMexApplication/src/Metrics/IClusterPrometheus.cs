@@ -15,7 +15,7 @@ public interface IClusterPrometheus
     /// <summary>Whether a search can run (<c>cluster-component-queries.md</c> "Read Discipline")</summary>
     bool CanSearch { get; }
 
-    /// <summary>Finds the Prometheus the context serves (<c>prometheus.md</c> "Metrics" 1)</summary>
+    /// <summary>Finds the Prometheus the context serves (<c>prometheus.md</c> "Metrics")</summary>
     /// <remarks>
     /// Never throws: the cluster not answering and a search that found nothing are the same answer.
     /// </remarks>

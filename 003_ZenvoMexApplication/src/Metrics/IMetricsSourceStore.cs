@@ -12,7 +12,7 @@ public interface IMetricsSourceStore
 {
     /// <summary>What is written for the cluster</summary>
     /// <remarks>
-    /// Reading only - independent of whether Prometheus is running (<c>prometheus.md</c> "Confirmation" 2).
+    /// Reading only - independent of whether Prometheus is running (<c>prometheus.md</c> "Confirmation").
     /// </remarks>
     /// <param name="context">The context the connection is filed under</param>
     /// <param name="cancellationToken">Whether to stop reading</param>

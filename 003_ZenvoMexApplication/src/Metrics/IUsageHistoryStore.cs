@@ -3,8 +3,8 @@ using ZenvoMex.Domain.Metrics;
 namespace ZenvoMex.Application.Metrics;
 
 /// <summary>
-/// Reads usage history from the live Prometheus (<c>MAIN.md</c> "Historic Usage Data" 1), the same query path as any other namespace screen lookup -
-/// reached only for the part of a window the store does not already hold (`prometheus.md` "Metrics Data Access" 2).
+/// Reads usage history from the live Prometheus (<c>MAIN.md</c> "Historic Usage Data"), the same query path as any other namespace screen lookup -
+/// reached only for the part of a window the store does not already hold (`prometheus.md` "Metrics Data Access").
 /// </summary>
 public interface IUsageHistorySource
 {
@@ -14,7 +14,7 @@ public interface IUsageHistorySource
     /// </remarks>
     /// <param name="ask">The reader's summary and its window</param>
     /// <param name="cancellationToken">Whether the check still wants the answer - cancelling ends the query and the
-    /// check leaves the store as it was (`prometheus.md` "Visualization" 3)</param>
+    /// check leaves the store as it was (`prometheus.md` "Visualization")</param>
     Task<UsageHistoryRead> ReadAsync(UsageHistoryAsk ask, CancellationToken cancellationToken);
 }
 
@@ -33,12 +33,12 @@ public interface IUsageHistoryStore
     /// <summary>What is written for the cluster (`prometheus.md` "The Metrics Store")</summary>
     /// <param name="context">The context the history is filed under</param>
     /// <param name="cancellationToken">Whether to stop reading</param>
-    /// <returns>The document's record - empty when nothing was saved (`MAIN.md` "Historic Usage Data" 1)</returns>
+    /// <returns>The document's record - empty when nothing was saved (`MAIN.md` "Historic Usage Data")</returns>
     Task<UsageHistory> ReadAsync(string context, CancellationToken cancellationToken);
 
     /// <summary>Writes one cluster's whole record, dropping anything outside it</summary>
     /// <remarks>
-    /// One write at a time and one document (`prometheus.md` "The Metrics Store" 3, `storage.md` "Write Discipline").
+    /// One write at a time and one document (`prometheus.md` "The Metrics Store", `storage.md` "Write Discipline").
     /// </remarks>
     /// <param name="context">The context the history is filed under</param>
     /// <param name="history">The whole result - what is read back is what is kept from now on</param>

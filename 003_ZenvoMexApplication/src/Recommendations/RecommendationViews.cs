@@ -14,7 +14,7 @@ internal static class RecommendationViews
 {
     public static RecommendationView ViewOf(ContainerRecommendation recommendation)
     {
-        RecommendationView view = new()
+        return new RecommendationView
         {
             Kind = recommendation.Workload.Kind,
             Namespace = recommendation.Workload.Namespace,
@@ -38,14 +38,12 @@ internal static class RecommendationViews
             CpuSlackMillicores = recommendation.CpuSlack.Millicores,
             MemorySlackBytes = recommendation.MemorySlack.Bytes,
             Risk = recommendation.Risk,
-            Percentile = 95,
+            Percentile = RightsizingPolicy.Percentile,
             Source = recommendation.Prometheus is null
                 ? Contracts.Metrics.UsageSourceKind.MetricsServer
                 : Contracts.Metrics.UsageSourceKind.Prometheus,
             Prometheus = recommendation.Prometheus is { } metrics ? UsageHistorySources.ViewOf(metrics) : null,
         };
-
-        return view;
     }
 
     private static RightsizingResourcesView ViewOf(ContainerResources resources) => new()

@@ -22,6 +22,6 @@ internal sealed class EncodeSecretManifestHandler(ManifestTexts texts) :
         // A null writer result keeps a binary key's raw value in place.
         var rewritten = SecretManifestText.Rewritten(query.Yaml, documents.Documents, _ => true, (key, text, indentation, inFlow) =>
             binary.Contains(key) ? null : SecretData.Written(SecretData.Encode(text), indentation, inFlow));
-        return Task.FromResult(rewritten.Item1);
+        return Task.FromResult(rewritten.Yaml);
     }
 }

@@ -2,7 +2,7 @@ using ZenvoMex.Domain.Resources;
 
 namespace ZenvoMex.Application.Resources;
 
-/// <summary>Whether one event extends the stream that was opened or cuts it in two (<c>resources.md</c> "Events" 3)</summary>
+/// <summary>Whether one event extends the stream that was opened or cuts it in two (<c>resources.md</c> "Events")</summary>
 internal enum FollowedKind
 {
     /// <summary>A list or watch event - put into the stream</summary>

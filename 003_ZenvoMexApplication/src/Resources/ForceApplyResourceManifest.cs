@@ -10,7 +10,7 @@ using ResourceKindModel = ZenvoMex.Domain.Resources.ResourceKind;
 namespace ZenvoMex.Application.Resources;
 
 /// <summary>
-/// Applies accepting ownership — Kubernetes' own force-apply (PRD §12.4)
+/// Applies accepting ownership — Kubernetes' own force-apply
 /// — which only follows an in-product decision to take the field over.
 /// The merged shape it writes is still whatever Kubernetes merges.
 /// </summary>

@@ -14,7 +14,7 @@ namespace ZenvoMex.Application.Resources;
 /// <summary>
 /// Reads the current manifest of one resource, the editor's text.
 /// With a group version the read speaks that exact coordinate —
-/// a resource-search row names its own (PRD §21.1); without one the
+/// a resource-search row names its own; without one the
 /// product reads the kind's built-in coordinate.
 /// </summary>
 public sealed record GetResourceManifest : IQuery<ResourceManifest>
@@ -61,7 +61,7 @@ internal sealed class GetResourceManifestHandler
         // the cluster which resource serves that exact (apiGroup,
         // plural) pair, so a duplicate plural across groups, or a kind
         // no longer in the base vocabulary such as Argo CD's
-        // Application, reads its own objects (PRD §21.1).
+        // Application, reads its own objects.
         if (query.ApiVersion is { } version)
         {
             var typed = await this.gateway.DiscoverAsync(

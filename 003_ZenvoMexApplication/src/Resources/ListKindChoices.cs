@@ -58,11 +58,10 @@ internal sealed class ListKindChoicesHandler : IQueryHandler<ListKindChoices, Ki
             groups[index].Item2.Add(kind);
         }
 
-        KindChoices choices = new() { First = first, Groups = [.. groups.Select(group => new KindChoiceGroup
+        return Task.FromResult(new KindChoices { First = first, Groups = [.. groups.Select(group => new KindChoiceGroup
         {
             Category = group.Item1,
             Kinds = group.Item2
-        })] };
-        return Task.FromResult(choices);
+        })] });
     }
 }

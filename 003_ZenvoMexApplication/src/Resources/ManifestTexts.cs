@@ -20,7 +20,7 @@ internal sealed class ManifestTexts
     {
         _reader = reader;
         _gate = new Lock();
-        _last = new List<Read>(4);
+        _last = new List<Read>(Kept);
     }
 
     public ManifestDocuments DocumentsOf(string yaml)
@@ -54,8 +54,7 @@ internal sealed class ManifestTexts
                 return read;
             }
         }
-        // This literal and the initial capacity equal Kept.
-        if (_last.Count == 4)
+        if (_last.Count == Kept)
         {
             _last.RemoveAt(0);
         }

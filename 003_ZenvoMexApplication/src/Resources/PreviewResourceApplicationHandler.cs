@@ -29,9 +29,9 @@ internal sealed class PreviewResourceApplicationHandler : IQueryHandler<PreviewR
         ArgumentNullException.ThrowIfNull(query);
 
         var reading = _reader.Read(query.Yaml);
-        var m = reading.Manifest;
+        var manifest = reading.Manifest;
 
-        if (m is null)
+        if (manifest is null)
         {
             return Refused(ManifestApplications.Refused(reading));
         }
@@ -39,70 +39,68 @@ internal sealed class PreviewResourceApplicationHandler : IQueryHandler<PreviewR
         var address = query.Resource;
         if (address is not null)
         {
-            var otherThan = ManifestApplications.OtherThan(m, address);
+            var otherThan = ManifestApplications.OtherThan(manifest, address);
             if (otherThan is not null)
             {
                 return Refused(ManifestApplications.Refused(otherThan));
             }
 
             // Only a manifest without a namespace inherits the target's.
-            if (m.Namespace is null && address.Namespace is { } from)
+            if (manifest.Namespace is null && address.Namespace is { } from)
             {
-                m = m.InNamespace(from);
+                manifest = manifest.InNamespace(from);
             }
         }
 
-        var discovery = await _gateway.DiscoverAsync(query.Context, m.ApiVersion, m.Kind, cancellationToken);
+        var discovery = await _gateway.DiscoverAsync(query.Context, manifest.ApiVersion, manifest.Kind, cancellationToken);
 
         if (discovery.Type is not { } type)
         {
             return Refused(ManifestApplications.Refused(discovery.Outcome.Error!));
         }
 
-        m = m.AtVersion(null);
+        manifest = manifest.AtVersion(null);
 
         if (address is null)
         {
             // Cluster-scoped types never get one. The query's namespace is used, else "default".
-            if (type.IsNamespaced && m.Namespace is null)
+            if (type.IsNamespaced && manifest.Namespace is null)
             {
-                m = m.InNamespace(query.Namespace ?? TheDefaultNamespace);
+                manifest = manifest.InNamespace(query.Namespace ?? TheDefaultNamespace);
             }
 
-            var by = await _gateway.CreateAsync(query.Context, type, m, true, cancellationToken);
+            var created = await _gateway.CreateAsync(query.Context, type, manifest, true, cancellationToken);
 
             // Nothing exists yet, so the current text is empty and there is no version.
-            return Compared(string.Empty, null, type, by);
+            return Compared(string.Empty, null, type, created);
         }
 
         var namespaced = type.IsNamespaced;
-        var namespace_ = namespaced ? m.Namespace : null;
+        var namespace_ = namespaced ? manifest.Namespace : null;
 
-        var all = await _gateway.ReadAsync(query.Context, type, namespace_, m.Name, cancellationToken);
+        var existing = await _gateway.ReadAsync(query.Context, type, namespace_, manifest.Name, cancellationToken);
 
-        var reading2 = all;
-
-        if (reading2.Outcome.Error is { } readRefused)
+        if (existing.Outcome.Error is { } readRefused)
         {
             return Refused(ManifestApplications.Refused(readRefused));
         }
 
         // Carries the version just read into the applied manifest.
-        m = m.AtVersion(reading2.Version);
+        manifest = manifest.AtVersion(existing.Version);
 
         // The unforced attempt reports fields owned by other managers. If there are any, a forced
         // attempt supplies the result. The first attempt's conflicts are listed as Taken only when
         // the forced one was not refused.
-        var apply = await _gateway.ApplyAsync(query.Context, type, m, false, true, cancellationToken);
+        var apply = await _gateway.ApplyAsync(query.Context, type, manifest, false, true, cancellationToken);
 
         if (apply.Conflicts.Count is 0)
         {
-            return Compared(Normalized(reading2.Yaml), reading2.Version, type, apply);
+            return Compared(Normalized(existing.Yaml), existing.Version, type, apply);
         }
 
-        var applied = await _gateway.ApplyAsync(query.Context, type, m, true, true, cancellationToken);
+        var applied = await _gateway.ApplyAsync(query.Context, type, manifest, true, true, cancellationToken);
 
-        var preview = Compared(Normalized(reading2.Yaml), reading2.Version, type, applied);
+        var preview = Compared(Normalized(existing.Yaml), existing.Version, type, applied);
 
         return preview.Refusal is null
             ? preview with
@@ -114,16 +112,16 @@ internal sealed class PreviewResourceApplicationHandler : IQueryHandler<PreviewR
 
     private ResourceApplicationPreview Compared(string current, string? version, ResourceType type, ResourceWriting writing)
     {
-        var refused = ManifestApplications.Of(type, writing);
+        var application = ManifestApplications.Of(type, writing);
 
-        if (refused.Refusal is not null)
+        if (application.Refusal is not null)
         {
-            return Refused(refused);
+            return Refused(application);
         }
 
         return new ResourceApplicationPreview
         {
-            Identity = refused.Identity,
+            Identity = application.Identity,
             Current = current,
             Result = Normalized(writing.Yaml),
             Version = version
@@ -136,8 +134,8 @@ internal sealed class PreviewResourceApplicationHandler : IQueryHandler<PreviewR
     /// </summary>
     private string Normalized(string yaml)
     {
-        var m = _reader.Read(yaml).Manifest;
-        return m is null ? yaml : _writer.Write(m.AtVersion(null).Body);
+        var manifest = _reader.Read(yaml).Manifest;
+        return manifest is null ? yaml : _writer.Write(manifest.AtVersion(null).Body);
     }
 
     private static ResourceApplicationPreview Refused(ResourceApplication refused)

@@ -14,18 +14,18 @@ public enum ResourceColumn
     Status,
     Age,
 
-    /// <summary>CPU usage, in cores (<c>MAIN.md</c> "Required Data" 2)</summary>
+    /// <summary>CPU usage, in cores (<c>MAIN.md</c> "Required Data")</summary>
     Cpu,
 
-    /// <summary>Memory usage, in bytes (<c>MAIN.md</c> "Required Data" 3)</summary>
+    /// <summary>Memory usage, in bytes (<c>MAIN.md</c> "Required Data")</summary>
     Memory,
 
-    /// <summary>CPU used by this node relative to all the cluster's nodes, 0 to 1, with the total it is relative to (<c>MAIN.md</c> "Required Data" 4)</summary>
+    /// <summary>CPU used by this node relative to all the cluster's nodes, 0 to 1, with the total it is relative to (<c>MAIN.md</c> "Required Data")</summary>
     CpuShare,
 
-    /// <summary>Memory used by this node relative to all the cluster's nodes, 0 to 1, with the total it is relative to (<c>MAIN.md</c> "Required Data" 6)</summary>
+    /// <summary>Memory used by this node relative to all the cluster's nodes, 0 to 1, with the total it is relative to (<c>MAIN.md</c> "Required Data")</summary>
     MemoryShare,
 
-    /// <summary>Running pods (<c>MAIN.md</c> "Required Data" 1)</summary>
+    /// <summary>Running pods (<c>MAIN.md</c> "Required Data")</summary>
     Pods,
 }

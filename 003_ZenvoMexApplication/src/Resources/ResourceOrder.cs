@@ -123,7 +123,7 @@ internal sealed class ResourceOrder : IComparer<ResourceSummaryView>
             ResourceColumn.Name => ByTheName(x, y),
             ResourceColumn.Namespace => StringComparer.OrdinalIgnoreCase.Compare(x.Namespace, y.Namespace),
             ResourceColumn.Status =>
-                RankOf(x.Health) is var red && RankOf(y.Health) is var blue && red.CompareTo(blue) is not 0 and var worst
+                RankOf(x.Health) is var xRank && RankOf(y.Health) is var yRank && xRank.CompareTo(yRank) is not 0 and var worst
                     ? worst
                     : StringComparer.OrdinalIgnoreCase.Compare(x.StatusText, y.StatusText),
             ResourceColumn.Age => x.CreatedAt.CompareTo(y.CreatedAt),

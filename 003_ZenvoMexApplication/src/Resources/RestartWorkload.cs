@@ -31,7 +31,7 @@ internal sealed class RestartWorkloadHandler(IClusterGateway gateway, TimeProvid
         ArgumentNullException.ThrowIfNull(command);
 
         // Only a kind known to be restartable is restarted.
-        if (ResourceKinds.Named(command.Kind) is not { Restartable: true } written)
+        if (ResourceKinds.Named(command.Kind) is not { Restartable: true } kind)
         {
             // A kind that is unknown or not restartable is refused before the gateway is called,
             // so the cluster is never contacted.
@@ -47,7 +47,7 @@ internal sealed class RestartWorkloadHandler(IClusterGateway gateway, TimeProvid
         // TimeProvider gives a fixed stamp.
         var restart = await gateway.RestartAsync(
             command.Context,
-            written.Type,
+            kind.Type,
             command.Namespace,
             command.Name,
             time.GetUtcNow(),

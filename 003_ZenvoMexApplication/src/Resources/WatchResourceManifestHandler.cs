@@ -29,7 +29,7 @@ internal sealed class WatchResourceManifestHandler(
         // A null version gives nothing to resume from, so the first pass reads the resource
         // instead of watching.
         string? since = query.Version;
-        var stale = 0;
+        var failures = 0;
 
         while (true)
         {
@@ -44,7 +44,7 @@ internal sealed class WatchResourceManifestHandler(
                 if (reading.Outcome.Error is { } failed) failure = failed.Message;
                 else
                 {
-                    stale = 0;
+                    failures = 0;
                     // Empty rather than null, so the next pass watches instead of reading again.
                     since = reading.Version ?? string.Empty;
 
@@ -67,7 +67,7 @@ internal sealed class WatchResourceManifestHandler(
                         signal.Manifest is { } one)
                     {
                         since = signal.Version ?? since;
-                        stale = 0;
+                        failures = 0;
 
                         var now = new Delivered(one.Yaml, signal.Version, one.Declared);
                         if (Changed(last, now) is { } change) { last = now; yield return change; }
@@ -77,7 +77,7 @@ internal sealed class WatchResourceManifestHandler(
                     // Opened resets the backoff, a bookmark moves the resume point without output,
                     // and Expired clears it so the next pass re-reads. Other kinds are ignored.
                     if (signal.Kind is ResourceEventKind.Opened)
-                        stale = 0;
+                        failures = 0;
                     else if (signal.Kind is ResourceEventKind.Bookmark)
                         since = signal.Version ?? since;
                     else if (signal.Kind is ResourceEventKind.Expired)
@@ -93,10 +93,10 @@ internal sealed class WatchResourceManifestHandler(
             if (failure is not null)
             {
                 IReadOnlyList<TimeSpan> waits = WatchResourcesHandler.Waits;
-                // The stale count is the number of consecutive failures, and the index stops at
+                // The failures count is the number of consecutive failures, and the index stops at
                 // the last entry. With three waits, the fifth failure reuses the third.
-                await Task.Delay(waits[Math.Min(stale, waits.Count - 1)], time, cancellationToken);
-                stale++;
+                await Task.Delay(waits[Math.Min(failures, waits.Count - 1)], time, cancellationToken);
+                failures++;
                 continue;
             }
         }
@@ -117,8 +117,8 @@ internal sealed class WatchResourceManifestHandler(
         {
             Yaml = now.Yaml,
             Version = now.Version,
-            OnlyStatus = last.Declared is { } was && now.Declared is { } is_now
-                ? string.Equals(was, is_now, StringComparison.Ordinal)
+            OnlyStatus = last.Declared is { } lastDeclared && now.Declared is { } nowDeclared
+                ? string.Equals(lastDeclared, nowDeclared, StringComparison.Ordinal)
                 : reader.Read(last.Yaml).Manifest is { } before &&
                   reader.Read(now.Yaml).Manifest is { } after &&
                   before.DeclaresTheSameAs(after),

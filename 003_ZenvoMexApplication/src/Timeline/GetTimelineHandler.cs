@@ -164,7 +164,7 @@ internal sealed class GetTimelineHandler : IQueryHandler<GetTimeline, TimelineVi
     private static TimelineEntryView ViewOf(TimelineEntry entry)
     {
         var workload = entry.Workload;
-        TimelineEntryView result = new()
+        return new TimelineEntryView
         {
             Key = entry.Key,
             Start = entry.Start,
@@ -191,7 +191,6 @@ internal sealed class GetTimelineHandler : IQueryHandler<GetTimeline, TimelineVi
             Message = entry.Message,
             Count = entry.Count
         };
-        return result;
     }
 
     private static ZenvoMex.Domain.Timeline.TimelineEntryKind DomainOf(ZenvoMex.Contracts.Timeline.TimelineEntryKind kind) => Enum.Parse<ZenvoMex.Domain.Timeline.TimelineEntryKind>(kind.ToString());

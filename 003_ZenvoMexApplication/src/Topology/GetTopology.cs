@@ -25,7 +25,7 @@ public sealed record GetTopology : IQuery<TopologyView>
     public TopologyResourceView? Focus { get; init; }
 
     /// <summary>How many relations from the focus the topology takes in.</summary>
-    public int Depth { get; init; } = 2;
+    public int Depth { get; init; } = Domain.Topology.TopologyBuilder.DefaultDepth;
 
     /// <summary>Inspect anew rather than reuse the standing inspection.</summary>
     public bool Again { get; init; }

@@ -68,11 +68,11 @@ public sealed class AnalysisSuppressions
 
         // A scoped entry keeps everything; a blanket one drops all entries for its rule, so a rule
         // with two scoped entries becomes one blanket entry.
-        var displaced = suppression.Resource is not null
+        var kept = suppression.Resource is not null
             ? All
             : All.Where(each => !string.Equals(each.Rule, suppression.Rule, StringComparison.Ordinal));
         // The new entry goes last, so CoveringOf finds older entries before it.
-        var entries = new List<FindingSuppression>(displaced) { suppression };
+        var entries = new List<FindingSuppression>(kept) { suppression };
         return new AnalysisSuppressions(entries);
     }
 

@@ -2,7 +2,7 @@ namespace ZenvoMex.Domain.Dashboards;
 
 /// <summary>
 /// A dashboard: a named picture built out of a host's PromQL queries
-/// (ADR-0026) — an ordered set of charts, each a query with a way of its
+/// — an ordered set of charts, each a query with a way of its
 /// values. Nothing holds the samples but the host it points into: the
 /// dashboard holds the questions. A value; every change leaves a new one.
 /// </summary>
@@ -228,9 +228,9 @@ public sealed record DashboardChart
     public required DashboardChartFormat Format { get; init; }
 
     /// <summary>
-    /// Its legend (ADR-0027) — a template over the labels of a series, with its
+    /// Its legend — a template over the labels of a series, with its
     /// every <c>{{name}}</c> held to the value the query returned: empty means
-    /// the chart labels its series by the query ("as a graph's legend", ADR-0026).
+    /// the chart labels its series by the query ("as a graph's legend").
     /// A malformed template shows up in time — as the chart already holds a
     /// value for it, or for a series to come; until then the legend is
     /// query-based too.

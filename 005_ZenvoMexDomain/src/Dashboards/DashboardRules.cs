@@ -1,7 +1,7 @@
 namespace ZenvoMex.Domain.Dashboards;
 
 /// <summary>
-/// The pure rules of dashboards (ADR-0026): the limits of their ground — both
+/// The pure rules of dashboards: the limits of their ground — both
 /// ends of the chain, and the caps the picture can hold — and the single
 /// formal rules the value is built on and the shell shows.
 /// </summary>

@@ -4,8 +4,8 @@ namespace ZenvoMex.Domain.Forwarding;
 
 /// <summary>
 /// A candidate container port of an object of a cluster, offered to pick the
-/// container port of a forward against (ADR-0015) — the view of the cluster
-/// behind it says only its number and its name (ADR-0018).
+/// container port of a forward against — the view of the cluster
+/// behind it says only its number and its name.
 /// </summary>
 public sealed record DeclaredPort
 {
@@ -18,23 +18,23 @@ public sealed record DeclaredPort
 
 /// <summary>
 /// A forward of a local port to a port of the cluster the selection is of
-/// (ADR-0015) — the pure value the shell carries to Kubernetes. A forward is
-/// of a pod, of a service, or of a pod the service selects (ADR-0022 adds the
-/// latter): the pod is the one the tunnel opens on; the service only resolves
+/// — the pure value the shell carries to Kubernetes. A forward is
+/// of a pod, of a service, or of a pod the service selects: the pod is the
+/// one the tunnel opens on; the service only resolves
 /// to one on the same cluster. The container port is the one the object of
-/// the cluster is programmed to serve on (ADR-0018), a service resolved to
-/// once up front (ADR-0022); the local port may be pinned, or left for the
+/// the cluster is programmed to serve on, a service resolved to
+/// once up front; the local port may be pinned, or left for the
 /// cluster to assign.
 /// </summary>
 public sealed record PortForward
 {
-    /// <summary>The local port left for the cluster to assign (ADR-0015).</summary>
+    /// <summary>The local port left for the cluster to assign.</summary>
     public const int AnyFreePort = 0;
 
-    /// <summary>The lowest local port a forward may be pinned to (ADR-0015).</summary>
+    /// <summary>The lowest local port a forward may be pinned to.</summary>
     public const int LowestLocalPort = 1024;
 
-    /// <summary>The highest port (ADR-0016).</summary>
+    /// <summary>The highest port.</summary>
     public const int HighestPort = 65535;
 
     /// <summary>
@@ -49,7 +49,7 @@ public sealed record PortForward
         LocalPort = localPort;
     }
 
-    /// <summary>What kind of object the tunnel is of (ADR-0022).</summary>
+    /// <summary>What kind of object the tunnel is of.</summary>
     public ForwardTargetKind Kind { get; }
 
     /// <summary>The namespace of the object the tunnel is of.</summary>
@@ -58,13 +58,13 @@ public sealed record PortForward
     /// <summary>The name of the object the tunnel is of.</summary>
     public string Name { get; }
 
-    /// <summary>The container port the forward is of (ADR-0018).</summary>
+    /// <summary>The container port the forward is of.</summary>
     public int RemotePort { get; }
 
     /// <summary>The local port to bind — or <see cref="AnyFreePort"/>.</summary>
     public int LocalPort { get; }
 
-    /// <summary>Whether the cluster picks the local port (ADR-0015).</summary>
+    /// <summary>Whether the cluster picks the local port.</summary>
     public bool AnyFree => LocalPort == AnyFreePort;
 
     /// <summary>
@@ -107,7 +107,7 @@ public sealed record PortForward
     /// </summary>
     private static bool IsRemotePort(int port) => port is >= 1 and <= HighestPort;
 
-    /// <summary>0 (any free port) or a port the user may bind (1024..65535, ADR-0015).</summary>
+    /// <summary>0 (any free port) or a port the user may bind (1024..65535).</summary>
     private static bool IsLocalPort(int port) =>
         port == AnyFreePort || port is >= LowestLocalPort and <= HighestPort;
 

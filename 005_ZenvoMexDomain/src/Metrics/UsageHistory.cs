@@ -59,7 +59,7 @@ public sealed class UsageHistory
   /// <see cref="SamplesSpan"/>; a caller holding an older revision is told so rather than being handed points
   /// the queue has dropped, and asks in full again. Points only enter the finest tier, so the coarser ones grow
   /// from it during pruning and never appear here.</summary>
-  private readonly Queue<(long, UsageSeriesKey, UsagePoint)> _added = new();
+  private readonly Queue<(long Revision, UsageSeriesKey Key, UsagePoint Point)> _added = new();
 
   /// <summary>A history holding the given series, each tier sorted by time. A series with no points at all is
   /// left out.</summary>
@@ -118,19 +118,15 @@ public sealed class UsageHistory
     // Revisions are consecutive, so the queue still holds every point after the cursor only when
     // its oldest entry is revision + 1 or earlier. An empty queue with revision below _revision
     // means everything newer was pruned.
-    if (_added.Count == 0 || _added.Peek().Item1 > revision + 1)
+    if (_added.Count == 0 || _added.Peek().Revision > revision + 1)
     {
       return null;
     }
 
     List<UsageSeries> newer = [];
-    newer.AddRange(_added.Where(each => each.Item1 > revision)
-      .GroupBy(each => each.Item2, each => each.Item3)
-      .Select(series =>
-      {
-        UsageSeries state = new() { Key = series.Key, Samples = [.. series], FiveMinutes = [], Hours = [] };
-        return state;
-      }));
+    newer.AddRange(_added.Where(each => each.Revision > revision)
+      .GroupBy(each => each.Key, each => each.Point)
+      .Select(series => new UsageSeries { Key = series.Key, Samples = [.. series], FiveMinutes = [], Hours = [] }));
     return newer;
   }
 
@@ -201,19 +197,19 @@ public sealed class UsageHistory
     // reads were forbidden, since otherwise an empty node list means no reading.
     if (nodes.Count > 0)
     {
-      Cpu cluster = nodes.Select(node => node.Cpu!.Value).Aggregate(Cpu.Zero, (sum, node) => sum + node);
+      Cpu cpu = nodes.Select(node => node.Cpu!.Value).Aggregate(Cpu.Zero, (sum, node) => sum + node);
       Memory memory = nodes.Select(node => node.Memory!.Value).Aggregate(Memory.Zero, (sum, node) => sum + node);
       Add(UsageSeriesKey.Cluster,
-        Sample(at, cluster, cluster, memory, memory));
+        Sample(at, cpu, cpu, memory, memory));
     }
     else if (snapshot.NodesForbidden && containers.Count > 0)
     {
-      Cpu cluster = containers.Select(container => container.Cpu!.Value).Aggregate(
+      Cpu cpu = containers.Select(container => container.Cpu!.Value).Aggregate(
         Cpu.Zero, (sum, container) => sum + container);
       Memory memory = containers.Select(container => container.Memory!.Value).Aggregate(
         Memory.Zero, (sum, container) => sum + container);
       Add(UsageSeriesKey.Cluster,
-        Sample(at, cluster, cluster, memory, memory));
+        Sample(at, cpu, cpu, memory, memory));
     }
 
     foreach (NodeUsage node in nodes)
@@ -264,8 +260,8 @@ public sealed class UsageHistory
     }
 
     // The queue is in the order the points were added, so stop at the first one still inside the span.
-    while (_added.TryPeek(out (long, UsageSeriesKey, UsagePoint) oldest)
-      && oldest.Item3.At <= now - SamplesSpan)
+    while (_added.TryPeek(out (long Revision, UsageSeriesKey Key, UsagePoint Point) oldest)
+      && oldest.Point.At <= now - SamplesSpan)
     {
       _added.Dequeue();
     }

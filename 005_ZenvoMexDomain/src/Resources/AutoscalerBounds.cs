@@ -40,7 +40,7 @@ public sealed record AutoscalerBounds
     {
         // Any one failed check gives nothing: Of(0, 5), Of(3, 2) and Of(1, 1001) all return null,
         // while Of(5, 5) is a range of one.
-        if (least < Fewest || least > most || most > 1000)
+        if (least < Fewest || least > most || most > Replicas.Most)
             return null;
 
         return new AutoscalerBounds(least, most);

@@ -332,7 +332,7 @@ namespace ZenvoMex.Domain.Resources
 
                 // -1 from either search means the nearest shallower line has a scalar value, so
                 // the position has no place in the schema.
-                if (owner is { } above2 && above2 == -1)
+                if (owner is { } ownerLine && ownerLine == -1)
                 {
                     // The line above has a value of its own: nothing can hang under it.
                     return null;

@@ -144,7 +144,7 @@ public static class OpenApiSchemas
             var type = TypeOf(schema);
             // Inline properties, items and additionalProperties are read again on every visit.
             // Only named components are cached.
-            var parsed = new ManifestSchema
+            return new ManifestSchema
             {
                 Type = type,
                 Properties = schema.TryGetProperty("properties", out var properties) && properties.ValueKind is System.Text.Json.JsonValueKind.Object
@@ -169,8 +169,6 @@ public static class OpenApiSchemas
                     : [],
                 Description = DescriptionOf(schema),
             };
-
-            return parsed;
         }
 
         /// <summary>

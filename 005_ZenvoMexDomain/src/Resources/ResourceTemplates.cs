@@ -255,22 +255,22 @@ roleRef:
         // For example, a Deployment proposes novo-deployment. The HPA, Ingress and binding bodies
         // name novo-deployment, novo-service, novo-role and novo-clusterrole outright, so they
         // match the names proposed for those kinds only while this prefix stays the same.
-        var what = whole ? $"novo-{kind.ManifestKind.ToLowerInvariant()}" : string.Empty;
+        var proposedName = whole ? $"novo-{kind.ManifestKind.ToLowerInvariant()}" : string.Empty;
 
         // The banner ends exactly where the name begins, which is what NameStart records.
         var banner = $"apiVersion: {kind.ApiVersion}\nkind: {kind.ManifestKind}\nmetadata:\n  name: ";
         // The namespace line comes before the body, so a body that begins indented, like the Pods
         // labels, still falls under metadata.
-        var head = banner + what + "\n" + (kind.IsNamespaced ? "  namespace: " + home + "\n" : string.Empty);
+        var head = banner + proposedName + "\n" + (kind.IsNamespaced ? "  namespace: " + home + "\n" : string.Empty);
 
         var body = whole ? Bodies[kind.Name] : string.Empty;
         // Line endings are normalised because the raw literals take the source file's. The body
         // gets a closing line feed, which the head already ends with.
-        var yaml = body.Length == 0 ? head : head + body.ReplaceLineEndings("\n").Replace(Name, what, StringComparison.Ordinal)
+        var yaml = body.Length == 0 ? head : head + body.ReplaceLineEndings("\n").Replace(Name, proposedName, StringComparison.Ordinal)
             .Replace(Namespace, home, StringComparison.Ordinal) + "\n";
 
         // Nothing before the name is substituted, so NameStart stays valid. NameLength is 0 when
         // no name is proposed.
-        return new ResourceTemplate { Yaml = yaml, NameStart = banner.Length, NameLength = what.Length, IsWhole = whole };
+        return new ResourceTemplate { Yaml = yaml, NameStart = banner.Length, NameLength = proposedName.Length, IsWhole = whole };
     }
 }

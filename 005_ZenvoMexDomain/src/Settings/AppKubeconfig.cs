@@ -39,15 +39,13 @@ public sealed record AppKubeconfig
         ArgumentException.ThrowIfNullOrWhiteSpace(path);
         // A path already present is dropped by the dedupe in Files and keeps its earlier place, so
         // [a, b] plus a stays [a, b].
-        var next = this with { Files = [.. _files, path] };
-        return next;
+        return this with { Files = [.. _files, path] };
     }
 
     /// <summary>A copy with <paramref name="path"/> removed (a no-op if it was not there).</summary>
     public AppKubeconfig Removing(string path)
     {
-        var next = this with { Files = [.. _files.Where(file => !string.Equals(file, path, StringComparison.Ordinal))] };
-        return next;
+        return this with { Files = [.. _files.Where(file => !string.Equals(file, path, StringComparison.Ordinal))] };
     }
 
     /// <summary>A copy with <paramref name="path"/> moved one step earlier (a no-op when first or absent).</summary>

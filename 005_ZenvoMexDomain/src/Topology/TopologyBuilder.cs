@@ -82,12 +82,11 @@ public sealed class TopologyBuilder
 
         // A bounded query is already small, but it still goes through the same
         // ceiling.
-        var drawn = new TopologyGraph
+        return Limited(new TopologyGraph
         {
             Nodes = [.. graph.Nodes.Where(node => reached.Contains(node.Resource))],
             Edges = [.. graph.Edges.Where(edge => reached.Contains(edge.From) && reached.Contains(edge.To))],
-        };
-        return Limited(drawn);
+        });
     }
 
     private static TopologyResource? GroupOf(TopologyGraph graph, TopologyResource resource)
