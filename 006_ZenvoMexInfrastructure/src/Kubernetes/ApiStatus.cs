@@ -6,7 +6,7 @@ namespace ZenvoMex.Infrastructure.Kubernetes;
 
 /// <summary>The Kubernetes API's own account of why a request went wrong.</summary>
 /// <remarks>
-/// Infrastructure's edge (ISSUE-013): the client recognises a `Status` body in the
+/// Infrastructure's edge: the client recognises a `Status` body in the
 /// *types* it already deserialises and turns it into the vocabulary the
 /// Application port speaks — causes and named conflicts — so the domain never
 /// sees a status code or a JSON shape.
@@ -100,13 +100,11 @@ internal sealed partial record ApiStatus
         var quoted = AManagerQuoted().Match(message);
         // With no quotes at all, the whole message stands in as the manager, so the detail is
         // kept.
-        var conflict = new ResourceConflict
+        return new ResourceConflict
         {
             Field = field.StartsWith('.') ? field[1..] : field,
             Manager = quoted.Success ? quoted.Groups[1].Value : message,
         };
-
-        return conflict;
     }
 
     [GeneratedRegex("\"([^\"]*)\"")]

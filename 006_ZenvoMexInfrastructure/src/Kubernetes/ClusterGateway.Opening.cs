@@ -33,7 +33,7 @@ internal sealed partial class ClusterGateway
     internal const string TheFieldManager = "telnerix";
 
     /// <summary>The credential plugin's error stream of the opening under way in this flow.</summary>
-    private static readonly AsyncLocal<PluginErrors?> TheHeard = new();
+    private static readonly AsyncLocal<PluginErrors?> ThePluginErrors = new();
 
     private readonly Kubeconfig _kubeconfig;
     private readonly LoginShellPath _shell;
@@ -81,13 +81,12 @@ internal sealed partial class ClusterGateway
             return null;
         }
 
-        var portrait = _portraits.GetOrAdd(context, _ => new Lazy<ClusterPortrait>(() =>
+        return _portraits.GetOrAdd(context, _ => new Lazy<ClusterPortrait>(() =>
         {
             var kept = new ClusterPortrait(client, Listing, _time, context, _log);
             kept.Follow();
             return kept;
         })).Value;
-        return portrait;
     }
 
     public async Task<ClusterOpening> TestAsync(NewContext context, CancellationToken cancellationToken)
@@ -199,7 +198,7 @@ internal sealed partial class ClusterGateway
             throw new Refusal(ClusterErrors.IncompleteContext(context));
         }
 
-        TheHeard.Value = PluginErrors.Begin();
+        ThePluginErrors.Value = PluginErrors.Begin();
         // Building the configuration runs an exec credential plugin, so it is kept off the caller's thread.
         return Task.Run<IKubernetes>(() =>
         {
@@ -253,7 +252,7 @@ internal sealed partial class ClusterGateway
         }
 
         // What a credential plugin wrote is its own reason, and the best one there is.
-        var written = TheHeard.Value?.Written();
+        var written = ThePluginErrors.Value?.Written();
         var plugin = written is { Length: > 0 } ? written : null;
         return failure switch
         {

@@ -22,13 +22,13 @@ internal sealed partial class ClusterGateway : IClusterGateway, IDisposable
         stoppage.CancelAfter(_limit);
         // Holds the client only until it is stored, so the finally block disposes it if any step
         // before storing throws.
-        IKubernetes? groundwork = null;
+        IKubernetes? unstoredClient = null;
         try
         {
             var responses = new WatchResponses();
             var configuration = await MergedAsync(stoppage.Token);
             var client = await ClientAsync(configuration, context, responses, stoppage.Token);
-            groundwork = client;
+            unstoredClient = client;
 
             var version = await client.Version.GetCodeAsync(stoppage.Token);
             var namespaces = await NamespacesAsync(client, stoppage.Token);
@@ -38,7 +38,7 @@ internal sealed partial class ClusterGateway : IClusterGateway, IDisposable
             _watchResponses[context] = responses;
             // Ownership has passed to _clients; clearing this keeps the finally block from
             // disposing the stored client.
-            groundwork = null;
+            unstoredClient = null;
 
             return ClusterOpening.Opened(
                 new ClusterServer
@@ -57,7 +57,7 @@ internal sealed partial class ClusterGateway : IClusterGateway, IDisposable
         }
         finally
         {
-            groundwork?.Dispose();
+            unstoredClient?.Dispose();
         }
     }
 

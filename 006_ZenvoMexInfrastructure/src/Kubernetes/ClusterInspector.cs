@@ -28,7 +28,7 @@ internal sealed class ClusterInspector(ClusterGateway gateway, TimeProvider time
     private const string Ready = "Ready";
     private const string Warnings = "type=Warning";
     private const string ServiceName = "kubernetes.io/service-name";
-    private const string Revision = "deployment.kubernetes.io/revision";
+    private const string Revision = RolloutHistory.TheRevision;
     internal const int Parallelism = 4;
 
     public async Task<ClusterInspection> InspectAsync(string context, string? @namespace, CancellationToken cancellationToken)
@@ -42,7 +42,7 @@ internal sealed class ClusterInspector(ClusterGateway gateway, TimeProvider time
 
         Task<IReadOnlyList<TItem>> InNamespace<TList, TItem>(ResourceKind kind)
             where TList : IItems<TItem>, IMetadata<V1ListMeta> =>
-            OrNoneAsync(OneAtATimeAsync(gate, () => ListAsync<TList, TItem>(client, kind, @namespace, cancellationToken), cancellationToken));
+            OrNoneAsync(GatedAsync(gate, () => ListAsync<TList, TItem>(client, kind, @namespace, cancellationToken), cancellationToken));
 
         // What the gateway already keeps for this cluster: a kind kept in full is filtered
         // instead of listed again.
@@ -77,7 +77,7 @@ internal sealed class ClusterInspector(ClusterGateway gateway, TimeProvider time
 
         var volumes = InNamespace<V1PersistentVolumeList, V1PersistentVolume>(ResourceKinds.PersistentVolumes);
         // Warnings share the same gate as the listings, so they count toward the four at a time.
-        var warnings = OrNoneAsync(OneAtATimeAsync(gate, () => WarningsAsync(client, @namespace, cancellationToken), cancellationToken));
+        var warnings = OrNoneAsync(GatedAsync(gate, () => WarningsAsync(client, @namespace, cancellationToken), cancellationToken));
 
         // Every listing is started before this wait, and the gate alone bounds how many reach the
         // cluster at once. Awaiting them all here means a failure other than Forbidden surfaces
@@ -193,7 +193,7 @@ internal sealed class ClusterInspector(ClusterGateway gateway, TimeProvider time
     }
 
     /// <summary>Runs a listing once the gate lets it through — at most <see cref="Parallelism"/> at a time.</summary>
-    private static async Task<T> OneAtATimeAsync<T>(SemaphoreSlim gate, Func<Task<T>> listing, CancellationToken cancellationToken)
+    private static async Task<T> GatedAsync<T>(SemaphoreSlim gate, Func<Task<T>> listing, CancellationToken cancellationToken)
     {
         // Waiting honours cancellation, so a cancelled pass stops queuing listings that have not
         // yet started.

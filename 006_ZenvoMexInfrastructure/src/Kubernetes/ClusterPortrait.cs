@@ -4,7 +4,6 @@ using k8s.Models;
 using ZenvoMex.Application.Resources;
 using ZenvoMex.Domain.Resources;
 using Microsoft.Extensions.Logging;
-using ResourceDocument = System.Text.Json.JsonElement;
 
 namespace ZenvoMex.Infrastructure.Kubernetes;
 
@@ -104,13 +103,13 @@ internal static class CustomResources
         // Cluster-scoped kinds ignore the namespace argument entirely.
         var result = kind.IsNamespaced
             ? space is null
-                ? await client.CustomObjects.ListCustomObjectForAllNamespacesAsync<ResourceDocument>(
+                ? await client.CustomObjects.ListCustomObjectForAllNamespacesAsync<JsonElement>(
                     kind.Group, kind.Version, kind.Plural,
                     continueParameter: from, labelSelector: labels, limit: limit, cancellationToken: token)
-                : await client.CustomObjects.ListNamespacedCustomObjectAsync<ResourceDocument>(
+                : await client.CustomObjects.ListNamespacedCustomObjectAsync<JsonElement>(
                     kind.Group, kind.Version, space, kind.Plural,
                     continueParameter: from, labelSelector: labels, limit: limit, cancellationToken: token)
-            : await client.CustomObjects.ListClusterCustomObjectAsync<ResourceDocument>(
+            : await client.CustomObjects.ListClusterCustomObjectAsync<JsonElement>(
                 kind.Group, kind.Version, kind.Plural,
                 continueParameter: from, labelSelector: labels, limit: limit, cancellationToken: token);
 
@@ -137,7 +136,7 @@ internal static class CustomResources
     {
         // A CRD is a custom resource by nature; the variant negotiation applies to the built-in
         // families, where apimachinery generated a flavoured decoder per kind.
-        Accepted = "application/json",
+        Accepted = LeanWatches.Whole,
         Version = version,
         Fields = fields,
         Labels = labels,
@@ -164,9 +163,9 @@ internal static class CustomResources
         // Only a condition whose "type" is exactly "Ready" counts, and the first such entry wins.
         // A missing status, a non-object status or non-array conditions leave the default element,
         // so Ready and ReadyReason come out null.
-        var ready = resource.TryGetProperty("status", out var fields)
-            && fields.ValueKind == JsonValueKind.Object
-            && fields.TryGetProperty("conditions", out var conditions)
+        var ready = resource.TryGetProperty("status", out var status)
+            && status.ValueKind == JsonValueKind.Object
+            && status.TryGetProperty("conditions", out var conditions)
             && conditions.ValueKind == JsonValueKind.Array
             ? conditions.EnumerateArray().FirstOrDefault(condition => TextOf(condition, "type") == "Ready")
             : default;

@@ -42,9 +42,9 @@ internal static class DefinitionPages
             };
         }
 
-        var whole = await ResourceMetadata.ReadAsync(client, kind, null, limit, from, token).ConfigureAwait(false);
-        var equipped = new List<ResourceSnapshot>(whole.Items.Count);
-        foreach (var partial in whole.Items)
+        var metadataPage = await ResourceMetadata.ReadAsync(client, kind, null, limit, from, token).ConfigureAwait(false);
+        var equipped = new List<ResourceSnapshot>(metadataPage.Items.Count);
+        foreach (var partial in metadataPage.Items)
         {
             if (served.TryGetValue(partial.Name, out var resource))
             {
@@ -53,14 +53,14 @@ internal static class DefinitionPages
             }
 
             // Listed by the server but not in its discovery document. It is rare, so it is read on its own.
-            var whole1 = await ReadOneAsync(client, partial.Name, token).ConfigureAwait(false);
+            var definition = await ReadOneAsync(client, partial.Name, token).ConfigureAwait(false);
             // A NotFound from a definition deleted since the listing is not caught here and ends
             // the page read.
-            equipped.Add(ResourceSnapshots.Of(whole1));
+            equipped.Add(ResourceSnapshots.Of(definition));
         }
 
         // The continue token and version of the metadata read are kept.
-        return whole with {Items = equipped};
+        return metadataPage with {Items = equipped};
     }
 
     public static LeanWatch Watch(IKubernetes client, string version, string? fields, string? labels)
@@ -73,9 +73,8 @@ internal static class DefinitionPages
         // The last detail seen per name, so a delete can still report a kind and version that
         // discovery may no longer list.
         var known = new Dictionary<string, DefinitionSnapshot>(StringComparer.Ordinal);
-        var watch = ResourceMetadata.Watch(version, fields, labels);
 
-        return watch with
+        return ResourceMetadata.Watch(version, fields, labels) with
         {
             Read = new LeanEventReader(async (change, resource, token) =>
             {
@@ -110,9 +109,9 @@ internal static class DefinitionPages
                         served = await ServedAsync(client, token).ConfigureAwait(false) ?? served;
                     }
 
-                    if (served is not null && served.TryGetValue(item.Name, out var resource2))
+                    if (served is not null && served.TryGetValue(item.Name, out var servedResource))
                     {
-                        detail = Of(item, resource2);
+                        detail = Of(item, servedResource);
                     }
                     else if (change == ResourceEventKind.Deleted)
                     {
@@ -267,7 +266,7 @@ internal static class DefinitionPages
                 foreach (var resource in resources.EnumerateArray())
                 {
                     var plural = TextOf(resource, "resource");
-                    var kind = resource.TryGetProperty("responseKind", out var response2) ? TextOf(response2, "kind") : null;
+                    var kind = resource.TryGetProperty("responseKind", out var responseKind) ? TextOf(responseKind, "kind") : null;
                     if (plural is null || kind is null)
                     {
                         continue;

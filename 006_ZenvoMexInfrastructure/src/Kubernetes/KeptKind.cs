@@ -226,8 +226,7 @@ internal sealed class KeptKind<TItem> where TItem : class, IKubernetesObject<V1O
             {
                 var (type, item) = watch.Current;
                 // Events with no item, such as bookmarks, only move the version forward.
-                var next = item?.Metadata?.ResourceVersion ?? version;
-                version = next;
+                version = item?.Metadata?.ResourceVersion ?? version;
 
                 if (item is not null && type is WatchEventType.Added or WatchEventType.Modified or WatchEventType.Deleted)
                 {

@@ -215,7 +215,7 @@ internal sealed class KubeconfigWriter : IKubeconfigWriter, IDisposable
         ClusterEndpoint = new ClusterEndpoint
         {
             Server = cluster.Server,
-            CertificateAuthorityData = cluster.CertificateAuthority is { } bytes ? Convert.ToBase64String(Encoding.UTF8.GetBytes(bytes)) : null,
+            CertificateAuthorityData = cluster.CertificateAuthority is { } authority ? Convert.ToBase64String(Encoding.UTF8.GetBytes(authority)) : null,
             SkipTlsVerify = cluster.InsecureSkipTlsVerify,
         },
     };

@@ -138,7 +138,7 @@ internal static class LeanLists
         // itself.
         KubernetesJson.AddJsonOptions(options => kubernetes = options);
 
-        var options = new JsonSerializerOptions(kubernetes!)
+        return new JsonSerializerOptions(kubernetes!)
         {
             TypeInfoResolver = (kubernetes!.TypeInfoResolver ?? new DefaultJsonTypeInfoResolver()).WithAddedModifier(info =>
             {
@@ -160,7 +160,5 @@ internal static class LeanLists
                 }
             }),
         };
-
-        return options;
     }
 }

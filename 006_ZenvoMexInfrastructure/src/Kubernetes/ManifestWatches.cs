@@ -12,7 +12,7 @@ internal static class ManifestWatches
     /// <summary>The watch of one resource by its name.</summary>
     public static LeanWatch Watch(string name, string version) => new()
     {
-        Accepted = "application/json",
+        Accepted = LeanWatches.Whole,
         Version = version,
         Fields = "metadata.name=" + name,
         Read = (change, resource, _) => ValueTask.FromResult(change is ResourceEventKind.Bookmark

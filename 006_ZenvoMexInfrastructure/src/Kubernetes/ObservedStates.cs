@@ -13,7 +13,7 @@ namespace ZenvoMex.Infrastructure.Kubernetes;
 /// </summary>
 internal static class ObservedStates
 {
-    private const string Revision = "deployment.kubernetes.io/revision";
+    private const string Revision = RolloutHistory.TheRevision;
     private const string ThePodTemplateHash = "pod-template-hash";
     private const string Available = "Available";
 

@@ -69,17 +69,16 @@ internal static class PodStates
         }
 
         // With no metadata the default element makes both reads below give null.
-        var next = root.TryGetProperty("metadata", out var meta) ? meta : default;
-        var changed = LeanWatches.TextOf(next, "continue");
-        var changesAt = LeanWatches.TextOf(next, "resourceVersion");
-        var page = new ResourcePage
+        var metadata = root.TryGetProperty("metadata", out var meta) ? meta : default;
+        var continueToken = LeanWatches.TextOf(metadata, "continue");
+        var version = LeanWatches.TextOf(metadata, "resourceVersion");
+        return new ResourcePage
         {
             Items = items,
             // An empty continue is kept as null, so a caller can stop paging on null alone.
-            Continue = changed is { Length: > 0 } ? changed : null,
-            Version = changesAt is { Length: > 0 } ? changesAt : null,
+            Continue = continueToken is { Length: > 0 } ? continueToken : null,
+            Version = version is { Length: > 0 } ? version : null,
         };
-        return page;
     }
 
     /// <summary>
@@ -87,7 +86,7 @@ internal static class PodStates
     /// </summary>
     public static LeanWatch Watch(string? version) => new()
     {
-        Accepted = "application/json",
+        Accepted = LeanWatches.Whole,
         Version = version,
         Read = (change, resource, _) => ValueTask.FromResult(change == ResourceEventKind.Bookmark
             ? ResourceEvent.Bookmark(LeanWatches.VersionOf(resource))

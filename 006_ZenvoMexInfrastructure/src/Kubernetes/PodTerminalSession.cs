@@ -33,9 +33,6 @@ internal sealed class PodTerminalSession :
     /// </summary>
     internal const int TheBuffer = 16384;
 
-    /// <summary>
-    /// ThePendingLimit is not read anywhere in this class.
-    /// </summary>
     internal const int ThePendingLimit = 1_048_576;
 
     /// <summary>

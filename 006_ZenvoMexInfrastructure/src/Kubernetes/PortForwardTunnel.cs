@@ -173,11 +173,11 @@ internal static class PortForwardTunnel
                     open = channel;
 
                     // The port bytes a channel opens with do not ride on.
-                    var remaining = Math.Min(portLeft[open], payload.Length);
+                    var swallowed = Math.Min(portLeft[open], payload.Length);
                     // Once a channel's count reaches zero it stays zero, so later messages on it
                     // pass whole; for example a first message of 5 payload bytes forwards 3.
-                    portLeft[open] -= remaining;
-                    payload = payload[remaining..];
+                    portLeft[open] -= swallowed;
+                    payload = payload[swallowed..];
 
                     if (!payload.IsEmpty)
                     {

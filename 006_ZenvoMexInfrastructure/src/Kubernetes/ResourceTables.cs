@@ -91,7 +91,7 @@ internal static class ResourceTables
     {
         // Starts at -1 so that rows are counted as zero until an event names the "Data" column; a
         // later event without column definitions keeps the last position found.
-        var keys = -1;
+        var keysColumn = -1;
         return new LeanWatch
         {
             Accepted = Accepted, Version = version, Fields = fields, Labels = labels,
@@ -107,7 +107,7 @@ internal static class ResourceTables
                             LeanWatches.VersionOf(resource)));
                 }
                 var position = KeysColumnOf(resource);
-                if (position >= 0) { keys = position; }
+                if (position >= 0) { keysColumn = position; }
                 // Only the first row is read, since a watch event's Table carries the one row of
                 // its object; an empty or missing rows array leaves the row undefined and the
                 // event becomes a bookmark.
@@ -120,7 +120,7 @@ internal static class ResourceTables
                 var version = LeanWatches.VersionOf(embedded) ?? LeanWatches.VersionOf(resource);
                 return ValueTask.FromResult(change == ResourceEventKind.Bookmark || row.ValueKind != JsonValueKind.Object
                     ? ResourceEvent.Bookmark(version)
-                    : ResourceEvent.Changed(change, KeyedOf(embedded, CountedOf(row, keys)), version));
+                    : ResourceEvent.Changed(change, KeyedOf(embedded, CountedOf(row, keysColumn)), version));
             }
         };
     }
@@ -128,7 +128,7 @@ internal static class ResourceTables
     /// <summary>The rows of a total: each one's metadata and, where it has one, how many keys it holds.</summary>
     private static List<ResourceSnapshot> RowsOf(JsonElement table)
     {
-        var keys = KeysColumnOf(table);
+        var keysColumn = KeysColumnOf(table);
         var items = new List<ResourceSnapshot>();
         if (!table.TryGetProperty("rows", out var rows) || rows.ValueKind != JsonValueKind.Array) { return items; }
         foreach (var row in rows.EnumerateArray())
@@ -136,7 +136,7 @@ internal static class ResourceTables
             // A row without an embedded object still yields a snapshot, with an empty name and the
             // epoch as its creation time.
             var obj = row.TryGetProperty("object", out var o) ? o : default;
-            items.Add(KeyedOf(obj, CountedOf(row, keys)));
+            items.Add(KeyedOf(obj, CountedOf(row, keysColumn)));
         }
         return items;
     }
@@ -160,11 +160,11 @@ internal static class ResourceTables
 
     /// <summary>
     /// Zero whenever the column is unknown, the row has too few cells, or the cell is not a 32-bit
-    /// integer; with keys = 2 and cells ["a", "b", 3], the count is 3.
+    /// integer; with keysColumn = 2 and cells ["a", "b", 3], the count is 3.
     /// </summary>
-    private static int CountedOf(JsonElement row, int keys)
-        => keys >= 0 && row.TryGetProperty("cells", out var cells) && cells.ValueKind == JsonValueKind.Array
-           && cells.GetArrayLength() > keys && cells[keys].TryGetInt32(out var counted) ? counted : 0;
+    private static int CountedOf(JsonElement row, int keysColumn)
+        => keysColumn >= 0 && row.TryGetProperty("cells", out var cells) && cells.ValueKind == JsonValueKind.Array
+           && cells.GetArrayLength() > keysColumn && cells[keysColumn].TryGetInt32(out var counted) ? counted : 0;
 
     /// <summary>
     /// A full object mapped the keyed way, its data entries counted here

@@ -25,7 +25,7 @@ internal static class RolloutHistory
         new[]
         {
             "kubectl.kubernetes.io/last-applied-configuration",
-            "deployment.kubernetes.io/revision",
+            TheRevision,
             "deployment.kubernetes.io/revision-history",
             "deployment.kubernetes.io/desired-replicas",
             "deployment.kubernetes.io/max-replicas",
@@ -275,9 +275,9 @@ internal static class RolloutHistory
                spec.ValueKind == JsonValueKind.Object &&
                spec.TryGetProperty("template", out var template) &&
                template.ValueKind == JsonValueKind.Object &&
-               template.TryGetProperty("spec", out var container) &&
-               container.ValueKind == JsonValueKind.Object &&
-               container.TryGetProperty("containers", out var containers) &&
+               template.TryGetProperty("spec", out var podSpec) &&
+               podSpec.ValueKind == JsonValueKind.Object &&
+               podSpec.TryGetProperty("containers", out var containers) &&
                containers.ValueKind == JsonValueKind.Array
             ? [.. containers.EnumerateArray().Select(container => container.ValueKind == JsonValueKind.Object &&
                                                                   container.TryGetProperty("image", out var image) &&

@@ -63,7 +63,7 @@ internal sealed partial class EarlierLayoutFile(IAppDataFolder folder, ILogger<E
 	{
 		// Without a default layout, the two top-level sizes stand for it, but only when the file
 		// names no clusters at all; otherwise the file is rejected.
-		EarlierLayoutRecord d = record switch
+		EarlierLayoutRecord defaultLayout = record switch
 		{
 			{ Default: { } layout } => layout,
 			{ Clusters: null, ResourcesWidth: { } width, LogsHeight: { } height } => new EarlierLayoutRecord
@@ -93,7 +93,7 @@ internal sealed partial class EarlierLayoutFile(IAppDataFolder folder, ILogger<E
 			}
 		}
 
-		return WindowArrangements.Of(ArrangementOf(d, declared), contexts);
+		return WindowArrangements.Of(ArrangementOf(defaultLayout, declared), contexts);
 	}
 
 	/// <summary>Converts a layout, the three tool windows one by one in declaration order, the columns an open increment, laid out from zero, next to the arrangement declared.</summary>

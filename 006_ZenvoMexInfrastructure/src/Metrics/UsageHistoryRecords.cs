@@ -10,7 +10,7 @@ namespace ZenvoMex.Infrastructure.Metrics;
 internal static class UsageHistoryRecords
 {
     /// <summary>The numbers one point takes.</summary>
-    private const int ThePoint = 6;
+    private const int NumbersPerPoint = 6;
 
     /// <summary>Every key parses and every list holds whole points.</summary>
     public static bool IsReadable(UsageHistoryRecord record) =>
@@ -78,7 +78,7 @@ internal static class UsageHistoryRecords
             }
             : null;
 
-    private static bool Whole(IReadOnlyList<long> numbers) => numbers.Count % ThePoint == 0;
+    private static bool Whole(IReadOnlyList<long> numbers) => numbers.Count % NumbersPerPoint == 0;
 
     private static IReadOnlyList<long> NumbersOf(IReadOnlyList<UsagePoint> points) =>
     [
@@ -95,7 +95,7 @@ internal static class UsageHistoryRecords
 
     private static IReadOnlyList<UsagePoint> PointsOf(IReadOnlyList<long> numbers) =>
     [
-        .. numbers.Chunk(ThePoint).Select(point => new UsagePoint
+        .. numbers.Chunk(NumbersPerPoint).Select(point => new UsagePoint
         {
             At = DateTimeOffset.FromUnixTimeMilliseconds(point[0]),
             AverageCpu = Cpu.FromMillicores(point[1]),

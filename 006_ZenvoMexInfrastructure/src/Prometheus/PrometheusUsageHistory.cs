@@ -152,7 +152,7 @@ internal sealed class PrometheusUsageHistory(
         var cpuByKey = ByKey(cpu, keyOf);
         var memoryByKey = ByKey(memory, keyOf);
 
-        foreach (var (key, millicores) in cpuByKey)
+        foreach (var (key, cores) in cpuByKey)
         {
             // A key CPU reports but memory does not yields no series.
             if (!memoryByKey.TryGetValue(key, out var bytes))
@@ -161,7 +161,7 @@ internal sealed class PrometheusUsageHistory(
             }
 
             // Ticks are ordered by time so that the first point gives Since.
-            var points = millicores
+            var points = cores
                 .Where(each => bytes.ContainsKey(each.Key))
                 .OrderBy(each => each.Key)
                 .Select(each => Point(each.Key, [(each.Value, bytes[each.Key])]))
@@ -183,24 +183,24 @@ internal sealed class PrometheusUsageHistory(
         IReadOnlyList<PrometheusResult> memory,
         PodWorkloads workloads)
     {
-        var byPod = ByKey(memory, PodContainerOf);
+        var memoryByContainer = ByKey(memory, PodContainerOf);
 
-        // Only pod containers with memory as well are kept, so the byPod lookups below always find
+        // Only pod containers with memory as well are kept, so the memoryByContainer lookups below always find
         // their key.
-        var shares = ByKey(cpu, PodContainerOf)
-            .Where(each => byPod.ContainsKey(each.Key));
+        var cpuByContainer = ByKey(cpu, PodContainerOf)
+            .Where(each => memoryByContainer.ContainsKey(each.Key));
 
         // Containers of several pods of one workload fall into one group when they share a
         // container name, so a tick's average and peak run across those pods.
-        foreach (var workload in shares.GroupBy(each => UsageSeriesKey.Container(
+        foreach (var workload in cpuByContainer.GroupBy(each => UsageSeriesKey.Container(
             workloads.Of(each.Key.Namespace, each.Key.Pod), each.Key.Container)))
         {
             // A pod contributes to a tick only where it reports both CPU and memory, so the number
             // of entries behind a point can differ from tick to tick.
             var points = workload
                 .SelectMany(pod => pod.Value
-                    .Where(each => byPod[pod.Key].ContainsKey(each.Key))
-                    .Select(each => (each.Key, Cpu: each.Value, Memory: byPod[pod.Key][each.Key])))
+                    .Where(each => memoryByContainer[pod.Key].ContainsKey(each.Key))
+                    .Select(each => (each.Key, Cpu: each.Value, Memory: memoryByContainer[pod.Key][each.Key])))
                 .GroupBy(each => each.Key)
                 .OrderBy(each => each.Key)
                 .Select(each =>

@@ -20,13 +20,12 @@ internal static class TimelineRecords
 {
     public static TimelineRecord RecordOf(string context, Timeline.TimelineLog log)
     {
-        TimelineRecord row = new()
+        return new()
         {
             Context = context,
             Since = log.Since,
             Entries = [.. log.Entries.Select(RecordOf)]
         };
-        return row;
     }
 
     /// <summary>
@@ -35,12 +34,11 @@ internal static class TimelineRecords
     /// </summary>
     public static TimelineChangeRecord ChangeOf(Timeline.TimelineLog log, long revision)
     {
-        TimelineChangeRecord change = new()
+        return new()
         {
             Since = log.Since,
             Entries = [.. log.ChangedSince(revision).Select(RecordOf)]
         };
-        return change;
     }
 
     /// <summary>

@@ -41,8 +41,8 @@ public sealed class ProjectListLines
             lines.AddRange(kept.Select(project => new ProjectListLine { Shelf = shelf, Project = project }));
         }
         lines.AddRange(shelves.Loose.Where(Kept).Select(project => new ProjectListLine { Project = project }));
-        var result = new ProjectListLines(lines, null);
-        return new ProjectListLines(lines, result.Resolve(selected));
+        var unselected = new ProjectListLines(lines, null);
+        return new ProjectListLines(lines, unselected.Resolve(selected));
     }
 
     /// <summary>

@@ -30,11 +30,11 @@ public sealed class Dispatcher(IServiceProvider services) : IDispatcher
     public IAsyncEnumerable<TItem> Stream<TItem>(IStreamCommand<TItem> command, CancellationToken cancellationToken = default) =>
         (IAsyncEnumerable<TItem>)Call(command, typeof(IStreamCommandHandler<,>), typeof(TItem), nameof(IStreamCommandHandler<IStreamCommand<TItem>, TItem>.Handle), cancellationToken);
 
-    object Call(object message, Type openHandler, Type? result, string method, CancellationToken cancellationToken)
+    object Call(object message, Type openHandler, Type? resultType, string method, CancellationToken cancellationToken)
     {
         ArgumentNullException.ThrowIfNull(message);
         var messageType = message.GetType();
-        var handlerType = result is null ? openHandler.MakeGenericType(messageType) : openHandler.MakeGenericType(messageType, result);
+        var handlerType = resultType is null ? openHandler.MakeGenericType(messageType) : openHandler.MakeGenericType(messageType, resultType);
         var handler = services.GetService(handlerType)
             ?? throw new InvalidOperationException($"No handler is registered for {messageType.FullName}.");
         var call = Calls.GetOrAdd((messageType, handlerType), static (key, name) =>

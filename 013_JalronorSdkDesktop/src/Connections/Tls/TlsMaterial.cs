@@ -41,8 +41,7 @@ public sealed class TlsMaterial
                 return TlsMaterialReading.Refused(refusal!.Value, keyFile);
             }
         }
-        var keyRefusal = KeyRefusalOf(certificate, keyText, password);
-        if (keyRefusal is { } refused)
+        if (KeyRefusalOf(certificate, keyText, password) is { } refused)
         {
             certificate.Dispose();
             return TlsMaterialReading.Refused(refused, keyFile);
