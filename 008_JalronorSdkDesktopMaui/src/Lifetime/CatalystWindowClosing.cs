@@ -35,11 +35,11 @@ internal static partial class CatalystWindowClosing
         for (nuint index = 0; index < windows.Count; index++)
         {
             // The window's delegate is read, and its runtime class is what gets handed on.
-            var scene = Send(windows.ValueAt(index), Selector.GetHandle("delegate"));
+            var windowDelegate = Send(windows.ValueAt(index), Selector.GetHandle("delegate"));
 
             // Windows without a delegate are skipped.
-            if (scene != 0)
-                Replace(ObjectGetClass(scene));
+            if (windowDelegate != 0)
+                Replace(ObjectGetClass(windowDelegate));
         }
     }
 

@@ -24,7 +24,7 @@ public sealed partial class AboutDialog : ComponentBase
     /// <summary>
     /// The version reported when neither the host nor the running build declares one.
     /// </summary>
-    private const string OfAMachineOfDevelopment = "0.0.0";
+    private const string DevelopmentVersion = "0.0.0";
 
     /// <summary>The application technical name, always supplied.</summary>
     [Parameter, EditorRequired] public required string Name { get; set; }
@@ -100,7 +100,7 @@ public sealed partial class AboutDialog : ComponentBase
             string? chosen = string.IsNullOrWhiteSpace(Version) ? Running.Version : Version.Trim();
 
             // Reached only when neither Version nor the running build declares a version.
-            return chosen ?? OfAMachineOfDevelopment;
+            return chosen ?? DevelopmentVersion;
         }
     }
 

@@ -9,8 +9,6 @@ internal static class ConfirmationLabels
     {
         // The resource type named by the confirmation picks which localizer its label is looked up
         // in.
-        var labels = localizers.Create(resourceSource: confirmation.Labels);
-
-        return labels[name: confirmation.Label];
+        return localizers.Create(resourceSource: confirmation.Labels)[name: confirmation.Label];
     }
 }

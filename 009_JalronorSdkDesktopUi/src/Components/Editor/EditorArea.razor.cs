@@ -572,7 +572,7 @@ public sealed class EditorArea<TTab> : ComponentBase, IAsyncDisposable where TTa
 		var name = tab.Name;
 
 		// The title is only shown on hover when it says more than the name.
-		var item = new EditorTabItem
+		return new EditorTabItem
 		{
 			Key = tab.Key,
 			Label = name,
@@ -581,8 +581,6 @@ public sealed class EditorArea<TTab> : ComponentBase, IAsyncDisposable where TTa
 			Controls = PanelId(group, tab.Key),
 			Modified = tab.Modified
 		};
-
-		return item;
 	}
 
 

@@ -251,9 +251,7 @@ public sealed class EditorWorkspace<TTab> where TTab : class, IEditorTab
         var kept = Focused.Selected;
 
         // The first group's tabs come first; a tab open in both groups is kept once by Reset.
-        var tabs = first.Tabs.Concat(second: _groups[1].Tabs).ToArray();
-
-        first.Reset(tabs: tabs, selected: kept);
+        first.Reset(tabs: first.Tabs.Concat(second: _groups[1].Tabs).ToArray(), selected: kept);
 
         _groups.RemoveAt(index: 1);
 

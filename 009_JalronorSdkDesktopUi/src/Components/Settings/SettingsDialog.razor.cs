@@ -199,7 +199,7 @@ public sealed partial class SettingsDialog : ComponentBase, IDisposable
     /// </summary>
     private IReadOnlyList<DropdownOption> Languages =>
     [
-        new DropdownOption { Value = "", Label = Text["SettingsDialog_Language_System"].Value },
+        new DropdownOption { Value = TheSystem, Label = Text["SettingsDialog_Language_System"].Value },
         new DropdownOption { Value = "en-US", Label = Text["SettingsDialog_Language_English"].Value },
         new DropdownOption { Value = "pt-BR", Label = Text["SettingsDialog_Language_Portuguese"].Value }
     ];
@@ -317,7 +317,7 @@ public sealed partial class SettingsDialog : ComponentBase, IDisposable
     /// </summary>
     private void ChooseLanguage(string culture) => _chosen = _chosen with
     {
-        Culture = culture == string.Empty ? null : culture
+        Culture = culture == TheSystem ? null : culture
     };
 
     private void ChooseChannel(string channel) => _chosen = _chosen with
@@ -722,7 +722,7 @@ public sealed partial class SettingsDialog : ComponentBase, IDisposable
                 input.OpenComponent<Dropdown>(144);
                 input.AddComponentParameter(145, "Id", LanguageId);
                 input.AddComponentParameter(146, "Options", Languages);
-                input.AddComponentParameter(147, "Value", _chosen.Culture ?? "");
+                input.AddComponentParameter(147, "Value", _chosen.Culture ?? TheSystem);
                 input.AddComponentParameter(148, "ValueChanged", EventCallback.Factory.Create<string>(this, ChooseLanguage));
                 input.AddComponentParameter(149, "Label", Text["SettingsDialog_Language"].Value);
                 input.AddComponentParameter(150, "Hint", UnavailableInTheDemo ?? Text["SettingsDialog_Language_Hint"].Value);

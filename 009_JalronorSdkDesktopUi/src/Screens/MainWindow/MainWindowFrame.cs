@@ -567,9 +567,7 @@ public sealed class MainWindowFrame : ComponentBase, IDisposable
         if (others.Count == 0) return Task.CompletedTask;
 
         // All of the others are hidden in one arrangement, which means one save.
-        var hidden = others.Aggregate(_arrangement!, (arranged, tool) => arranged.Hidden(tool.Name));
-
-        return ArrangeAsync(hidden);
+        return ArrangeAsync(others.Aggregate(_arrangement!, (arranged, tool) => arranged.Hidden(tool.Name)));
     }
 
     /// <summary>Maximizing a docked window or bringing it back.</summary>
@@ -706,7 +704,7 @@ public sealed class MainWindowFrame : ComponentBase, IDisposable
         _focusAfterRender = name;
         var arrangement = _arrangement!;
 
-        if (TheSides.Where(each => key == "move:" + SideName(each)).Select(each => (ToolWindowSide?)each).FirstOrDefault() is { } side)
+        if (TheSides.Where(each => key == TheMove + ":" + SideName(each)).Select(each => (ToolWindowSide?)each).FirstOrDefault() is { } side)
         {
             return PositionOf(name)!.Side == side
                 ? Task.CompletedTask

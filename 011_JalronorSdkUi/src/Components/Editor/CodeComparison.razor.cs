@@ -52,7 +52,7 @@ public sealed partial class CodeComparison : ComponentBase, IAsyncDisposable {
 		if(!firstRender) return;
 		IJSObjectReference module = await Scripts.InvokeAsync<IJSObjectReference>(
 			"import",
-			"./_content/Jalronor.Sdk.Ui/Components/Editor/CodeEditor.razor.js");
+			CodeEditor.TheModule);
 		// The import can finish after DisposeAsync has already run; the fresh module would then
 		// never be released, so it is disposed here instead of stored.
 		if(_disposed) {

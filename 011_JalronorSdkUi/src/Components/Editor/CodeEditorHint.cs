@@ -10,15 +10,13 @@ sealed record CodeEditorHint {
     public required string Text { get; init; }
 
     public static CodeEditorHint[] Of(IEnumerable<CodeHint> hints, string delimiter) {
-        var separator = delimiter;
-
         // Lines come out in first-appearance order and texts join in input order; empty input
         // gives an empty array.
         return hints
             .GroupBy(hint => hint.Line)
             .Select(line => new CodeEditorHint {
                 Line = line.Key,
-                Text = string.Join(separator, line.Select(hint => hint.Text)),
+                Text = string.Join(delimiter, line.Select(hint => hint.Text)),
             })
             .ToArray();
     }

@@ -26,7 +26,7 @@ internal static class TextDiff
     }
 
     /// <summary>Myers' edit script between two strings, as inserts and deletes with their positions in <paramref name="x"/> and <paramref name="y"/>; null when more than the cap of edits would be needed.</summary>
-    private static List<(bool Insert, int To, int From)>? Script(ReadOnlySpan<char> x, ReadOnlySpan<char> y)
+    private static List<(bool Insert, int X, int Y)>? Script(ReadOnlySpan<char> x, ReadOnlySpan<char> y)
     {
         int m = x.Length, n = y.Length;
         int cap = Math.Min(m + n, 2000), width = cap + 1;
@@ -41,17 +41,17 @@ internal static class TextDiff
             {
                 // Step down from diagonal k+1 (an insert) when it reached further, else right from
                 // k-1 (a delete); the edges -d and d each have only one neighbour.
-                int on = k == -d || k != d && v[width + k - 1] < v[width + k + 1] ? v[width + k + 1] : v[width + k - 1] + 1, ol = on - k;
-                while (on < m && ol < n && x[on] == y[ol]) { on++; ol++; }
-                v[width + k] = on;
-                if (on >= m && ol >= n) return Backtracked(trace, width, m, n);
+                int xEnd = k == -d || k != d && v[width + k - 1] < v[width + k + 1] ? v[width + k + 1] : v[width + k - 1] + 1, yEnd = xEnd - k;
+                while (xEnd < m && yEnd < n && x[xEnd] == y[yEnd]) { xEnd++; yEnd++; }
+                v[width + k] = xEnd;
+                if (xEnd >= m && yEnd >= n) return Backtracked(trace, width, m, n);
             }
         }
         return null;
     }
 
     /// <summary>The script read back from the stored rounds of the forward search, in order from the start of the strings.</summary>
-    private static List<(bool Insert, int To, int From)> Backtracked(List<int[]> trace, int width, int m, int n)
+    private static List<(bool Insert, int X, int Y)> Backtracked(List<int[]> trace, int width, int m, int n)
     {
         var reversed = new List<(bool, int, int)>();
         int ox = m, oy = n;
@@ -75,7 +75,7 @@ internal static class TextDiff
     }
 
     /// <summary>The script back into edits, shifted past the shared prefix.</summary>
-    private static List<TextChange> Grouped(List<(bool Insert, int To, int From)> script, ReadOnlySpan<char> y, int shift)
+    private static List<TextChange> Grouped(List<(bool Insert, int X, int Y)> script, ReadOnlySpan<char> y, int shift)
     {
         int? from = null; int to = 0;
         var changes = new List<TextChange>();

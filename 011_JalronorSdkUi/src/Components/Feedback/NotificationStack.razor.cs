@@ -494,10 +494,8 @@ public sealed class NotificationStack : ComponentBase, IAsyncDisposable
         /// <summary>What the overflow opens, one line for each of its links.</summary>
         public IReadOnlyList<PopupCell> MenuOfMore(NotificationItem item)
         {
-            var cells = new List<PopupCell>(InMore(item)
+            return new List<PopupCell>(InMore(item)
                 .Select((link, at) => new PopupLine { Key = at.ToString(System.Globalization.CultureInfo.InvariantCulture), Label = link.Label }));
-
-            return cells;
         }
 
         /// <summary>Reports that one of the overflow's own links was chosen.</summary>

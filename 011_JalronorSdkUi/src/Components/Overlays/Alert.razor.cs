@@ -88,7 +88,7 @@ public sealed class Alert : ComponentBase, IAsyncDisposable
         if (!firstRender) return;
 
         var module = await Script.InvokeAsync<IJSObjectReference>("import",
-            "./_content/Jalronor.Sdk.Ui/Components/Overlays/Dialog.razor.js");
+            Dialog.TheModule);
         // Disposal can happen while the import is awaited; the module is then disposed here, since
         // DisposeAsync saw no module.
         if (_disposed)

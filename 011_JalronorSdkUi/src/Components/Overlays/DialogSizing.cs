@@ -1,17 +1,17 @@
 namespace Jalronor.Sdk.Ui.Components.Overlays;
 
 internal static class DialogSizing {
-    public static DialogSize Fitted(DialogSize min, int width, int height, (int, int)? max) {
+    public static DialogSize Fitted(DialogSize size, int minimumWidth, int minimumHeight, (int, int)? window) {
         // Without a positive width and height for the space, only the minimum applies, with no
         // upper bound.
-        if (max is not (> 0, > 0) l) return new() { Width = Math.Max(min.Width, width), Height = Math.Max(min.Height, height) };
-        return new() { Width = Within(min.Width, width, Greatest(l.Item1)), Height = Within(min.Height, height, Greatest(l.Item2)) };
+        if (window is not (> 0, > 0) measured) return new() { Width = Math.Max(size.Width, minimumWidth), Height = Math.Max(size.Height, minimumHeight) };
+        return new() { Width = Within(size.Width, minimumWidth, Greatest(measured.Item1)), Height = Within(size.Height, minimumHeight, Greatest(measured.Item2)) };
     }
 
     /// <summary>
     /// Integer math truncates: 1000 gives 900, 5 gives 4.
     /// </summary>
-    static int Greatest(int v) => v * 90 / 100;
+    static int Greatest(int length) => length * 90 / 100;
 
     /// <summary>
     /// The cap wins over the minimum when they conflict.

@@ -7,7 +7,7 @@ internal sealed class InMemoryDialogSizes : IDialogSizes {
     /// Ordinal keys, so keys differing only in case or culture are kept apart.
     /// </summary>
     readonly ConcurrentDictionary<string, DialogSize> _sizes = new(StringComparer.Ordinal);
-    public ValueTask<DialogSize?> ReadAsync(string key, CancellationToken never = default) {
+    public ValueTask<DialogSize?> ReadAsync(string key, CancellationToken cancellationToken = default) {
         ArgumentException.ThrowIfNullOrWhiteSpace(key);
         // An unknown key yields null rather than throwing.
         return ValueTask.FromResult(_sizes.GetValueOrDefault(key));

@@ -87,12 +87,12 @@ public sealed class FloatingToolWindow : ComponentBase, IAsyncDisposable
 	{
 		get
 		{
-			if (Bounds is not { } x) return null;
+			if (Bounds is not { } bounds) return null;
 			// Invariant culture keeps the number formatting free of locale separators, which would
 			// break the CSS.
 			return string.Create(
 				CultureInfo.InvariantCulture,
-				$"left: {x.X}px; top: {x.Y}px; width: {x.Width}px; height: {x.Height}px");
+				$"left: {bounds.X}px; top: {bounds.Y}px; width: {bounds.Width}px; height: {bounds.Height}px");
 		}
 	}
 
@@ -180,9 +180,8 @@ public sealed class FloatingToolWindow : ComponentBase, IAsyncDisposable
 		if (!firstRender) return;
 		_self = DotNetObjectReference.Create(this);
 		// Attaching waits until after the first render, because _element is only captured then.
-		var module = await Scripts.InvokeAsync<IJSObjectReference>("import", TheModule);
-		_module = module;
-		await module.InvokeVoidAsync("attach", _element, _self, Options);
+		_module = await Scripts.InvokeAsync<IJSObjectReference>("import", TheModule);
+		await _module.InvokeVoidAsync("attach", _element, _self, Options);
 	}
 
 	private FloatingBounds Inside(FloatingBounds bounds)

@@ -5,7 +5,7 @@ using Microsoft.AspNetCore.Components;
 namespace Jalronor.Sdk.Ui.Components.Shell;
 
 /// <summary>
-///     One entry of the <see cref="JalronorShellStatusBar"/>.
+///     One entry of the <see cref="StatusBar"/>.
 /// </summary>
 /// <remarks>
 ///     <para>An entry is cut off (with an <c>"…"</c>) if its <see cref="Text"/> is too long. That is done by CSS alone, with
@@ -86,7 +86,7 @@ public sealed record StatusBarEntry
     /// The message shows the key only if Key was set before the clashing member in the initializer.
     /// Otherwise it is still null at this point.
     /// </summary>
-    static InvalidOperationException Both(string x)
+    static InvalidOperationException Both(string key)
         => new($"An entry of the status bar either acts or opens a popup, " +
-               $"and the entry '{x}' was given both {nameof(OnClick)} and {nameof(Popup)}.");
+               $"and the entry '{key}' was given both {nameof(OnClick)} and {nameof(Popup)}.");
 }

@@ -46,8 +46,8 @@ public sealed partial record RowSelection
         };
     }
 
-    /// <summary>Whether <paramref name="x"/> is selected.</summary>
-    public bool Contains(string x) => Keys.Contains(x);
+    /// <summary>Whether <paramref name="key"/> is selected.</summary>
+    public bool Contains(string key) => Keys.Contains(key);
 
     /// <summary>
     /// A ctrl-click: <paramref name="key"/> toggled in — added, or removed if it was there — and
@@ -60,13 +60,13 @@ public sealed partial record RowSelection
         ArgumentNullException.ThrowIfNull(key);
 
         // Copied so this selection's set is never mutated.
-        var xs = new HashSet<string>(Keys, StringComparer.Ordinal);
+        var selected = new HashSet<string>(Keys, StringComparer.Ordinal);
 
         // Remove reports whether the key was there, so one lookup decides the toggle.
-        if (!xs.Remove(key))
-            xs.Add(key);
+        if (!selected.Remove(key))
+            selected.Add(key);
 
-        return new RowSelection { Keys = xs, Anchor = key, Lead = key };
+        return new RowSelection { Keys = selected, Anchor = key, Lead = key };
     }
 
     /// <summary>
@@ -81,16 +81,16 @@ public sealed partial record RowSelection
         ArgumentNullException.ThrowIfNull(key);
         ArgumentNullException.ThrowIfNull(shown);
 
-        var xi = IndexOf(shown, key);
-        var ai = Anchor is null ? -1 : IndexOf(shown, Anchor);
+        var keyAt = IndexOf(shown, key);
+        var anchorAt = Anchor is null ? -1 : IndexOf(shown, Anchor);
 
         // Also taken when the key itself isn't in shown; the result then selects that key alone.
-        if (xi < 0 || ai < 0)
+        if (keyAt < 0 || anchorAt < 0)
             return Of(key);
 
         // Normalises the direction: anchor at index 5 and key at 2 give start 2, end 5, so rows 2
         // to 5 (four rows) are selected.
-        var (start, end) = ai <= xi ? (ai, xi) : (xi, ai);
+        var (start, end) = anchorAt <= keyAt ? (anchorAt, keyAt) : (keyAt, anchorAt);
 
         return new RowSelection
         {
@@ -113,13 +113,13 @@ public sealed partial record RowSelection
         if (shown.Count == 0)
             return None;
 
-        var xs = new HashSet<string>(shown, StringComparer.Ordinal);
+        var selected = new HashSet<string>(shown, StringComparer.Ordinal);
 
         return new RowSelection
         {
-            Keys = xs,
-            Anchor = Anchor is not null && xs.Contains(Anchor) ? Anchor : shown[0],
-            Lead = Lead is not null && xs.Contains(Lead) ? Lead : shown[0],
+            Keys = selected,
+            Anchor = Anchor is not null && selected.Contains(Anchor) ? Anchor : shown[0],
+            Lead = Lead is not null && selected.Contains(Lead) ? Lead : shown[0],
         };
     }
 
@@ -128,7 +128,7 @@ public sealed partial record RowSelection
     /// selection rests on — which is <see cref="All"/>'s or a click's last landing spot, not
     /// necessarily the one it started from.
     /// </summary>
-    public RowSelection Collapsed() => Lead is { } x ? Of(x) : None;
+    public RowSelection Collapsed() => Lead is { } lead ? Of(lead) : None;
 
     /// <summary>
     /// <paramref name="existing"/> is the rows still shown, and this is what survives of the
@@ -162,12 +162,12 @@ public sealed partial record RowSelection
     /// <summary>
     /// Ordinal, matching the sets' comparer; with duplicates in the list, the first match wins.
     /// </summary>
-    private static int IndexOf(IReadOnlyList<string> xs, string x)
+    private static int IndexOf(IReadOnlyList<string> list, string key)
     {
-        for (var xi = 0; xi < xs.Count; xi++)
+        for (var at = 0; at < list.Count; at++)
         {
-            if (string.Equals(xs[xi], x, StringComparison.Ordinal))
-                return xi;
+            if (string.Equals(list[at], key, StringComparison.Ordinal))
+                return at;
         }
 
         return -1;

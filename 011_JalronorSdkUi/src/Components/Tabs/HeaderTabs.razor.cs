@@ -108,8 +108,7 @@ public sealed partial class HeaderTabs : ComponentBase, IAsyncDisposable
             StateHasChanged();
         }
 
-        var events = await ModuleAsync();
-        await events.InvokeVoidAsync("focus", _list, IdOf(key));
+        await (await ModuleAsync()).InvokeVoidAsync("focus", _list, IdOf(key));
     }
 
     public async ValueTask DisposeAsync()
@@ -137,8 +136,7 @@ public sealed partial class HeaderTabs : ComponentBase, IAsyncDisposable
     {
         if (firstRender)
         {
-            var events = await ModuleAsync();
-            await events.InvokeVoidAsync("keep", _list);
+            await (await ModuleAsync()).InvokeVoidAsync("keep", _list);
         }
 
         if (_toFocus is { } key)

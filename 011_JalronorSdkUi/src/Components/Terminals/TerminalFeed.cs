@@ -20,12 +20,11 @@ public sealed class TerminalFeed
     /// </summary>
     public (byte[] Bytes, long UpTo) Since(long cursor)
     {
-        var after = cursor;
         using var _ = _gate.EnterScope();
 
         // Chunk ids increase by one per append and start at 1, so a cursor of 0 takes everything
         // still kept.
-        var bytes = _kept.Where(chunk => chunk.Id > after).Select(chunk => chunk.Bytes).ToArray();
+        var bytes = _kept.Where(chunk => chunk.Id > cursor).Select(chunk => chunk.Bytes).ToArray();
 
         // What is handed out is read, which makes room for a writer waiting in WaitForRoomAsync.
         if (bytes.Length > 0 && _last > _read)
@@ -37,7 +36,7 @@ public sealed class TerminalFeed
         // With nothing new, the caller's cursor is returned unchanged rather than _last, so a
         // caller cannot skip ahead past chunks that were never handed out.
         return bytes.Length is 0
-            ? ([], after)
+            ? ([], cursor)
             : (bytes.SelectMany(chunk => chunk).ToArray(), _last);
     }
 

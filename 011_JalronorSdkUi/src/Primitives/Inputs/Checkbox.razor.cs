@@ -7,19 +7,19 @@ using Microsoft.JSInterop;
 namespace Jalronor.Sdk.Ui.Primitives.Inputs;
 
 //
-// Checkbox [Rx][C]
+// Checkbox
 // -------------------------------------------------------------------------------------
-// A binary toggle: the small capped square, with its caption beside it. [Rx]
+// A binary toggle: the small capped square, with its caption beside it.
 //
-// Checked is two-way - hold a field, toggle this, write it back. [C]
+// Checked is two-way - hold a field, toggle this, write it back.
 //
-// The row is one click target - caption or square, turning works the same [C].
+// The row is one click target - caption or square, turning works the same.
 // The square itself carries the checkbox role and takes the keyboard: Space
 // turns it. The caption labels it, or the label is read out directly when the
 // caption is hidden, and the hint, if any, describes it. The mark is drawn only
 // while it is on.
 //
-// Cell [C] renders the write-mode cell state; it only adds a style.
+// Cell renders the write-mode cell state; it only adds a style.
 //
 public sealed class Checkbox : ComponentBase, IAsyncDisposable {
 

@@ -8,14 +8,14 @@ using Microsoft.JSInterop;
 namespace Jalronor.Sdk.Ui.Primitives.Inputs;
 
 //
-// Combobox [Rx][C]
+// Combobox
 // -------------------------------------------------------------------------------------
 // A field the customer both types into and picks from: filtering happens as they
 // type, and whatever is typed is itself a valid value, so no catalogue is needed
 // to be right.
 //
 // The field is committed rather than the option: Value is two-way bound, so the
-// field always reads what the customer means, picked from the list or not [R//].
+// field always reads what the customer means, picked from the list or not.
 // Choosing writes the option's stored value back.
 //
 public sealed class Combobox : ComponentBase, IAsyncDisposable {
@@ -40,7 +40,7 @@ public sealed class Combobox : ComponentBase, IAsyncDisposable {
 	private bool _open;
 	private IJSObjectReference? _module;
 
-	// The validation tooltip [Rn]; its follower is created on first use.
+	// The validation tooltip; its follower is created on first use.
 	private ElementReference _tooltip;
 	private ValidationTooltip? _validation;
 
@@ -94,7 +94,7 @@ public sealed class Combobox : ComponentBase, IAsyncDisposable {
 
 	protected override async Task OnAfterRenderAsync(bool firstRender) {
 		if (firstRender) {
-			_module = await Script.InvokeAsync<IJSObjectReference>("import", "./_content/Jalronor.Sdk.Ui/Primitives/Inputs/Dropdown.razor.js");
+			_module = await Script.InvokeAsync<IJSObjectReference>("import", OptionList.TheModule);
 			await _module.InvokeVoidAsync("keep", _input);
 		}
 		// Following continues after the error clears once the tooltip exists, so it receives
@@ -117,16 +117,16 @@ public sealed class Combobox : ComponentBase, IAsyncDisposable {
 
 	private async Task ToggleAsync() {
 		if (_open) { Close(); return; }
-		// The arrow keeps the keyboard [R][C]: opening hands reading and choosing
+		// The arrow keeps the keyboard: opening hands reading and choosing
 		// back to the keys. An enabled box with nothing to show still takes the
-		// focus; a disabled one neither opens nor takes it [C].
+		// focus; a disabled one neither opens nor takes it.
 		if (OpenEvery() || (!Disabled && Options.Count == 0))
 			await _input.FocusAsync();
 	}
 
 	// Every option, starting on the current value, whether they were typing or
 	// not. A disabled box opens nothing, and changes no state - nobody typed
-	// into it, so the filter it holds stays whatever it was [C].
+	// into it, so the filter it holds stays whatever it was.
 	private bool OpenEvery() {
 		if (Disabled || Options.Count == 0) return false;
 		_filter = null;
@@ -146,7 +146,7 @@ public sealed class Combobox : ComponentBase, IAsyncDisposable {
 
 	private Task PressAsync(KeyboardEventArgs key) {
 		if (!_open) {
-			// A closed field opens its list on the arrows [R][M]; nothing closed
+			// A closed field opens its list on the arrows; nothing closed
 			// acts on them otherwise, since they belong to the caret.
 			if (key.Key is "ArrowDown" or "ArrowUp") OpenEvery();
 			return Task.CompletedTask;

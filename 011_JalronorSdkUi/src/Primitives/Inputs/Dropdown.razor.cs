@@ -46,7 +46,7 @@ public sealed class Dropdown : ComponentBase, IAsyncDisposable
     /// Joins the error and hint ids that are present; when neither is, the attribute is left off
     /// rather than set to an empty string.
     /// </summary>
-    private string DescribedBy => string.Join(' ', new[] { IsInvalid ? ErrorId : null, Hint is null ? null : HintId }.OfType<string>()) is { Length: > 0 } x ? x : null;
+    private string DescribedBy => string.Join(' ', new[] { IsInvalid ? ErrorId : null, Hint is null ? null : HintId }.OfType<string>()) is { Length: > 0 } ids ? ids : null;
 
     private string States => string.Join(' ', new[]
     {
@@ -154,7 +154,7 @@ public sealed class Dropdown : ComponentBase, IAsyncDisposable
         {
             // The script module is loaded once, after the box element exists, and handed that
             // element.
-            _module = await Script.InvokeAsync<IJSObjectReference>("import", "./_content/Jalronor.Sdk.Ui/Primitives/Inputs/Dropdown.razor.js");
+            _module = await Script.InvokeAsync<IJSObjectReference>("import", OptionList.TheModule);
             await _module.InvokeVoidAsync("keep", _box);
         }
 

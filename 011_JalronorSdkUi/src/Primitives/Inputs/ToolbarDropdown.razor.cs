@@ -88,7 +88,7 @@ public sealed partial class ToolbarDropdown : ComponentBase, IAsyncDisposable
         {
             // The import is awaited before "keep", so the script has the button from the first
             // render on; DisposeAsync skips release when this never ran.
-            _module = await Script.InvokeAsync<IJSObjectReference>("import", "./_content/Jalronor.Sdk.Ui/Primitives/Inputs/Dropdown.razor.js");
+            _module = await Script.InvokeAsync<IJSObjectReference>("import", OptionList.TheModule);
             await _module.InvokeVoidAsync("keep", _button);
         }
 

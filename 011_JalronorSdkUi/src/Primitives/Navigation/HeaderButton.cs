@@ -61,7 +61,7 @@ public sealed class HeaderButton : ComponentBase
             __builder2.AddAttribute(10, "aria-expanded", Said(Expanded));
             // Created with this component as receiver so the component re-renders after the
             // caller's handler runs.
-            __builder2.AddAttribute(11, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, OnClick));
+            __builder2.AddAttribute(11, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClick));
             __builder2.AddElementReferenceCapture(12, (Microsoft.AspNetCore.Components.ElementReference __value) => { _button = __value; });
             __builder2.OpenElement(13, "span");
             __builder2.AddAttribute(14, "class", "header-button-face");

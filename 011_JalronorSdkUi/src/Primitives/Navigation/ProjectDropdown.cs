@@ -46,7 +46,7 @@ public sealed class ProjectDropdown : ComponentBase
         __builder.AddAttribute(4, "aria-haspopup", "true");
         // Always written as "true" or "false" since the picker always owns a popup.
         __builder.AddAttribute(5, "aria-expanded", Expanded ? "true" : "false");
-        __builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, OnClick));
+        __builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClick));
         __builder.AddElementReferenceCapture(7, (Microsoft.AspNetCore.Components.ElementReference __value) => { _button = __value; });
         __builder.OpenElement(8, "span");
         __builder.AddAttribute(9, "class", "header-dropdown-face");

@@ -56,7 +56,7 @@ public sealed class StatusBarItem : ComponentBase
             __builder.AddAttribute(3, "class", Classes);
             __builder.AddAttribute(4, "aria-haspopup", !Expanded.HasValue ? null : "true");
             __builder.AddAttribute(5, "aria-expanded", Said(Expanded));
-            __builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, OnClick));
+            __builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClick));
             __builder.AddElementReferenceCapture(7, (Microsoft.AspNetCore.Components.ElementReference __value) => { _button = __value; });
             __builder.OpenElement(8, "span");
             __builder.AddAttribute(9, "class", "status-bar-item-text");

@@ -51,8 +51,8 @@ public sealed class StripeButton : ComponentBase
             // aria-pressed marks a toggle and is always written, so assistive tools announce the
             // off state too.
             __builder2.AddAttribute(9, "aria-pressed", Selected ? "true" : "false");
-            __builder2.AddAttribute(10, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, OnClick));
-            __builder2.AddAttribute(11, "oncontextmenu", EventCallback.Factory.Create<MouseEventArgs>((object)this, OnMenu));
+            __builder2.AddAttribute(10, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClick));
+            __builder2.AddAttribute(11, "oncontextmenu", EventCallback.Factory.Create<MouseEventArgs>(this, OnMenu));
             // The browser's own context menu is suppressed only when OnMenu has a handler;
             // otherwise right-click behaves normally.
             __builder2.AddEventPreventDefaultAttribute(12, "oncontextmenu", OnMenu.HasDelegate);

@@ -57,7 +57,7 @@ public sealed partial class TableCell : IAsyncDisposable
     public IReadOnlyDictionary<string, object>? AdditionalAttributes { get; set; }
 
     /// <summary>Whether the row is the head of a table, and so decides what a role says.</summary>
-    [CascadingParameter(Name = "Jalronor.Sdk.Ui.TableRow.Header")]
+    [CascadingParameter(Name = TableRow.HeaderOfTheRow)]
     private bool Header { get; set; }
 
     /// <summary>Who speaks for the screen reader in the place.</summary>
