@@ -365,34 +365,34 @@ public sealed partial class ClusterFindings : ComponentBase
     /// <summary>The full resource-row menu.</summary>
     private IReadOnlyList<PopupCell> MenuOf(FindingView finding)
     {
-        var groups = new List<PopupCell>
+        var cells = new List<PopupCell>
         {
             new PopupLine { Key = OpenManifestKey, Label = Text["Findings_OpenManifest"] },
         };
         // Metrics and logs are offered only for pods, deployments and stateful sets.
-        groups.AddRange(TheKindsOfPods.Contains(finding.Kind)
+        cells.AddRange(TheKindsOfPods.Contains(finding.Kind)
             ? [
                 new PopupLine { Key = OpenMetricsKey, Label = Text["Findings_OpenMetrics"] },
                 new PopupLine { Key = OpenLogKey, Label = Text["Findings_OpenLog"] },
             ]
             : []);
         // Topology needs both a handler and a kind the topology knows.
-        groups.AddRange(OnTopology.HasDelegate && ClusterTopology.Kinds.Contains(finding.Kind)
+        cells.AddRange(OnTopology.HasDelegate && ClusterTopology.Kinds.Contains(finding.Kind)
             ? [new PopupLine { Key = OpenTopologyKey, Label = Text["Findings_OpenTopology"] }]
             : []);
-        groups.AddRange(OnTimeline.HasDelegate
+        cells.AddRange(OnTimeline.HasDelegate
             ? [new PopupLine { Key = OpenTimelineKey, Label = Text["Findings_OpenTimeline"] }]
             : []);
-        groups.Add(new PopupSeparator());
+        cells.Add(new PopupSeparator());
         // An ignored finding offers only the stop matching its suppression: a suppression with a
         // kind is per resource, one without is per rule.
-        groups.AddRange(finding.Ignored is not null
+        cells.AddRange(finding.Ignored is not null
             ? [finding.Ignored.Kind is not null
                 ? new PopupLine { Key = StopIgnoringKey, Label = Text["Findings_StopIgnoring"] }
                 : new PopupLine { Key = StopIgnoringRuleKey, Label = Text["Findings_StopIgnoringRule"] }]
             : [new PopupLine { Key = IgnoreKey, Label = Text["Findings_IgnoreResource"] },
                new PopupLine { Key = IgnoreRuleKey, Label = Text["Findings_IgnoreRule"] }]);
-        return groups;
+        return cells;
     }
 
     /// <summary>

@@ -764,25 +764,21 @@ public sealed class ContextDialog : ComponentBase, IDisposable
     {
         if (_newCluster && !_insecure && AuthorityFile is { } path && _authority is null)
         {
-            var read = await Dispatcher.QueryAsync(
+            _authority = await Dispatcher.QueryAsync(
                 new ReadCertificateFile { Path = path },
                 _closing.Token);
-
-            _authority = read;
         }
 
         if (_newUser && _tls.ClientIdentity.Kind == ClientIdentityKind.Pem
             && _clientCertificate is null)
         {
-            var read = await Dispatcher.QueryAsync(
+            _clientCertificate = await Dispatcher.QueryAsync(
                 new ReadClientCertificate
                 {
                     Identity = _tls.ClientIdentity,
                     Password = _tls.NeedsPassword ? _keyPassword : null,
                 },
                 _closing.Token);
-
-            _clientCertificate = read;
         }
     }
 

@@ -172,14 +172,14 @@ public sealed partial class DashboardChartDialog
             DashboardRefusalKind.TitleRequired => Text["DashboardChartDialog_TitleRequired"],
 
             DashboardRefusalKind.TitleTooLong =>
-                Text["DashboardChartDialog_TitleTooLong", 80],
+                Text["DashboardChartDialog_TitleTooLong", DashboardChecks.MaxTitleLength],
 
             DashboardRefusalKind.QueryRequired => Text["DashboardChartDialog_QueryRequired"],
 
             DashboardRefusalKind.QueryTooLong =>
-                Text["DashboardChartDialog_QueryTooLong", 4000],
+                Text["DashboardChartDialog_QueryTooLong", DashboardChecks.MaxQueryLength],
 
-            DashboardRefusalKind.TooManyCharts => Text["DashboardChartDialog_TooManyCharts", 24],
+            DashboardRefusalKind.TooManyCharts => Text["DashboardChartDialog_TooManyCharts", DashboardChecks.MaxCharts],
 
             _ => Text["DashboardChartDialog_Missing"]
         };

@@ -32,7 +32,7 @@ internal sealed class LayLogRowsHandler : IQueryHandler<LayLogRows, LogRowsLaid>
         // Text width is what remains after the timestamp plus two separator columns and the source
         // plus one, never below one. Example: 120 columns, stamp 19, source 10 leaves 120 - 21 -
         // 11 = 88.
-        int textColumns = Math.Max(1, query.Columns - (query.Timestamps ? stampColumns + 2 : 0) - (sourceColumns > 0 ? sourceColumns + 1 : 0));
+        int textColumns = Math.Max(1, query.Columns - (query.Timestamps ? stampColumns + LogView.GapAfterTheInstant : 0) - (sourceColumns > 0 ? sourceColumns + LogView.GapAfterTheSource : 0));
         LogSearchResult? search = query.Search?.Marks == true ? query.Search : null;
         IReadOnlyList<LogOccurrence> occurrences = search?.Found ?? Array.Empty<LogOccurrence>();
         LogOccurrence? selected = search?.Selected;
@@ -49,14 +49,14 @@ internal sealed class LayLogRowsHandler : IQueryHandler<LayLogRows, LogRowsLaid>
 
         var rows = new List<LogViewRow>(lines.Entries.Count);
         int currentRow = -1;
-        var noticeOf = new List<LogOccurrence>();
+        var lineOccurrences = new List<LogOccurrence>();
         foreach (LogEntry entry in lines.Entries)
         {
             cancellationToken.ThrowIfCancellationRequested();
             LogViewLine line = entry.Line;
             // Both the old rows and the entries ascend by line number, so one forward cursor is
             // enough to skip rows of lines that are gone.
-            while (atNext < standing.Count && standing[atNext].Key.Id < line.Number)
+            while (atNext < standing.Count && standing[atNext].Key.Line < line.Number)
             {
                 atNext++;
             }
@@ -66,14 +66,14 @@ internal sealed class LayLogRowsHandler : IQueryHandler<LayLogRows, LogRowsLaid>
             if (before is not null && line.Number <= before.Last && line.Number <= before.MarkedUpTo
                 && line.Number != before.Selected?.Line && line.Number != selected?.Line)
             {
-                while (atNext < standing.Count && standing[atNext].Key.Id == line.Number)
+                while (atNext < standing.Count && standing[atNext].Key.Line == line.Number)
                 {
                     rows.Add(standing[atNext]);
                     atNext++;
                 }
                 continue;
             }
-            noticeOf.Clear();
+            lineOccurrences.Clear();
             if (search is not null)
             {
                 // Occurrences must be sorted by line; the cursor only moves forward and drops
@@ -82,12 +82,12 @@ internal sealed class LayLogRowsHandler : IQueryHandler<LayLogRows, LogRowsLaid>
                 {
                     if (occurrences[atOccurrence].Line == line.Number)
                     {
-                        noticeOf.Add(occurrences[atOccurrence]);
+                        lineOccurrences.Add(occurrences[atOccurrence]);
                     }
                     atOccurrence++;
                 }
                 // When filtering by the search, lines without a match are left out entirely.
-                if (query.Filtered && noticeOf.Count == 0)
+                if (query.Filtered && lineOccurrences.Count == 0)
                 {
                     continue;
                 }
@@ -106,7 +106,7 @@ internal sealed class LayLogRowsHandler : IQueryHandler<LayLogRows, LogRowsLaid>
                 {
                     Key = (line.Number, 0), Text = text, Time = time, Source = line.Source,
                     IsNotice = line.IsNotice, Message = line.Message,
-                    Pieces = PiecesOf(text, noticeOf, selected, wraps ? entry.Columns : null, 0),
+                    Pieces = PiecesOf(text, lineOccurrences, selected, wraps ? entry.Columns : null, 0),
                 }, ref rows, ref currentRow);
                 continue;
             }
@@ -130,7 +130,7 @@ internal sealed class LayLogRowsHandler : IQueryHandler<LayLogRows, LogRowsLaid>
                     Source = continuation == 0 ? line.Source : null,
                     IsNotice = line.IsNotice, Message = line.Message,
                     IsWrapped = continuation > 0,
-                    Pieces = PiecesOf(slice, noticeOf, selected, entry.Columns, from),
+                    Pieces = PiecesOf(slice, lineOccurrences, selected, entry.Columns, from),
                 }, ref rows, ref currentRow);
                 from += taken;
                 continuation++;

@@ -55,7 +55,7 @@ public sealed class LogView : ComponentBase, IAsyncDisposable
     private DotNetObjectReference<LogView>? _self;
     private LogLines? _observed;
     private IDisposable? _observation;
-    private ITimer? _lines; // lays out the lines that came, once Interval has passed.
+    private ITimer? _linesTimer; // lays out the lines that came, once Interval has passed.
     private int _linesDue; // 1 while that is pending.
     private bool _laying; // a layout is running.
     private bool _layAgain; // asked for again while one was running.
@@ -164,7 +164,7 @@ public sealed class LogView : ComponentBase, IAsyncDisposable
         await _gone.CancelAsync();
 
         _observation?.Dispose();
-        Interlocked.Exchange(ref _lines, null)?.Dispose();
+        Interlocked.Exchange(ref _linesTimer, null)?.Dispose();
         _searchingSaid?.Dispose();
         _searchRun?.Dispose();
 
@@ -514,12 +514,12 @@ public sealed class LogView : ComponentBase, IAsyncDisposable
             Interval,
             Timeout.InfiniteTimeSpan);
 
-        Interlocked.Exchange(ref _lines, due)?.Dispose();
+        Interlocked.Exchange(ref _linesTimer, due)?.Dispose();
     }
 
     private void LinesDue()
     {
-        Interlocked.Exchange(ref _lines, null)?.Dispose();
+        Interlocked.Exchange(ref _linesTimer, null)?.Dispose();
         Volatile.Write(ref _linesDue, 0);
 
         if (_gone.IsCancellationRequested)

@@ -11,10 +11,10 @@ public sealed record LogViewSource
 internal sealed record LogViewRow
 {
 	/// <summary>
-	/// Generation is part of the key, so two rows with the same Id but different Generation values
+	/// Continuation is part of the key, so two rows with the same Line but different Continuation values
 	/// have distinct keys.
 	/// </summary>
-	public required (long Id, int Generation) Key { get; init; }
+	public required (long Line, int Continuation) Key { get; init; }
 	public required string Text { get; init; }
 
 	public string Time { get; init; } = "";

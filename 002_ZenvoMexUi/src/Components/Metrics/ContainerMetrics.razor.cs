@@ -54,11 +54,8 @@ public sealed partial class ContainerMetrics : ComponentBase
     /// </summary>
     protected override void OnInitialized()
     {
-        var drawn = Drawing;
-        var applicable = Applicable;
-
-        _drawn = drawn;
-        _applicable = applicable;
+        _drawn = Drawing;
+        _applicable = Applicable;
     }
 
     /// <summary>
@@ -73,11 +70,8 @@ public sealed partial class ContainerMetrics : ComponentBase
             return false;
         }
 
-        var drawn = Drawing;
-        var applicable = Applicable;
-
-        _drawn = drawn;
-        _applicable = applicable;
+        _drawn = Drawing;
+        _applicable = Applicable;
         // Counted only when ShouldRender returns true; the initial render always happens without
         // this check, so the count starts at 1.
         Renders++;

@@ -95,14 +95,14 @@ internal sealed class LayWorkloadMetricsHandler : IQueryHandler<LayWorkloadMetri
             var marks = known is not null && drawn && previousQuery!.ShowsEvents == query.ShowsEvents
                 ? known.Marks
                 : MarksOf(query, container);
-            var recomended = recommended.GetValueOrDefault(container.Name);
+            var recommendation = recommended.GetValueOrDefault(container.Name);
 
             var key = new ContainerKey(container, history.GetValueOrDefault(container.SeriesKey), marks, from, to,
                 query.Hidden.Contains(container.Name + "/cpu-used"),
                 query.Hidden.Contains(container.Name + "/cpu-peak"),
                 query.Hidden.Contains(container.Name + "/memory-used"),
                 query.Hidden.Contains(container.Name + "/memory-peak"),
-                recomended);
+                recommendation);
 
             // Record-struct equality compares every member with its default equality, so the point
             // and mark lists count as equal only when they are the same instances. A container
@@ -115,11 +115,11 @@ internal sealed class LayWorkloadMetricsHandler : IQueryHandler<LayWorkloadMetri
             {
                 // Applies is only true when a recommendation was found, so the value here is never
                 // null.
-                applicable.Add(recomended!);
+                applicable.Add(recommendation!);
             }
         }
 
-        var drawing2 = new WorkloadMetricsDrawing
+        var workloadDrawing = new WorkloadMetricsDrawing
         {
             Window = query.Window,
             ShowsEvents = query.ShowsEvents,
@@ -132,18 +132,18 @@ internal sealed class LayWorkloadMetricsHandler : IQueryHandler<LayWorkloadMetri
 
         // The previous Applicable list is kept when it holds the same recommendations in the same
         // order, so anything comparing by reference sees no change.
-        drawing2 = drawing2 with { Applicable = previous is not null && previous.Applicable.SequenceEqual(applicable) ? previous.Applicable : applicable };
+        workloadDrawing = workloadDrawing with { Applicable = previous is not null && previous.Applicable.SequenceEqual(applicable) ? previous.Applicable : applicable };
         // Entries are re-indexed only when the timeline instance changed since the previous
         // drawing.
-        drawing2 = drawing2 with { Marked = previous is not null && drawn ? previous.Marked : MarkedOf(query.Timeline) };
+        workloadDrawing = workloadDrawing with { Marked = previous is not null && drawn ? previous.Marked : MarkedOf(query.Timeline) };
 
         // The query remembered is the painting's own and with nothing behind it: a chain
         // built out of successive repaints would keep every drawing the page ever showed
         // alive – and each drawing its own container keys are built upon – for however
         // long the page is kept open, when the next repaint needs only the last.
-        drawing2 = drawing2 with { Of = query with { Previous = null } };
+        workloadDrawing = workloadDrawing with { Of = query with { Previous = null } };
 
-        return Task.FromResult(drawing2);
+        return Task.FromResult(workloadDrawing);
     }
 
     // The layout of the given container; the charts the previous layout was built on are
@@ -248,24 +248,24 @@ internal sealed class LayWorkloadMetricsHandler : IQueryHandler<LayWorkloadMetri
         // and recommended limit. Any missing value leaves its guide out.
         var guides = new List<ChartGuide>(4);
 
-        if (request is { } cores)
+        if (request is { } requestValue)
         {
-            guides.Add(new() { Name = text["WorkloadMetrics_RequestGuide"], Value = cores });
+            guides.Add(new() { Name = text["WorkloadMetrics_RequestGuide"], Value = requestValue });
         }
 
-        if (limit is { } cores2)
+        if (limit is { } limitValue)
         {
-            guides.Add(new() { Name = text["WorkloadMetrics_LimitGuide"], Value = cores2 });
+            guides.Add(new() { Name = text["WorkloadMetrics_LimitGuide"], Value = limitValue });
         }
 
-        if (recommendedRequest is { } recommended)
+        if (recommendedRequest is { } recommendedRequestValue)
         {
-            guides.Add(new() { Name = text["WorkloadMetrics_RecommendedRequestGuide"], Value = recommended });
+            guides.Add(new() { Name = text["WorkloadMetrics_RecommendedRequestGuide"], Value = recommendedRequestValue });
         }
 
-        if (recommendedLimit is { } recommended2)
+        if (recommendedLimit is { } recommendedLimitValue)
         {
-            guides.Add(new() { Name = text["WorkloadMetrics_RecommendedLimitGuide"], Value = recommended2 });
+            guides.Add(new() { Name = text["WorkloadMetrics_RecommendedLimitGuide"], Value = recommendedLimitValue });
         }
 
         return guides;
@@ -309,15 +309,15 @@ internal sealed class LayWorkloadMetricsHandler : IQueryHandler<LayWorkloadMetri
 
     private static Dictionary<string, TimelineEntryView> MarkedOf(TimelineView? timeline)
     {
-        var containers = new Dictionary<string, TimelineEntryView>(StringComparer.Ordinal);
+        var entries = new Dictionary<string, TimelineEntryView>(StringComparer.Ordinal);
 
         foreach (var entry in timeline?.Entries ?? [])
         {
             // When two entries share a key, the first one is indexed.
-            containers.TryAdd(entry.Key, entry);
+            entries.TryAdd(entry.Key, entry);
         }
 
-        return containers;
+        return entries;
     }
 
     private DrawnMessage? MissingCpuOf(ContainerMetricsView container)

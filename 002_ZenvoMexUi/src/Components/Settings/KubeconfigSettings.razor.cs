@@ -89,12 +89,11 @@ public sealed partial class KubeconfigSettings : ComponentBase, IDisposable
         _filesOf = Kubeconfig.Files;
         _files = TableRows<KubeconfigFile>.Of(Kubeconfig.Files.Select(path =>
         {
-            string file = path;
             // Null until a query has answered, and false for a path the answer does not name, so a
             // path is flagged only once the query has positively said it was not found.
             bool? missing = _described?.Chosen.Any(f => f.Path == path && !f.Found);
 
-            return new KubeconfigFile(file, missing == true);
+            return new KubeconfigFile(path, missing == true);
         }), static (KubeconfigFile file) => file.Path);
     }
 

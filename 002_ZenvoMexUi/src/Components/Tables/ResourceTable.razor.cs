@@ -614,8 +614,8 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
         {
             < 1024 => Text["ResourceTable_Bytes", bytes.ToString("N0", CultureInfo.CurrentCulture)],
             < TheMebibyte => Text["ResourceTable_Kibibytes", (bytes / 1024.0).ToString("N0", CultureInfo.CurrentCulture)],
-            < TheGibibyte => Text["ResourceTable_Mebibytes", (bytes / 1048576.0).ToString("N0", CultureInfo.CurrentCulture)],
-            _ => Text["ResourceTable_Gibibytes", (bytes / 1073741824.0).ToString("N1", CultureInfo.CurrentCulture)],
+            < TheGibibyte => Text["ResourceTable_Mebibytes", (bytes / (double)TheMebibyte).ToString("N0", CultureInfo.CurrentCulture)],
+            _ => Text["ResourceTable_Gibibytes", (bytes / (double)TheGibibyte).ToString("N1", CultureInfo.CurrentCulture)],
         };
     }
 
@@ -824,7 +824,7 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
     {
         // A submenu appears only for more than one container, and only when they were read for
         // this row. A single container is chosen without asking.
-        var item = new PopupLine { Key = TheTerminal, Label = Text["ResourceTable_Terminal"], Children = _menuContainers is { Item1: var pod, Item2.Count: > 1 } read && pod == row
+        return new PopupLine { Key = TheTerminal, Label = Text["ResourceTable_Terminal"], Children = _menuContainers is { Item1: var pod, Item2.Count: > 1 } read && pod == row
             ? [.. read.Item2.Select(container => (PopupCell)new PopupLine
               {
                   // The chosen container rides on the key.
@@ -832,8 +832,6 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
                   Label = container,
               })]
             : null };
-
-        return item;
     }
 
     private PopupLine CopyItemOf(ResourceSummaryView row) => new()

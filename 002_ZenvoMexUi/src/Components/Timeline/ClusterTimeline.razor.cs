@@ -216,7 +216,7 @@ public sealed partial class ClusterTimeline : ComponentBase, IAsyncDisposable
             // for example, "Everything, 3 of 7".
             var label = shown == groups.Length
                 ? word
-                : (LocalizedString)Text["Timeline_ShownGroups", word, shown, groups.Length];
+                : Text["Timeline_ShownGroups", word, shown, groups.Length];
             var cells = new List<PopupCell>
             {
                 new PopupLine { Key = EverythingKey, Label = Text["Timeline_Everything"], Checked = !filters.WarningsOnly, Group = SeverityGroup },
@@ -618,7 +618,7 @@ public sealed partial class ClusterTimeline : ComponentBase, IAsyncDisposable
 
         // Floors the height at 240 so the maximum (240 − 120 = 120) never drops below the 120
         // minimum. Non-positive sizes are ignored, and only a real change marks the view as moved.
-        var theHeight = Math.Max(TheLeastWidth, height);
+        var theHeight = Math.Max(TheLeastHeight * 2, height);
         _moved |= theHeight != _height;
         _height = theHeight;
     }

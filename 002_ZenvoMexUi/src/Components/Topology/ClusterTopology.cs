@@ -294,7 +294,7 @@ public sealed class ClusterTopology : ComponentBase, IDisposable
             _showingOf = (options, direction);
             // The count of kinds shown is read only when the items are built again, so a change to
             // it alone, with the same options and direction, keeps the old text.
-            _showing = (Text["Topology_ShownCount", Drawing.KindsShown, 6], items);
+            _showing = (Text["Topology_ShownCount", Drawing.KindsShown, ClusterTopologyDrawing.Kinds], items);
             return _showing;
         }
     }

@@ -39,12 +39,12 @@ internal sealed partial class LayClusterTopologyHandler(
         var previous = query.Previous;
         // The copy stored on the drawing drops Previous, so each drawing keeps only the query that
         // laid it rather than a growing chain of earlier drawings.
-        var query0 = query with { Previous = null };
+        var stored = query with { Previous = null };
         var topology = query.Topology;
         if (topology is null)
         {
             return Task.FromResult(ClusterTopologyDrawing.Before(query.Options, query.Direction)
-                with { Selected = query.Selected, Recommendations = query.Recommendations, Of = query0 });
+                with { Selected = query.Selected, Recommendations = query.Recommendations, Of = stored });
         }
 
         var computed = previous?.Of;
@@ -82,7 +82,7 @@ internal sealed partial class LayClusterTopologyHandler(
             Recommendations = query.Recommendations,
             Details = details,
             Names = names,
-            Of = query0,
+            Of = stored,
         });
     }
 

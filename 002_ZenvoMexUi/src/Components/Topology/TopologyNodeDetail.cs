@@ -20,7 +20,7 @@ public sealed record TopologyNodeDetail
     /// <summary>
     /// Defaults to an empty list, so a node without findings never yields null.
     /// </summary>
-    public IReadOnlyList<(FindingView Finding, string Path)> Findings { get; init; }
+    public IReadOnlyList<(FindingView Finding, string Title)> Findings { get; init; }
         = Array.Empty<(FindingView, string)>();
 
     /// <summary>Resumen de uso ya formateado.</summary>

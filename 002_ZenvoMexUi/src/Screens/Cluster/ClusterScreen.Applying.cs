@@ -49,9 +49,9 @@ public sealed partial class ClusterScreen
 
 	private async Task ApplyTheComparisonAsync(Comparing comparing)
 	{
-		if (comparing.Rightsizing is { } recommendation)
+		if (comparing.Rightsizing is { } rightsizing)
 		{
-			await ApplyTheRecommendationAsync(comparing, recommendation);
+			await ApplyTheRecommendationAsync(comparing, rightsizing);
 
 			return;
 		}

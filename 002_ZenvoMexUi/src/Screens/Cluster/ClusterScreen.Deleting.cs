@@ -32,13 +32,13 @@ public partial class ClusterScreen
             // The dialog gets the kind for display, the count of resources, and whether they are
             // pods.
             builder.OpenComponent<DeleteDialog>(317);
-            builder.AddComponentParameter(318, "Kind", (string)deleting.Kind.ManifestKind);
-            builder.AddComponentParameter(319, "Kinds", (string)KindLabel(deleting.Kind.Name));
+            builder.AddComponentParameter(318, "Kind", deleting.Kind.ManifestKind);
+            builder.AddComponentParameter(319, "Kinds", KindLabel(deleting.Kind.Name));
             builder.AddComponentParameter(320, "Named", deleting.Named);
             // Count is the number of resources being deleted and may be more than one; Named is
             // passed on as it stands.
             builder.AddComponentParameter(321, "Count", deleting.Resources.Count);
-            builder.AddComponentParameter(322, "Message", (LocalizedString)DeleteTextOf(deleting));
+            builder.AddComponentParameter(322, "Message", DeleteTextOf(deleting));
             // Pods are flagged apart from other kinds, so the dialog can treat them differently.
             builder.AddComponentParameter(323, "IsPod", deleting.Kind.Name == ThePods);
             // Done is passed through as given and may be null.

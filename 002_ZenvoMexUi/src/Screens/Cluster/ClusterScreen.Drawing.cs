@@ -52,7 +52,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         tab.Shown.Update(shown => shown is not null && shown.Ticket > ticket ? shown : asked);
     }
 
-    private async Task LoadMetricsAsync(MetricsTab tab, string context, bool eachAsItComes, long reading, CancellationToken cancellationToken)
+    private async Task ReadTheMetricsHistoryAsync(MetricsTab tab, string context, bool eachAsItComes, long reading, CancellationToken cancellationToken)
     {
         WorkloadMetricsView? metrics = tab.Read.Metrics;
         if (metrics is not { Containers: { Count: > 0 } })
@@ -157,10 +157,10 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         TimelineTab.TimelineRead read = tab.Read;
 
         // The point to bring back into view once it is loaded, and the mark it was set against, so a newer point can take its place.
-        DateTimeOffset? scroll = read.Timeline is not null ? tab.Pick : null;
+        DateTimeOffset? pick = read.Timeline is not null ? tab.Pick : null;
         // Without a loaded timeline, neither the point nor its key is passed on, so the pick waits
         // for a read that has one.
-        string? settled = read.Timeline is not null ? tab.PickKey : null;
+        string? pickKey = read.Timeline is not null ? tab.PickKey : null;
 
         ClusterTimelineDrawing drawing = await Dispatcher.QueryAsync(new LayClusterTimeline
         {
@@ -173,14 +173,14 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             Filters = tab.Filters,
             Sort = tab.Sort,
             Selected = tab.Selected,
-            Pick = scroll,
-            PickKey = settled,
+            Pick = pick,
+            PickKey = pickKey,
             Focus = tab.Focus,
             Previous = tab.Latest
         }, cancellationToken);
 
         // Only take the selection the drawing settled on, when this point was the one atteched the load.
-        if (scroll is not null && tab.Pick == scroll)
+        if (pick is not null && tab.Pick == pick)
         {
             // The pick is cleared only when it is still the one sent, so a newer pick set during
             // the await survives for the next drawing.

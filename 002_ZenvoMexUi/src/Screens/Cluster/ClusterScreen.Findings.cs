@@ -105,10 +105,9 @@ public sealed partial class ClusterScreen
 
         try
         {
-            var analysis = await Dispatcher.QueryAsync(
+            _analysis = await Dispatcher.QueryAsync(
                 new AnalyzeCluster { Context = of.Context, Namespace = of.Namespace, Again = again },
                 reading.Token);
-            _analysis = analysis;
             _analysisOf = of;
         }
         catch (OperationCanceledException) when (reading.IsCancellationRequested)

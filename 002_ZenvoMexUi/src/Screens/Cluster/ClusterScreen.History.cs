@@ -201,7 +201,7 @@ public sealed partial class ClusterScreen
             await DrawAsync(tab, cancellationToken);
         }
 
-        await LoadMetricsAsync(tab, context, eachAsItComes, reading, cancellationToken);
+        await ReadTheMetricsHistoryAsync(tab, context, eachAsItComes, reading, cancellationToken);
     }
 
     /// <summary>Every chart of the dashboard read over the tab's window; each is drawn as it answers.</summary>
@@ -270,7 +270,7 @@ public sealed partial class ClusterScreen
                     break;
                 case MetricsTab metrics:
                     metrics.HistoryReading = reading;
-                    await LoadMetricsAsync(metrics, context, eachAsItComes: true, metrics.NextReading(), reading.Token);
+                    await ReadTheMetricsHistoryAsync(metrics, context, eachAsItComes: true, metrics.NextReading(), reading.Token);
                     break;
             }
         }
@@ -308,7 +308,7 @@ public sealed partial class ClusterScreen
 
     private Task DrawAsync(OverviewTab tab, CancellationToken cancellationToken) => DrawOverviewAsync(tab, cancellationToken);
 
-    private Task DrawAsync(MetricsTab tab, CancellationToken cancellationToken) => LoadMetricsAsync(tab, cancellationToken);
+    private Task DrawAsync(MetricsTab tab, CancellationToken cancellationToken) => DrawMetricsAsync(tab, cancellationToken);
 
     private Task DrawAsync(TopologyTab tab, CancellationToken cancellationToken) => DrawTopologyAsync(tab, cancellationToken);
 

@@ -177,11 +177,11 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             {
                 switch (feed)
                 {
-                    case WorkloadLogContainers options:
+                    case WorkloadLogContainers containers:
                         // The workload stream decides which container is followed. The tab takes
                         // on whatever container it reports.
-                        tab.Shared = options.Names;
-                        tab.Container = options.Container;
+                        tab.Shared = containers.Names;
+                        tab.Container = containers.Container;
                         Draw(Regions.Log);
                         continue;
                     case WorkloadPodsCapped capped:

@@ -24,7 +24,7 @@ public partial class ClusterScreen
     /// the panel's breakdown is for THIS window, and each tab keeps its own
     /// answers
     /// </summary>
-    private async Task LoadMetricsAsync(MetricsTab tab, CancellationToken cancellationToken)
+    private async Task DrawMetricsAsync(MetricsTab tab, CancellationToken cancellationToken)
     {
         // Same rule as the overview: the ticket is taken before the query, and only a newer ticket
         // may replace what is shown.

@@ -162,12 +162,12 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         {
             // The first part carries the dashboard the chart sits on and the second the chart
             // itself; the title names the chart and the text names the dashboard.
-            var close = removing.Item1;
-            var closed = removing.Item2;
+            var tab = removing.Item1;
+            var chart = removing.Item2;
             builder.OpenComponent<Jalronor.Sdk.Ui.Components.Overlays.Alert>(289);
             builder.AddComponentParameter(290, "Kind", Jalronor.Sdk.Ui.Components.Overlays.AlertKind.Warning);
-            builder.AddComponentParameter(291, "Title", (string)Text["Cluster_RemoveChart_Title", closed.Title]);
-            builder.AddComponentParameter(292, "Text", (string)Text["Cluster_RemoveChart_Text", close.Dashboard.Name]);
+            builder.AddComponentParameter(291, "Title", (string)Text["Cluster_RemoveChart_Title", chart.Title]);
+            builder.AddComponentParameter(292, "Text", (string)Text["Cluster_RemoveChart_Text", tab.Dashboard.Name]);
             builder.AddComponentParameter(293, "OnCancel", EventCallback.Factory.Create(this, KeepTheChartOnTheDashboard));
             // As with deleting a dashboard, cancel is listed first and removal is the primary
             // button.
@@ -188,23 +188,23 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             builder.CloseComponent();
         }
 
-        if (_discarding is { } closing)
+        if (_discarding is { } discarding)
         {
             builder.OpenComponent<Jalronor.Sdk.Desktop.Ui.Components.Confirmations.ConfirmationAlert>(305);
             builder.AddComponentParameter(306, "Confirmation", ZenvoMex.Ui.Components.Confirmations.TelnerixConfirmations.Discard);
             builder.AddComponentParameter(307, "Title", (string)Text["Cluster_Discard_Title"]);
             // The text comes from the state rather than a fixed resource, so it can say which
             // changes would be lost.
-            builder.AddComponentParameter(308, "Text", closing.Text);
+            builder.AddComponentParameter(308, "Text", discarding.Text);
             builder.AddComponentParameter(309, "CancelLabel", (string)Text["Cluster_Discard_Cancel"]);
             builder.AddComponentParameter(310, "ConfirmLabel", (string)Text["Cluster_Discard_Confirm"]);
             // Confirming goes on to close the tab; cancelling through KeepTheChanges leaves the
             // tab and its changes open.
-            builder.AddComponentParameter(311, "OnConfirm", EventCallback.Factory.Create(this, () => DiscardAsync(closing)));
+            builder.AddComponentParameter(311, "OnConfirm", EventCallback.Factory.Create(this, () => DiscardAsync(discarding)));
             builder.AddComponentParameter(312, "OnCancel", EventCallback.Factory.Create(this, KeepTheChanges));
             // Keyed so a second close with unsaved changes raises a new confirmation instead of
             // reusing the last one.
-            builder.SetKey(closing);
+            builder.SetKey(discarding);
             builder.CloseComponent();
         }
 
@@ -291,17 +291,17 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             builder.CloseComponent();
         }
 
-        if (_forwarding is { } dialog)
+        if (_forwarding is { } forwarding)
         {
             builder.OpenComponent<ZenvoMex.Ui.Components.Overlays.PortForwardDialog>(366);
             // The target names the kind and row together, so the same name under two kinds gives
             // two targets.
-            builder.AddComponentParameter(367, "Target", TargetOf(dialog.Kind, dialog.Row.Name));
-            builder.AddComponentParameter(368, "Options", dialog.Options);
-            builder.AddComponentParameter(369, "Sending", dialog.Sending);
-            builder.AddComponentParameter(370, "Refusal", dialog.Refusal);
+            builder.AddComponentParameter(367, "Target", TargetOf(forwarding.Kind, forwarding.Row.Name));
+            builder.AddComponentParameter(368, "Options", forwarding.Options);
+            builder.AddComponentParameter(369, "Sending", forwarding.Sending);
+            builder.AddComponentParameter(370, "Refusal", forwarding.Refusal);
             builder.AddComponentParameter(371, "OnForward", EventCallback.Factory.Create<ZenvoMex.Ui.Components.Overlays.PortForwardChoice>(
-                this, chosen => ForwardAsync(dialog, chosen)));
+                this, chosen => ForwardAsync(forwarding, chosen)));
             builder.AddComponentParameter(372, "OnCancel", EventCallback.Factory.Create(this, KeepFromForwarding));
             builder.CloseComponent();
         }

@@ -31,7 +31,7 @@ public sealed partial class ClusterScreen
     }
 
     /// <summary>Reads a timeline and hands it to the tab.</summary>
-    private async Task<bool> ApplyTimeline(TimelineTab tab, string context, CancellationToken cancellationToken)
+    private async Task<bool> ReadTheTimelineAsync(TimelineTab tab, string context, CancellationToken cancellationToken)
     {
         // The reading number is taken before any await, so a read started later outranks this one
         // when Take compares them.

@@ -72,9 +72,9 @@ public sealed partial class ClusterScreen
             Name = row.Name
         });
 
-        if (scaled.Refusal is { } stopped)
+        if (scaled.Refusal is { } replicasRefusal)
         {
-            NotifyError(Text["Cluster_Scale_Failed", row.Name], stopped.Message);
+            NotifyError(Text["Cluster_Scale_Failed", row.Name], replicasRefusal.Message);
             return;
         }
 
@@ -212,15 +212,15 @@ public sealed partial class ClusterScreen
 
             // CancellationToken.None lets the fetch and copy finish even if the screen is left
             // meanwhile.
-            var yaml = await Dispatcher.QueryAsync(ManifestOf(connection.Context, from.Kind, row.Namespace, row.Name), CancellationToken.None);
+            var manifest = await Dispatcher.QueryAsync(ManifestOf(connection.Context, from.Kind, row.Namespace, row.Name), CancellationToken.None);
 
-            if (yaml.Refusal is { } refusal)
+            if (manifest.Refusal is { } refusal)
             {
                 NotifyError(Text["Cluster_Copy_Failed", row.Name], refusal.Message);
                 return;
             }
 
-            text = yaml.Yaml;
+            text = manifest.Yaml;
         }
 
         var notice = copy.Part switch

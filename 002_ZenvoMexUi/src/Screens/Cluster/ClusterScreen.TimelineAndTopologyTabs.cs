@@ -36,7 +36,7 @@ public sealed partial class ClusterScreen
 				: Text["Cluster_Terminal_EndedWithoutCode"];
 
 			return InlineBanner(BannerKind.Info, message, null, [retry],
-				code is { } did ? new Dictionary<string, object?> { ["data-code"] = did.ToString(global::System.Globalization.CultureInfo.InvariantCulture) } : null);
+				code is { } exitCode ? new Dictionary<string, object?> { ["data-code"] = exitCode.ToString(global::System.Globalization.CultureInfo.InvariantCulture) } : null);
 		}
 
 		// With neither an end nor a refusal there is no notice.
@@ -326,13 +326,13 @@ public sealed partial class ClusterScreen
 
 		tab.Reading = reading;
 
-		CancellationToken letGo = reading.Token;
+		CancellationToken cancellationToken = reading.Token;
 
 		try
 		{
-			if (await ApplyTimeline(tab, context, letGo))
+			if (await ReadTheTimelineAsync(tab, context, cancellationToken))
 			{
-				await DrawAsync(tab, letGo);
+				await DrawAsync(tab, cancellationToken);
 			}
 		}
 		catch (OperationCanceledException) when (reading.IsCancellationRequested)
@@ -366,7 +366,7 @@ public sealed partial class ClusterScreen
 
 		try
 		{
-			if (await ApplyTimeline(tab, context, cancellationToken))
+			if (await ReadTheTimelineAsync(tab, context, cancellationToken))
 			{
 				await DrawAsync(tab, cancellationToken);
 			}

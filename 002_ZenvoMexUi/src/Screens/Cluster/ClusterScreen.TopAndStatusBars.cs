@@ -36,16 +36,16 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable,
     /// </summary>
     private RenderFragment ClusterSwitcher(TopView shown) => builder =>
     {
-        ClusterConnection? s = shown.Connection;
+        ClusterConnection? connection = shown.Connection;
 
         // With no connection there is no cluster to name and no namespaces to offer, so both
         // pickers are left out together.
-        if (s is not null)
+        if (connection is not null)
         {
             builder.OpenComponent<ProjectSwitcher>(14);
-            builder.AddComponentParameter(15, "Name", s.Context);
-            builder.AddComponentParameter(16, "Initials", s.Initials);
-            builder.AddComponentParameter(17, "Color", ColourOf(s));
+            builder.AddComponentParameter(15, "Name", connection.Context);
+            builder.AddComponentParameter(16, "Initials", connection.Initials);
+            builder.AddComponentParameter(17, "Color", ColourOf(connection));
             builder.AddComponentParameter(18, "Title", (string)Text["Cluster_Clusters"]);
             // The clusters offered for switching come from the view rather than the connection, so
             // the list holds whatever the view was built with.
@@ -53,7 +53,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable,
                 shown.Switchable);
             // Name and Current both take the context, so the switcher marks the cluster it is
             // titled with as the chosen one.
-            builder.AddComponentParameter(20, "Current", s.Context);
+            builder.AddComponentParameter(20, "Current", connection.Context);
             builder.AddComponentParameter(21, "CloseLabel", (string)Text["Cluster_CloseCluster"]);
             builder.AddComponentParameter(22, "OnChoose", EventCallback.Factory.Create<string>(this, SwitchAsync));
             builder.AddComponentParameter(23, "OnCloseCurrent", EventCallback.Factory.Create(this, CloseAsync));
@@ -63,11 +63,11 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable,
             builder.AddComponentParameter(26, "Title", (string)Text["Cluster_Namespaces"]);
             // The options are the connection's namespaces; when Partial is set the list may be
             // incomplete, and PartialHint tells the user so.
-            builder.AddComponentParameter(27, "Options", NamespacesOf(s));
+            builder.AddComponentParameter(27, "Options", NamespacesOf(connection));
             builder.AddComponentParameter(28, "Selected", shown.Namespace);
             // A null Selected stands for no namespace, which the picker labels as all namespaces.
             builder.AddComponentParameter(29, "NoneLabel", (string)Text["Cluster_AllNamespaces"]);
-            builder.AddComponentParameter(30, "Partial", s.NamespacesArePartial);
+            builder.AddComponentParameter(30, "Partial", connection.NamespacesArePartial);
             builder.AddComponentParameter(31, "PartialHint", (string)Text["Cluster_NamespacesPartial"]);
             builder.AddComponentParameter(32, "SelectedChanged", EventCallback.Factory.Create<string>(this, Use));
             builder.CloseComponent();

@@ -481,9 +481,9 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
 
             // Where the usage object changed and the tab has an arrangement, joining it is left to
             // redraw the list, so Draw is skipped to avoid drawing twice.
-            if (tab.Arrangement is { } expansion && !ReferenceEquals(before, tab.Usage))
+            if (tab.Arrangement is { } arrangement && !ReferenceEquals(before, tab.Usage))
             {
-                expansion.Join(tab.Usage);
+                arrangement.Join(tab.Usage);
                 return;
             }
 
@@ -532,21 +532,21 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         if (_opening)
         {
             __builder.OpenComponent<SplashHold>(0);
-            __builder.AddComponentParameter(1, "Holding", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>((bool)(true)));
+            __builder.AddComponentParameter(1, "Holding", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
             __builder.CloseComponent();
         }
 
         __builder.OpenComponent<MainWindowFrame>(2);
-        __builder.AddComponentParameter(3, "Scope", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((string)(Scope)));
-        __builder.AddComponentParameter(4, "ToolWindows", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<IReadOnlyList<MainWindowToolWindow>>((IReadOnlyList<MainWindowToolWindow>)(_toolWindows)));
-        __builder.AddComponentParameter(5, "Product", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((string)(ProductName)));
-        __builder.AddComponentParameter(6, "Logo", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((string)("_content/ZenvoMex.Ui/brand/telnerix.png")));
-        __builder.AddComponentParameter(7, "Version", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((string)(_version)));
-        __builder.AddComponentParameter(8, "ToolbarStart", (object)_topSlot);
-        __builder.AddComponentParameter(9, "Banner", (object)_bannerSlot);
-        __builder.AddComponentParameter(10, "Editor", (object)_editorSlot);
-        __builder.AddComponentParameter(11, "StatusBar", (object)_statusSlot);
-        __builder.AddComponentParameter(12, "ChildContent", (object)_overlaysSlot);
+        __builder.AddComponentParameter(3, "Scope", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Scope));
+        __builder.AddComponentParameter(4, "ToolWindows", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<IReadOnlyList<MainWindowToolWindow>>(_toolWindows));
+        __builder.AddComponentParameter(5, "Product", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(ProductName));
+        __builder.AddComponentParameter(6, "Logo", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("_content/ZenvoMex.Ui/brand/telnerix.png"));
+        __builder.AddComponentParameter(7, "Version", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(_version));
+        __builder.AddComponentParameter(8, "ToolbarStart", _topSlot);
+        __builder.AddComponentParameter(9, "Banner", _bannerSlot);
+        __builder.AddComponentParameter(10, "Editor", _editorSlot);
+        __builder.AddComponentParameter(11, "StatusBar", _statusSlot);
+        __builder.AddComponentParameter(12, "ChildContent", _overlaysSlot);
         __builder.AddComponentParameter(14, "Notices", ZenvoMex.Application.About.ThirdPartyNotices.All);
         __builder.AddComponentReferenceCapture(13, __value => { _frame = (MainWindowFrame)__value; });
         __builder.CloseComponent();
@@ -685,9 +685,9 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         else if (!_editor.IsEmpty)
         {
             __builder2.OpenComponent<EditorArea<ClusterTab>>(215);
-            __builder2.AddComponentParameter(216, "Workspace", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EditorWorkspace<ClusterTab>>((EditorWorkspace<ClusterTab>)(_editor)));
-            __builder2.AddComponentParameter(217, "Panel", (object)_panel);
-            __builder2.AddComponentParameter(218, "CanClose", (object)new Func<IReadOnlyList<ClusterTab>, Task<bool>>(CanCloseAsync));
+            __builder2.AddComponentParameter(216, "Workspace", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EditorWorkspace<ClusterTab>>(_editor));
+            __builder2.AddComponentParameter(217, "Panel", _panel);
+            __builder2.AddComponentParameter(218, "CanClose", new Func<IReadOnlyList<ClusterTab>, Task<bool>>(CanCloseAsync));
             __builder2.CloseComponent();
         }
         else
@@ -702,7 +702,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             __builder2.CloseElement();
             __builder2.AddMarkupContent(226, "\r\n                ");
             __builder2.OpenComponent<Hint>(227);
-            __builder2.AddComponentParameter(228, "Text", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((string)Text["Cluster_Version", cluster.Version]));
+            __builder2.AddComponentParameter(228, "Text", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((string)Text["Cluster_Version", cluster.Version]));
             __builder2.CloseComponent();
             __builder2.CloseElement();
         }

@@ -249,13 +249,13 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             {
                 entries.Add(new StatusBarEntry { Key = TheResourceLevel, Text = Text["Cluster_Metrics", metrics.Workload.Name], OnClick = EventCallback.Factory.Create(this, () => RevealResource(metrics.Kind, metrics.Workload.Namespace, metrics.Workload.Name)) });
             }
-            else if (current is TopologyTab { Focus: { } fixedOn })
+            else if (current is TopologyTab { Focus: { } topologyFocus })
             {
-                entries.Add(new StatusBarEntry { Key = TheResourceLevel, Text = LabelOf(current), OnClick = EventCallback.Factory.Create(this, () => RevealResource(current.Kind, fixedOn.Namespace, fixedOn.Name)) });
+                entries.Add(new StatusBarEntry { Key = TheResourceLevel, Text = LabelOf(current), OnClick = EventCallback.Factory.Create(this, () => RevealResource(current.Kind, topologyFocus.Namespace, topologyFocus.Name)) });
             }
-            else if (current is TimelineTab { Focus: { } personal })
+            else if (current is TimelineTab { Focus: { } timelineFocus })
             {
-                entries.Add(new StatusBarEntry { Key = TheResourceLevel, Text = LabelOf(current), OnClick = EventCallback.Factory.Create(this, () => RevealResource(current.Kind, personal.Namespace, personal.Name)) });
+                entries.Add(new StatusBarEntry { Key = TheResourceLevel, Text = LabelOf(current), OnClick = EventCallback.Factory.Create(this, () => RevealResource(current.Kind, timelineFocus.Namespace, timelineFocus.Name)) });
             }
 
             return entries;
@@ -353,17 +353,17 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
 
     private async Task StopFromTheWidgetAsync(ActivePortForward forward)
     {
-        bool otherServiceForwards = false;
+        bool otherForwards = false;
 
         foreach (ActivePortForward other in Forwards)
         {
             // This becomes true if any active forward has a different id. The server widget is
             // focused after render only when the last forward is stopped, because the forwards
             // widget then goes away.
-            otherServiceForwards |= other.Id != forward.Id;
+            otherForwards |= other.Id != forward.Id;
         }
 
-        _focusTheServerAfterRender = !otherServiceForwards;
+        _focusTheServerAfterRender = !otherForwards;
 
         try
         {
@@ -558,8 +558,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         // Settings kept for this screen override the settings in force until those settings
         // change, which clears them.
         _logChoicesInForce = Dispatcher.Follow(new WatchDesktopSettingsSection<AppLogOptions>(), _ => InvokeAsync(() => _logChoicesKept = null), Log, _ => Task.CompletedTask, cancellationToken);
-        ResourceKindsLayout known = await LaidOutAsync(await Dispatcher.QueryAsync(new ListResourceKinds()), CancellationToken.None);
-        Know(known);
+        Know(await LaidOutAsync(await Dispatcher.QueryAsync(new ListResourceKinds()), CancellationToken.None));
         await KnowTheDashboardsAsync();
         DrawAll();
     }
@@ -603,8 +602,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         // mix in.
         StopFollowingTheKinds();
         _kindsOf = context;
-        ResourceKindsLayout known = await LaidOutAsync(await Dispatcher.QueryAsync(new ListResourceKinds { Context = context }), CancellationToken.None);
-        Know(known);
+        Know(await LaidOutAsync(await Dispatcher.QueryAsync(new ListResourceKinds { Context = context }), CancellationToken.None));
         FollowTheKindsAsync(context, (_kindsWatch = WhileHere()).Token);
     }
 }

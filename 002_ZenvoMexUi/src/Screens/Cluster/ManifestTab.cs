@@ -11,11 +11,11 @@ namespace ZenvoMex.Ui.Screens.Cluster;
 /// </summary>
 internal sealed class ManifestTab : ClusterTab
 {
-    private static int s_news;
+    private static int s_newTabCount;
     /// <summary>
     /// Numbered once per instance across threads, so two new tabs never share a key.
     /// </summary>
-    private readonly int _new = Interlocked.Increment(ref s_news);
+    private readonly int _newNumber = Interlocked.Increment(ref s_newTabCount);
     private string? _key;
 
     public required string Namespace { get; set; }
@@ -64,7 +64,7 @@ internal sealed class ManifestTab : ClusterTab
     /// the same as any existing identity.
     /// </summary>
     public override string Key => _key ??= IsNew
-        ? $"new:{_new}"
+        ? $"new:{_newNumber}"
         : KeyOf(Kind.Name, Namespace, Name);
 
     /// <summary>

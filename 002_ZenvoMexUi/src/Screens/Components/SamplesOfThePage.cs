@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
-using AsyncTask = System.Threading.Tasks.Task;
 
 namespace ZenvoMex.Ui.Screens.Components;
 
@@ -22,11 +21,11 @@ public abstract class SamplesOfThePage : ComponentBase, IHandleEvent
         // A handler that finished synchronously or was cancelled needs no second refresh; Faulted
         // falls through so the awaited exception reaches the renderer.
         return callbackTask.Status is TaskStatus.RanToCompletion or TaskStatus.Canceled
-            ? AsyncTask.CompletedTask
+            ? Task.CompletedTask
             : ShowOnceHandledAsync(callbackTask);
     }
 
-    private async AsyncTask ShowOnceHandledAsync(AsyncTask handled)
+    private async Task ShowOnceHandledAsync(Task handled)
     {
         try
         {
