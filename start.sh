@@ -12,4 +12,4 @@ trap 'kill $(jobs -p) 2>/dev/null || true' EXIT
 dotnet stubs/KubernetesApi/bin/Debug/net10.0/KubernetesApi.dll --port "${KUBERNETES_API_PORT:-0}" --kubeconfig .run/kubeconfig > .run/kubernetes.log 2>&1 &
 until grep -q 'listening on' .run/kubernetes.log; do sleep 0.2; done
 dotnet stubs/JalronorApi/bin/Debug/net10.0/JalronorApi.dll --port 5081 > .run/jalronor.log 2>&1 &
-PATH="$PWD/stubs/az:$PATH" SHELL= AZURE_CONFIG_DIR="$PWD/.run/azure" KUBECONFIG="$PWD/.run/kubeconfig" dotnet 004_ZenvoMexMaui/bin/Debug/net10.0/ZenvoMex.Maui.dll "$@"
+PATH="$PWD/stubs/az:$PATH" SHELL= AZURE_CONFIG_DIR="$PWD/.run/azure" KUBECONFIG="$PWD/.run/kubeconfig" dotnet ZenvoMex.Maui/bin/Debug/net10.0/ZenvoMex.Maui.dll "$@"

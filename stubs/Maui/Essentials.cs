@@ -1,4 +1,4 @@
-// Stand-in for the MAUI Essentials members 008 calls (AppInfo, MainThread, Launcher, FileSystem, SecureStorage,
+// Stand-in for the MAUI Essentials members Jalronor.Sdk.Desktop.Maui calls (AppInfo, MainThread, Launcher, FileSystem, SecureStorage,
 // FilePicker), doing their work on Linux: folders under the user's data and cache directories, secrets in a file
 // only the user can read, dialogs through zenity, links through xdg-open.
 using System.Diagnostics;
