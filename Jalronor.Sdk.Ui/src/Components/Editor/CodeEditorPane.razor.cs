@@ -47,8 +47,8 @@ public sealed partial class CodeEditorPane : ComponentBase, IDisposable
     [Parameter] public IReadOnlyList<CodeProblem>? Problems { get; set; }
     [Parameter] public IReadOnlyList<CodeHint>? Hints { get; set; }
 
-    /// <summary>Asks the page about the symbol at a location; when it knows none, what
-    /// <see cref="Components.Editor.Assists.ValueHints.At"/> says is shown.</summary>
+    /// <summary>Asks the page about the symbol at a location; when it knows none and
+    /// <see cref="ValueHints"/> is on, what <see cref="Components.Editor.Assists.ValueHints.At"/> says is shown.</summary>
     [Parameter] public Func<CodeLocation, Task<CodeDocumentation?>>? Describe { get; set; }
 
     [Parameter] public Func<CodeLocation, Task<CodeCompletion?>>? Complete { get; set; }
@@ -234,7 +234,7 @@ public sealed partial class CodeEditorPane : ComponentBase, IDisposable
 
     /// <summary>What the page says about a symbol - and when it says nothing, what the known values say.</summary>
     async Task<CodeDocumentation?> DescribeAsync(CodeLocation location)
-        => (Describe is null ? null : await Describe(location)) ?? Values.At(location);
+        => (Describe is null ? null : await Describe(location)) ?? (ValueHints ? Values.At(location) : null);
 
     /// <summary>Joins what the page says with what was read of the text - anew only when the page
     /// hands over another collection or the text was read again, so not every render hands the
