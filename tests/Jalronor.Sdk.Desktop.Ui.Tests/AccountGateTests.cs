@@ -71,8 +71,9 @@ public sealed class AccountGateTests : ShellContext
 
         var signUp = Services.GetRequiredService<IStringLocalizer<SignInPanel>>()["SignIn_SignUp"].Value;
         var link = panel.FindAll("a, button").Single(each => each.TextContent.Trim() == signUp);
-        // bUnit throws when no handler listens to keys on the link or above it; none should.
+        // bUnit throws when no handler listens to keys on the link or the show-password button or above them; none should.
         Record.Exception(() => link.KeyDown(new Microsoft.AspNetCore.Components.Web.KeyboardEventArgs { Key = "Enter" }));
+        Record.Exception(() => panel.Find(".text-field-reveal").KeyDown(new Microsoft.AspNetCore.Components.Web.KeyboardEventArgs { Key = "Enter" }));
         link.Click();
         Assert.Equal((0, 1), (sent, signedUp));
 

@@ -88,12 +88,9 @@ public sealed class SignInPanel : ComponentBase
         else if (Ended)
             AddBanner(builder, 13, "ended", BannerKind.Warning, Say("SignIn_Ended"));
 
-        builder.OpenRegion(14);
-        builder.OpenElement(0, "div");
-        builder.AddAttribute(1, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, PressAsync));
-        builder.OpenComponent<FieldGroup>(2);
-        builder.AddComponentParameter(3, "LabelWidth", "var(--space-account-label)");
-        builder.AddComponentParameter(4, "ChildContent", (RenderFragment)(fields =>
+        builder.OpenComponent<FieldGroup>(14);
+        builder.AddComponentParameter(15, "LabelWidth", "var(--space-account-label)");
+        builder.AddComponentParameter(16, "ChildContent", (RenderFragment)(fields =>
         {
             // The value is read through a getter and written back through a setter. Each keystroke
             // updates the field and re-renders, which keeps Filled and the button's Disabled state
@@ -103,8 +100,6 @@ public sealed class SignInPanel : ComponentBase
             AddField(fields, 2, "SignIn_Password", "SignIn_Password_Name", PasswordId, () => _password, value => _password = value, TextFieldType.Password);
         }));
         builder.CloseComponent();
-        builder.CloseElement();
-        builder.CloseRegion();
         builder.AddMarkupContent(17, "\n\n    ");
 
         builder.OpenElement(18, "div");
@@ -167,6 +162,7 @@ public sealed class SignInPanel : ComponentBase
             // Type is only passed for the password field. The email field leaves TextField's own
             // default in place.
             if (type is { } kind) input.AddComponentParameter(5, "Type", kind);
+            input.AddComponentParameter(6, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, PressAsync));
             input.CloseComponent();
         }));
         builder.CloseComponent();
