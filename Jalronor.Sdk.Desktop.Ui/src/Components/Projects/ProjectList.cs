@@ -198,6 +198,8 @@ public sealed class ProjectList : ComponentBase
                 builder.OpenElement(37, "span");
                 builder.AddAttribute(38, "id", more);
                 builder.AddAttribute(39, "class", "project-list-item-more");
+                // Enter on the button opens its menu only, not the selected project as well.
+                builder.AddEventStopPropagationAttribute(44, "onkeydown", true);
                 builder.OpenComponent<ToolbarButton>(40);
                 builder.AddComponentParameter(41, nameof(ToolbarButton.Icon), "general/moreVertical");
                 builder.AddComponentParameter(42, nameof(ToolbarButton.Label), Text["ProjectList_More", project.Name].Value);
