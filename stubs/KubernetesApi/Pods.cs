@@ -33,7 +33,16 @@ public sealed class Pods(Store store, JsonNode data)
             {
                 while (true)
                 {
-                    var client = await listener.AcceptTcpClientAsync();
+                    TcpClient client;
+                    try
+                    {
+                        client = await listener.AcceptTcpClientAsync();
+                    }
+                    catch (SocketException)
+                    {
+                        // One connection was declined, not the port; the next one gets its chance.
+                        continue;
+                    }
                     _ = Task.Run(async () =>
                     {
                         using (client)
