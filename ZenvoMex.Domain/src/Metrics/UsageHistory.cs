@@ -197,17 +197,17 @@ public sealed class UsageHistory
     // reads were forbidden, since otherwise an empty node list means no reading.
     if (nodes.Count > 0)
     {
-      Cpu cpu = nodes.Select(node => node.Cpu!.Value).Aggregate(Cpu.Zero, (sum, node) => sum + node);
-      Memory memory = nodes.Select(node => node.Memory!.Value).Aggregate(Memory.Zero, (sum, node) => sum + node);
+      Cpu cpu = nodes.Select(node => node.Cpu!.Value).Aggregate(Cpu.Zero, (sum, each) => sum + each);
+      Memory memory = nodes.Select(node => node.Memory!.Value).Aggregate(Memory.Zero, (sum, each) => sum + each);
       Add(UsageSeriesKey.Cluster,
         Sample(at, cpu, cpu, memory, memory));
     }
     else if (snapshot.NodesForbidden && containers.Count > 0)
     {
       Cpu cpu = containers.Select(container => container.Cpu!.Value).Aggregate(
-        Cpu.Zero, (sum, container) => sum + container);
+        Cpu.Zero, (sum, each) => sum + each);
       Memory memory = containers.Select(container => container.Memory!.Value).Aggregate(
-        Memory.Zero, (sum, container) => sum + container);
+        Memory.Zero, (sum, each) => sum + each);
       Add(UsageSeriesKey.Cluster,
         Sample(at, cpu, cpu, memory, memory));
     }

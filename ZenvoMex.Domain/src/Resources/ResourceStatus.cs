@@ -120,7 +120,7 @@ public sealed record ResourceStatus
 
             NetworkPolicySnapshot policy => Counted(ResourceHealth.Neutral, StatusCountUnit.Rules, policy.Rules) with
             {
-                Directions = (PolicyDirections)((policy.Ingress ? 1 : 0) | (policy.Egress ? 2 : 0)),
+                Directions = (policy.Ingress ? PolicyDirections.Ingress : PolicyDirections.None) | (policy.Egress ? PolicyDirections.Egress : PolicyDirections.None),
             },
 
             KeyedSnapshot keyed => new ResourceStatus { Health = ResourceHealth.Neutral, Keys = keyed.Keys },

@@ -194,7 +194,7 @@ internal sealed class KeptKind<TItem> where TItem : class, IKubernetesObject<V1O
     // Null once the watch has been overtaken by the cluster.
     private async Task<string?> WatchAsync(string version, CancellationToken cancellationToken)
     {
-        var written = (KubernetesException?)null;
+        KubernetesException? written = null;
         using var held = new WatchResponses.Held();
 
         IAsyncEnumerator<(WatchEventType Type, TItem Item)> watch;

@@ -101,8 +101,8 @@ internal static class PodStates
         var common = ResourceMetadata.SnapshotOf(pod);
         // A pod with no status object still yields a snapshot, with no containers and the phase
         // "Unknown".
-        var status = pod.ValueKind == JsonValueKind.Object && pod.TryGetProperty("status", out var status_)
-            ? status_ : default;
+        var status = pod.ValueKind == JsonValueKind.Object && pod.TryGetProperty("status", out var field)
+            ? field : default;
         var containers = new List<ContainerSnapshot>();
         if (status.ValueKind == JsonValueKind.Object && status.TryGetProperty("containerStatuses", out var items)
             && items.ValueKind == JsonValueKind.Array)

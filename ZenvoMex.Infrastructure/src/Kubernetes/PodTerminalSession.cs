@@ -260,7 +260,7 @@ internal sealed class PodTerminalSession :
                 _said.TrySetResult(said ?? string.Empty);
                 // A disposal that came first has already set null, and TrySetResult leaves that
                 // value in place.
-                _exited.TrySetResult(said is null ? null : PodTerminals.StatusOf(said).Item1);
+                _exited.TrySetResult(said is null ? null : PodTerminals.StatusOf(said).exitCode);
                 // Completing the writer ends the consumer's ReadAsync enumeration once the queued
                 // chunks are drained.
                 _read.Writer.TryComplete();

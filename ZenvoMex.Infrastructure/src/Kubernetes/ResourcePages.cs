@@ -113,7 +113,7 @@ internal static class ResourcePages
         ResourceKind kind,
         Func<TItem, ResourceSnapshot> snapshot) where TList : IItems<TItem>, IMetadata<V1ListMeta> =>
         async (client, space, labels, limit, from, token) =>
-            Paged((IItems<TItem>)await LeanLists.ReadAsync<TList>(client, kind, space, new LeanPage
+            Paged(await LeanLists.ReadAsync<TList>(client, kind, space, new LeanPage
             {
                 // Limit, continuation token and selector pass through unchanged; this reader does
                 // no paging or filtering of its own.

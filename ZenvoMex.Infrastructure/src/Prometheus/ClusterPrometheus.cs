@@ -25,8 +25,8 @@ internal sealed class ClusterPrometheus(ClusterGateway gateway,
 
         // A context the gateway has no client for cannot be searched, and reads as not reached
         // rather than failing.
-        var api = gateway.ClientOf(context);
-        if (api is null)
+        var client = gateway.ClientOf(context);
+        if (client is null)
         {
             return PrometheusSearch.NotReached;
         }
@@ -35,7 +35,7 @@ internal sealed class ClusterPrometheus(ClusterGateway gateway,
         try
         {
             // Awaited inside the try so a failure raised while searching reaches the filter below.
-            return await discovery.SearchAsync(api, cancellationToken);
+            return await discovery.SearchAsync(client, cancellationToken);
         }
         catch (Exception failure) when (PrometheusDiscovery.Unanswered(failure, cancellationToken))
         {

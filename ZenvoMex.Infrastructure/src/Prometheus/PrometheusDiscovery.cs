@@ -112,11 +112,11 @@ internal sealed class PrometheusDiscovery(TimeProvider time)
             // 3 selectors make 30 listings, eight at a time.
             IReadOnlyList<(string Namespace, string Selector)> asked =
                 [.. spaces.SelectMany(space => Selectors.Select(selector => (space, selector)))];
-            listed = await AtOnceAsync(asked, async (asked, token) =>
+            listed = await AtOnceAsync(asked, async (pair, token) =>
                 {
                     try
                     {
-                        return await ListedAsync(client, asked.Namespace, asked.Selector, token)
+                        return await ListedAsync(client, pair.Namespace, pair.Selector, token)
                             .ConfigureAwait(false);
                     }
                     catch (HttpOperationException caught) when (caught.Response.StatusCode == HttpStatusCode.Forbidden)

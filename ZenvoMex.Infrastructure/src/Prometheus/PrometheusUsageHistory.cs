@@ -77,52 +77,52 @@ internal sealed class PrometheusUsageHistory(
         try
         {
             var cluster = ask.Asks(UsageSeriesKind.Cluster)
-                ? (api.RangeAsync(ClusterCpu, range.Start, range.End, range.Step, cancellationToken),
-                    api.RangeAsync(ClusterMemory, range.Start, range.End, range.Step, cancellationToken))
+                ? (Cpu: api.RangeAsync(ClusterCpu, range.Start, range.End, range.Step, cancellationToken),
+                    Memory: api.RangeAsync(ClusterMemory, range.Start, range.End, range.Step, cancellationToken))
                 : default;
 
             var nodes = ask.Asks(UsageSeriesKind.Node)
-                ? (api.RangeAsync(NodeCpu, range.Start, range.End, range.Step, cancellationToken),
-                    api.RangeAsync(NodeMemory, range.Start, range.End, range.Step, cancellationToken))
+                ? (Cpu: api.RangeAsync(NodeCpu, range.Start, range.End, range.Step, cancellationToken),
+                    Memory: api.RangeAsync(NodeMemory, range.Start, range.End, range.Step, cancellationToken))
                 : default;
 
             var containers = ask.Asks(UsageSeriesKind.Container)
-                ? (api.RangeAsync(ContainerCpu, range.Start, range.End, range.Step, cancellationToken),
-                    api.RangeAsync(ContainerMemory, range.Start, range.End, range.Step, cancellationToken))
+                ? (Cpu: api.RangeAsync(ContainerCpu, range.Start, range.End, range.Step, cancellationToken),
+                    Memory: api.RangeAsync(ContainerMemory, range.Start, range.End, range.Step, cancellationToken))
                 : default;
 
             // The workloads a pod belongs to come from the API, where the
             // cadvisor label only names the pod itself: a deployment's or
             // statefulset's container history belongs under that workload's row.
-            var workloads = containers.Item1 is null
+            var workloads = containers.Cpu is null
                 ? null : metrics.WorkloadsAsync(context, client, cancellationToken);
             // Task.WhenAll rejects null entries, so OfType drops the tasks of kinds not asked for;
             // the later awaits then only read finished tasks, and a failure in any query surfaces
             // here for the filter below.
             await Task.WhenAll([.. new Task[]
             {
-                cluster.Item1!, cluster.Item2!, nodes.Item1!, nodes.Item2!,
-                containers.Item1!, containers.Item2!, workloads!
+                cluster.Cpu!, cluster.Memory!, nodes.Cpu!, nodes.Memory!,
+                containers.Cpu!, containers.Memory!, workloads!
             }.OfType<Task>()]);
 
-            if (cluster.Item1 is not null)
+            if (cluster.Cpu is not null)
             {
                 series.AddRange(Joined(
-                    await cluster.Item1, await cluster.Item2!, _ => UsageSeriesKey.Cluster));
+                    await cluster.Cpu, await cluster.Memory!, _ => UsageSeriesKey.Cluster));
             }
 
-            if (nodes.Item1 is not null)
+            if (nodes.Cpu is not null)
             {
                 series.AddRange(Joined(
-                    await nodes.Item1, await nodes.Item2!,
+                    await nodes.Cpu, await nodes.Memory!,
                     result => result.Label("node") is { } node
                         ? UsageSeriesKey.Node(node) : null));
             }
 
-            if (containers.Item1 is not null)
+            if (containers.Cpu is not null)
             {
                 series.AddRange(OfContainers(
-                    await containers.Item1, await containers.Item2!, await workloads!));
+                    await containers.Cpu, await containers.Memory!, await workloads!));
             }
         }
         catch (Exception exception) when (
