@@ -33,11 +33,9 @@ internal sealed class ListClusterContextsHandler : IQueryHandler<ListClusterCont
         // A failed reading carries no contexts, so the result is shaped from the error alone.
         if (error is not null)
         {
-            var reason = error.Code;
-
             // Only these two codes are mapped; any other code throws rather than being shown as an
             // empty list.
-            return reason switch
+            return error.Code switch
             {
                 "kubeconfig.missing" => new ClusterContextList
                 {

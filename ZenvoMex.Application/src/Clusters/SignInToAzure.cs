@@ -44,15 +44,15 @@ internal sealed class SignInToAzureHandler : ICommandHandler<SignInToAzure, Azur
         // An unreadable file is the filed reason, and naming its tenant asks
         // the server and changes nothing — both things a dry run refuses to do.
         // Asking once at the top keeps one verdict about which cluster this is.
-        var sign = await kubeconfig.AzureCliSignInAsync(command.Context, cancellationToken);
+        var signIn = await kubeconfig.AzureCliSignInAsync(command.Context, cancellationToken);
         // A null answer means the context gives no Azure CLI sign-in. It is refused without error
         // text, and the CLI is never started.
-        if (sign is null)
+        if (signIn is null)
         {
             return AzureSignInResult.Refused(null);
         }
 
-        var login = await azure.SignInAsync(sign, cancellationToken);
+        var login = await azure.SignInAsync(signIn, cancellationToken);
 
         // Only SignedIn and Cancelled map directly. Every other outcome, including any added
         // later, becomes a refusal carrying the CLI's error.

@@ -69,11 +69,11 @@ public static class ServiceCollectionExtensions
         services.TryAddScoped<ConnectionLifecycle<KubeContext, OpenCluster>>(provider => new(
             provider.GetRequiredService<IConnector<KubeContext, OpenCluster>>(),
             new DirectReach(),
-            new SavedProjectSecrets(new InMemorySecretStore(), TheSecretsOfNoContext)));
+            new SavedProjectSecrets(new InMemorySecretStore(), TheSecretsScope)));
         return services;
     }
 
-    const string TheSecretsOfNoContext = "context";
+    const string TheSecretsScope = "context";
 
     /// <summary>Registers the rules of analysis.</summary>
     private static void AddZenmeVianalysisRules(this IServiceCollection services)

@@ -154,12 +154,12 @@ internal sealed class WorkloadPods
 
                     case ResourceChange change:
 
-                        var added = change.Item;
+                        var changedPod = change.Item;
 
-                        if (!_known.Contains(added.Name))
+                        if (!_known.Contains(changedPod.Name))
                         {
                             await JoinAsync(
-                                added.Name,
+                                changedPod.Name,
                                 cancellationToken);
                         }
                         else
@@ -167,7 +167,7 @@ internal sealed class WorkloadPods
                             // A change to a known pod wakes its follower from a pause, for
                             // instance when its container has just started.
                             _followed
-                                .GetValueOrDefault(added.Name)
+                                .GetValueOrDefault(changedPod.Name)
                                 ?.Nudge();
                         }
 

@@ -51,7 +51,7 @@ internal sealed class GetClusterOverviewHandler(IClusterGateway gateway, IDispat
     // string. A reading counts as ended only when both parts match.
     var usedPods = measured.Pods.Where(pod => !ended.Contains((pod.Namespace, pod.Name))).ToList();
 
-    var measuredForUs = measured.Availability == UsageAvailabilityKind.Available;
+    var usageMeasured = measured.Availability == UsageAvailabilityKind.Available;
     // GroupBy keeps the first reading when a node name repeats. ToDictionary alone would throw on
     // a duplicate key.
     var usedNodes = measured.Nodes
@@ -84,7 +84,7 @@ internal sealed class GetClusterOverviewHandler(IClusterGateway gateway, IDispat
       {
         Allocatable = nodesForbidden ? 0 : measured.Nodes.Sum(static node => node.AllocatableCpuMillicores),
         Requested = usedPods.Sum(static pod => pod.CpuRequestMillicores ?? 0),
-        Used = measuredForUs
+        Used = usageMeasured
           ? nodesForbidden
             ? SumOf(usedPods.Select(static pod => pod.CpuMillicores))
             : SumOf(measured.Nodes.Select(static node => node.CpuMillicores))
@@ -94,7 +94,7 @@ internal sealed class GetClusterOverviewHandler(IClusterGateway gateway, IDispat
       {
         Allocatable = nodesForbidden ? 0 : measured.Nodes.Sum(static node => node.AllocatableMemoryBytes),
         Requested = usedPods.Sum(static pod => pod.MemoryRequestBytes ?? 0),
-        Used = measuredForUs
+        Used = usageMeasured
           ? nodesForbidden
             ? SumOf(usedPods.Select(static pod => pod.MemoryBytes))
             : SumOf(measured.Nodes.Select(static node => node.MemoryBytes))
@@ -103,7 +103,7 @@ internal sealed class GetClusterOverviewHandler(IClusterGateway gateway, IDispat
       NodeList = nodesHere.Select(node => NodeOf(
           node,
           usedNodes.GetValueOrDefault(node.Name),
-          measuredForUs))
+          usageMeasured))
         .ToList()
     };
   }

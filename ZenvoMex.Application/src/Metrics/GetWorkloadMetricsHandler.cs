@@ -58,7 +58,7 @@ internal sealed class GetWorkloadMetricsHandler(
             .ToList();
 
         // Pods that have already succeeded or failed are not counted as running.
-        var pinned = live.Select(container => container.Pod).Distinct(StringComparer.Ordinal)
+        var running = live.Select(container => container.Pod).Distinct(StringComparer.Ordinal)
             .Where(pod => podsByName.GetValueOrDefault(pod)?.Phase is not ("Succeeded" or "Failed"))
             .ToList();
 
@@ -92,7 +92,7 @@ internal sealed class GetWorkloadMetricsHandler(
             Ready = (snapshot as WorkloadSnapshot)?.Ready,
             Desired = (snapshot as WorkloadSnapshot)?.Desired,
             Phase = (snapshot as PodSnapshot)?.Phase,
-            Pods = isPod ? snapshot is null ? 0 : 1 : pinned.Count,
+            Pods = isPod ? snapshot is null ? 0 : 1 : running.Count,
             Restarts = containers.Sum(view => view.Restarts),
             LastTerminationReason = standing?.LastTerminationReason,
             LastTerminationContainer = standing?.Name,

@@ -187,9 +187,9 @@ internal sealed class GetRightsizedManifestHandler(IDispatcher dispatcher, IMani
                 continue;
             }
 
-            foreach ((string[] quantity, string text) in paths)
+            foreach ((string[] fieldPath, string text) in paths)
             {
-                if (Find(container, quantity) is ManifestScalar { Span: { } span } scalar
+                if (Find(container, fieldPath) is ManifestScalar { Span: { } span } scalar
                     && InPlace(yaml, lines, span) is (int offset, int end))
                 {
                     edits.Add((offset, end, text));
@@ -205,7 +205,7 @@ internal sealed class GetRightsizedManifestHandler(IDispatcher dispatcher, IMani
                 // The tree is updated even when the byte edit succeeds. If any later quantity
                 // blocks, the rewritten document must carry every change, not just the ones that
                 // came after the block.
-                container = With(container, quantity, new ManifestScalar { Text = text, IsPlain = true });
+                container = With(container, fieldPath, new ManifestScalar { Text = text, IsPlain = true });
             }
 
             items[index] = container;

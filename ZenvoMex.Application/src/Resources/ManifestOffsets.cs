@@ -43,11 +43,8 @@ internal static class ManifestOffsets
         string applied = yaml;
         // Edits are applied from the highest offset down, so the offsets still to be applied stay
         // valid. Edits are assumed not to overlap.
-        foreach ((int offset, int end, string inserted) edit in edits.OrderByDescending(((int offset, int, string) edit) => edit.offset))
+        foreach ((int offset, int end, string inserted) in edits.OrderByDescending(((int offset, int, string) edit) => edit.offset))
         {
-            int offset = edit.offset;
-            int end = edit.end;
-            string inserted = edit.inserted;
             applied = string.Concat(applied.AsSpan(0, offset), inserted.AsSpan(), applied.AsSpan(end));
         }
         return applied;

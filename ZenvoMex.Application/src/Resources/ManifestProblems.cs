@@ -16,7 +16,7 @@ internal static class ManifestProblems
             Kind = Enum.Parse<ManifestProblemKind>(problem.Kind.ToString()),
             Severity = ((problem.Severity == Domain.Resources.ManifestProblemSeverity.Warning) ? Contracts.Resources.ManifestProblemSeverity.Warning : Contracts.Resources.ManifestProblemSeverity.Error),
             Subject = problem.Subject,
-            Expected = (problem.Expected.HasValue ? new ManifestValueType?(ManifestValueTypes.Of(problem.Expected.Value)) : null),
+            Expected = (problem.Expected.HasValue ? ManifestValueTypes.Of(problem.Expected.Value) : null),
             Allowed = problem.Allowed,
             Message = problem.Message,
             Line = problem.Span.Start.Line,

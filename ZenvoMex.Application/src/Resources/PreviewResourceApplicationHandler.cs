@@ -75,10 +75,7 @@ internal sealed class PreviewResourceApplicationHandler : IQueryHandler<PreviewR
             return Compared(string.Empty, null, type, created);
         }
 
-        var namespaced = type.IsNamespaced;
-        var namespace_ = namespaced ? manifest.Namespace : null;
-
-        var existing = await _gateway.ReadAsync(query.Context, type, namespace_, manifest.Name, cancellationToken);
+        var existing = await _gateway.ReadAsync(query.Context, type, type.IsNamespaced ? manifest.Namespace : null, manifest.Name, cancellationToken);
 
         if (existing.Outcome.Error is { } readRefused)
         {

@@ -24,7 +24,7 @@ internal sealed class ResourceRowsLayout
     private IReadOnlyDictionary<string, ResourceRowUsageView> _usage =
         new Dictionary<string, ResourceRowUsageView>(StringComparer.Ordinal);
 
-    private ResourceUsageView? _usageOf;
+    private ResourceUsageView? _joinedUsage;
 
     private bool _truncated;
     private ResourceListRefusal? _refusal;
@@ -81,12 +81,12 @@ internal sealed class ResourceRowsLayout
     {
         // This compares by reference. Passing the same usage instance again, or null again, keeps
         // the joined figures; a new instance is rejoined even if its content is equal.
-        if (ReferenceEquals(usage, _usageOf))
+        if (ReferenceEquals(usage, _joinedUsage))
         {
             return;
         }
 
-        _usageOf = usage;
+        _joinedUsage = usage;
         // Usage that is absent joins nothing, and neither does any kind besides Pods
         // and Nodes. The rows then carry null usage.
         IReadOnlyDictionary<NamedResource, ResourceRowUsageView> joined = usage is null

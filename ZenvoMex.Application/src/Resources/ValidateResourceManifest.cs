@@ -49,7 +49,7 @@ internal sealed class ValidateResourceManifestHandler : IQueryHandler<ValidateRe
         var problems = new List<ManifestProblem>();
         // This records whether any document reached a schema. It separates "fits" (an empty list)
         // from "nothing to check against" (null).
-        var held = false;
+        var anyChecked = false;
         foreach (var document in documents.Documents.OfType<ManifestMapping>())
         {
             // Documents lacking a non-empty apiVersion or kind are skipped without a problem.
@@ -67,7 +67,7 @@ internal sealed class ValidateResourceManifestHandler : IQueryHandler<ValidateRe
                 continue;
             }
 
-            held = true;
+            anyChecked = true;
             foreach (var each in ManifestValidation.Of(document, schema))
             {
                 problems.Add(ManifestProblems.Of(each));
@@ -75,7 +75,7 @@ internal sealed class ValidateResourceManifestHandler : IQueryHandler<ValidateRe
         }
 
         // Null is returned only when no document could be checked at all.
-        return held ? problems : null;
+        return anyChecked ? problems : null;
     }
 
     /// <summary>The scalar's text when there is one to give.</summary>

@@ -64,12 +64,12 @@ internal sealed class WatchResourceManifestHandler(
                     }
 
                     if (signal.Kind is (ResourceEventKind.Added or ResourceEventKind.Modified) &&
-                        signal.Manifest is { } one)
+                        signal.Manifest is { } manifest)
                     {
                         since = signal.Version ?? since;
                         failures = 0;
 
-                        var now = new Delivered(one.Yaml, signal.Version, one.Declared);
+                        var now = new Delivered(manifest.Yaml, signal.Version, manifest.Declared);
                         if (Changed(last, now) is { } change) { last = now; yield return change; }
                         continue;
                     }

@@ -207,7 +207,7 @@ internal sealed class WatchResourcesHandler(IClusterGateway gateway, TimeProvide
 
                 // Deadlines only matter while shown; when hidden the wait relies on steps or
                 // arrangement changes alone.
-                var reads = condition.Shown
+                var deadline = condition.Shown
                     ? Earliest(Earliest(filterUntil, holdUntil), holding
                             ? condition.UsageAwaitedUntil
                             : null)
@@ -216,7 +216,7 @@ internal sealed class WatchResourcesHandler(IClusterGateway gateway, TimeProvide
                 using var poll = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
 
                 var ready = steps.Reader.WaitToReadAsync(poll.Token).AsTask();
-                var wake = reads is { } until
+                var wake = deadline is { } until
                     ? Task.Delay(Later(until - now), time, poll.Token)
                     : Task.Delay(Timeout.Infinite, poll.Token);
 

@@ -30,7 +30,7 @@ public static class WorkloadViews
                    ? AutoscalerBoundsFault.None
                    : AutoscalerBounds.Of(leastCount.Value, mostCount.Value) is not null
                        ? AutoscalerBoundsFault.None
-                       : leastCount.Value < 1
+                       : leastCount.Value < AutoscalerBounds.Fewest
                            ? AutoscalerBoundsFault.LeastTooSmall
                            : AutoscalerBoundsFault.LeastAboveMost);
     }

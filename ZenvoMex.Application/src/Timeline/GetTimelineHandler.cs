@@ -66,8 +66,8 @@ internal sealed class GetTimelineHandler : IQueryHandler<GetTimeline, TimelineVi
                 // When more entries pass than the limit, the newest by Start are chosen, ties
                 // going to the later position, and a negative limit keeps none. Marking positions
                 // rather than reordering keeps the survivors in the store's order.
-                var ats = kept.Select((entry, at) => (entry, at)).OrderByDescending((each) => each.entry.Start).ThenByDescending((each) => each.at).Take(Math.Max(0, limit.Value)).Select((each) => each.at).ToHashSet();
-                kept = [.. kept.Where((_, at) => ats.Contains(at))];
+                var newest = kept.Select((entry, at) => (entry, at)).OrderByDescending((each) => each.entry.Start).ThenByDescending((each) => each.at).Take(Math.Max(0, limit.Value)).Select((each) => each.at).ToHashSet();
+                kept = [.. kept.Where((_, at) => newest.Contains(at))];
             }
         }
 
