@@ -336,7 +336,7 @@ public sealed class NotificationStack : ComponentBase, IAsyncDisposable
             builder.AddComponentParameter(60, "id", drawn.Id + "-more");
             builder.AddComponentParameter(61, "Icon", "general/moreVertical");
             builder.AddComponentParameter(62, "Label", Localized["NotificationStack_More"].Value);
-            builder.AddComponentParameter(63, "Expanded", (bool?)drawn.Menu);
+            builder.AddComponentParameter(63, "Expanded", drawn.Menu);
             builder.AddComponentParameter(64, "TooltipPlacement", TooltipPlacement.BelowEnd);
             builder.AddComponentParameter(65, "OnClick", EventCallback.Factory.Create(this, () => { drawn.Menu = !drawn.Menu; }));
             builder.CloseComponent();

@@ -205,12 +205,12 @@ public sealed class GraphDrawing
         // The label sits at the curve's middle: (P0 + 3 P1 + 3 P2 + P3) / 8.
         return new PlacedEdge(
             edge,
-            $"M{N(start.X)},{N(start.Y)} C{N(first.X)},{N(first.Y)} {N(second.X)},{N(second.Y)} {N(end.X)},{N(end.Y)}",
+            $"M{Number(start.X)},{Number(start.Y)} C{Number(first.X)},{Number(first.Y)} {Number(second.X)},{Number(second.Y)} {Number(end.X)},{Number(end.Y)}",
             (start.X + 3 * first.X + 3 * second.X + end.X) / 8,
             (start.Y + 3 * first.Y + 3 * second.Y + end.Y) / 8);
     }
 
-    internal static string N(double value) => value.ToString("0.##", CultureInfo.InvariantCulture);
+    internal static string Number(double value) => value.ToString("0.##", CultureInfo.InvariantCulture);
 
     /// <summary>A node placed in its layer, by the top left corner of its box.</summary>
     public sealed record PlacedNode(GraphNode Node, int Layer, double X, double Y);

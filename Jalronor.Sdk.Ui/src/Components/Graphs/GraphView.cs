@@ -92,7 +92,7 @@ public sealed class GraphView : ComponentBase
         var (x, y, width, height) = _view ?? (0, 0, drawing.Width, drawing.Height);
         builder.OpenElement(5, "svg");
         builder.AddAttribute(6, "class", "graph-view-plot");
-        builder.AddAttribute(7, "viewBox", $"{N(x)} {N(y)} {N(width)} {N(height)}");
+        builder.AddAttribute(7, "viewBox", $"{Number(x)} {Number(y)} {Number(width)} {Number(height)}");
         builder.AddAttribute(8, "role", "group");
         builder.AddAttribute(9, "aria-label", Label);
         builder.AddAttribute(10, "style", "width: 100%; height: 100%; font-size: 12px");
@@ -127,8 +127,8 @@ public sealed class GraphView : ComponentBase
             if (edge.Edge.Label is { Length: > 0 } label)
             {
                 builder.OpenElement(30, "text");
-                builder.AddAttribute(31, "x", N(edge.LabelX));
-                builder.AddAttribute(32, "y", N(edge.LabelY - 3));
+                builder.AddAttribute(31, "x", Number(edge.LabelX));
+                builder.AddAttribute(32, "y", Number(edge.LabelY - 3));
                 builder.AddAttribute(33, "text-anchor", "middle");
                 builder.AddAttribute(34, "style", "fill: currentColor; opacity: 0.7; font-size: 10px");
                 builder.AddContent(35, label);
@@ -160,7 +160,7 @@ public sealed class GraphView : ComponentBase
         builder.SetKey(id);
         builder.AddAttribute(1, "class", chosen ? "graph-node graph-node-selected" : "graph-node");
         builder.AddAttribute(2, "data-node", id);
-        builder.AddAttribute(3, "transform", $"translate({N(placed.X)},{N(placed.Y)})");
+        builder.AddAttribute(3, "transform", $"translate({Number(placed.X)},{Number(placed.Y)})");
         builder.AddAttribute(4, "role", "button");
         builder.AddAttribute(5, "tabindex", "0");
         builder.AddAttribute(6, "aria-pressed", chosen ? "true" : "false");
@@ -179,8 +179,8 @@ public sealed class GraphView : ComponentBase
         builder.AddContent(14, node.Label);
         builder.CloseElement();
         builder.OpenElement(15, "rect");
-        builder.AddAttribute(16, "width", N(NodeWidth));
-        builder.AddAttribute(17, "height", N(NodeHeight));
+        builder.AddAttribute(16, "width", Number(NodeWidth));
+        builder.AddAttribute(17, "height", Number(NodeHeight));
         builder.AddAttribute(18, "rx", "4");
         builder.AddAttribute(19, "style", $"fill: var(--graph-node, #8881); stroke: {colour}; stroke-width: {(chosen ? "3" : "1.5")}");
         builder.CloseElement();
@@ -205,13 +205,13 @@ public sealed class GraphView : ComponentBase
             builder.OpenElement(30, "g");
             builder.AddAttribute(31, "class", "graph-node-badge");
             builder.OpenElement(32, "circle");
-            builder.AddAttribute(33, "cx", N(NodeWidth));
+            builder.AddAttribute(33, "cx", Number(NodeWidth));
             builder.AddAttribute(34, "cy", "0");
             builder.AddAttribute(35, "r", "9");
             builder.AddAttribute(36, "style", $"fill: {colour}");
             builder.CloseElement();
             builder.OpenElement(37, "text");
-            builder.AddAttribute(38, "x", N(NodeWidth));
+            builder.AddAttribute(38, "x", Number(NodeWidth));
             builder.AddAttribute(39, "y", "4");
             builder.AddAttribute(40, "text-anchor", "middle");
             builder.AddAttribute(41, "style", "fill: #fff; font-size: 10px");

@@ -162,7 +162,7 @@ public sealed class Alert : ComponentBase, IAsyncDisposable
         {
             builder.OpenComponent<Checkbox>(35);
             // A box with no label of its own falls back to the localized default.
-            builder.AddComponentParameter(36, "Label", box.Label ?? (string)Localized["Alert_DoNotAskAgain"]);
+            builder.AddComponentParameter(36, "Label", box.Label ?? Localized["Alert_DoNotAskAgain"]);
             builder.AddComponentParameter(37, "Checked", box.Checked);
             builder.AddComponentParameter(38, "CheckedChanged", EventCallback.Factory.Create<bool>(this, box.CheckedChanged));
             builder.CloseComponent();

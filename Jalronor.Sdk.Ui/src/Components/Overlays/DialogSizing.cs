@@ -16,5 +16,5 @@ internal static class DialogSizing {
     /// <summary>
     /// The cap wins over the minimum when they conflict.
     /// </summary>
-    static int Within(int min, int value, int max) => Math.Min(Math.Max(min, value), max);
+    static int Within(int value, int min, int max) => Math.Min(Math.Max(min, value), max);
 }

@@ -38,7 +38,7 @@ public sealed class ToolbarMenu : ComponentBase
         builder.AddComponentParameter(2, nameof(ToolbarButton.Label), Text ?? Label);
         builder.AddComponentParameter(3, nameof(ToolbarButton.ShowsLabel), true);
         builder.AddComponentParameter(4, nameof(ToolbarButton.Dropdown), true);
-        builder.AddComponentParameter(5, nameof(ToolbarButton.Expanded), (bool?)_open);
+        builder.AddComponentParameter(5, nameof(ToolbarButton.Expanded), _open);
         builder.AddComponentParameter(6, "aria-label", Text is null ? Label : $"{Label}: {Text}");
         builder.AddComponentParameter(7, nameof(ToolbarButton.OnClick), EventCallback.Factory.Create(this, () => _open = !_open));
         builder.CloseComponent();

@@ -67,15 +67,15 @@ public sealed partial class SortableHeader : ComponentBase, IAsyncDisposable
     {
         if (!firstRender)
             return;
-        var asset = await Script.InvokeAsync<IJSObjectReference>("import", TheModule);
+        var module = await Script.InvokeAsync<IJSObjectReference>("import", TheModule);
         // The import can finish after DisposeAsync has run; the late module is disposed here
         // instead of being kept, since nothing else would release it.
         if (_disposed)
         {
-            await asset.DisposeAsync();
+            await module.DisposeAsync();
             return;
         }
-        _module = asset;
+        _module = module;
         await _module.InvokeVoidAsync("keep", _button);
     }
 

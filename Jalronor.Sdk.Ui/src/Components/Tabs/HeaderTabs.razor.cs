@@ -224,52 +224,52 @@ public sealed partial class HeaderTabs : ComponentBase, IAsyncDisposable
         await SelectAsync(key);
     }
 
-    private RenderFragment HeaderTab(HeaderTabItem tab, string? describedBy) => context =>
+    private RenderFragment HeaderTab(HeaderTabItem tab, string? describedBy) => builder =>
     {
         // Tab state lives on this div; the close button sits inside it but stops its own click, so
         // closing never also selects.
-        context.OpenElement(0, "div");
-        context.AddAttribute(1, "id", IdOf(tab.Key));
-        context.AddAttribute(2, "class",
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "id", IdOf(tab.Key));
+        builder.AddAttribute(2, "class",
             tab.Key == Selected ? "header-tab header-tab-selected" : "header-tab");
-        context.AddAttribute(3, "role", "tab");
-        context.AddAttribute(4, "tabindex", tab.Key == Reachable ? "0" : "-1");
-        context.AddAttribute(5, "aria-selected", tab.Key == Selected ? "true" : "false");
-        context.AddAttribute(6, "aria-controls", tab.Controls);
-        context.AddAttribute(7, "aria-labelledby", NameOf(tab.Key));
-        context.AddAttribute(8, "aria-describedby", describedBy);
-        context.AddAttribute(9, "onclick", EventCallback.Factory.Create(this, () => SelectAsync(tab.Key)));
-        context.AddAttribute(10, "onfocus", EventCallback.Factory.Create(this, () => _focused = tab.Key));
-        context.AddAttribute(11, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this,
+        builder.AddAttribute(3, "role", "tab");
+        builder.AddAttribute(4, "tabindex", tab.Key == Reachable ? "0" : "-1");
+        builder.AddAttribute(5, "aria-selected", tab.Key == Selected ? "true" : "false");
+        builder.AddAttribute(6, "aria-controls", tab.Controls);
+        builder.AddAttribute(7, "aria-labelledby", NameOf(tab.Key));
+        builder.AddAttribute(8, "aria-describedby", describedBy);
+        builder.AddAttribute(9, "onclick", EventCallback.Factory.Create(this, () => SelectAsync(tab.Key)));
+        builder.AddAttribute(10, "onfocus", EventCallback.Factory.Create(this, () => _focused = tab.Key));
+        builder.AddAttribute(11, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this,
             pressed => PressAsync(tab, pressed)));
         // Keying by tab key keeps each tab's element and focus attached to its own item when tabs
         // are added, removed or reordered.
-        context.SetKey(tab.Key);
-        context.OpenElement(12, "span");
-        context.AddAttribute(13, "id", NameOf(tab.Key));
-        context.AddAttribute(14, "class", "header-tab-name");
-        context.OpenElement(15, "span");
-        context.AddAttribute(16, "class", "header-tab-label");
-        context.AddContent(17, tab.Label);
-        context.CloseElement();
+        builder.SetKey(tab.Key);
+        builder.OpenElement(12, "span");
+        builder.AddAttribute(13, "id", NameOf(tab.Key));
+        builder.AddAttribute(14, "class", "header-tab-name");
+        builder.OpenElement(15, "span");
+        builder.AddAttribute(16, "class", "header-tab-label");
+        builder.AddContent(17, tab.Label);
+        builder.CloseElement();
         if (tab.Invalid)
         {
-            context.OpenElement(18, "span");
-            context.AddAttribute(19, "class", "header-tab-error");
-            context.AddAttribute(20, "role", "img");
-            context.AddAttribute(21, "aria-label", Text["HeaderTabs_Invalid"]);
-            context.CloseElement();
+            builder.OpenElement(18, "span");
+            builder.AddAttribute(19, "class", "header-tab-error");
+            builder.AddAttribute(20, "role", "img");
+            builder.AddAttribute(21, "aria-label", Text["HeaderTabs_Invalid"]);
+            builder.CloseElement();
         }
 
-        context.CloseElement();
+        builder.CloseElement();
         if (OnClose.HasDelegate)
         {
-            context.OpenComponent<TabClose>(22);
-            context.AddComponentParameter(23, "Label", (string)Text["HeaderTabs_Close"]);
-            context.AddComponentParameter(24, "OnClose", EventCallback.Factory.Create(this, () => OnClose.InvokeAsync(tab.Key)));
-            context.CloseComponent();
+            builder.OpenComponent<TabClose>(22);
+            builder.AddComponentParameter(23, "Label", (string)Text["HeaderTabs_Close"]);
+            builder.AddComponentParameter(24, "OnClose", EventCallback.Factory.Create(this, () => OnClose.InvokeAsync(tab.Key)));
+            builder.CloseComponent();
         }
 
-        context.CloseElement();
+        builder.CloseElement();
     };
 }

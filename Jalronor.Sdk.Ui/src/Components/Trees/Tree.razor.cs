@@ -400,7 +400,7 @@ public sealed class Tree : ComponentBase, IAsyncDisposable
             builder.AddAttribute(43, "class", "tree-node-hint");
             builder.OpenComponent<Hint>(44);
             builder.AddComponentParameter(45, "Text", hint);
-            builder.AddComponentParameter(46, "Lines", (int?)1);
+            builder.AddComponentParameter(46, "Lines", 1);
             builder.CloseComponent();
             builder.CloseElement();
         }

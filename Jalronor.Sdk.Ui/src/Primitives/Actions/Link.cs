@@ -201,56 +201,56 @@ public sealed partial class Link : ComponentBase
     }
 
     // The label and its glyphs, the one face both the tag and the button above wear.
-    private RenderFragment Content => __builder =>
+    private RenderFragment Content => builder =>
     {
         // Start and End are exclusive, so at most one position glyph is drawn; an Icon with any
         // other IconPosition value draws none.
         if (Icon is not null && IconAt == IconPosition.Start)
         {
-            __builder.OpenElement(28, "span");
-            __builder.AddAttribute(29, "class", "link-icon");
-            __builder.OpenComponent<Jalronor.Sdk.Ui.Primitives.Icons.Icon>(31);
-            __builder.AddComponentParameter(32, "Name", Icon);
-            __builder.CloseComponent();
-            __builder.CloseElement();
+            builder.OpenElement(28, "span");
+            builder.AddAttribute(29, "class", "link-icon");
+            builder.OpenComponent<Jalronor.Sdk.Ui.Primitives.Icons.Icon>(31);
+            builder.AddComponentParameter(32, "Name", Icon);
+            builder.CloseComponent();
+            builder.CloseElement();
         }
 
         // The label span is always written, even for an empty Label, so the glyph spans keep their
         // place around it.
-        __builder.OpenElement(33, "span");
-        __builder.AddAttribute(34, "class", "link-label");
-        __builder.AddContent(36, Label);
-        __builder.CloseElement();
+        builder.OpenElement(33, "span");
+        builder.AddAttribute(34, "class", "link-label");
+        builder.AddContent(36, Label);
+        builder.CloseElement();
 
         if (Icon is not null && IconAt == IconPosition.End)
         {
-            __builder.OpenElement(37, "span");
-            __builder.AddAttribute(38, "class", "link-icon");
-            __builder.OpenComponent<Jalronor.Sdk.Ui.Primitives.Icons.Icon>(40);
-            __builder.AddComponentParameter(41, "Name", Icon);
-            __builder.CloseComponent();
-            __builder.CloseElement();
+            builder.OpenElement(37, "span");
+            builder.AddAttribute(38, "class", "link-icon");
+            builder.OpenComponent<Jalronor.Sdk.Ui.Primitives.Icons.Icon>(40);
+            builder.AddComponentParameter(41, "Name", Icon);
+            builder.CloseComponent();
+            builder.CloseElement();
         }
 
         // The external glyph reports the step out, the chevron that more is offered beneath the label.
         if (External)
         {
-            __builder.OpenElement(42, "span");
-            __builder.AddAttribute(43, "class", "link-glyph");
-            __builder.OpenComponent<Jalronor.Sdk.Ui.Primitives.Icons.Icon>(45);
-            __builder.AddComponentParameter(46, "Name", "general/externalLink");
-            __builder.CloseComponent();
-            __builder.CloseElement();
+            builder.OpenElement(42, "span");
+            builder.AddAttribute(43, "class", "link-glyph");
+            builder.OpenComponent<Jalronor.Sdk.Ui.Primitives.Icons.Icon>(45);
+            builder.AddComponentParameter(46, "Name", "general/externalLink");
+            builder.CloseComponent();
+            builder.CloseElement();
         }
 
         if (Dropdown)
         {
-            __builder.OpenElement(47, "span");
-            __builder.AddAttribute(48, "class", "link-glyph");
-            __builder.OpenComponent<Jalronor.Sdk.Ui.Primitives.Icons.Icon>(50);
-            __builder.AddComponentParameter(51, "Name", "general/chevronDown");
-            __builder.CloseComponent();
-            __builder.CloseElement();
+            builder.OpenElement(47, "span");
+            builder.AddAttribute(48, "class", "link-glyph");
+            builder.OpenComponent<Jalronor.Sdk.Ui.Primitives.Icons.Icon>(50);
+            builder.AddComponentParameter(51, "Name", "general/chevronDown");
+            builder.CloseComponent();
+            builder.CloseElement();
         }
     };
 }

@@ -174,11 +174,11 @@ public sealed partial class ToolbarButton : ComponentBase, IHandleEvent
             builder.AddComponentParameter(3, nameof(Tooltip.Detail), Unavailable);
             builder.AddComponentParameter(4, nameof(Tooltip.Placement), TooltipPlacement);
             builder.AddAttribute(5, nameof(Tooltip.ChildContent),
-                                 (RenderFragment<TooltipTarget>)(context => __builder2 =>
+                                 (RenderFragment<TooltipTarget>)(target => content =>
                                  {
                                      // The tooltip supplies the id the button points at, so the
                                      // description and the tooltip text stay linked.
-                                     __builder2.AddContent(6, Face(context.DescribedBy));
+                                     content.AddContent(6, Face(target.DescribedBy));
                                  }));
             builder.CloseComponent();
         }
@@ -188,80 +188,80 @@ public sealed partial class ToolbarButton : ComponentBase, IHandleEvent
         }
     }
 
-    private RenderFragment Face(string? describedBy) => __builder =>
+    private RenderFragment Face(string? describedBy) => builder =>
     {
-        __builder.OpenElement(8, "button");
-        __builder.AddMultipleAttributes(9, AdditionalAttributes);
-        __builder.AddAttribute(10, "type", "button");
-        __builder.AddAttribute(11, "class", Classes);
+        builder.OpenElement(8, "button");
+        builder.AddMultipleAttributes(9, AdditionalAttributes);
+        builder.AddAttribute(10, "type", "button");
+        builder.AddAttribute(11, "class", Classes);
 
         // A label written as text already names the button, so writing it again would name the button twice; only a
         // lone glyph needs the name, since nothing else names it.
-        __builder.AddAttribute(12, "aria-label", ShowsLabel ? null : Label);
+        builder.AddAttribute(12, "aria-label", ShowsLabel ? null : Label);
 
         // The inert button names the reason to a reader, which the tooltip names to a sighted one.
-        __builder.AddAttribute(13, "aria-description", Unavailable);
+        builder.AddAttribute(13, "aria-description", Unavailable);
         // Null when no tooltip is drawn, so the attribute is omitted.
-        __builder.AddAttribute(14, "aria-describedby", describedBy);
-        __builder.AddAttribute(15, "aria-pressed", Said(Toggled));
-        __builder.AddAttribute(16, "aria-expanded", Said(Expanded));
+        builder.AddAttribute(14, "aria-describedby", describedBy);
+        builder.AddAttribute(15, "aria-pressed", Said(Toggled));
+        builder.AddAttribute(16, "aria-expanded", Said(Expanded));
 
         // The native attribute, so a shut button takes neither the focus nor a press.
-        __builder.AddAttribute(17, "disabled", IsDisabled);
-        __builder.AddAttribute(18, "onclick",
-                               EventCallback.Factory.Create<MouseEventArgs>(this, ClickAsync));
-        __builder.AddElementReferenceCapture(20, reference => _button = reference);
+        builder.AddAttribute(17, "disabled", IsDisabled);
+        builder.AddAttribute(18, "onclick",
+                             EventCallback.Factory.Create<MouseEventArgs>(this, ClickAsync));
+        builder.AddElementReferenceCapture(20, reference => _button = reference);
 
         // Icon may be empty here when a label is shown; an empty name is still passed to the icon
         // component.
         if (Icon is not null)
         {
-            __builder.OpenComponent<Jalronor.Sdk.Ui.Primitives.Icons.Icon>(21);
-            __builder.AddComponentParameter(22, "Name", Icon);
-            __builder.CloseComponent();
+            builder.OpenComponent<Jalronor.Sdk.Ui.Primitives.Icons.Icon>(21);
+            builder.AddComponentParameter(22, "Name", Icon);
+            builder.CloseComponent();
         }
 
         if (ShowsLabel)
         {
-            __builder.OpenElement(23, "span");
-            __builder.AddAttribute(24, "class", "toolbar-button-label");
-            __builder.AddContent(26, Label);
-            __builder.CloseElement();
+            builder.OpenElement(23, "span");
+            builder.AddAttribute(24, "class", "toolbar-button-label");
+            builder.AddContent(26, Label);
+            builder.CloseElement();
         }
 
         // Beside a label the chevron follows it as an arrow; beside a lone glyph it is drawn as the dropdown mark.
         if (HasArrow && ShowsLabel)
         {
-            __builder.OpenElement(27, "span");
-            __builder.AddAttribute(28, "class", "toolbar-button-arrow");
-            __builder.OpenComponent<Jalronor.Sdk.Ui.Primitives.Icons.Icon>(30);
-            __builder.AddComponentParameter(31, nameof(Jalronor.Sdk.Ui.Primitives.Icons.Icon.Name),
-                                            "general/chevronDown");
-            __builder.CloseComponent();
-            __builder.CloseElement();
+            builder.OpenElement(27, "span");
+            builder.AddAttribute(28, "class", "toolbar-button-arrow");
+            builder.OpenComponent<Jalronor.Sdk.Ui.Primitives.Icons.Icon>(30);
+            builder.AddComponentParameter(31, nameof(Jalronor.Sdk.Ui.Primitives.Icons.Icon.Name),
+                                          "general/chevronDown");
+            builder.CloseComponent();
+            builder.CloseElement();
         }
         else if (HasArrow)
         {
-            __builder.OpenElement(32, "span");
-            __builder.AddAttribute(33, "class", "toolbar-button-dropdown");
-            __builder.OpenComponent<Jalronor.Sdk.Ui.Primitives.Icons.Icon>(35);
-            __builder.AddComponentParameter(36, nameof(Jalronor.Sdk.Ui.Primitives.Icons.Icon.Name),
-                                            "dropdown");
-            __builder.CloseComponent();
-            __builder.CloseElement();
+            builder.OpenElement(32, "span");
+            builder.AddAttribute(33, "class", "toolbar-button-dropdown");
+            builder.OpenComponent<Jalronor.Sdk.Ui.Primitives.Icons.Icon>(35);
+            builder.AddComponentParameter(36, nameof(Jalronor.Sdk.Ui.Primitives.Icons.Icon.Name),
+                                          "dropdown");
+            builder.CloseComponent();
+            builder.CloseElement();
         }
 
         // The mark span has no text content, so its value reaches a reader only through
         // aria-label; an empty string still draws the span.
         if (Mark is not null)
         {
-            __builder.OpenElement(37, "span");
-            __builder.AddAttribute(38, "class", "toolbar-button-mark");
-            __builder.AddAttribute(39, "role", "img");
-            __builder.AddAttribute(40, "aria-label", Mark);
-            __builder.CloseElement();
+            builder.OpenElement(37, "span");
+            builder.AddAttribute(38, "class", "toolbar-button-mark");
+            builder.AddAttribute(39, "role", "img");
+            builder.AddAttribute(40, "aria-label", Mark);
+            builder.CloseElement();
         }
 
-        __builder.CloseElement();
+        builder.CloseElement();
     };
 }

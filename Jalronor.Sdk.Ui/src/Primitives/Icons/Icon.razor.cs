@@ -24,7 +24,7 @@ public sealed class Icon : ComponentBase
    /// <summary>Whether the glyph is painted in the colour of the text around it: when it asks for it, or when it is tinted.</summary>
    private bool Painted => _glyph is { } glyph && (glyph.Painted || Tinted);
 
-   private string Step => Size switch
+   private string SizeClass => Size switch
    {
       IconSize.Medium => "icon-medium",
       IconSize.Large => "icon-large",
@@ -51,7 +51,7 @@ public sealed class Icon : ComponentBase
    {
       builder.OpenElement(0, "span");
       // Untinted, the class ends in a trailing space, which the browser ignores.
-      builder.AddAttribute(1, "class", "icon " + Step + " " + (Painted ? "icon-painted" : null));
+      builder.AddAttribute(1, "class", "icon " + SizeClass + " " + (Painted ? "icon-painted" : null));
       builder.AddAttribute(2, "data-icon", Name);
       // With no label the icon is decoration and hidden from readers; with one it is an image by
       // that name, and the two never apply at once.

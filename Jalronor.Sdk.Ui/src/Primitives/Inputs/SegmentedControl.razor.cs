@@ -177,7 +177,6 @@ public sealed class SegmentedControl : ComponentBase
         for (int i = 0; i < Options.Count; i++)
         {
             var option = Options[i];
-            var index = i;
             var selected = option.Value == Value;
 
             builder.OpenElement(7, "button");
@@ -189,7 +188,7 @@ public sealed class SegmentedControl : ComponentBase
             builder.AddAttribute(11, "role", "radio");
             builder.AddAttribute(12, "aria-label", option.Label);
             builder.AddAttribute(13, "aria-checked", selected ? "true" : "false");
-            builder.AddAttribute(14, "tabindex", index == Reachable ? 0 : -1);
+            builder.AddAttribute(14, "tabindex", i == Reachable ? 0 : -1);
             builder.AddAttribute(15, "disabled", Disabled || option.Disabled);
             builder.AddAttribute(16, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => PressAsync(option)));
             builder.AddAttribute(17, Scope);

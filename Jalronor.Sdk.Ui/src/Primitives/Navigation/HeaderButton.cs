@@ -40,41 +40,41 @@ public sealed class HeaderButton : ComponentBase
         null => null
     };
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
         // The button sits inside the tooltip so the tooltip can hand it the id to put in
         // aria-describedby.
-        __builder.OpenComponent<Tooltip>(0);
-        __builder.AddComponentParameter(1, "Text", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Label));
-        // context carries what the tooltip supplies to its target, here the description id.
-        __builder.AddAttribute(2, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment<TooltipTarget>)((context) => (Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2) =>
+        builder.OpenComponent<Tooltip>(0);
+        builder.AddComponentParameter(1, "Text", Label);
+        // target carries what the tooltip supplies to the button it wraps, here the description id.
+        builder.AddAttribute(2, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment<TooltipTarget>)((target) => (Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder content) =>
         {
-            __builder2.OpenElement(3, "button");
-            __builder2.AddAttribute(4, "type", "button");
-            __builder2.AddAttribute(5, "id", Id);
-            __builder2.AddAttribute(6, "class", "header-button");
-            __builder2.AddAttribute(7, "aria-label", Label);
-            __builder2.AddAttribute(8, "aria-describedby", context.DescribedBy);
+            content.OpenElement(3, "button");
+            content.AddAttribute(4, "type", "button");
+            content.AddAttribute(5, "id", Id);
+            content.AddAttribute(6, "class", "header-button");
+            content.AddAttribute(7, "aria-label", Label);
+            content.AddAttribute(8, "aria-describedby", target.DescribedBy);
             // Only a button given an Expanded value declares a popup; a plain action button omits
             // both attributes.
-            __builder2.AddAttribute(9, "aria-haspopup", !Expanded.HasValue ? null : "true");
-            __builder2.AddAttribute(10, "aria-expanded", Said(Expanded));
+            content.AddAttribute(9, "aria-haspopup", !Expanded.HasValue ? null : "true");
+            content.AddAttribute(10, "aria-expanded", Said(Expanded));
             // Created with this component as receiver so the component re-renders after the
             // caller's handler runs.
-            __builder2.AddAttribute(11, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClick));
-            __builder2.AddElementReferenceCapture(12, (Microsoft.AspNetCore.Components.ElementReference __value) => { _button = __value; });
-            __builder2.OpenElement(13, "span");
-            __builder2.AddAttribute(14, "class", "header-button-face");
-            __builder2.OpenElement(15, "span");
-            __builder2.AddAttribute(16, "class", "header-glyph");
-            __builder2.OpenComponent<Primitives.Icons.Icon>(17);
-            __builder2.AddComponentParameter(18, "Name", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Icon));
-            __builder2.AddComponentParameter(19, "Size", (object)Primitives.Icons.IconSize.Medium);
-            __builder2.CloseComponent();
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.CloseElement();
+            content.AddAttribute(11, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClick));
+            content.AddElementReferenceCapture(12, (Microsoft.AspNetCore.Components.ElementReference reference) => { _button = reference; });
+            content.OpenElement(13, "span");
+            content.AddAttribute(14, "class", "header-button-face");
+            content.OpenElement(15, "span");
+            content.AddAttribute(16, "class", "header-glyph");
+            content.OpenComponent<Primitives.Icons.Icon>(17);
+            content.AddComponentParameter(18, "Name", Icon);
+            content.AddComponentParameter(19, "Size", Primitives.Icons.IconSize.Medium);
+            content.CloseComponent();
+            content.CloseElement();
+            content.CloseElement();
+            content.CloseElement();
         }));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 }

@@ -38,47 +38,47 @@ public sealed class HeaderDropdown : ComponentBase
     /// </summary>
     public ValueTask FocusAsync() => _button.FocusAsync();
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "button");
-        __builder.AddAttribute(1, "type", "button");
-        __builder.AddAttribute(2, "id", Id);
-        __builder.AddAttribute(3, "class", Classes);
-        __builder.AddAttribute(4, "aria-haspopup", "true");
-        __builder.AddAttribute(5, "aria-expanded", Expanded ? "true" : "false");
-        __builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClick));
-        __builder.AddElementReferenceCapture(7, (Microsoft.AspNetCore.Components.ElementReference __value) => { _button = __value; });
-        __builder.OpenElement(8, "span");
-        __builder.AddAttribute(9, "class", "header-dropdown-face");
+        builder.OpenElement(0, "button");
+        builder.AddAttribute(1, "type", "button");
+        builder.AddAttribute(2, "id", Id);
+        builder.AddAttribute(3, "class", Classes);
+        builder.AddAttribute(4, "aria-haspopup", "true");
+        builder.AddAttribute(5, "aria-expanded", Expanded ? "true" : "false");
+        builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClick));
+        builder.AddElementReferenceCapture(7, (Microsoft.AspNetCore.Components.ElementReference reference) => { _button = reference; });
+        builder.OpenElement(8, "span");
+        builder.AddAttribute(9, "class", "header-dropdown-face");
         // Without an Icon no icon span is rendered at all, and the label starts the face.
         if (Icon is not null)
         {
-            __builder.OpenElement(10, "span");
-            __builder.AddAttribute(11, "class", "header-dropdown-icon " + Glyph);
-            __builder.OpenComponent<Primitives.Icons.Icon>(12);
-            __builder.AddComponentParameter(13, "Name", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Icon));
-            __builder.CloseComponent();
-            __builder.CloseElement();
+            builder.OpenElement(10, "span");
+            builder.AddAttribute(11, "class", "header-dropdown-icon " + Glyph);
+            builder.OpenComponent<Primitives.Icons.Icon>(12);
+            builder.AddComponentParameter(13, "Name", Icon);
+            builder.CloseComponent();
+            builder.CloseElement();
         }
 
-        __builder.OpenElement(14, "span");
-        __builder.AddAttribute(15, "class", "header-dropdown-label");
-        __builder.OpenElement(16, "span");
-        __builder.AddAttribute(17, "class", "header-dropdown-text");
-        __builder.AddContent(18, Label);
-        __builder.CloseElement();
+        builder.OpenElement(14, "span");
+        builder.AddAttribute(15, "class", "header-dropdown-label");
+        builder.OpenElement(16, "span");
+        builder.AddAttribute(17, "class", "header-dropdown-text");
+        builder.AddContent(18, Label);
+        builder.CloseElement();
         // Keeps the whitespace between label text and arrow that inline layout would otherwise
         // lose.
-        __builder.AddMarkupContent(19, "\n            ");
-        __builder.OpenElement(20, "span");
-        __builder.AddAttribute(21, "class", "header-dropdown-arrow " + Glyph);
-        __builder.OpenComponent<Primitives.Icons.Icon>(22);
+        builder.AddMarkupContent(19, "\n            ");
+        builder.OpenElement(20, "span");
+        builder.AddAttribute(21, "class", "header-dropdown-arrow " + Glyph);
+        builder.OpenComponent<Primitives.Icons.Icon>(22);
         // The chevron is fixed; every dropdown shows the same down arrow whatever its state.
-        __builder.AddComponentParameter(23, "Name", "general/chevronDown");
-        __builder.CloseComponent();
-        __builder.CloseElement();
-        __builder.CloseElement();
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.AddComponentParameter(23, "Name", "general/chevronDown");
+        builder.CloseComponent();
+        builder.CloseElement();
+        builder.CloseElement();
+        builder.CloseElement();
+        builder.CloseElement();
     }
 }

@@ -35,47 +35,47 @@ public sealed class ProjectDropdown : ComponentBase
     /// </summary>
     public ValueTask FocusAsync() => _button.FocusAsync();
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "button");
-        __builder.AddAttribute(1, "type", "button");
-        __builder.AddAttribute(2, "id", Id);
+        builder.OpenElement(0, "button");
+        builder.AddAttribute(1, "type", "button");
+        builder.AddAttribute(2, "id", Id);
         // Reuses the header dropdown classes so it shares their styling, with one project modifier
         // on top.
-        __builder.AddAttribute(3, "class", "header-dropdown header-dropdown-project");
-        __builder.AddAttribute(4, "aria-haspopup", "true");
+        builder.AddAttribute(3, "class", "header-dropdown header-dropdown-project");
+        builder.AddAttribute(4, "aria-haspopup", "true");
         // Always written as "true" or "false" since the picker always owns a popup.
-        __builder.AddAttribute(5, "aria-expanded", Expanded ? "true" : "false");
-        __builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClick));
-        __builder.AddElementReferenceCapture(7, (Microsoft.AspNetCore.Components.ElementReference __value) => { _button = __value; });
-        __builder.OpenElement(8, "span");
-        __builder.AddAttribute(9, "class", "header-dropdown-face");
-        __builder.OpenElement(10, "span");
-        __builder.AddAttribute(11, "class", "project-dropdown-icon");
-        __builder.OpenComponent<ProjectIcon>(12);
-        __builder.AddComponentParameter(13, "Initials", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Initials));
-        __builder.AddComponentParameter(14, "Color", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<ProjectColor>(Color));
-        __builder.CloseComponent();
-        __builder.CloseElement();
+        builder.AddAttribute(5, "aria-expanded", Expanded ? "true" : "false");
+        builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClick));
+        builder.AddElementReferenceCapture(7, (Microsoft.AspNetCore.Components.ElementReference reference) => { _button = reference; });
+        builder.OpenElement(8, "span");
+        builder.AddAttribute(9, "class", "header-dropdown-face");
+        builder.OpenElement(10, "span");
+        builder.AddAttribute(11, "class", "project-dropdown-icon");
+        builder.OpenComponent<ProjectIcon>(12);
+        builder.AddComponentParameter(13, "Initials", Initials);
+        builder.AddComponentParameter(14, "Color", Color);
+        builder.CloseComponent();
+        builder.CloseElement();
         // Keeps the whitespace between the project icon and the label that inline layout would
         // otherwise lose.
-        __builder.AddMarkupContent(15, "\n        ");
-        __builder.OpenElement(16, "span");
-        __builder.AddAttribute(17, "class", "header-dropdown-label");
-        __builder.OpenElement(18, "span");
-        __builder.AddAttribute(19, "class", "header-dropdown-text");
-        __builder.AddContent(20, Label);
-        __builder.CloseElement();
-        __builder.AddMarkupContent(21, "\n            ");
-        __builder.OpenElement(22, "span");
+        builder.AddMarkupContent(15, "\n        ");
+        builder.OpenElement(16, "span");
+        builder.AddAttribute(17, "class", "header-dropdown-label");
+        builder.OpenElement(18, "span");
+        builder.AddAttribute(19, "class", "header-dropdown-text");
+        builder.AddContent(20, Label);
+        builder.CloseElement();
+        builder.AddMarkupContent(21, "\n            ");
+        builder.OpenElement(22, "span");
         // The arrow always carries the glyph class here; this picker has no light variant.
-        __builder.AddAttribute(23, "class", "header-dropdown-arrow header-glyph");
-        __builder.OpenComponent<Primitives.Icons.Icon>(24);
-        __builder.AddComponentParameter(25, "Name", "general/chevronDown");
-        __builder.CloseComponent();
-        __builder.CloseElement();
-        __builder.CloseElement();
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.AddAttribute(23, "class", "header-dropdown-arrow header-glyph");
+        builder.OpenComponent<Primitives.Icons.Icon>(24);
+        builder.AddComponentParameter(25, "Name", "general/chevronDown");
+        builder.CloseComponent();
+        builder.CloseElement();
+        builder.CloseElement();
+        builder.CloseElement();
+        builder.CloseElement();
     }
 }

@@ -44,38 +44,38 @@ public sealed class StatusBarItem : ComponentBase
         null => null
     };
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
         // Only a clickable item becomes a focusable button; without a handler it is plain text in
         // a span.
         if (OnClick.HasDelegate)
         {
-            __builder.OpenElement(0, "button");
-            __builder.AddAttribute(1, "id", Id);
-            __builder.AddAttribute(2, "type", "button");
-            __builder.AddAttribute(3, "class", Classes);
-            __builder.AddAttribute(4, "aria-haspopup", !Expanded.HasValue ? null : "true");
-            __builder.AddAttribute(5, "aria-expanded", Said(Expanded));
-            __builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClick));
-            __builder.AddElementReferenceCapture(7, (Microsoft.AspNetCore.Components.ElementReference __value) => { _button = __value; });
-            __builder.OpenElement(8, "span");
-            __builder.AddAttribute(9, "class", "status-bar-item-text");
-            __builder.AddContent(10, Text);
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.OpenElement(0, "button");
+            builder.AddAttribute(1, "id", Id);
+            builder.AddAttribute(2, "type", "button");
+            builder.AddAttribute(3, "class", Classes);
+            builder.AddAttribute(4, "aria-haspopup", !Expanded.HasValue ? null : "true");
+            builder.AddAttribute(5, "aria-expanded", Said(Expanded));
+            builder.AddAttribute(6, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClick));
+            builder.AddElementReferenceCapture(7, (Microsoft.AspNetCore.Components.ElementReference reference) => { _button = reference; });
+            builder.OpenElement(8, "span");
+            builder.AddAttribute(9, "class", "status-bar-item-text");
+            builder.AddContent(10, Text);
+            builder.CloseElement();
+            builder.CloseElement();
         }
         else
         {
             // The span branch uses its own sequence numbers so the diff never treats a span as the
             // button.
-            __builder.OpenElement(11, "span");
-            __builder.AddAttribute(12, "id", Id);
-            __builder.AddAttribute(13, "class", Classes);
-            __builder.OpenElement(14, "span");
-            __builder.AddAttribute(15, "class", "status-bar-item-text");
-            __builder.AddContent(16, Text);
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.OpenElement(11, "span");
+            builder.AddAttribute(12, "id", Id);
+            builder.AddAttribute(13, "class", Classes);
+            builder.OpenElement(14, "span");
+            builder.AddAttribute(15, "class", "status-bar-item-text");
+            builder.AddContent(16, Text);
+            builder.CloseElement();
+            builder.CloseElement();
         }
     }
 }

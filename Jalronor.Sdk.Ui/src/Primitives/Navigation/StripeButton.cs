@@ -34,36 +34,36 @@ public sealed class StripeButton : ComponentBase
     /// <summary>Moves the keyboard focus onto the button.</summary>
     public ValueTask FocusAsync() => _button.FocusAsync();
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<Tooltip>(0);
-        __builder.AddComponentParameter(1, "Text", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Label));
-        __builder.AddComponentParameter(2, "Placement", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<TooltipPlacement>(TooltipPlacement));
-        __builder.AddAttribute(3, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment<TooltipTarget>)((context) => (Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder2) =>
+        builder.OpenComponent<Tooltip>(0);
+        builder.AddComponentParameter(1, "Text", Label);
+        builder.AddComponentParameter(2, "Placement", TooltipPlacement);
+        builder.AddAttribute(3, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment<TooltipTarget>)((target) => (Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder content) =>
         {
-            __builder2.OpenElement(4, "button");
-            __builder2.AddAttribute(5, "type", "button");
+            content.OpenElement(4, "button");
+            content.AddAttribute(5, "type", "button");
             // Concatenating null gives "stripe-button " with a trailing space when the button is
             // not selected.
-            __builder2.AddAttribute(6, "class", "stripe-button " + (Selected ? "stripe-button-selected" : null));
-            __builder2.AddAttribute(7, "aria-label", Label);
-            __builder2.AddAttribute(8, "aria-describedby", context.DescribedBy);
+            content.AddAttribute(6, "class", "stripe-button " + (Selected ? "stripe-button-selected" : null));
+            content.AddAttribute(7, "aria-label", Label);
+            content.AddAttribute(8, "aria-describedby", target.DescribedBy);
             // aria-pressed marks a toggle and is always written, so assistive tools announce the
             // off state too.
-            __builder2.AddAttribute(9, "aria-pressed", Selected ? "true" : "false");
-            __builder2.AddAttribute(10, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClick));
-            __builder2.AddAttribute(11, "oncontextmenu", EventCallback.Factory.Create<MouseEventArgs>(this, OnMenu));
+            content.AddAttribute(9, "aria-pressed", Selected ? "true" : "false");
+            content.AddAttribute(10, "onclick", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClick));
+            content.AddAttribute(11, "oncontextmenu", EventCallback.Factory.Create<MouseEventArgs>(this, OnMenu));
             // The browser's own context menu is suppressed only when OnMenu has a handler;
             // otherwise right-click behaves normally.
-            __builder2.AddEventPreventDefaultAttribute(12, "oncontextmenu", OnMenu.HasDelegate);
-            __builder2.AddElementReferenceCapture(13, (Microsoft.AspNetCore.Components.ElementReference __value) => { _button = __value; });
-            __builder2.OpenComponent<Primitives.Icons.Icon>(14);
-            __builder2.AddComponentParameter(15, "Name", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Icon));
-            __builder2.AddComponentParameter(16, "Size", (object)Primitives.Icons.IconSize.Medium);
-            __builder2.AddComponentParameter(17, "Tinted", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(Selected));
-            __builder2.CloseComponent();
-            __builder2.CloseElement();
+            content.AddEventPreventDefaultAttribute(12, "oncontextmenu", OnMenu.HasDelegate);
+            content.AddElementReferenceCapture(13, (Microsoft.AspNetCore.Components.ElementReference reference) => { _button = reference; });
+            content.OpenComponent<Primitives.Icons.Icon>(14);
+            content.AddComponentParameter(15, "Name", Icon);
+            content.AddComponentParameter(16, "Size", Primitives.Icons.IconSize.Medium);
+            content.AddComponentParameter(17, "Tinted", Selected);
+            content.CloseComponent();
+            content.CloseElement();
         }));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 }

@@ -109,17 +109,17 @@ public sealed partial class ValueHints(IStringLocalizer<ValueHints> strings, Tim
 			// "v1700000000" or "1.5" is ignored.
 			if (char.IsAsciiDigit(character) && (offset is 0 || !Glues(text[offset - 1])))
 			{
-				var digit = offset;
-				while (digit < text.Length && char.IsAsciiDigit(text[digit]))
-					digit++;
+				var end = offset;
+				while (end < text.Length && char.IsAsciiDigit(text[end]))
+					end++;
 
 				// The run must also end at text end or at a non-gluing character.
-				if ((digit == text.Length || !Glues(text[digit]))
-					&& EpochOf(text.AsSpan(offset, digit - offset)) is { } hint)
-					yield return hint with { Line = line, Column = offset - start + 1, EndColumn = digit - start + 1 };
+				if ((end == text.Length || !Glues(text[end]))
+					&& EpochOf(text.AsSpan(offset, end - offset)) is { } hint)
+					yield return hint with { Line = line, Column = offset - start + 1, EndColumn = end - start + 1 };
 
 				// The loop's increment then moves to the first character after the digit run.
-				offset = digit - 1;
+				offset = end - 1;
 			}
 		}
 	}
