@@ -38,8 +38,8 @@ public sealed class MauiFileDialogs(IFilePicker picker, IFileSaver saver) : IFil
         {
             PickerTitle = null,
 
-            // The MAUI file picker cannot represent a file of any kind, see remarks over IFileDialogs.
-            FileTypes = any is true
+            // The MAUI file picker cannot represent a file of any kind.
+            FileTypes = any
                 ? null
                 : FilterOf(kinds),
         });

@@ -62,9 +62,9 @@ internal sealed class DesktopWebViewPage : ContentPage
         _view.Focus();
 
         // Without a window at this point, no focus is reclaimed on activation.
-        if (_view.Window is { } it)
+        if (_view.Window is { } window)
         {
-            it.Activated += Activated;
+            window.Activated += Activated;
         }
     }
 
@@ -73,10 +73,10 @@ internal sealed class DesktopWebViewPage : ContentPage
     /// </summary>
     private void Activated(object? sender, EventArgs e)
     {
-        if (sender is Microsoft.Maui.Controls.Window it)
+        if (sender is Microsoft.Maui.Controls.Window window)
         {
             // Detached so only the first activation reclaims focus.
-            it.Activated -= Activated;
+            window.Activated -= Activated;
         }
 
         _view.Focus();

@@ -161,47 +161,47 @@ public sealed class WindowNotifications : ComponentBase, IDisposable
     });
 
     /// <inheritdoc cref="ComponentBase.BuildRenderTree(RenderTreeBuilder)" />
-    protected sealed override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected sealed override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // The sequence numbers are fixed literals so the render-tree diff can match frames between
         // renders. Keep them constant and unique rather than computed.
-        __builder.OpenComponent<NotificationStack>(0);
-        __builder.AddComponentParameter(1, nameof(NotificationStack.Items), Shown);
-        __builder.AddComponentParameter(2, nameof(NotificationStack.OnClose), EventCallback.Factory.Create<string>(this, Close));
-        __builder.AddComponentParameter(3, nameof(NotificationStack.ExpandedChanged), EventCallback.Factory.Create<NotificationExpansion>(this, Expand));
-        __builder.AddComponentParameter(4, nameof(NotificationStack.AboveStatusBar), AboveStatusBar);
-        __builder.AddComponentParameter(5, nameof(NotificationStack.FocusFallback), FocusFallback);
-        __builder.CloseComponent();
+        builder.OpenComponent<NotificationStack>(0);
+        builder.AddComponentParameter(1, nameof(NotificationStack.Items), Shown);
+        builder.AddComponentParameter(2, nameof(NotificationStack.OnClose), EventCallback.Factory.Create<string>(this, Close));
+        builder.AddComponentParameter(3, nameof(NotificationStack.ExpandedChanged), EventCallback.Factory.Create<NotificationExpansion>(this, Expand));
+        builder.AddComponentParameter(4, nameof(NotificationStack.AboveStatusBar), AboveStatusBar);
+        builder.AddComponentParameter(5, nameof(NotificationStack.FocusFallback), FocusFallback);
+        builder.CloseComponent();
 
         // A mandatory update shows as an alert instead of the offer's notification until it is applied.
         if (Demanded is { } demand)
         {
-            __builder.OpenComponent<MandatoryUpdateAlert>(6);
-            __builder.AddComponentParameter(7, nameof(MandatoryUpdateAlert.Product), Product);
-            __builder.AddComponentParameter(8, nameof(MandatoryUpdateAlert.CurrentVersion), demand.Current);
-            __builder.AddComponentParameter(9, nameof(MandatoryUpdateAlert.Offered), demand.Offered);
-            __builder.AddComponentParameter(10, nameof(MandatoryUpdateAlert.OnUpdate), EventCallback.Factory.Create(this, ApplyAsync));
-            __builder.CloseComponent();
+            builder.OpenComponent<MandatoryUpdateAlert>(6);
+            builder.AddComponentParameter(7, nameof(MandatoryUpdateAlert.Product), Product);
+            builder.AddComponentParameter(8, nameof(MandatoryUpdateAlert.CurrentVersion), demand.Current);
+            builder.AddComponentParameter(9, nameof(MandatoryUpdateAlert.Offered), demand.Offered);
+            builder.AddComponentParameter(10, nameof(MandatoryUpdateAlert.OnUpdate), EventCallback.Factory.Create(this, ApplyAsync));
+            builder.CloseComponent();
         }
         else if (Offer.Offered is { Notes: { } notes } offered && offered.Update.Version == _notesOf)
         {
-            __builder.OpenComponent<ReleaseNotesDialog>(11);
-            __builder.AddComponentParameter(12, nameof(ReleaseNotesDialog.Product), Product);
-            __builder.AddComponentParameter(13, nameof(ReleaseNotesDialog.Version), offered.Update.Version);
-            __builder.AddComponentParameter(14, nameof(ReleaseNotesDialog.Notes), notes);
-            __builder.AddComponentParameter(15, nameof(ReleaseNotesDialog.OnClose), EventCallback.Factory.Create(this, CloseNotes));
-            __builder.AddAttribute(16, nameof(ReleaseNotesDialog.Action), (RenderFragment)(__builder2 =>
+            builder.OpenComponent<ReleaseNotesDialog>(11);
+            builder.AddComponentParameter(12, nameof(ReleaseNotesDialog.Product), Product);
+            builder.AddComponentParameter(13, nameof(ReleaseNotesDialog.Version), offered.Update.Version);
+            builder.AddComponentParameter(14, nameof(ReleaseNotesDialog.Notes), notes);
+            builder.AddComponentParameter(15, nameof(ReleaseNotesDialog.OnClose), EventCallback.Factory.Create(this, CloseNotes));
+            builder.AddAttribute(16, nameof(ReleaseNotesDialog.Action), (RenderFragment)(action =>
             {
                 // The dialog's button mirrors the notification's action: same label and the same
                 // disabled state while downloading.
-                __builder2.OpenComponent<Button>(17);
-                __builder2.AddComponentParameter(18, nameof(Button.Label), LabelOf(offered));
-                __builder2.AddComponentParameter(19, nameof(Button.Variant), ButtonVariant.Primary);
-                __builder2.AddComponentParameter(20, nameof(Button.Disabled), offered.Downloading);
-                __builder2.AddComponentParameter(21, nameof(Button.OnClick), EventCallback.Factory.Create(this, ApplyAsync));
-                __builder2.CloseComponent();
+                action.OpenComponent<Button>(17);
+                action.AddComponentParameter(18, nameof(Button.Label), LabelOf(offered));
+                action.AddComponentParameter(19, nameof(Button.Variant), ButtonVariant.Primary);
+                action.AddComponentParameter(20, nameof(Button.Disabled), offered.Downloading);
+                action.AddComponentParameter(21, nameof(Button.OnClick), EventCallback.Factory.Create(this, ApplyAsync));
+                action.CloseComponent();
             }));
-            __builder.CloseComponent();
+            builder.CloseComponent();
         }
     }
 }

@@ -407,14 +407,14 @@ public sealed partial class SettingsDialog : ComponentBase, IDisposable
                 await Dispatcher.SendAsync(new SaveDesktopSettings(settings), _closing.Token);
 
                 // a different language is read in again, so the text follows it
-                var culture = settings.Culture != _inForce.Culture;
+                var cultureChanged = settings.Culture != _inForce.Culture;
 
                 // _inForce moves forward as soon as the desktop settings are sent. If a page's
                 // Apply then fails, the next Apply or OK does not send the same desktop settings a
                 // second time.
                 _inForce = settings;
 
-                if (culture)
+                if (cultureChanged)
                 {
                     var selection = Services.GetService<Localization.Cultures.StoredCultureSelection>();
 

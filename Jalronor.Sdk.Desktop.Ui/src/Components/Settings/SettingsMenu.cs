@@ -160,7 +160,7 @@ public sealed class SettingsMenu : ComponentBase
             builder.OpenComponent<HeaderButton>(7);
             builder.AddComponentParameter(8, "Icon", "general/settings@20x20");
             builder.AddComponentParameter(9, "Label", (string)Text["SettingsMenu_Label"]);
-            builder.AddComponentParameter(10, "Expanded", (bool?)_open);
+            builder.AddComponentParameter(10, "Expanded", _open);
             builder.AddComponentParameter(11, "OnClick", EventCallback.Factory.Create(this, Toggle));
             builder.AddComponentReferenceCapture(12, value => _header = (HeaderButton)value);
             builder.CloseComponent();
