@@ -62,32 +62,32 @@ public sealed class DashboardChartPlot : ComponentBase
         return true;
     }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // An error wins over everything else: no chart, no cut notice, even if series were read.
         if (Drawing.Error is { } error)
         {
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "class", "dashboard-board-chart-error");
-            __builder.OpenComponent<Hint>(2);
-            __builder.AddComponentParameter(3, "Status", HintStatus.Error);
-            __builder.AddComponentParameter(4, "Text", error);
-            __builder.CloseComponent();
-            __builder.CloseElement();
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "dashboard-board-chart-error");
+            builder.OpenComponent<Hint>(2);
+            builder.AddComponentParameter(3, "Status", HintStatus.Error);
+            builder.AddComponentParameter(4, "Text", error);
+            builder.CloseComponent();
+            builder.CloseElement();
             return;
         }
 
         // Unanswered is checked after the error, so an errored query shows only its error.
         if (Drawing.Unanswered)
         {
-            __builder.OpenElement(5, "div");
-            __builder.AddAttribute(6, "class", "dashboard-board-chart-error");
-            __builder.AddAttribute(7, "data-message", "DashboardBoard_Unanswered");
-            __builder.OpenComponent<Hint>(8);
-            __builder.AddComponentParameter(9, "Status", HintStatus.Warning);
-            __builder.AddComponentParameter(10, "Text", Text["DashboardBoard_Unanswered"].Value);
-            __builder.CloseComponent();
-            __builder.CloseElement();
+            builder.OpenElement(5, "div");
+            builder.AddAttribute(6, "class", "dashboard-board-chart-error");
+            builder.AddAttribute(7, "data-message", "DashboardBoard_Unanswered");
+            builder.OpenComponent<Hint>(8);
+            builder.AddComponentParameter(9, "Status", HintStatus.Warning);
+            builder.AddComponentParameter(10, "Text", Text["DashboardBoard_Unanswered"].Value);
+            builder.CloseComponent();
+            builder.CloseElement();
             return;
         }
 
@@ -95,20 +95,20 @@ public sealed class DashboardChartPlot : ComponentBase
         // again when it runs later.
         var empty = EmptyText;
 
-        __builder.OpenComponent<LineChart>(11);
-        __builder.AddComponentParameter(12, "Drawing", Drawing.Chart);
-        __builder.AddComponentParameter(13, "Label", Label);
-        __builder.AddComponentParameter(14, "OnSeriesToggle", EventCallback.Factory.Create<string>(this, OnSeriesToggle));
+        builder.OpenComponent<LineChart>(11);
+        builder.AddComponentParameter(12, "Drawing", Drawing.Chart);
+        builder.AddComponentParameter(13, "Label", Label);
+        builder.AddComponentParameter(14, "OnSeriesToggle", EventCallback.Factory.Create<string>(this, OnSeriesToggle));
         // Shown only when the line chart has nothing to plot; its message key rides in
         // data-message.
-        __builder.AddAttribute(15, "Empty", (RenderFragment)(__builder2 =>
+        builder.AddAttribute(15, "Empty", (RenderFragment)(content =>
         {
-            __builder2.OpenComponent<Hint>(16);
-            __builder2.AddComponentParameter(17, "data-message", empty.Name);
-            __builder2.AddComponentParameter(18, "Text", empty.Value);
-            __builder2.CloseComponent();
+            content.OpenComponent<Hint>(16);
+            content.AddComponentParameter(17, "data-message", empty.Name);
+            content.AddComponentParameter(18, "Text", empty.Value);
+            content.CloseComponent();
         }));
-        __builder.CloseComponent();
+        builder.CloseComponent();
 
         // A cut result reports the full total and what is visible, for example 8 drawn plus 4 left
         // out with 6 not hidden gives "12, 6 shown"; the plain left-out notice is then skipped.
@@ -118,27 +118,27 @@ public sealed class DashboardChartPlot : ComponentBase
             // left out.
             var cut = Drawing.Drawn + Drawing.LeftOut;
 
-            __builder.OpenElement(19, "div");
-            __builder.AddAttribute(20, "class", "dashboard-board-chart-cut");
-            __builder.AddAttribute(21, "data-cut", cut);
-            __builder.AddAttribute(22, "data-shown", Drawing.Shown);
-            __builder.OpenComponent<Hint>(23);
-            __builder.AddComponentParameter(24, "Status", HintStatus.Warning);
-            __builder.AddComponentParameter(25, "Text", Text["DashboardBoard_Cut", cut, Drawing.Shown].Value);
-            __builder.AddComponentParameter(26, "Lines", (int?)2);
-            __builder.CloseComponent();
-            __builder.CloseElement();
+            builder.OpenElement(19, "div");
+            builder.AddAttribute(20, "class", "dashboard-board-chart-cut");
+            builder.AddAttribute(21, "data-cut", cut);
+            builder.AddAttribute(22, "data-shown", Drawing.Shown);
+            builder.OpenComponent<Hint>(23);
+            builder.AddComponentParameter(24, "Status", HintStatus.Warning);
+            builder.AddComponentParameter(25, "Text", Text["DashboardBoard_Cut", cut, Drawing.Shown].Value);
+            builder.AddComponentParameter(26, "Lines", 2);
+            builder.CloseComponent();
+            builder.CloseElement();
         }
         else if (Drawing.LeftOut > 0)
         {
-            __builder.OpenElement(27, "div");
-            __builder.AddAttribute(28, "class", "dashboard-board-chart-cut");
-            __builder.AddAttribute(29, "data-left-out", Drawing.LeftOut);
-            __builder.OpenComponent<Hint>(30);
-            __builder.AddComponentParameter(31, "Status", HintStatus.Warning);
-            __builder.AddComponentParameter(32, "Text", Text["DashboardBoard_LeftOut", Drawing.LeftOut].Value);
-            __builder.CloseComponent();
-            __builder.CloseElement();
+            builder.OpenElement(27, "div");
+            builder.AddAttribute(28, "class", "dashboard-board-chart-cut");
+            builder.AddAttribute(29, "data-left-out", Drawing.LeftOut);
+            builder.OpenComponent<Hint>(30);
+            builder.AddComponentParameter(31, "Status", HintStatus.Warning);
+            builder.AddComponentParameter(32, "Text", Text["DashboardBoard_LeftOut", Drawing.LeftOut].Value);
+            builder.CloseComponent();
+            builder.CloseElement();
         }
     }
 }

@@ -1,4 +1,5 @@
 using Jalronor.Sdk.Desktop.Ui.Components.Documentation;
+using ZenvoMex.Ui.Components.Help;
 
 namespace ZenvoMex.Ui.Components.Documentation;
 
@@ -41,14 +42,14 @@ public sealed class TelnerixDocumentation
         {
             // Yaml topic has a captured screenshot and links the server-side apply help id.
             topic.Captured = true;
-            topic.Help = ["telnerix.server-side-apply"];
+            topic.Help = [TelnerixHelp.ServerSideApply];
         })
         .Topic(LogsAndTerminal, Captured)
         .Topic(ScaleAndRollout, topic =>
         {
             topic.Captured = true;
             // These four help ids are shown under the scale and rollout topic.
-            topic.Help = ["telnerix.scale", "telnerix.autoscaler", "telnerix.restart", "telnerix.undo"];
+            topic.Help = [TelnerixHelp.Scale, TelnerixHelp.Autoscaler, TelnerixHelp.Restart, TelnerixHelp.Undo];
         })
         // Registered without a captured screenshot.
         .Topic(PortForward, null)

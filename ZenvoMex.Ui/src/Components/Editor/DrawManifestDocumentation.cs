@@ -26,9 +26,9 @@ internal sealed class DrawManifestDocumentationHandler(IStringLocalizer<Manifest
 	{
 		ArgumentNullException.ThrowIfNull(query);
 
-		ManifestFieldDocumentation? @found = await query.Describe(query.Yaml, query.Line, query.Column, cancellationToken).ConfigureAwait(false);
+		ManifestFieldDocumentation? found = await query.Describe(query.Yaml, query.Line, query.Column, cancellationToken).ConfigureAwait(false);
 
-		if (@found is null)
+		if (found is null)
 		{
 			// No field at that position gives the editor a null result despite the non-nullable
 			// return type.
@@ -37,13 +37,13 @@ internal sealed class DrawManifestDocumentationHandler(IStringLocalizer<Manifest
 
 		return new CodeDocumentation
 		{
-			Header = @found.Path,
-			Hint = HintOf(@found),
-			Text = @found.Description
+			Header = found.Path,
+			Hint = HintOf(found),
+			Text = found.Description
 		};
 	}
 
-	private string HintOf(ManifestFieldDocumentation @field)
+	private string HintOf(ManifestFieldDocumentation field)
 	{
 		// A required field with a type gets both in one localized phrase; a required field with no
 		// type gets only the required note; an optional field with no type gets no hint.

@@ -30,15 +30,15 @@ internal sealed class DrawSecretManifestHandler(IDispatcher dispatcher, IStringL
         // The localized label is looked up once and shared by every hint.
         string label = text["ManifestEditor_Binary"];
         var hints = new List<CodeHint>(decoded.Binary.Count);
-        var values = new List<string>(decoded.Binary.Count);
+        var keys = new List<string>(decoded.Binary.Count);
         // Hints and keys stay in the decoder's order, so the nth hint and the nth key come from
         // the same binary value. Both lists are empty when no value is binary.
         foreach (var value in decoded.Binary)
         {
             hints.Add(new CodeHint { Line = value.Line, Text = label });
-            values.Add(value.Key);
+            keys.Add(value.Key);
         }
 
-        return new SecretManifestDrawn { Yaml = decoded.Yaml, Hints = hints, Binary = values };
+        return new SecretManifestDrawn { Yaml = decoded.Yaml, Hints = hints, Binary = keys };
     }
 }

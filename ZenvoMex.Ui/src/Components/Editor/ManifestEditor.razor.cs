@@ -601,7 +601,7 @@ public sealed class ManifestEditor : ComponentBase, IDisposable
             builder.AddComponentParameter(17, "data-action", "decode");
             builder.AddComponentParameter(18, "Icon", IsDecoded ? "general/hide" : "general/show");
             builder.AddComponentParameter(19, "Label", Text["ManifestEditor_Decode"].Value);
-            builder.AddComponentParameter(20, "Toggled", (bool?)IsDecoded);
+            builder.AddComponentParameter(20, "Toggled", IsDecoded);
             builder.AddComponentParameter(21, "OnClick", EventCallback.Factory.Create(this, ToggleDecodedAsync));
             builder.CloseComponent();
         }

@@ -23,8 +23,7 @@ internal static class LogInstants
         // time rather than the offset it came with.
         var time = TimeZoneInfo.ConvertTime(at, zone);
 
-        var pattern = PatternOf(culture);
-        return time.ToString(pattern, culture);
+        return time.ToString(PatternOf(culture), culture);
     }
 
     /// <summary>How wide the widest instant is when written in the culture.</summary>

@@ -556,7 +556,7 @@ public sealed class LogView : ComponentBase, IAsyncDisposable
 
                 var asked = _asked;
 
-                var laid = await Dispatcher.QueryAsync(
+                _laid = await Dispatcher.QueryAsync(
                     new LayLogRows
                     {
                         Lines = Lines,
@@ -571,7 +571,6 @@ public sealed class LogView : ComponentBase, IAsyncDisposable
                     },
                     _gone.Token);
 
-                _laid = laid;
                 _laidAsked = asked;
 
                 StateHasChanged();
@@ -630,7 +629,7 @@ public sealed class LogView : ComponentBase, IAsyncDisposable
             builder.AddComponentParameter(17, "data-action", "previous");
             builder.AddComponentParameter(18, "Icon", "run/rerun");
             builder.AddComponentParameter(19, "Label", Text["LogView_Previous"].Value);
-            builder.AddComponentParameter(20, "Toggled", (bool?)ShowsPrevious);
+            builder.AddComponentParameter(20, "Toggled", ShowsPrevious);
             builder.AddComponentParameter(21, "Disabled", Previous == null);
             builder.AddComponentParameter(22, "OnClick", EventCallback.Factory.Create(this, () => ReadingPreviousChanged.InvokeAsync(!ReadingPrevious)));
             builder.CloseComponent();
@@ -646,7 +645,7 @@ public sealed class LogView : ComponentBase, IAsyncDisposable
         builder.AddComponentParameter(25, "data-action", "follow");
         builder.AddComponentParameter(26, "Icon", "scrollDown");
         builder.AddComponentParameter(27, "Label", Text["LogView_Follow"].Value);
-        builder.AddComponentParameter(28, "Toggled", (bool?)Following);
+        builder.AddComponentParameter(28, "Toggled", Following);
         builder.AddComponentParameter(29, "Disabled", ShowsPrevious);
         builder.AddComponentParameter(30, "OnClick", EventCallback.Factory.Create(this, ToggleFollowingAsync));
         builder.CloseComponent();
@@ -656,7 +655,7 @@ public sealed class LogView : ComponentBase, IAsyncDisposable
         builder.AddComponentParameter(33, "data-action", "soft-wrap");
         builder.AddComponentParameter(34, "Icon", "general/softWrap");
         builder.AddComponentParameter(35, "Label", Text["LogView_SoftWrap"].Value);
-        builder.AddComponentParameter(36, "Toggled", (bool?)SoftWrap);
+        builder.AddComponentParameter(36, "Toggled", SoftWrap);
         builder.AddComponentParameter(37, "OnClick", EventCallback.Factory.Create(this, () => SoftWrapChanged.InvokeAsync(!SoftWrap)));
         builder.CloseComponent();
         builder.AddMarkupContent(38, "\r\n        ");
@@ -665,7 +664,7 @@ public sealed class LogView : ComponentBase, IAsyncDisposable
         builder.AddComponentParameter(40, "data-action", "timestamps");
         builder.AddComponentParameter(41, "Icon", "general/history");
         builder.AddComponentParameter(42, "Label", Text["LogView_Timestamps"].Value);
-        builder.AddComponentParameter(43, "Toggled", (bool?)Timestamps);
+        builder.AddComponentParameter(43, "Toggled", Timestamps);
         builder.AddComponentParameter(44, "OnClick", EventCallback.Factory.Create(this, () => TimestampsChanged.InvokeAsync(!Timestamps)));
         builder.CloseComponent();
         builder.AddMarkupContent(45, "\r\n        ");

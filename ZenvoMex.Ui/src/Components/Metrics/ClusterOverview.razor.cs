@@ -325,7 +325,7 @@ public sealed class ClusterOverview : ComponentBase, IAsyncDisposable
     /// away from zero. No share gives no percent, so the cell stays empty rather than showing 0.
     /// </summary>
     private static int? WholePercentOf(double? share) =>
-        share is { } whole ? (int)Math.Round(whole * 100, MidpointRounding.AwayFromZero) : null;
+        share is { } fraction ? (int)Math.Round(fraction * 100, MidpointRounding.AwayFromZero) : null;
 
     private string? CoresOf(long millicores) => new UsageAmounts(Amounts).Cores(millicores);
 

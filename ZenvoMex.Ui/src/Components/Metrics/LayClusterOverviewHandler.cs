@@ -48,7 +48,7 @@ internal sealed class LayClusterOverviewHandler(IStringLocalizer<ClusterOverview
         var history = query.History;
         // Only the series keyed "Cluster" feeds the charts; without it the series is null and both
         // charts are drawn with no points rather than failing.
-        var series = history?.Series.FirstOrDefault(series => series.Key == "Cluster")?.Points;
+        var series = history?.Series.FirstOrDefault(series => series.Key == ClusterOverview.TheClusterSeries)?.Points;
 
         // 5. Each metric's used-versus-peak chart, reused when nothing it is drawn from moved: \\
         var held = done is not null && ReferenceEquals(done.History, query.History);
@@ -62,8 +62,8 @@ internal sealed class LayClusterOverviewHandler(IStringLocalizer<ClusterOverview
             // forbidden-nodes switch is unchanged (it drops the allocatable guide), this metric's
             // capacity compares equal and the same used and peak series are hidden; any change
             // redraws it from the current series.
-            cpu = fresh && done!.Overview!.Cpu == overview.Cpu && SameHidden(done, query, "cpu-used", "cpu-peak") ? was!.Cpu : LineChartDrawing.Of(SeriesOf(series, query.Hidden, "cpu-used", "cpu-peak", point => point.AverageCpuMillicores, point => point.MaxCpuMillicores), from, query.To, GuidesOf(overview.Cpu, overview.NodesForbidden), marks, ChartValueFormat.Millicores);
-            memory = fresh && done!.Overview!.Memory == overview.Memory && SameHidden(done, query, "memory-used", "memory-peak") ? was!.Memory : LineChartDrawing.Of(SeriesOf(series, query.Hidden, "memory-used", "memory-peak", point => point.AverageMemoryBytes, point => point.MaxMemoryBytes), from, query.To, GuidesOf(overview.Memory, overview.NodesForbidden), marks, ChartValueFormat.Bytes);
+            cpu = fresh && done!.Overview!.Cpu == overview.Cpu && SameHidden(done, query, ClusterOverview.CpuUsed, ClusterOverview.CpuPeak) ? was!.Cpu : LineChartDrawing.Of(SeriesOf(series, query.Hidden, ClusterOverview.CpuUsed, ClusterOverview.CpuPeak, point => point.AverageCpuMillicores, point => point.MaxCpuMillicores), from, query.To, GuidesOf(overview.Cpu, overview.NodesForbidden), marks, ChartValueFormat.Millicores);
+            memory = fresh && done!.Overview!.Memory == overview.Memory && SameHidden(done, query, ClusterOverview.MemoryUsed, ClusterOverview.MemoryPeak) ? was!.Memory : LineChartDrawing.Of(SeriesOf(series, query.Hidden, ClusterOverview.MemoryUsed, ClusterOverview.MemoryPeak, point => point.AverageMemoryBytes, point => point.MaxMemoryBytes), from, query.To, GuidesOf(overview.Memory, overview.NodesForbidden), marks, ChartValueFormat.Bytes);
         }
 
         // 6. The drawing, with each listed family reused unchanged when its input did not move. \\
@@ -158,7 +158,7 @@ internal sealed class LayClusterOverviewHandler(IStringLocalizer<ClusterOverview
     private DrawnMessage OriginOf(UsageHistoryView history, DateTimeOffset to)
     {
         // 1. From Prometheus, when it served the drawn cluster series. \\
-        var drawn = history.Series.FirstOrDefault(series => series.Key == "Cluster");
+        var drawn = history.Series.FirstOrDefault(series => series.Key == ClusterOverview.TheClusterSeries);
         // Each branch below assigns the message exactly once, so the caption always has one
         // wording.
         LocalizedString message;

@@ -1,5 +1,6 @@
 using ZenvoMex.Application.Resources;
 using ZenvoMex.Contracts.Resources;
+using ZenvoMex.Ui.Components.Help;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -168,7 +169,7 @@ public sealed partial class DeleteDialog : ComponentBase
         builder.OpenComponent<Dialog>(0);
         builder.AddComponentParameter(1, "Title", Title);
         builder.AddComponentParameter(2, "Busy", Deleting);
-        builder.AddComponentParameter(3, "OnHelp", EventCallback.Factory.Create(this, Topics.HelpFor("telnerix.delete")));
+        builder.AddComponentParameter(3, "OnHelp", EventCallback.Factory.Create(this, Topics.HelpFor(TelnerixHelp.Delete)));
         builder.AddComponentParameter(4, "OnCancel", EventCallback.Factory.Create(this, DismissAsync));
         builder.AddAttribute(5, "ChildContent", (RenderFragment)RenderContent);
         // 74 falls between the content's range (6–73) and the buttons' range (75–86), so every

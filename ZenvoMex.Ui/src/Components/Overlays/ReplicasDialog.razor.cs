@@ -2,6 +2,7 @@ using System.Globalization;
 
 using ZenvoMex.Application.Resources;
 using ZenvoMex.Contracts.Resources;
+using ZenvoMex.Ui.Components.Help;
 
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -102,8 +103,8 @@ public sealed class ReplicasDialog : ComponentBase
         : Text["ReplicasDialog_Replicas_Name"];
 
     private string HelpTopic => Scaling == ResourceScaling.Parallelism
-        ? "telnerix.parallelism"
-        : "telnerix.scale";
+        ? TelnerixHelp.Parallelism
+        : TelnerixHelp.Scale;
 
     /// <summary>
     /// The job hint comes first, then the owner warning; each entry carries the owner only for the

@@ -10,6 +10,7 @@ using Jalronor.Sdk.Ui.Primitives.Actions;
 using Jalronor.Sdk.Ui.Primitives.Feedback;
 using Jalronor.Sdk.Ui.Primitives.Icons;
 using ZenvoMex.Contracts.Resources;
+using ZenvoMex.Ui.Components.Help;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -131,7 +132,7 @@ public sealed class RevisionsDialog : ComponentBase
         // roll back.
         builder.AddComponentParameter(2, "Busy", this.Sending);
         // The help button opens the undo topic; the topic key must match a registered help topic.
-        builder.AddComponentParameter(3, "OnHelp", EventCallback.Factory.Create(this, this.Topics.HelpFor("telnerix.undo")));
+        builder.AddComponentParameter(3, "OnHelp", EventCallback.Factory.Create(this, this.Topics.HelpFor(TelnerixHelp.Undo)));
         // Closing the dialog by its own close control raises the same OnCancel as the cancel
         // button.
         builder.AddComponentParameter(4, "OnCancel", EventCallback.Factory.Create(this, this.OnCancel));

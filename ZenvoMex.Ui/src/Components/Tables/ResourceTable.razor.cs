@@ -1181,7 +1181,7 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
             builder.OpenComponent<Hint>(35);
             builder.AddComponentParameter(36, "data-message", notice.Message.Name);
             builder.AddComponentParameter(37, "Text", notice.Message.Value);
-            builder.AddComponentParameter(38, "Lines", (int?)1);
+            builder.AddComponentParameter(38, "Lines", 1);
             builder.CloseComponent();
 
             if (OffersTheMetricsServer)
@@ -1286,7 +1286,7 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
         // The ages observed region drives the clock. It draws nothing itself, and it runs only
         // while Shown.
         builder.AddComponentParameter(93, "Refresh", (Func<CancellationToken, Task<long>>)TickAsync);
-        builder.AddComponentParameter(94, "Interval", (TimeSpan?)AgeInterval);
+        builder.AddComponentParameter(94, "Interval", AgeInterval);
         builder.AddComponentParameter(95, "Active", Shown);
         builder.AddComponentParameter(96, "ChildContent", _nothing);
         builder.CloseComponent();
@@ -1317,7 +1317,7 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
             content.OpenComponent<ObservedRegion<RowMark>>(106);
             content.AddComponentParameter(107, "State", MarkOf(row.Key));
             // Marks redraw with no debounce, so a mark appears as soon as the row changes.
-            content.AddComponentParameter(108, "Delay", (TimeSpan?)TimeSpan.Zero);
+            content.AddComponentParameter(108, "Delay", TimeSpan.Zero);
             content.AddComponentParameter(109, "ChildContent", _mark);
             content.CloseComponent();
             content.AddContent(110, row.Item.Name);
@@ -1384,7 +1384,7 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
         {
             content.OpenComponent<ObservedRegion<long>>(142);
             content.AddComponentParameter(143, "State", _ages);
-            content.AddComponentParameter(144, "Delay", (TimeSpan?)TimeSpan.Zero);
+            content.AddComponentParameter(144, "Delay", TimeSpan.Zero);
             content.AddComponentParameter(145, "ChildContent", AgeOf(row.Item.CreatedAt));
             content.CloseComponent();
         }));
@@ -1437,7 +1437,7 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
                 content.OpenComponent<ProgressBar>(164);
                 content.AddComponentParameter(165, "Label", LabelOf(column));
                 content.AddComponentParameter(166, "ShowsLabel", false);
-                content.AddComponentParameter(167, "Value", (double?)(share * 100));
+                content.AddComponentParameter(167, "Value", share * 100);
                 content.AddComponentParameter(168, "ValueText", percent);
                 content.AddComponentParameter(169, "Status", ProgressStatusOf(share));
                 content.CloseComponent();
@@ -1459,7 +1459,7 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
                 content.OpenComponent<Hint>(179);
                 content.AddComponentParameter(180, "data-message", reason.Name);
                 content.AddComponentParameter(181, "Text", reason.Value);
-                content.AddComponentParameter(182, "Lines", (int?)1);
+                content.AddComponentParameter(182, "Lines", 1);
                 content.CloseComponent();
                 content.CloseElement();
             }
@@ -1471,7 +1471,7 @@ public sealed partial class ResourceTable : ComponentBase, IAsyncDisposable
                 content.AddComponentParameter(187, "data-message", unmeasured.Message.Name);
                 content.AddComponentParameter(188, "Text", unmeasured.Message.Value);
                 content.AddComponentParameter(189, "Tooltip", unmeasured.Tooltip);
-                content.AddComponentParameter(190, "Lines", (int?)1);
+                content.AddComponentParameter(190, "Lines", 1);
                 content.CloseComponent();
                 content.CloseElement();
             }

@@ -9,6 +9,7 @@ using Jalronor.Sdk.Ui.Primitives.Inputs;
 
 using ZenvoMex.Contracts.Metrics;
 using ZenvoMex.Contracts.Timeline;
+using ZenvoMex.Ui.Components.Metrics;
 using ZenvoMex.Ui.Components.Topology;
 
 using Microsoft.AspNetCore.Components;
@@ -323,7 +324,7 @@ public sealed partial class ClusterTimeline : ComponentBase, IAsyncDisposable
 
         try
         {
-            _module ??= await Scripts.InvokeAsync<IJSObjectReference>("import", "./_content/ZenvoMex.Ui/Components/Metrics/ClusterOverview.razor.js");
+            _module ??= await Scripts.InvokeAsync<IJSObjectReference>("import", ClusterOverview.Script);
 
             // The table is handed to the script once per instance. DisposeAsync releases it.
             if (!_kept)

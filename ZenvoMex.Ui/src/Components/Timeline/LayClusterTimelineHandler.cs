@@ -249,13 +249,13 @@ internal sealed class LayClusterTimelineHandler(
             return true;
         }
 
-        var warning = entry.Kind == TimelineEntryKind.ContainerTerminated;
+        var terminated = entry.Kind == TimelineEntryKind.ContainerTerminated;
         // A terminated container at 10:05 beats a pending pod at 10:00 for an anchor of 10:00.
         // Between two of the same class the strict comparison keeps the earlier-seen entry on
         // equal distance.
-        return warning == (best.Kind == TimelineEntryKind.ContainerTerminated)
+        return terminated == (best.Kind == TimelineEntryKind.ContainerTerminated)
             ? (entry.Start - at).Duration() < (best.Start - at).Duration()
-            : warning;
+            : terminated;
     }
 
     /// <summary>One drawn piece of <paramref name="entry"/>.</summary>

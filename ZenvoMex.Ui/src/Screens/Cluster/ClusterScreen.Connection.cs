@@ -610,12 +610,12 @@ public sealed partial class ClusterScreen
         {
             if (kept is { Namespace.Chosen: true })
             {
-                NamespaceChoice name = kept.Namespace;
+                NamespaceChoice choice = kept.Namespace;
                 // A kept namespace the cluster no longer has is left out, and the session stays in
                 // its current one; a null name stands for all namespaces.
-                if (name.Name is null
-                    || connection.Namespaces.Contains(name.Name, StringComparer.Ordinal))
-                    Session.Use(name.Name);
+                if (choice.Name is null
+                    || connection.Namespaces.Contains(choice.Name, StringComparer.Ordinal))
+                    Session.Use(choice.Name);
             }
 
             Dictionary<string, ClusterTab> reopened = new(StringComparer.Ordinal);

@@ -685,8 +685,8 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             unchecked { forwardsKey = forwardsKey * 31L + forward.Id.GetHashCode() + forward.Connections; }
 
         var of = (Session.Connection, Selected, forwardsKey, (object)_contexts);
-        var texts = Breadcrumb;
-        var controls = Widgets;
+        var breadcrumb = Breadcrumb;
+        var widgets = Widgets;
 
         var held = _statusOf;
         // Same Resource, Port-forwardings, and Kubeconfigs — and this same Screen so the Kind words in the Breadcrumb agree with it: the Status has nothing of this to carry, so it does not run again until something of it does
@@ -694,12 +694,12 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             && ReferenceEquals(of.Item2, held.Item2)
             && of.Item3 == held.Item3
             && ReferenceEquals(of.Item4, held.Item4)
-            && SaysTheSame(texts, _statusRegion.Value.Breadcrumb)
-            && SaysTheSame(controls, _statusRegion.Value.Widgets))
+            && SaysTheSame(breadcrumb, _statusRegion.Value.Breadcrumb)
+            && SaysTheSame(widgets, _statusRegion.Value.Widgets))
             return;
 
         _statusOf = of;
-        _statusRegion.Set(new StatusView(texts, controls));
+        _statusRegion.Set(new StatusView(breadcrumb, widgets));
     }
 
     private static bool SaysTheSame(

@@ -133,11 +133,11 @@ public sealed partial class ClusterScreen : IClusterTabNames
         var query = new ListKindChoices { Kinds = _kinds, Search = _kindSearch, First = _kindFirst };
         if (atOnce)
         {
-            _kindsAsk.NowAsync(_ => Dispatcher.QueryAsync(query, _));
+            _kindsAsk.NowAsync(token => Dispatcher.QueryAsync(query, token));
         }
         else
         {
-            _kindsAsk.Ask(_ => Dispatcher.QueryAsync(query, _));
+            _kindsAsk.Ask(token => Dispatcher.QueryAsync(query, token));
         }
     }
 

@@ -10,6 +10,7 @@ using ZenvoMex.Contracts.Resources;
 using Jalronor.Sdk.Ui.Components.Overlays;
 using ZenvoMex.Ui.Components.Dashboards;
 using ZenvoMex.Ui.Components.Overlays;
+using ZenvoMex.Ui.Components.Help;
 using Jalronor.Sdk.Desktop.Confirmations;
 using Jalronor.Sdk.Desktop.Ui.Components.Confirmations;
 using Jalronor.Sdk.Ui.Primitives.Actions;
@@ -214,7 +215,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         {
             builder.OpenComponent<Jalronor.Sdk.Ui.ObservedRegion<int?>>(313);
             builder.AddComponentParameter(314, "State", deletion.Progress);
-            builder.AddComponentParameter(315, "Delay", (TimeSpan?)ChangeInterval);
+            builder.AddComponentParameter(315, "Delay", ChangeInterval);
             builder.AddComponentParameter(316, "ChildContent", (RenderFragment<int?>)(progress => DeleteDialogOf(deletion, progress)));
             // Keyed on the deletion, so a new deletion starts a new observer and never shows the
             // previous one's progress.
@@ -327,7 +328,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             builder.AddComponentParameter(393, "CancelLabel", (string)Text["Cluster_Restart_Cancel"]);
             builder.AddComponentParameter(394, "ConfirmLabel", (string)Text["Cluster_Restart_Confirm"]);
             // Help opens the topic for restarting.
-            builder.AddComponentParameter(395, "OnHelp", EventCallback.Factory.Create(this, Topics.HelpFor("telnerix.restart")));
+            builder.AddComponentParameter(395, "OnHelp", EventCallback.Factory.Create(this, Topics.HelpFor(TelnerixHelp.Restart)));
             builder.AddComponentParameter(396, "OnConfirm", EventCallback.Factory.Create(this, () => RestartAsync(restarting)));
             builder.AddComponentParameter(397, "OnCancel", EventCallback.Factory.Create(this, KeepRunning));
             // If the confirmation choice cannot be kept, the failure is reported through

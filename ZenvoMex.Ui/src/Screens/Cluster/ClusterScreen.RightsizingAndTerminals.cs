@@ -100,7 +100,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         // Removes from the front exactly the failures just told; any heard meanwhile were added at
         // the end and stay held. If the list is shorter than that, it was changed elsewhere and is
         // left as it is.
-        _failuresHeard.Update(now => now.Count >= heard.Count ? now.RemoveRange(0, heard.Count) : now);
+        _failuresHeard.Update(waiting => waiting.Count >= heard.Count ? waiting.RemoveRange(0, heard.Count) : waiting);
     }
 
     // ----- OVERLAYS: rightsizing compare, recommendation details -----

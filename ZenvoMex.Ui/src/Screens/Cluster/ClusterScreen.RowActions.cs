@@ -64,7 +64,7 @@ public sealed partial class ClusterScreen
             return;
         }
 
-        var scaled = await Dispatcher.QueryAsync(new GetWorkloadReplicas
+        var replicas = await Dispatcher.QueryAsync(new GetWorkloadReplicas
         {
             Context = connection.Context,
             Kind = from.Kind.Name,
@@ -72,14 +72,14 @@ public sealed partial class ClusterScreen
             Name = row.Name
         });
 
-        if (scaled.Refusal is { } replicasRefusal)
+        if (replicas.Refusal is { } replicasRefusal)
         {
             NotifyError(Text["Cluster_Scale_Failed", row.Name], replicasRefusal.Message);
             return;
         }
 
         // A missing replica count opens the dialog at 0.
-        _scaling = new Scaling { Kind = from.Kind, Row = row, Current = scaled.Replicas ?? 0 };
+        _scaling = new Scaling { Kind = from.Kind, Row = row, Current = replicas.Replicas ?? 0 };
     }
 
     private void KeepTheReplicas()
@@ -494,14 +494,14 @@ public sealed partial class ClusterScreen
     {
         // A count of 0 adds no sentence and 1 uses the singular text; larger counts are formatted
         // in the current culture, e.g. 1200 as "1,200" in English.
-        string? what = stopping.Count switch
+        string? forwards = stopping.Count switch
         {
             0 => null,
             1 => Text["Cluster_StopForwards_Text_One"].Value,
             _ => Text["Cluster_StopForwards_Text", stopping.Count.ToString("N0", System.Globalization.CultureInfo.CurrentCulture)].Value
         };
 
-        string? which = stopping.Terminals switch
+        string? terminals = stopping.Terminals switch
         {
             0 => null,
             1 => Text["Cluster_StopTerminals_Text_One"].Value,
@@ -509,7 +509,7 @@ public sealed partial class ClusterScreen
         };
 
         // Null sentences are dropped, so a single kind gives one sentence and no stray space.
-        return string.Join(' ', new[] { what, which }.OfType<string>());
+        return string.Join(' ', new[] { forwards, terminals }.OfType<string>());
     }
 
     private void KeepForwarding()

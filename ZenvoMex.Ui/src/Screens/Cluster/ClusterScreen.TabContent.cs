@@ -38,7 +38,7 @@ public sealed partial class ClusterScreen
                 builder.OpenComponent<ObservedRegion<long>>(1);
                 builder.AddComponentParameter(2, "State", tab.UsageReadings);
                 builder.AddComponentParameter(3, "Refresh", new Func<CancellationToken, Task<long>>(cancellation => RefreshTheUsageAsync(tab, cancellation)));
-                builder.AddComponentParameter(4, "Interval", (TimeSpan?)UsageInterval);
+                builder.AddComponentParameter(4, "Interval", UsageInterval);
                 // Watches ties polling to the rows in view, so usage reads follow what the table
                 // currently shows.
                 builder.AddComponentParameter(5, "Active", tab.Shown);
@@ -113,7 +113,7 @@ public sealed partial class ClusterScreen
             builder.OpenComponent<ObservedRegion<long>>(53);
             builder.AddComponentParameter(54, "State", overview.Ticks);
             builder.AddComponentParameter(55, "Refresh", RefreshOf(overview));
-            builder.AddComponentParameter(56, "Interval", (TimeSpan?)UsageInterval);
+            builder.AddComponentParameter(56, "Interval", UsageInterval);
             builder.AddComponentParameter(57, "ChildContent", NoUsageContent);
             builder.CloseComponent();
             builder.OpenComponent<ObservedRegion<ClusterOverviewDrawing>>(58);
@@ -127,7 +127,7 @@ public sealed partial class ClusterScreen
             builder.OpenComponent<ObservedRegion<long>>(62);
             builder.AddComponentParameter(63, "State", metrics.Ticks);
             builder.AddComponentParameter(64, "Refresh", RefreshOf(metrics));
-            builder.AddComponentParameter(65, "Interval", (TimeSpan?)UsageInterval);
+            builder.AddComponentParameter(65, "Interval", UsageInterval);
             builder.AddComponentParameter(66, "ChildContent", NoUsageContent);
             builder.CloseComponent();
             builder.OpenComponent<ObservedRegion<WorkloadMetricsDrawing>>(67);
@@ -141,7 +141,7 @@ public sealed partial class ClusterScreen
             builder.OpenComponent<ObservedRegion<long>>(71);
             builder.AddComponentParameter(72, "State", topology.Ticks);
             builder.AddComponentParameter(73, "Refresh", RefreshOf(topology));
-            builder.AddComponentParameter(74, "Interval", (TimeSpan?)UsageInterval);
+            builder.AddComponentParameter(74, "Interval", UsageInterval);
             // Topology and timeline poll only while in view, unlike the overview and metrics tabs,
             // whose regions pass no Watches.
             builder.AddComponentParameter(75, "Active", topology.InView);
@@ -160,7 +160,7 @@ public sealed partial class ClusterScreen
             builder.AddComponentParameter(83, "Refresh", RefreshOf(timeline));
             // The timeline polls on its own interval, and dashboards use theirs, instead of the
             // usage interval the other tabs share.
-            builder.AddComponentParameter(84, "Interval", (TimeSpan?)TimelineInterval);
+            builder.AddComponentParameter(84, "Interval", TimelineInterval);
             builder.AddComponentParameter(85, "Active", timeline.InView);
             builder.AddComponentParameter(86, "ChildContent", NoUsageContent);
             builder.CloseComponent();
@@ -175,7 +175,7 @@ public sealed partial class ClusterScreen
             builder.OpenComponent<ObservedRegion<long>>(91);
             builder.AddComponentParameter(92, "State", dashboard.Ticks);
             builder.AddComponentParameter(93, "Refresh", RefreshOf(dashboard));
-            builder.AddComponentParameter(94, "Interval", (TimeSpan?)DashboardInterval);
+            builder.AddComponentParameter(94, "Interval", DashboardInterval);
             builder.AddComponentParameter(95, "ChildContent", NoUsageContent);
             builder.CloseComponent();
             builder.OpenComponent<DashboardBoard>(96);

@@ -25,20 +25,20 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             builder.AddComponentParameter(120, "Container", log.Container);
             // The container, previous and following callbacks change the tab at once, so the event
             // completes as soon as they return.
-            builder.AddComponentParameter(121, "ContainerChanged", EventCallback.Factory.Create<string>(this, new Action<string>(t => ChooseContainer(log, t))));
+            builder.AddComponentParameter(121, "ContainerChanged", EventCallback.Factory.Create<string>(this, new Action<string>(container => ChooseContainer(log, container))));
             // Earlier output is offered only for a log that is not a workload log.
             builder.AddComponentParameter(122, "OffersPrevious", !log.IsWorkload);
             builder.AddComponentParameter(123, "Previous", log.Previous);
             builder.AddComponentParameter(124, "ReadingPrevious", log.ReadingPrevious);
-            builder.AddComponentParameter(125, "ReadingPreviousChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(t => ReadPrevious(log, t))));
+            builder.AddComponentParameter(125, "ReadingPreviousChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(previous => ReadPrevious(log, previous))));
             builder.AddComponentParameter(126, "Following", log.Following);
-            builder.AddComponentParameter(127, "FollowingChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(t => FollowTheEnd(log, t))));
+            builder.AddComponentParameter(127, "FollowingChanged", EventCallback.Factory.Create<bool>(this, new Action<bool>(following => FollowTheEnd(log, following))));
             builder.AddComponentParameter(128, "SoftWrap", log.SoftWrap);
             // Soft wrap and timestamps hand their task back, so the event callback awaits the
             // change before it re-renders.
-            builder.AddComponentParameter(129, "SoftWrapChanged", EventCallback.Factory.Create<bool>(this, new Func<bool, Task>(t => WrapAsync(log, t))));
+            builder.AddComponentParameter(129, "SoftWrapChanged", EventCallback.Factory.Create<bool>(this, new Func<bool, Task>(wrapped => WrapAsync(log, wrapped))));
             builder.AddComponentParameter(130, "Timestamps", log.Timestamps);
-            builder.AddComponentParameter(131, "TimestampsChanged", EventCallback.Factory.Create<bool>(this, new Func<bool, Task>(t => ShowTimestampsAsync(log, t))));
+            builder.AddComponentParameter(131, "TimestampsChanged", EventCallback.Factory.Create<bool>(this, new Func<bool, Task>(shown => ShowTimestampsAsync(log, shown))));
             builder.AddComponentParameter(132, "OnClear", EventCallback.Factory.Create(this, new Action(() => Clear(log))));
             builder.AddComponentParameter(133, "Downloading", log.Downloading);
             builder.AddComponentParameter(134, "OnDownload", EventCallback.Factory.Create(this, new Func<Task>(async () => await Within(Regions.None, () => DownloadAsync(log)))));
@@ -142,7 +142,7 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         builder.OpenComponent<ObservedRegion<long>>(168);
         builder.AddComponentParameter(169, "State", _analysisTicks);
         builder.AddComponentParameter(170, "Refresh", RefreshOfTheAnalysis);
-        builder.AddComponentParameter(171, "Interval", (TimeSpan?)AnalysisInterval);
+        builder.AddComponentParameter(171, "Interval", AnalysisInterval);
         builder.AddComponentParameter(172, "ChildContent", NoUsageContent);
         builder.CloseComponent();
 

@@ -527,29 +527,29 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         tab.UsageAskedAt = null;
     }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         if (_opening)
         {
-            __builder.OpenComponent<SplashHold>(0);
-            __builder.AddComponentParameter(1, "Holding", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
-            __builder.CloseComponent();
+            builder.OpenComponent<SplashHold>(0);
+            builder.AddComponentParameter(1, "Holding", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
+            builder.CloseComponent();
         }
 
-        __builder.OpenComponent<MainWindowFrame>(2);
-        __builder.AddComponentParameter(3, "Scope", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Scope));
-        __builder.AddComponentParameter(4, "ToolWindows", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<IReadOnlyList<MainWindowToolWindow>>(_toolWindows));
-        __builder.AddComponentParameter(5, "Product", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(ProductName));
-        __builder.AddComponentParameter(6, "Logo", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("_content/ZenvoMex.Ui/brand/telnerix.png"));
-        __builder.AddComponentParameter(7, "Version", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(_version));
-        __builder.AddComponentParameter(8, "ToolbarStart", _topSlot);
-        __builder.AddComponentParameter(9, "Banner", _bannerSlot);
-        __builder.AddComponentParameter(10, "Editor", _editorSlot);
-        __builder.AddComponentParameter(11, "StatusBar", _statusSlot);
-        __builder.AddComponentParameter(12, "ChildContent", _overlaysSlot);
-        __builder.AddComponentParameter(14, "Notices", ZenvoMex.Application.About.ThirdPartyNotices.All);
-        __builder.AddComponentReferenceCapture(13, __value => { _frame = (MainWindowFrame)__value; });
-        __builder.CloseComponent();
+        builder.OpenComponent<MainWindowFrame>(2);
+        builder.AddComponentParameter(3, "Scope", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Scope));
+        builder.AddComponentParameter(4, "ToolWindows", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<IReadOnlyList<MainWindowToolWindow>>(_toolWindows));
+        builder.AddComponentParameter(5, "Product", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(ProductName));
+        builder.AddComponentParameter(6, "Logo", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>("_content/ZenvoMex.Ui/brand/telnerix.png"));
+        builder.AddComponentParameter(7, "Version", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(_version));
+        builder.AddComponentParameter(8, "ToolbarStart", _topSlot);
+        builder.AddComponentParameter(9, "Banner", _bannerSlot);
+        builder.AddComponentParameter(10, "Editor", _editorSlot);
+        builder.AddComponentParameter(11, "StatusBar", _statusSlot);
+        builder.AddComponentParameter(12, "ChildContent", _overlaysSlot);
+        builder.AddComponentParameter(14, "Notices", ZenvoMex.Application.About.ThirdPartyNotices.All);
+        builder.AddComponentReferenceCapture(13, frame => { _frame = (MainWindowFrame)frame; });
+        builder.CloseComponent();
     }
 
     private void MakeTheRegions()
@@ -564,18 +564,18 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
         var failures = Gathered(_failuresHeard, HeardOf);
         // Overlays and gathered failures share the frame's child content, each in its own observed
         // region so either can be rebuilt alone.
-        _overlaysSlot = __builder2 =>
+        _overlaysSlot = builder =>
         {
-            __builder2.AddContent(0, overlays);
-            __builder2.AddContent(1, failures);
+            builder.AddContent(0, overlays);
+            builder.AddContent(1, failures);
             // The window's notifications (pod failures, forwards, downloads) sit above the status bar.
-            __builder2.OpenElement(2, "div");
-            __builder2.AddAttribute(3, "class", "cluster-notifications");
-            __builder2.OpenComponent<Jalronor.Sdk.Desktop.Ui.Components.Feedback.WindowNotifications>(4);
-            __builder2.AddComponentParameter(5, "Product", ProductName);
-            __builder2.AddComponentParameter(6, "AboveStatusBar", true);
-            __builder2.CloseComponent();
-            __builder2.CloseElement();
+            builder.OpenElement(2, "div");
+            builder.AddAttribute(3, "class", "cluster-notifications");
+            builder.OpenComponent<Jalronor.Sdk.Desktop.Ui.Components.Feedback.WindowNotifications>(4);
+            builder.AddComponentParameter(5, "Product", ProductName);
+            builder.AddComponentParameter(6, "AboveStatusBar", true);
+            builder.CloseComponent();
+            builder.CloseElement();
         };
 
         _toolWindows = new List<MainWindowToolWindow>
@@ -618,25 +618,25 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
     }
 
     /// <summary>Wraps a signal's consumers in an observed region, rebuilt whenever the signal changes.</summary>
-    private static RenderFragment Region(ObservedState<long> state, RenderFragment<long> drawn) => __builder2 =>
+    private static RenderFragment Region(ObservedState<long> state, RenderFragment<long> drawn) => builder =>
     {
         // A zero interval rebuilds the region on every change of the signal.
-        __builder2.OpenComponent<ObservedRegion<long>>(199);
-        __builder2.AddComponentParameter(200, nameof(ObservedRegion<long>.State), state);
-        __builder2.AddComponentParameter(201, nameof(ObservedRegion<long>.Delay), (TimeSpan?)TimeSpan.Zero);
-        __builder2.AddComponentParameter(202, nameof(ObservedRegion<long>.ChildContent), drawn);
-        __builder2.CloseComponent();
+        builder.OpenComponent<ObservedRegion<long>>(199);
+        builder.AddComponentParameter(200, nameof(ObservedRegion<long>.State), state);
+        builder.AddComponentParameter(201, nameof(ObservedRegion<long>.Delay), TimeSpan.Zero);
+        builder.AddComponentParameter(202, nameof(ObservedRegion<long>.ChildContent), drawn);
+        builder.CloseComponent();
     };
 
     /// <summary>Wraps a gathered state in an observed region, rebuilt at most once per change interval.</summary>
-    private static RenderFragment Gathered<T>(ObservedState<T> state, RenderFragment<T> drawn) => __builder2 =>
+    private static RenderFragment Gathered<T>(ObservedState<T> state, RenderFragment<T> drawn) => builder =>
     {
         // The change interval limits rebuilds while failures arrive in quick succession.
-        __builder2.OpenComponent<ObservedRegion<T>>(203);
-        __builder2.AddComponentParameter(204, nameof(ObservedRegion<T>.State), state);
-        __builder2.AddComponentParameter(205, nameof(ObservedRegion<T>.Delay), (TimeSpan?)ChangeInterval);
-        __builder2.AddComponentParameter(206, nameof(ObservedRegion<T>.ChildContent), drawn);
-        __builder2.CloseComponent();
+        builder.OpenComponent<ObservedRegion<T>>(203);
+        builder.AddComponentParameter(204, nameof(ObservedRegion<T>.State), state);
+        builder.AddComponentParameter(205, nameof(ObservedRegion<T>.Delay), ChangeInterval);
+        builder.AddComponentParameter(206, nameof(ObservedRegion<T>.ChildContent), drawn);
+        builder.CloseComponent();
     };
 
     /// <summary>What the frame's editor slot holds — the screen's center, its fragments made again only where the arrangement changed.</summary>
@@ -659,14 +659,14 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
     }
 
     /// <summary>The screen's center: a loader while the connection is slow to come, the editor area where tabs are open, and an empty hint otherwise.</summary>
-    private RenderFragment Center() => __builder2 =>
+    private RenderFragment Center() => builder =>
     {
-        __builder2.OpenElement(207, "div");
-        __builder2.AddAttribute(208, "class", "cluster-center");
+        builder.OpenElement(207, "div");
+        builder.AddAttribute(208, "class", "cluster-center");
         // The center is marked busy for as long as there is no connection, whether or not the
         // loader is showing.
-        __builder2.AddAttribute(209, "aria-busy", Session.Connection is null ? "true" : "false");
-        __builder2.AddAttribute(210, "b-soy7jtaw7q");
+        builder.AddAttribute(209, "aria-busy", Session.Connection is null ? "true" : "false");
+        builder.AddAttribute(210, "b-soy7jtaw7q");
         var cluster = Session.Connection;
         if (cluster is null)
         {
@@ -674,39 +674,39 @@ public sealed partial class ClusterScreen : ComponentBase, IAsyncDisposable, ICl
             // the center stays empty.
             if (_slow)
             {
-                __builder2.OpenElement(211, "div");
-                __builder2.AddAttribute(212, "class", "cluster-center-empty");
-                __builder2.AddAttribute(213, "b-soy7jtaw7q");
-                __builder2.OpenComponent<Loader>(214);
-                __builder2.CloseComponent();
-                __builder2.CloseElement();
+                builder.OpenElement(211, "div");
+                builder.AddAttribute(212, "class", "cluster-center-empty");
+                builder.AddAttribute(213, "b-soy7jtaw7q");
+                builder.OpenComponent<Loader>(214);
+                builder.CloseComponent();
+                builder.CloseElement();
             }
         }
         else if (!_editor.IsEmpty)
         {
-            __builder2.OpenComponent<EditorArea<ClusterTab>>(215);
-            __builder2.AddComponentParameter(216, "Workspace", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EditorWorkspace<ClusterTab>>(_editor));
-            __builder2.AddComponentParameter(217, "Panel", _panel);
-            __builder2.AddComponentParameter(218, "CanClose", new Func<IReadOnlyList<ClusterTab>, Task<bool>>(CanCloseAsync));
-            __builder2.CloseComponent();
+            builder.OpenComponent<EditorArea<ClusterTab>>(215);
+            builder.AddComponentParameter(216, "Workspace", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EditorWorkspace<ClusterTab>>(_editor));
+            builder.AddComponentParameter(217, "Panel", _panel);
+            builder.AddComponentParameter(218, "CanClose", new Func<IReadOnlyList<ClusterTab>, Task<bool>>(CanCloseAsync));
+            builder.CloseComponent();
         }
         else
         {
-            __builder2.OpenElement(219, "div");
-            __builder2.AddAttribute(220, "class", "cluster-center-empty");
-            __builder2.AddAttribute(221, "b-soy7jtaw7q");
-            __builder2.OpenElement(222, "h2");
-            __builder2.AddAttribute(223, "class", "cluster-center-empty-title");
-            __builder2.AddAttribute(224, "b-soy7jtaw7q");
-            __builder2.AddContent(225, (string)Text["Cluster_NoTabs"]);
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(226, "\r\n                ");
-            __builder2.OpenComponent<Hint>(227);
-            __builder2.AddComponentParameter(228, "Text", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((string)Text["Cluster_Version", cluster.Version]));
-            __builder2.CloseComponent();
-            __builder2.CloseElement();
+            builder.OpenElement(219, "div");
+            builder.AddAttribute(220, "class", "cluster-center-empty");
+            builder.AddAttribute(221, "b-soy7jtaw7q");
+            builder.OpenElement(222, "h2");
+            builder.AddAttribute(223, "class", "cluster-center-empty-title");
+            builder.AddAttribute(224, "b-soy7jtaw7q");
+            builder.AddContent(225, (string)Text["Cluster_NoTabs"]);
+            builder.CloseElement();
+            builder.AddMarkupContent(226, "\r\n                ");
+            builder.OpenComponent<Hint>(227);
+            builder.AddComponentParameter(228, "Text", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((string)Text["Cluster_Version", cluster.Version]));
+            builder.CloseComponent();
+            builder.CloseElement();
         }
 
-        __builder2.CloseElement();
+        builder.CloseElement();
     };
 }

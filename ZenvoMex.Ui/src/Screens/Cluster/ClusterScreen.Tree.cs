@@ -34,7 +34,7 @@ public sealed partial class ClusterScreen
     {
         builder.OpenComponent<ObservedRegion<TopView>>(0);
         builder.AddComponentParameter(1, nameof(ObservedRegion<TopView>.State), _topRegion);
-        builder.AddComponentParameter(2, nameof(ObservedRegion<TopView>.Delay), (TimeSpan?)TimeSpan.Zero);
+        builder.AddComponentParameter(2, nameof(ObservedRegion<TopView>.Delay), TimeSpan.Zero);
         builder.AddComponentParameter(3, nameof(ObservedRegion<TopView>.ChildContent), (RenderFragment<TopView>)ClusterSwitcher);
         builder.CloseComponent();
     }
@@ -44,7 +44,7 @@ public sealed partial class ClusterScreen
     {
         builder.OpenComponent<ObservedRegion<StatusView>>(0);
         builder.AddComponentParameter(1, nameof(ObservedRegion<StatusView>.State), _statusRegion);
-        builder.AddComponentParameter(2, nameof(ObservedRegion<StatusView>.Delay), (TimeSpan?)TimeSpan.Zero);
+        builder.AddComponentParameter(2, nameof(ObservedRegion<StatusView>.Delay), TimeSpan.Zero);
         builder.AddComponentParameter(3, nameof(ObservedRegion<StatusView>.ChildContent), (RenderFragment<StatusView>)StatusBarOf);
         builder.CloseComponent();
     }

@@ -265,9 +265,9 @@ public sealed class ResourceTree : ComponentBase, IAsyncDisposable
         // <see cref="_counts"/>.
         foreach (string kind in layout.Stop)
         {
-            if (_counts.Remove(kind, out KindCount? change))
+            if (_counts.Remove(kind, out KindCount? count))
             {
-                Stop(change);
+                Stop(count);
             }
         }
 
@@ -389,18 +389,18 @@ public sealed class ResourceTree : ComponentBase, IAsyncDisposable
         });
     }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<Jalronor.Sdk.Ui.Components.Trees.Tree>(0);
-        __builder.AddComponentParameter(1, "Rows", _rows);
-        __builder.AddComponentParameter(2, "Label", Label);
+        builder.OpenComponent<Jalronor.Sdk.Ui.Components.Trees.Tree>(0);
+        builder.AddComponentParameter(1, "Rows", _rows);
+        builder.AddComponentParameter(2, "Label", Label);
         // Each callback is recreated against this component, so invoking it also re-renders the
         // tree.
-        __builder.AddComponentParameter(3, "ExpandedChanged", EventCallback.Factory.Create(this, ExpandedChanged));
-        __builder.AddComponentParameter(4, "Selected", Selected);
-        __builder.AddComponentParameter(5, "SelectedChanged", EventCallback.Factory.Create(this, SelectedChanged));
-        __builder.AddComponentParameter(6, "OnActivate", EventCallback.Factory.Create(this, OnActivate));
-        __builder.AddComponentParameter(7, "OnMenu", EventCallback.Factory.Create(this, OnMenu));
-        __builder.CloseComponent();
+        builder.AddComponentParameter(3, "ExpandedChanged", EventCallback.Factory.Create(this, ExpandedChanged));
+        builder.AddComponentParameter(4, "Selected", Selected);
+        builder.AddComponentParameter(5, "SelectedChanged", EventCallback.Factory.Create(this, SelectedChanged));
+        builder.AddComponentParameter(6, "OnActivate", EventCallback.Factory.Create(this, OnActivate));
+        builder.AddComponentParameter(7, "OnMenu", EventCallback.Factory.Create(this, OnMenu));
+        builder.CloseComponent();
     }
 }

@@ -156,7 +156,7 @@ internal sealed class TopologyTab : ClusterTab
     public string? Search { get; set; }
 
     /// <summary>
-    /// The toggles the topology is read with (CSP.13; defaults are the screen's).
+    /// The toggles the topology is read with (defaults are the screen's).
     /// </summary>
     public TopologyOptions Options { get; set; } = new();
 
@@ -194,13 +194,13 @@ internal sealed class TopologyTab : ClusterTab
     }
 
     /// <summary>
-    /// One reading's number, the owning of each read (CSP.16) — handed out
+    /// One reading's number, the owning of each read — handed out
     /// from any thread, the way a search's or an elapsed timer's are.
     /// </summary>
     public long NextReading() => Interlocked.Increment(ref _readings);
 
     /// <summary>
-    /// One publishing's number (CSP.20) — the drawing's numbering, apart from
+    /// One publishing's number — the drawing's numbering, apart from
     /// <see cref="NextReading"/>'s so a drawing never answers to a read.
     /// </summary>
     public long NextDrawing() => Interlocked.Increment(ref _drawings);
@@ -208,7 +208,7 @@ internal sealed class TopologyTab : ClusterTab
     /// <summary>
     /// Records the reading the batch delivered — true when that reading was
     /// taken over (now or while it was in flight) and <paramref name="taken"/>
-    /// applied to the state it handed over (CSP.16).
+    /// applied to the state it handed over.
     /// </summary>
     public bool Take(long reading, Func<TopologyRead, TopologyRead> taken)
     {
@@ -268,21 +268,21 @@ internal sealed class TopologyTab : ClusterTab
         public ClusterAnalysisView? Analysis { get; init; }
 
         /// <summary>
-        /// CSP.22: utilisation (CSP.8) as its own availability-tiered read —
+        /// Utilisation as its own availability-tiered read —
         /// null when there is nothing to show it with (no metrics endpoint,
         /// or the namespace didn't answer).
         /// </summary>
         public ResourceUsageView? Usage { get; init; }
 
         /// <summary>
-        /// CSP.23: our recommendations, the report's own read — absent until
+        /// Our recommendations, the report's own read — absent until
         /// they answer.
         /// </summary>
         public RecommendationsView? Recommendations { get; init; }
 
         /// <summary>
         /// The number the read ran under — a take supersedes the reads before
-        /// it, never the other way round (CSP.16).
+        /// it, never the other way round.
         /// </summary>
         public long Reading { get; init; }
     }

@@ -1,6 +1,7 @@
 using ZenvoMex.Contracts.Clusters;
 using ZenvoMex.Contracts.Resources;
 using ZenvoMex.Ui.Components.Overlays;
+using ZenvoMex.Ui.Components.Help;
 using Jalronor.Sdk.Desktop.Projects;
 using Jalronor.Sdk.Desktop.Ui.Components.Help;
 using Jalronor.Sdk.Desktop.Ui.Components.Projects;
@@ -52,7 +53,7 @@ public class ComponentSamples : SamplesOfThePage
     private bool _asking;
     private bool _notAskingAgain;
     private DialogSample? _dialog;
-    private DeletionSample? _deletingDone;
+    private DeletionSample? _deletion;
     private ScaleSample? _scaling;
     private string? _selected = "kind-dev";
     private bool _popup;
@@ -75,7 +76,7 @@ public class ComponentSamples : SamplesOfThePage
         _banners.Set(_detailed);
         _notifications.Set((_notified, _errorExpanded));
         _alerts.Set((_alert, _asking, _notAskingAgain));
-        _dialogs.Set((_dialog, _deletingDone, _scaling));
+        _dialogs.Set((_dialog, _deletion, _scaling));
         _clusters.Set(_selected);
         _toolbar.Set((_cluster, _namespace));
         // The namespace is part of the popup's state because the popup's lines mark the current
@@ -222,7 +223,7 @@ public class ComponentSamples : SamplesOfThePage
                 // The checkbox is rebuilt on each render from the current field, and its change
                 // writes the field back.
                 content.AddComponentParameter(35, "DoNotAskAgain", NotAskingAgain);
-                content.AddComponentParameter(36, "OnHelp", EventCallback.Factory.Create(this, Topics.HelpFor("telnerix.restart")));
+                content.AddComponentParameter(36, "OnHelp", EventCallback.Factory.Create(this, Topics.HelpFor(TelnerixHelp.Restart)));
                 content.AddComponentParameter(37, "OnCancel", EventCallback.Factory.Create(this, () => _asking = false));
                 content.AddComponentParameter(38, "Buttons", (RenderFragment)(buttons =>
                 {
@@ -250,8 +251,8 @@ public class ComponentSamples : SamplesOfThePage
             SampleButton(content, 13, "empty", "Components_Dialog_Empty", () => _dialog = DialogSample.Empty);
             SampleButton(content, 17, "invalid", "Components_Dialog_Invalid_State", () => _dialog = DialogSample.Invalid);
             SampleButton(content, 21, "sending", "Components_Dialog_Sending", () => _dialog = DialogSample.Sending);
-            SampleButton(content, 25, "delete-many", "Components_Dialog_DeleteMany", () => _deletingDone = DeletionSample.Asking);
-            SampleButton(content, 29, "deleting-many", "Components_Dialog_DeletingMany", () => _deletingDone = DeletionSample.Deleting);
+            SampleButton(content, 25, "delete-many", "Components_Dialog_DeleteMany", () => _deletion = DeletionSample.Asking);
+            SampleButton(content, 29, "deleting-many", "Components_Dialog_DeletingMany", () => _deletion = DeletionSample.Deleting);
             SampleButton(content, 33, "parallelism", "Components_Dialog_Parallelism", () => _scaling = ScaleSample.Parallelism);
             SampleButton(content, 37, "owned", "Components_Dialog_Owned", () => _scaling = ScaleSample.Owned);
             SampleButton(content, 41, "autoscaler", "Components_Dialog_Autoscaler", () => _scaling = ScaleSample.Autoscaler);
@@ -282,7 +283,7 @@ public class ComponentSamples : SamplesOfThePage
             }
             // The deletion dialog, the scaling dialogs and the plain dialog each have their own
             // field, so more than one can be open at once.
-            if (_deletingDone is { } deletion)
+            if (_deletion is { } deletion)
             {
                 content.OpenComponent<DeleteDialog>(58);
                 content.AddComponentParameter(59, "Kind", "ConfigMap");
@@ -294,8 +295,8 @@ public class ComponentSamples : SamplesOfThePage
                 // means nothing has been done yet.
                 content.AddComponentParameter(64, "Done", deletion == DeletionSample.Deleting ? 5 : (int?)null);
                 // Any choice in the dialog moves it to the deleting state. Only cancel closes it.
-                content.AddComponentParameter(65, "OnDelete", EventCallback.Factory.Create<DeletionChoice>(this, () => _deletingDone = DeletionSample.Deleting));
-                content.AddComponentParameter(66, "OnCancel", EventCallback.Factory.Create(this, () => _deletingDone = null));
+                content.AddComponentParameter(65, "OnDelete", EventCallback.Factory.Create<DeletionChoice>(this, () => _deletion = DeletionSample.Deleting));
+                content.AddComponentParameter(66, "OnCancel", EventCallback.Factory.Create(this, () => _deletion = null));
                 content.CloseComponent();
             }
             if (_dialog is { } sample)
@@ -306,7 +307,7 @@ public class ComponentSamples : SamplesOfThePage
                 content.OpenComponent<Dialog>(67);
                 content.AddComponentParameter(68, "Title", Text["Components_Dialog_Title"].Value);
                 content.AddComponentParameter(69, "Busy", sending);
-                content.AddComponentParameter(70, "OnHelp", EventCallback.Factory.Create(this, Topics.HelpFor("telnerix.scale")));
+                content.AddComponentParameter(70, "OnHelp", EventCallback.Factory.Create(this, Topics.HelpFor(TelnerixHelp.Scale)));
                 content.AddComponentParameter(71, "OnCancel", EventCallback.Factory.Create(this, () => _dialog = null));
                 content.AddComponentParameter(72, "ChildContent", (RenderFragment)(body =>
                 {
@@ -797,7 +798,7 @@ public class ComponentSamples : SamplesOfThePage
                 new PopupHeader { Text = Text["Components_Popup_Header"] },
                 new PopupSearch { Placeholder = Text["Components_Popup_Search"] }
             };
-            var first = 0;
+            var matched = 0;
             foreach (var name in Namespaces)
             {
                 // The match ignores case and looks anywhere in the name. An empty search keeps
@@ -811,7 +812,7 @@ public class ComponentSamples : SamplesOfThePage
                 // separator, kube-public, kube-system. With "kube" it is kube-node-lease,
                 // kube-public, separator, kube-system. With two matches or fewer there is no
                 // separator.
-                if (first++ == 2)
+                if (matched++ == 2)
                 {
                     cells.Add(new PopupSeparator());
                 }

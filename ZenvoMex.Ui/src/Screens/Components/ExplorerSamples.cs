@@ -49,43 +49,43 @@ public class ExplorerSamples : SamplesOfThePage
     private IStringLocalizer<ComponentsScreen> Text { get; set; } = null!;
 
     /// <inheritdoc />
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // Each Region takes four sequence numbers (the component and its three parameters), so the
         // regions start four apart. A new region placed between them needs its own block of four.
-        Region(__builder, 0, _toolWindowShown, _ => ToolWindowSample);
-        Region(__builder, 4, _floatingShown, _ => FloatingSample);
-        Region(__builder, 8, _tabsShown, _ => TabsSample);
-        Region(__builder, 12, _codeShown, _ => CodeSample);
+        Region(builder, 0, _toolWindowShown, _ => ToolWindowSample);
+        Region(builder, 4, _floatingShown, _ => FloatingSample);
+        Region(builder, 8, _tabsShown, _ => TabsSample);
+        Region(builder, 12, _codeShown, _ => CodeSample);
 
         // The manifest and table groups are written here rather than inside a sample, so the
         // regions inside them can refresh one by one while the section and heading stay put.
-        __builder.OpenElement(16, "section");
-        __builder.AddAttribute(17, "class", "components-group");
-        __builder.AddAttribute(18, "data-manifest-editor");
+        builder.OpenElement(16, "section");
+        builder.AddAttribute(17, "class", "components-group");
+        builder.AddAttribute(18, "data-manifest-editor");
         // GroupTitle takes three sequence numbers, 19 to 21, so the next element starts at 22.
-        GroupTitle(__builder, 19, "Components_Manifest");
-        __builder.OpenElement(22, "div");
-        __builder.AddAttribute(23, "class", "components-tables");
-        Region(__builder, 24, _readShown, _ => ReadSample);
+        GroupTitle(builder, 19, "Components_Manifest");
+        builder.OpenElement(22, "div");
+        builder.AddAttribute(23, "class", "components-tables");
+        Region(builder, 24, _readShown, _ => ReadSample);
         // _still is never set, so these regions show a fixed state that does not depend on
         // anything the user does.
-        Region(__builder, 28, _still, _ => ManifestStatesSample);
-        Region(__builder, 32, _problemsShown, _ => ProblemsSample);
-        Region(__builder, 36, _still, _ => ManifestLoadingSample);
-        __builder.CloseElement();
-        __builder.CloseElement();
+        Region(builder, 28, _still, _ => ManifestStatesSample);
+        Region(builder, 32, _problemsShown, _ => ProblemsSample);
+        Region(builder, 36, _still, _ => ManifestLoadingSample);
+        builder.CloseElement();
+        builder.CloseElement();
 
-        __builder.OpenElement(40, "section");
-        __builder.AddAttribute(41, "class", "components-group");
-        GroupTitle(__builder, 42, "Components_Table");
-        __builder.OpenElement(45, "div");
-        __builder.AddAttribute(46, "class", "components-tables");
-        Region(__builder, 47, _rowsShown, _ => RowsSample);
-        Region(__builder, 51, _severalShown, _ => SeveralSample);
-        Region(__builder, 55, _still, _ => TableStatesSample);
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.OpenElement(40, "section");
+        builder.AddAttribute(41, "class", "components-group");
+        GroupTitle(builder, 42, "Components_Table");
+        builder.OpenElement(45, "div");
+        builder.AddAttribute(46, "class", "components-tables");
+        Region(builder, 47, _rowsShown, _ => RowsSample);
+        Region(builder, 51, _severalShown, _ => SeveralSample);
+        Region(builder, 55, _still, _ => TableStatesSample);
+        builder.CloseElement();
+        builder.CloseElement();
     }
 
     /// <summary>
@@ -144,7 +144,7 @@ public class ExplorerSamples : SamplesOfThePage
         {
             builder.OpenComponent<ToolWindow>(13);
             builder.AddComponentParameter(14, "Id", _toolWindowId);
-            builder.AddComponentParameter(15, "Size", (int?)ToolWindowWidth);
+            builder.AddComponentParameter(15, "Size", ToolWindowWidth);
             builder.AddComponentParameter(16, "Title", (string)Text["Components_Stripe_Resources"]);
             builder.AddAttribute(17, "Actions", (RenderFragment)(actions =>
             {

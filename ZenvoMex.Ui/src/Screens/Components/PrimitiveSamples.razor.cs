@@ -5,6 +5,7 @@ using Jalronor.Sdk.Ui.Primitives.Navigation;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
+using ZenvoMex.Ui.Components.Help;
 
 namespace ZenvoMex.Ui.Screens.Components;
 
@@ -98,7 +99,7 @@ public class PrimitiveSamples : ComponentBase
         builder.AddComponentParameter(32, "Label", Text["Components_Help"].Value);
         // HelpFor supplies the click handler for this topic key; EventCallback.Factory.Create
         // binds it to this component so a click also re-renders it.
-        builder.AddComponentParameter(33, "OnClick", EventCallback.Factory.Create(this, Topics.HelpFor("telnerix.kubernetes")));
+        builder.AddComponentParameter(33, "OnClick", EventCallback.Factory.Create(this, Topics.HelpFor(TelnerixHelp.Kubernetes)));
         builder.CloseComponent();
 
         builder.CloseElement();
@@ -129,9 +130,7 @@ public class PrimitiveSamples : ComponentBase
         builder.OpenComponent<ToolbarButton>(53);
         builder.AddComponentParameter(54, "Icon", "general/search");
         builder.AddComponentParameter(55, "Label", Text["Components_Toolbar_Follow"].Value);
-        // Cast to bool? because the Toggled parameter is nullable, and a plain bool would not
-        // match its type when parameters are set. The same applies to Expanded below.
-        builder.AddComponentParameter(56, "Toggled", (bool?)_following);
+        builder.AddComponentParameter(56, "Toggled", _following);
         builder.AddComponentParameter(57, "OnClick", EventCallback.Factory.Create(this, () => _following = !_following));
         builder.CloseComponent();
 
@@ -195,7 +194,7 @@ public class PrimitiveSamples : ComponentBase
         builder.OpenComponent<StatusBarItem>(99);
         builder.AddComponentParameter(100, "Kind", StatusBarItemKind.Breadcrumb);
         builder.AddComponentParameter(101, "Text", Text["Components_StatusBar_Namespace"].Value);
-        builder.AddComponentParameter(102, "Expanded", (bool?)_breadcrumbSelected);
+        builder.AddComponentParameter(102, "Expanded", _breadcrumbSelected);
         builder.AddComponentParameter(103, "OnClick", EventCallback.Factory.Create(this, () => _breadcrumbSelected = !_breadcrumbSelected));
         builder.CloseComponent();
 
@@ -203,7 +202,7 @@ public class PrimitiveSamples : ComponentBase
         // with the breadcrumbs.
         builder.OpenComponent<StatusBarItem>(105);
         builder.AddComponentParameter(106, "Text", Text["Components_StatusBar_Version"].Value);
-        builder.AddComponentParameter(107, "Expanded", (bool?)_widgetPressed);
+        builder.AddComponentParameter(107, "Expanded", _widgetPressed);
         builder.AddComponentParameter(108, "OnClick", EventCallback.Factory.Create(this, () => _widgetPressed = !_widgetPressed));
         builder.CloseComponent();
 

@@ -177,9 +177,7 @@ public sealed partial class WelcomeScreen : IDisposable
             ShownAsync,
             FailedAsync);
 
-        var token = _left.Token;
-
-        _ = WatchTheKubeconfigAsync(token);
+        _ = WatchTheKubeconfigAsync(_left.Token);
         // The watch runs in the background, while initialisation waits only for the version.
         return SayTheVersionAsync();
     }
@@ -576,7 +574,7 @@ public sealed partial class WelcomeScreen : IDisposable
 
         // Only this refusal code starts a sign-in. Any other refusal, or a success, goes straight
         // back to OpenAsync.
-        if (attempt.Refusal is not { Code: "AzureSignInNeeded" })
+        if (attempt.Refusal is not { Code: nameof(RefusalCode.AzureSignInNeeded) })
         {
             return attempt;
         }
