@@ -61,6 +61,9 @@ public sealed class ManifestTests
         Assert.Equal(
             [(ManifestProblemKind.MissingField, 1), (ManifestProblemKind.NotAllowed, 1), (ManifestProblemKind.WrongType, 2), (ManifestProblemKind.UnknownField, 4)],
             problems.Select(problem => (problem.Kind, problem.Span.Start.Line)).ToList());
+        // A second run, its allowed values read into lists of their own, finds the same problems.
+        var again = schema with { Properties = schema.Properties.ToDictionary(each => each.Key, each => each.Value with { Allowed = [.. each.Value.Allowed] }) };
+        Assert.Equal(problems, ManifestValidation.Of(document, again));
     }
 
     [Fact]

@@ -1,3 +1,5 @@
+using Bunit;
+using Microsoft.AspNetCore.Components;
 using Jalronor.Sdk.Ui.Components.Graphs;
 using Jalronor.Sdk.Ui.Components.Tables;
 using Jalronor.Sdk.Ui.Primitives.Feedback;
@@ -52,6 +54,12 @@ public sealed class DrawingTests : UiContext
         var forbidden = await Dispatcher.QueryAsync(Lay(overview with { NodesForbidden = true }, events: false));
         Assert.Equal([500d], forbidden.Cpu!.Guides.Select(guide => guide.Value));
         Assert.Empty(forbidden.Cpu.Marks);
+
+        // The overview can come before its charts: the node table handed to the script is the one drawn with them.
+        var script = JSInterop.SetupModule(ClusterOverview.Script);
+        var page = Render<ClusterOverview>(parameters => parameters.Add(shown => shown.Drawing, drawn with { Cpu = null }));
+        page.Render(parameters => parameters.Add(shown => shown.Drawing, drawn));
+        Assert.NotNull(((ElementReference)script.Invocations["keep"].Single().Arguments[0]!).Id);
     }
 
     [Fact]

@@ -29,4 +29,35 @@ public sealed record ManifestProblem
 
     /// <summary>A message a reader can act on.</summary>
     public string Message { get; init; } = string.Empty;
+
+    /// <summary>
+    /// Allowed is compared field by field in order, so the same problem from two runs, each with
+    /// its own list, is equal.
+    /// </summary>
+    public bool Equals(ManifestProblem? other)
+        => other is not null
+            && Kind == other.Kind
+            && Severity == other.Severity
+            && Span == other.Span
+            && Subject == other.Subject
+            && Expected == other.Expected
+            && Allowed.SequenceEqual(other.Allowed)
+            && Message == other.Message;
+
+    public override int GetHashCode()
+    {
+        var hash = new HashCode();
+        hash.Add(Kind);
+        hash.Add(Severity);
+        hash.Add(Span);
+        hash.Add(Subject);
+        hash.Add(Expected);
+        foreach (var allowed in Allowed)
+        {
+            hash.Add(allowed);
+        }
+
+        hash.Add(Message);
+        return hash.ToHashCode();
+    }
 }

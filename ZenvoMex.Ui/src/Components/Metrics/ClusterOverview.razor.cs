@@ -205,9 +205,10 @@ public sealed class ClusterOverview : ComponentBase, IAsyncDisposable
         // The first render does not go through ShouldRender, so the drawing it showed is recorded
         // here; otherwise the next parameter set with the same Drawing would render again.
         if (firstRender) _drawn = Drawing;
-        // The table element, and so _table, only exists once an overview is drawn; before that
-        // there is nothing to hand to the script. After disposal no new module may be imported.
-        if (Drawing.Overview is null || _disposed) return;
+        // The table element, and so _table, only exists once the overview and both charts are
+        // drawn; before that there is nothing to hand to the script. After disposal no new module
+        // may be imported.
+        if (Drawing is not { Overview: not null, Cpu: not null, Memory: not null } || _disposed) return;
 
         // The module is imported once and reused for every later render, and released in
         // DisposeAsync.
